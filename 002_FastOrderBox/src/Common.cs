@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using QuasaVan;
+using TCoreDEFINE;
+using I4Framework;
+
+
+namespace FastOrderBox
+{
+    /// <summary>
+    /// Has no state or members, so constructing it has no effect.
+    /// </summary>
+    class Common
+    {
+        public Common() { }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace TCQuoteWrapperAPILib
+{
+	/// <summary>
+	/// QuoteData arrives as a COM IDispatch object, typed only as object.
+	/// </summary>
+	[TypeIdentifier("9994f5e4-bed9-4e8c-9a0e-260e76d7b460", "TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnQuoteDataEventHandler")]
+	public delegate void _ITCQuoteAPIExEvents_OnQuoteDataEventHandler([In] int SymbolType, [In] int DataType, [MarshalAs(UnmanagedType.IDispatch), In] object QuoteData);
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using SQLWorker;
+
+namespace OptionTrader
+{
+    /// <summary>
+    /// Interaction logic for PortfolioView.xaml
+    /// </summary>
+    public partial class PortfolioView : UserControl
+    {
+        public PortfolioView()
+        {
+            // InitializeComponent builds the XAML content; controls declared there are unusable
+            // before this call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+namespace TCQuoteAdvAPILib
+{
+    /// <summary>
+    /// Event signature for command messages from the COM quote library. The string arrives
+    /// marshalled as a BSTR.
+    /// </summary>
+    [TypeIdentifier("5cc906ff-398c-4f6a-bb7b-7069a0cc1b17", "TCQuoteAdvAPILib._IQuoteAdvAPIEvents_OnCommandMsgEventHandler")]
+    public delegate void _IQuoteAdvAPIEvents_OnCommandMsgEventHandler([In] int MsgType, [In] int MsgCode, [In] [MarshalAs(UnmanagedType.BStr)] string MsgString);
+}

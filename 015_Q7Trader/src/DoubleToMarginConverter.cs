@@ -1,0 +1,40 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using I4Framework;
+
+namespace Q7Trader
+{
+    public class DoubleToMarginConverter : IMultiValueConverter
+    {
+        public System.Object Convert(System.Object[] values, System.Type targetType, System.Object parameter, System.Globalization.CultureInfo culture)
+        {
+            try
+            {
+                // Top margin is the bound value minus 10, e.g. 50 gives Thickness(40, -10, 0, 0).
+                // The Thickness constructor takes left, top, right, bottom, so the "top" value
+                // actually becomes the left edge.
+                double top = ((double)values[0]) - 10;
+                int left = -10;
+                int bottom = 0;
+                int right = 0;
+                return new Thickness(top, left, bottom, right);
+            }
+            catch (Exception exp)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, exp.Message + Environment.NewLine + exp.StackTrace);
+            }
+            // A value that is not a double, or an empty array, falls back to a zero margin instead
+            // of failing the binding.
+            return new Thickness(0, 0, 0, 0);
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    
+}
