@@ -11,12 +11,12 @@ namespace QuasaVan
     {
         public static void Debug(object sender, string msg)
         {
-            Func.SystemLogger(Define.LogStatus.DEBUG, sender, msg);
+            Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, sender, msg);
         }
 
         public static void Exception(object sender, Exception ex)
         {
-            Func.SystemLogger(Define.LogStatus.ERR, sender, ex.Message + Environment.NewLine + ex.StackTrace);
+            Func.SystemLogger(I4Framework.Define.LogStatus.ERR, sender, ex.Message + Environment.NewLine + ex.StackTrace);
         }
     }
 }

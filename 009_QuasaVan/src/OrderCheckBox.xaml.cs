@@ -41,7 +41,7 @@ namespace QuasaVan
                 }
                 catch (Exception ex)
                 {
-                    Func.SystemLogger(Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
                 }
             }));
         }
@@ -73,7 +73,7 @@ namespace QuasaVan
                 }
                 catch (Exception ex)
                 {
-                    Func.SystemLogger(Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
                 }
             }));
         }
@@ -99,7 +99,7 @@ namespace QuasaVan
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -116,7 +116,7 @@ namespace QuasaVan
                 }
                 catch (Exception ex)
                 {
-                    Func.SystemLogger(Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.ERR, this, ex.Message + Environment.NewLine + ex.StackTrace);
                 }
             }));
         }

@@ -93,7 +93,7 @@ namespace QuasaVan
                     }
                     
 
-                    Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] tcore_exefile=" + tcore_exefile);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] tcore_exefile=" + tcore_exefile);
 
                     // If the registered path is not found, the 64-bit file name in the same folder
                     // is tried.
@@ -125,25 +125,25 @@ namespace QuasaVan
                             SetDllDirectory(FI.DirectoryName + @"\Components");                        
                             IDispatch ret = LoadApi(FI.DirectoryName, @"TCTradeWrapperAPI.dll");
                             TradeAPI = (TCTradeWrapperAPILib.CTCTradeAPIEx)ret;                            
-                            Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] use ApiLoader.dll");
+                            Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] use ApiLoader.dll");
                         }
                         else
                         {
                             TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx();
-                            Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] 1 new api");
+                            Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] 1 new api");
                         }                     
                     }
                     else
                     {                        
                         TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx();
-                        Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] 2 new api");
+                        Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] 2 new api");
                     }
                 }
                 catch (Exception ex)
                 {
-                    Func.SystemLogger(Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
                     TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx(); //遇到錯誤代表 TCOre 的執行檔路徑有問題,直接用最後版的 TCoreAPI.dll
-                    Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] new api");
+                    Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "[GetTradeAPI] new api");
                 }
             });
             GetTradeAPIThread.Start();
@@ -157,12 +157,12 @@ namespace QuasaVan
             {
                 //20150730 將所有交易集中在 com obj 呼叫,user 不再需要做這件事
                 RegisterTradeAPI();
-                TCTradeAPILib.TradeAPI tradeAPI = (TCTradeAPILib.TradeAPI)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("4B73A6A7-BAD3-4B56-91E3-A2B6B019BCEB")));
+                TCTradeAPILib.TradeAPI tradeAPI = new TCTradeAPILib.TradeAPI();
                 return tradeAPI;
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
             return null;
@@ -195,16 +195,16 @@ namespace QuasaVan
                     regServiceKey = Prop.AppServiceKey;
                 }
 
-                Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "TCoreAPI Trade Connect (" + count + ") Start ConnectType=1");
+                Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "TCoreAPI Trade Connect (" + count + ") Start ConnectType=1");
                 // ConnectType is ignored here and 1 is always passed. The host defaults to "."
                 // when no address is stored.
                 int connRet = TradeAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", ".").ToString(), TCSystemName, regServiceKey, 1);
-                Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "TCoreAPI Trade Connect (" + count + ") ret=" + connRet + " ConnectType=1");
+                Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "TCoreAPI Trade Connect (" + count + ") ret=" + connRet + " ConnectType=1");
                 return connRet;
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
                 return Defines.CONNECT_RETURN_FAIL;
             }
         }
@@ -240,7 +240,7 @@ namespace QuasaVan
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
                 return Defines.CONNECT_RETURN_FAIL;
             }
         }
@@ -256,7 +256,7 @@ namespace QuasaVan
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
                 return "";
             }
         }
@@ -302,7 +302,7 @@ namespace QuasaVan
                     string batfile_path = FI.DirectoryName + @"\Components\RegTAPI32.bat";
                     if (File.Exists(batfile_path))
                     {
-                        Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "[RegisterTradeAPI] start register " + batfile_path);
+                        Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "[RegisterTradeAPI] start register " + batfile_path);
                         //執行系統命令
                         System.Diagnostics.ProcessStartInfo processInfo = new ProcessStartInfo();
                         processInfo.FileName = batfile_path;
@@ -319,17 +319,17 @@ namespace QuasaVan
                         Process process = System.Diagnostics.Process.Start(processInfo);
                         process.WaitForExit();
                         process.Close();
-                        Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", "[RegisterTradeAPI] end register " + batfile_path);
+                        Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", "[RegisterTradeAPI] end register " + batfile_path);
                     }
                     else
                     {//20151120 for win2003
-                        Func.SystemLogger(Define.LogStatus.INFO, "TCoreAPI.Trade", batfile_path + " 不存在");
+                        Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TCoreAPI.Trade", batfile_path + " 不存在");
                     }
                 }
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TCoreAPI.Trade", ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -343,7 +343,7 @@ namespace QuasaVan
             {
                 // An empty reply means the account may place a market order for this symbol.
                 string NoMarktTransMsg = TradeAPI.GetNoMarketTrans(BrokerID + "-" + Account, Symbol);
-                Func.SystemLogger(Define.LogStatus.INFO, null, "[CheckMarketOrder] brokerid=" + BrokerID + " account=" + Util.MaskID(Account) + " symbol=" + Symbol + " result=" + NoMarktTransMsg);
+                Func.SystemLogger(I4Framework.Define.LogStatus.INFO, null, "[CheckMarketOrder] brokerid=" + BrokerID + " account=" + Util.MaskID(Account) + " symbol=" + Symbol + " result=" + NoMarktTransMsg);
 
                 if (NoMarktTransMsg != "")
                 {
@@ -352,7 +352,7 @@ namespace QuasaVan
                     if (Owner == null)
                         Owner = Prop.MainWindow;
                     Window WarnMsg = Util.ShowMarketDialogMessage(NoMarktTransMsg, Owner, Symbol);
-                    Func.SystemLogger(Define.LogStatus.INFO, null, "[CheckMarketOrder] DialogResult=" + WarnMsg.DialogResult);
+                    Func.SystemLogger(I4Framework.Define.LogStatus.INFO, null, "[CheckMarketOrder] DialogResult=" + WarnMsg.DialogResult);
 
                     if (WarnMsg.DialogResult != null && WarnMsg.DialogResult == false)
                     {
@@ -362,7 +362,7 @@ namespace QuasaVan
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
             return PlaceOrder;
         }

@@ -1,0 +1,8 @@
+// Stand-in for the trading core's older trade client (COM namespace TCTradeAPILib), not the library itself:
+// the TradeAPI class QuasaVan's Trade.Connect2 connects, placing orders into TradingCore.Core like CTCTradeAPIEx.
+namespace TCTradeAPILib
+{
+    public class TradeAPI : TCTradeWrapperAPILib.CTCTradeAPIEx
+    {
+    }
+}
