@@ -39,6 +39,8 @@ namespace Host
                 string culture = Func.GetAppGlobalPermanentData("AppCulture", "");
                 if (culture != "")
                     Prop.AppCulture = culture;
+                else
+                    Func.SetAppGlobalPermanentData("AppCulture", Prop.AppCulture);
             }
             Prop.SetRoot(root, exeDir);
             Func.ReloadProperties();
