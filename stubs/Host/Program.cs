@@ -54,6 +54,7 @@ namespace Host
             MainWindow window = new MainWindow();
             Prop.MainWindow = window;
             application.MainWindow = window;
+            window.LoadParts();
 
             Type type = Assembly.LoadFrom(Path.Combine(exeDir, component[0])).GetType(component[1].Trim(), true);
             MethodInfo initialize = type.GetMethod("I4EventInitialize", BindingFlags.Public | BindingFlags.Static);

@@ -276,9 +276,10 @@ namespace I4Framework
             return Wpf.ImageFromBuffer(buffer);
         }
 
-        /// <summary>Shows a message to the user.</summary>
+        /// <summary>Shows a message to the user, and posts it to the notification panel as SystemNotification {title, text}.</summary>
         public static void ShowMessage(string text, bool isError, bool topMost = false, bool wait = false, string param = "")
         {
+            SendMessage(null, Define.MessageType.NotifyMessage, new List<string> { Prop.AppID, string.IsNullOrEmpty(text) ? param : text }, "SystemNotification");
             Wpf.ShowMessage(string.IsNullOrEmpty(text) ? param : text, isError);
         }
 
