@@ -39,6 +39,8 @@ namespace Host
                 string culture = Func.GetAppGlobalPermanentData("AppCulture", "");
                 if (culture != "")
                     Prop.AppCulture = culture;
+                else
+                    Func.SetAppGlobalPermanentData("AppCulture", Prop.AppCulture);
             }
             Prop.SetRoot(root, exeDir);
             Func.ReloadProperties();
@@ -52,6 +54,7 @@ namespace Host
             MainWindow window = new MainWindow();
             Prop.MainWindow = window;
             application.MainWindow = window;
+            window.LoadParts();
 
             Type type = Assembly.LoadFrom(Path.Combine(exeDir, component[0])).GetType(component[1].Trim(), true);
             MethodInfo initialize = type.GetMethod("I4EventInitialize", BindingFlags.Public | BindingFlags.Static);
