@@ -19,7 +19,7 @@ namespace TCQuoteWrapperAPILib
     public delegate void _ITCQuoteAPIExEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
 
     /// <summary>What a subscription asks for.</summary>
-    public class DataParameters
+    public partial class DataParameters
     {
         public int SecurityType { get; set; }
         public string Symbol { get; set; }
@@ -190,7 +190,7 @@ namespace TCQuoteWrapperAPILib
     }
 
     /// <summary>A real-time quote; the three kinds share these members.</summary>
-    public class QuoteData
+    public partial class QuoteData
     {
         public string Symbol { get; set; }
         public string SecurityName { get; set; }
@@ -315,10 +315,10 @@ namespace TCQuoteWrapperAPILib
         }
     }
 
-    public class QuoteDataStock : QuoteData { }
-    public class QuoteDataFuture : QuoteData { }
-    public class QuoteDataOption : QuoteData { }
-    public class UsedefQuote : QuoteData { }
+    public partial class QuoteDataStock : QuoteData { }
+    public partial class QuoteDataFuture : QuoteData { }
+    public partial class QuoteDataOption : QuoteData { }
+    public partial class UsedefQuote : QuoteData { }
 
     /// <summary>Product kinds of OnQuoteData's first argument.</summary>
     public enum TC_PRODUCTTYPE { PRODUCTTYPE_STOCK = 1, PRODUCTTYPE_FUTURE = 2, PRODUCTTYPE_OPTION = 3 }

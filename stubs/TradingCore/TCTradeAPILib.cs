@@ -2,7 +2,7 @@
 // the TradeAPI class QuasaVan's Trade.Connect2 connects, placing orders into TradingCore.Core like CTCTradeAPIEx.
 namespace TCTradeAPILib
 {
-    public class TradeAPI : TCTradeWrapperAPILib.CTCTradeAPIEx
+    public partial class TradeAPI : TCTradeWrapperAPILib.CTCTradeAPIEx
     {
     }
 }

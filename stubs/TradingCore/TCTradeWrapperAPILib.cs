@@ -215,7 +215,7 @@ namespace TCTradeWrapperAPILib
     }
 
     /// <summary>The fields every order object has.</summary>
-    public class NOPOrder
+    public partial class NOPOrder
     {
         public string BrokerID { get; set; }
         public string Account { get; set; }
@@ -245,11 +245,11 @@ namespace TCTradeWrapperAPILib
         public string UserKey3 { get; set; }
     }
 
-    public class NOPStock : NOPOrder { }
-    public class NOPFuture : NOPOrder { }
-    public class NOPOption : NOPOrder { }
+    public partial class NOPStock : NOPOrder { }
+    public partial class NOPFuture : NOPOrder { }
+    public partial class NOPOption : NOPOrder { }
 
-    public class NOPFutOpt : NOPOrder
+    public partial class NOPFutOpt : NOPOrder
     {
         public string SymbolA { get; set; }
         public string SymbolB { get; set; }
@@ -258,7 +258,7 @@ namespace TCTradeWrapperAPILib
         public int SpreadType { get; set; }
     }
 
-    public class NOPReplaceOrder
+    public partial class NOPReplaceOrder
     {
         public string ReportID { get; set; }
         public int OrderQty { get; set; }
@@ -268,7 +268,7 @@ namespace TCTradeWrapperAPILib
     }
 
     /// <summary>One execution report.</summary>
-    public class RPTExecutionReport
+    public partial class RPTExecutionReport
     {
         public string ReportID { get; set; }
         public string OrderID { get; set; }
@@ -307,14 +307,14 @@ namespace TCTradeWrapperAPILib
     }
 
     /// <summary>A list of report ids.</summary>
-    public class RPTReports
+    public partial class RPTReports
     {
         internal List<string> ReportIDs = new List<string>();
         public int Count { get { return ReportIDs.Count; } }
         public string GetReportID(int index) { return ReportIDs[index]; }
     }
 
-    public class ADIAccount
+    public partial class ADIAccount
     {
         public string BrokerID { get; set; }
         public string BrokerName { get; set; }
@@ -330,7 +330,7 @@ namespace TCTradeWrapperAPILib
         }
     }
 
-    public class ADIMargin
+    public partial class ADIMargin
     {
         public string BrokerID { get; set; }
         public string Account { get; set; }
@@ -345,7 +345,7 @@ namespace TCTradeWrapperAPILib
         }
     }
 
-    public class ADIPosition
+    public partial class ADIPosition
     {
         public string BrokerID { get; set; }
         public string Account { get; set; }
