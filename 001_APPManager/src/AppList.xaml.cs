@@ -12,7 +12,7 @@ using System.Diagnostics;
 using System.Management;
 using System.Windows.Documents;
 using System.DirectoryServices.AccountManagement;
-using I4Framework.Serializable;
+using static I4Framework.Serializable;
 using System.Net.NetworkInformation;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;
@@ -23,7 +23,6 @@ using System.Security.Principal;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using TCMemberLoginAPILib;
-using TCCommonLib;
 using ReadINI;
 
 namespace APPManager
@@ -337,7 +336,7 @@ namespace APPManager
                                             // When CompareVersion returns false, the installed
                                             // APPVER is taken to have caught up with the recorded
                                             // update, and the pending update entry is dropped.
-                                            bool flag = this.CompareVersion((appInfoMap as Dictionary<string, string>)["APPVER"], this.hash_update_app[item.appId].ToString());
+                                            bool flag = CompareVersion((appInfoMap as Dictionary<string, string>)["APPVER"], this.hash_update_app[item.appId].ToString());
                                             if (!flag)
                                             {
                                                 item.image_arrow.Source = I4Framework.Func.GetImageFromFile(this, I4Framework.Prop.AppDictionariesAPath.Replace("/", "\\") + "Images\\arrow.png", System.Drawing.Imaging.ImageFormat.Png, true);
@@ -408,8 +407,8 @@ namespace APPManager
                                         }
                                     }
                                 }
-                                List<AppListItemSmall2> list3 = AppManagement2.self.stackPanel.Children.Cast<AppListItemSmall2>().ToList<AppListItemSmall2>();
-                                foreach (AppListItemSmall2 current3 in list3)
+                                List<AppListItemSmall> list3 = AppManagement2.self.stackPanel.Children.Cast<AppListItemSmall>().ToList<AppListItemSmall>();
+                                foreach (AppListItemSmall current3 in list3)
                                 {
                                     if (current3.appId == current.appId)
                                     {
@@ -472,7 +471,7 @@ namespace APPManager
                                         break;
                                     }
                                 }
-                                foreach (AppListItemSmall2 current5 in MainContent.list_appListItemSmall2)
+                                foreach (AppListItemSmall current5 in MainContent.list_appListItemSmall2)
                                 {
                                     if (current5.appId == current.appId)
                                     {
@@ -546,12 +545,12 @@ namespace APPManager
 
                             // The list is cloned because RemoveAppListItem may change
                             // list_appListItemBig during the loop.
-                            List<AppListItemBig> list_clone = list_appListItemBig.Cast<AppListItemBig>().ToList<AppListItemBig>();
-                            foreach (AppListItemBig item in list_clone)
+                            List<AppListItem> list_clone = list_appListItemBig.Cast<AppListItem>().ToList<AppListItem>();
+                            foreach (AppListItem item in list_clone)
                             {
                                 if (!System.IO.File.Exists(MainContent.AppFilesPath + item.appId + "\\AppInfo.xml"))
                                 {
-                                    AppList2.self.RemoveAppListItem(item.appId);
+                                    AppList.self.RemoveAppListItem(item.appId);
                                 }
                             }
                         }
@@ -561,8 +560,8 @@ namespace APPManager
                             // switched back to the install state instead of being removed.
                             if (MainContent.NewAppManager == "2" || MainContent.MainWindowPostfix == "4")
                             {
-                                List<AppListItemBig2> list_clone = list_appListItemBig2.Cast<AppListItemBig2>().ToList<AppListItemBig2>();
-                                foreach (AppListItemBig2 item in list_clone)
+                                List<AppListItem> list_clone = list_appListItemBig2.Cast<AppListItem>().ToList<AppListItem>();
+                                foreach (AppListItem item in list_clone)
                                 {
                                     if (!System.IO.File.Exists(MainContent.AppFilesPath + item.appId + "\\AppInfo.xml"))
                                     {
@@ -585,8 +584,8 @@ namespace APPManager
 
                                         if (MainContent.MainWindowPostfix == "4")
                                         {
-                                            List<AppListItemSmall2> list3 = AppManagement2.self.stackPanel.Children.Cast<AppListItemSmall2>().ToList<AppListItemSmall2>();
-                                            foreach (AppListItemSmall2 current2 in list3)
+                                            List<AppListItemSmall> list3 = AppManagement2.self.stackPanel.Children.Cast<AppListItemSmall>().ToList<AppListItemSmall>();
+                                            foreach (AppListItemSmall current2 in list3)
                                             {
                                                 if (current2.appId == item.appId)
                                                 {

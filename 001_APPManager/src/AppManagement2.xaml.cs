@@ -396,7 +396,7 @@ namespace APPManager
                 {
                     return;
                 }
-                foreach (AppListItemSmall2 item in MainContent.list_appListItemSmall2)
+                foreach (AppListItemSmall item in MainContent.list_appListItemSmall2)
                 {
                     if (item.appId == appid)
                     {
@@ -418,7 +418,7 @@ namespace APPManager
                                         bool haveInsert = false;
                                         // Iterates over a snapshot array because Insert changes
                                         // Children during the loop.
-                                        foreach (AppListItemSmall2 small in this.stackPanel.Children.Cast<AppListItemSmall2>().ToArray<AppListItemSmall2>())
+                                        foreach (AppListItemSmall small in this.stackPanel.Children.Cast<AppListItemSmall>().ToArray<AppListItemSmall>())
                                         {
                                             int index = MainContent.AppItemOrder.IndexOf(item.appId);
                                             int appStoreItemOrder2 = MainContent.AppItemOrder.IndexOf(small.appId);
@@ -583,7 +583,7 @@ namespace APPManager
         {
             try
             {
-                foreach (AppListItemSmall2 item in MainContent.list_appListItemSmall2)
+                foreach (AppListItemSmall item in MainContent.list_appListItemSmall2)
                 {
                     if (item.appId == appid)
                     {

@@ -15,10 +15,8 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using I4Framework;
 using QuasaVan;
-using TCoreAPI.PushAPIModel;
 using System.Windows.Threading;
 using APPManager.SystemManager;
-using APPManager.Model;
 
 namespace APPManager
 {
@@ -39,7 +37,7 @@ namespace APPManager
 
         private DispatcherTimer hideTimer;
         private bool keepOpen = false;
-        Dictionary<string, AppListItemSmall2> dict_appItem = new Dictionary<string, AppListItemSmall2>();
+        Dictionary<string, AppListItemSmall> dict_appItem = new Dictionary<string, AppListItemSmall>();
         Dictionary<string,Image> dict_appItem_mc = new Dictionary<string, Image>();
         public FloatingModeUserControl()
         {
@@ -741,12 +739,12 @@ namespace APPManager
                     }
                     foreach (object io in AppManagement2.self.stackPanel.Children.Cast<object>().ToList())
                     {
-                        AppListItemSmall2 item = io as AppListItemSmall2;
+                        AppListItemSmall item = io as AppListItemSmall;
                         if (item == null)
                         {
                             continue;
                         }
-                        AppListItemSmall2 item_new = null;
+                        AppListItemSmall item_new = null;
                         // A cached item is reused with its values refreshed from the source. A new
                         // one is built only the first time an app id is seen. Cache entries are
                         // never removed, so apps that are gone are simply not added back to the
@@ -757,7 +755,7 @@ namespace APPManager
                         }
                         if (item_new == null)
                         {
-                            item_new = new AppListItemSmall2(item.appId, item.appName, item.appNewVersion, item.statusCode, item.cate, item.forceUpdate);
+                            item_new = new AppListItemSmall(item.appId, item.appName, item.appNewVersion, item.statusCode, item.cate, item.forceUpdate);
                             dict_appItem[item_new.appId] = item_new;
                         }
                         else

@@ -10,10 +10,8 @@ using System.Windows.Input;
 using ReadINI;
 using System.Collections.ObjectModel;
 using System.Threading;
-using TCNewRptAPILib;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using TCLIB;
 using APPManager;
 using System.Linq;
 

@@ -18,10 +18,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Xml;
-using TCoreAPI.Model;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Core.Input;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace APPManager
 {

@@ -13,7 +13,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Microsoft.Win32;
 using I4Framework;
-using I4Framework.Controller;
 using TCMemberLoginAPILib;
 using TCQuoteAccountAPILib;
 using TCTradeAccountAPILib;
@@ -26,10 +25,7 @@ using System.Windows.Automation;
 using System.Management;
 using APPManager.SystemManager;
 using System.Security.Principal;
-using APPManager.Controller;
 using System.DirectoryServices.AccountManagement;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 
     public partial class MainContent : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
 

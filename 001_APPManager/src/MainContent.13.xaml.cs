@@ -8,14 +8,11 @@ using System.IO;
 using System.Management;
 using System.Diagnostics;
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.WPF.CustomControl;
-using I4Framework.Exception;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Security.Principal;
-using KeepAlive.TCoreAPI;
 
 namespace APPManager
 {
@@ -59,7 +56,6 @@ namespace APPManager
                                         }
                                     }
 
-                                    DialogResult = true;
                                     ShowMainWindow(false);//隱藏
                                 }
                                 else
@@ -102,7 +98,7 @@ namespace APPManager
                                             connWin.Hide();
                                         }
                                     }
-                                    Show();
+                                    Visibility = Visibility.Visible;
                                     // The logout window is skipped while TWSBridgeW is among the
                                     // registered app names.
                                     if (!hash_appname.ContainsKey("TWSBridgeW"))
@@ -521,10 +517,10 @@ namespace APPManager
                                     {
                                         if (NewAppManager == "2"|| MainWindowPostfix == "4")
                                         {
-                                            AppListItemBig2 v2 = null;
-                                            foreach (object child in AppList3.self.wrapPanel.Children)
+                                            AppListItem v2 = null;
+                                            foreach (object child in AppList.self.wrapPanel.Children)
                                             {
-                                                AppListItemBig2 item = child as AppListItemBig2;
+                                                AppListItem item = child as AppListItem;
                                                 if (item != null && item.appId == v1[1])
                                                 {
                                                     v2 = item;
@@ -640,10 +636,10 @@ namespace APPManager
                                     {
                                         if (NewAppManager == "2" || MainWindowPostfix == "4")
                                         {
-                                            AppListItemBig2 v2 = null;
-                                            foreach (object child in AppList3.self.wrapPanel.Children)
+                                            AppListItem v2 = null;
+                                            foreach (object child in AppList.self.wrapPanel.Children)
                                             {
-                                                AppListItemBig2 item = child as AppListItemBig2;
+                                                AppListItem item = child as AppListItem;
                                                 if (item != null && item.appId == v1[1])
                                                 {
                                                     v2 = item;

@@ -21,23 +21,15 @@ using Xceed.Wpf.Toolkit;
 using System.Diagnostics.Eventing.Reader;
 using System.DirectoryServices.AccountManagement;
 using APPManager.SystemManager;
-using CefSharp;
 using QuasaVan;
-using CefSharp.Wpf;
-using TCPackage;
 using ReadINI;
-using static APPManager.RiskSetting;
-using APPManager.Grid;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using static System.Net.WebRequestMethods;
 using TCMemberLoginAPILib;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using APPManager.SM;
 using APPManager.WebModules;
-using SevenZip;
-using APPManager.SP;
 
 namespace APPManager
 {
@@ -305,10 +297,11 @@ namespace APPManager
                                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
                                 {
                                     Func.SendMessage(this, Define.MessageType.TradeConnection, "100");
-                                    // The trade password is checked only after the connection
-                                    // status "100" has been sent, and only when GetTradePassword
-                                    // returns true.
-                                    if (GetTradePassword(false, Prop.IsLocalizationToolMode == false, false))
+                                    // The trade password is fetched and checked only after the
+                                    // connection status "100" has been sent, and not in the
+                                    // localization tool mode.
+                                    GetTradePassword();
+                                    if (Prop.IsLocalizationToolMode == false)
                                     {
                                         CheckTradePassword();
                                     }
@@ -365,7 +358,7 @@ namespace APPManager
                             {
                                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
                                 {
-                                    notifyIcon.ShowBalloonTip(3000, Environment.MachineName, strParam, System.Windows.Forms.ToolTipIcon.Info);
+                                    m_notifyIcon.ShowBalloonTip(3000, Environment.MachineName, strParam, System.Windows.Forms.ToolTipIcon.Info);
                                 }));
                             }
                         }

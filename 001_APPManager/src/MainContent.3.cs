@@ -77,7 +77,7 @@ namespace APPManager
                     }
                 }
 
-                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, App.Current, new string[] { "[ProcessRunning] appId=" + appId + " count=" + procList.Count.ToString() });
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, Application.Current, new string[] { "[ProcessRunning] appId=" + appId + " count=" + procList.Count.ToString() });
 
                 // With isForce set, isAlert is ignored. Matching processes are killed without
                 // asking, and false is returned unless a kill throws.
@@ -91,11 +91,11 @@ namespace APPManager
                             {
                                 proc.Kill();
                                 proc.WaitForExit();
-                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, App.Current, new string[] { appId + " process is killed" });
+                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, Application.Current, new string[] { appId + " process is killed" });
                             }
                             catch (Exception ex)
                             {
-                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
                                 // Returning on the first failed kill leaves the rest of procList
                                 // running and skips GrayWindow(false), so a true here means the
                                 // app may still be partly running.
@@ -198,16 +198,16 @@ namespace APPManager
                                     if (!proc.HasExited)
                                     {
                                         proc.Kill();
-                                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, App.Current, new string[] { appId + " process is killed" });
+                                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, Application.Current, new string[] { appId + " process is killed" });
                                     }
                                     else
                                     {
-                                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, App.Current, new string[] { appId + " process is exited by topic App_CloseApp_" + appId });
+                                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, Application.Current, new string[] { appId + " process is exited by topic App_CloseApp_" + appId });
                                     }
                                 }
                                 catch(Exception ex2)
                                 {
-                                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { ex2.Message + Environment.NewLine + ex2.StackTrace });
+                                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { ex2.Message + Environment.NewLine + ex2.StackTrace });
                                 }
                                 // WaitForExit has no timeout, so a process that survives Kill
                                 // holds this call indefinitely.
@@ -216,7 +216,7 @@ namespace APPManager
                         }
                         catch (Exception ex)
                         {
-                            I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                            I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
                             dlg_progress.Close();
                             GrayWindow(false);
                             return true;
@@ -242,7 +242,7 @@ namespace APPManager
             }
             catch (Exception ex)
             {
-                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
                 // Any unexpected error reports the app as still running, so the caller will not go
                 // on to delete or replace its files.
                 return true;
@@ -300,8 +300,8 @@ namespace APPManager
             }
             catch (Exception ex)
             {
-                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { "[DeleteDirectory] Directory = " + target_dir });
-                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { "[DeleteDirectory] Directory = " + target_dir });
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
                 // Deletion stops at the first locked file, so the folder can be left partly
                 // emptied.
                 return false;
@@ -348,8 +348,8 @@ namespace APPManager
             }
             catch (Exception ex)
             {
-                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { "[DeleteDirectory] Directory = " + target_dir });
-                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, App.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { "[DeleteDirectory] Directory = " + target_dir });
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.FAIL, Application.Current, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
                 return false;
             }
         }//刪除整個目錄
@@ -361,7 +361,7 @@ namespace APPManager
         {
             try
             {
-                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, App.Current, new string[] { "[SetMCPluginValue] start" });
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, Application.Current, new string[] { "[SetMCPluginValue] start" });
 
                 // The value name for the trade-plugin entry is read from app settings, with
                 // MCTCORE as the default.
@@ -404,7 +404,7 @@ namespace APPManager
                     {
                         hklmKey.SetValue("Last", install_path, Microsoft.Win32.RegistryValueKind.String);
                         // The log shows AppRootPath, but the value written is install_path.
-                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, App.Current, new string[] { "[SetMCPluginValue] set HKEY_CURRENT_USER\\Software\\DradaRen\\MCTCore\\MCQuotePlugin key=Last value=" + I4Framework.Prop.AppRootPath });
+                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, Application.Current, new string[] { "[SetMCPluginValue] set HKEY_CURRENT_USER\\Software\\DradaRen\\MCTCore\\MCQuotePlugin key=Last value=" + I4Framework.Prop.AppRootPath });
                     }
 
                     Microsoft.Win32.RegistryKey hklmKey2 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\DradaRen\MCTCore\MCTradePlugin", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
@@ -416,7 +416,7 @@ namespace APPManager
                     if (hklmKey2 != null)
                     {
                         hklmKey2.SetValue(key, install_path, Microsoft.Win32.RegistryValueKind.String);
-                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, App.Current, new string[] { "[SetMCPluginValue] set HKEY_CURRENT_USER\\Software\\DradaRen\\MCTCore\\MCTradePlugin key=" + key + " value=" + I4Framework.Prop.AppRootPath });
+                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.SUCCESS, Application.Current, new string[] { "[SetMCPluginValue] set HKEY_CURRENT_USER\\Software\\DradaRen\\MCTCore\\MCTradePlugin key=" + key + " value=" + I4Framework.Prop.AppRootPath });
                     }
                 }
             }

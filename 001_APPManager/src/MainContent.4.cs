@@ -16,7 +16,6 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using I4Framework;
 using Newtonsoft.Json.Linq;
-using NSPopupKeyboard;
 using ReadINI;
 using QuasaVan;
 using System.Management;

@@ -1,15 +1,8 @@
-using APPManager.AppSettings;
-using APPManager.ExtentionFunction;
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Management;
-using PopupKeyboard;
-using Popup.KeyboardV2;
-using SevenZip;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -352,6 +345,7 @@ namespace APPManager
             try
             {
                 TCore_ReConnect_count = 0;
+                memberAPI_connected = true;
                 // If a login window already exists (for example after a reconnect), it is reused
                 // and its buttons are re-enabled; a new one is not created.
                 if (loginWin != null)
@@ -366,7 +360,7 @@ namespace APPManager
 
                     if (Common.version_type == Common.VersionType.TW)
                     {
-                        loginWin = new TCoreLoginWindow5();
+                        loginWin = new TCoreLoginWindow4();
                     }
                     else
                     {
@@ -379,7 +373,7 @@ namespace APPManager
                             switch (loginWindowType)
                             {
                                 case "3":
-                                    loginWin = new TCoreLoginWindow3();
+                                    loginWin = new TCoreLoginWindow4();
                                     hasCommonProperty = true;
                                     break;
                                 case "4":
@@ -402,7 +396,7 @@ namespace APPManager
                                     }
                                     else
                                     {
-                                        loginWin = new TCoreLoginWindow3();
+                                        loginWin = new TCoreLoginWindow4();
                                     }
                                     break;
                                 case Common.VersionType.MCTrader:

@@ -1,6 +1,4 @@
 using APPManager.SystemManager;
-using CefSharp.Wpf;
-using ICSharpCode.AvalonEdit;
 using I4Framework;
 using System;
 using System.Diagnostics;
@@ -26,7 +24,7 @@ namespace APPManager
         {
             try
             {
-                memberAPIConnected = false;
+                memberAPI_connected = false;
                 MainContent.login_id = "";
                 if (MainContent.list_broker_list != null)
                 {
@@ -111,7 +109,7 @@ namespace APPManager
                             Prop.MainWindow.Hide();
                             if (islogined)
                             {
-                                MainContent.ShowMainWindow(true, -1, -1, msgCode);
+                                ShowMainWindow(true, -1, -1, msgCode);
                             }
                         }
                     }
@@ -127,12 +125,12 @@ namespace APPManager
                         {
                             if (MainWindowPostfix != "4")
                             {
-                                MainContent.ShowPage(1, 1, "", "");
+                                ShowPage(1, 1, "", "");
                             }
                         }
                         else
                         {
-                            MainContent.ShowPage(3, 1, "", "");
+                            ShowPage(3, 1, "", "");
                         }
 
                         TradeAccount.dict_broker_name.Clear();

@@ -13,7 +13,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Threading;
 using System.Management;
-using SevenZip;
 using APPManager.SystemManager;
 
 namespace APPManager

@@ -29,7 +29,7 @@ namespace APPManager
         public static String NewAppManager = "";
         public static String MainWindowPostfix = "";
 
-        public static List<AppListItemBig2> list_appListItemBig2 = new List<AppListItemBig2>();
+        public static List<AppListItem> list_appListItemBig2 = new List<AppListItem>();
         public static List<AppListItemSmall> list_appListItemSmall = new List<AppListItemSmall>();
 
         public static List<String> update_queue = new List<String>();
@@ -86,7 +86,7 @@ namespace APPManager
 
                             if (NewAppManager == "2" || MainWindowPostfix == "4")
                             {
-                                foreach (AppListItemBig2 item in list_appListItemBig2)
+                                foreach (AppListItem item in list_appListItemBig2)
                                 {
                                     if (update_queue.Contains(item.appId))
                                     {

@@ -14,17 +14,11 @@ using System.Xml;
 using APPManager.Download;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CefSharp;
-using CefSharp.Wpf;
 using System.Timers;
 using System.Windows.Threading;
 using System.Runtime.Remoting.Contexts;
 using System.Collections.Concurrent;
-using SevenZip;
 using System.Diagnostics;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
-using WebModules;
 using System.Windows.Media.Animation;
 
 namespace APPManager
@@ -279,11 +273,11 @@ namespace APPManager
                                         {
                                             bool isExist = false;
                                             bool isBig2 = false;
-                                            AppListItemBig2 itemBig2 = null;
+                                            AppListItem itemBig2 = null;
                                             AppListItemSmall itemSmall = null;
-                                            AppListItemSmall2 itemSmall2 = null;
+                                            AppListItemSmall itemSmall2 = null;
 
-                                            foreach (AppListItemBig2 itemBig in list_appListItemBig2)
+                                            foreach (AppListItem itemBig in list_appListItemBig2)
                                             {
                                                 if (itemBig == null)
                                                 {
@@ -318,7 +312,7 @@ namespace APPManager
 
                                             if (isExist == false && add_appid.Contains(appid))
                                             {
-                                                itemBig2 = new AppListItemBig2(appid, appname, version, status_code, category, force_update, target_audience);
+                                                itemBig2 = new AppListItem(appid, appname, version, status_code, category, force_update, target_audience);
                                                 list_appListItemBig2.Add(itemBig2);
 
                                                 itemBig2.appTag.appid = appid; 
@@ -326,14 +320,14 @@ namespace APPManager
 
                                                 if (AppItemOrder.Count == 0)
                                                 {
-                                                    AppList3.self.AddAppListItem(itemBig2);
+                                                    AppList.self.AddAppListItem(itemBig2);
                                                 }
 
                                                 itemSmall = new AppListItemSmall(appid, appname, version, status_code, category, force_update, description, updatedAt, update_info);
                                                 list_appListItemSmall.Add(itemSmall);
                                                 if (MainWindowPostfix == "4")
                                                 {
-                                                    itemSmall2 = new AppListItemSmall2(appid, appname, version, status_code, category, force_update, description, updatedAt, update_info);
+                                                    itemSmall2 = new AppListItemSmall(appid, appname, version, status_code, category, force_update, description, updatedAt, update_info);
                                                     list_appListItemSmall2.Add(itemSmall2);
                                                 }
 
@@ -495,7 +489,7 @@ namespace APPManager
                                     {
                                         appName = dict_appName[delappid];
                                     }
-                                    if (ProcessRunning(remoteApp, delappid, appName, forceKill: true, noHandle: true))
+                                    if (ProcessRunning(remoteApp, delappid, appName, false, true))
                                     {
                                         return;
                                     }
@@ -534,10 +528,10 @@ namespace APPManager
 
                                         if (MainWindowPostfix == "4")
                                         {
-                                            List<AppListItemSmall2> l2 = new List<AppListItemSmall2>();
+                                            List<AppListItemSmall> l2 = new List<AppListItemSmall>();
                                             foreach (Object o in AppManagement2.self.stackPanel.Children)
                                             {
-                                                AppListItemSmall2 item2 = o as AppListItemSmall2;
+                                                AppListItemSmall item2 = o as AppListItemSmall;
                                                 if (item2 != null)
                                                 {
                                                     if (item2.appId == delappid)
@@ -546,7 +540,7 @@ namespace APPManager
                                                     }
                                                 }
                                             }
-                                            foreach (AppListItemSmall2 item2 in l2)
+                                            foreach (AppListItemSmall item2 in l2)
                                             {
                                                 AppManagement2.self.stackPanel.Children.Remove(item2);
                                             }
@@ -573,7 +567,7 @@ namespace APPManager
                                     }
 
                                     LogMemberAction logMemberAction = new LogMemberAction();
-                                    logMemberAction.LogAction(this.login_id, delappid, delver, this.AppRegions, "REMOTE DEL");
+                                    logMemberAction.LogAction(login_id, delappid, delver, AppRegions, "REMOTE DEL");
                                 }
                             }
                         }
@@ -788,14 +782,14 @@ namespace APPManager
                                                     bool isExist = false;
                                                     bool isDetail = false;
                                                     AppListItem needDeleteItem = null;
-                                                    AppListItemBig needDeleteItemBig = null;
-                                                    AppListItemBig2 needDeleteItemBig2 = null;
+                                                    AppListItem needDeleteItemBig = null;
+                                                    AppListItem needDeleteItemBig2 = null;
                                                     AppListItemSmall needDeleteItemSmall = null;
-                                                    AppListItemSmall2 needDeleteItemSmall2 = null;
+                                                    AppListItemSmall needDeleteItemSmall2 = null;
 
                                                     if (NewAppManager == "1")
                                                     {
-                                                        foreach (AppListItemBig itemBig in list_appListItemBig)
+                                                        foreach (AppListItem itemBig in list_appListItemBig)
                                                         {
                                                             if (itemBig == null)
                                                             {
@@ -832,7 +826,7 @@ namespace APPManager
                                                     }
                                                     else if (NewAppManager == "2" || MainWindowPostfix == "4")
                                                     {
-                                                        foreach (AppListItemBig2 itemBig2 in list_appListItemBig2)
+                                                        foreach (AppListItem itemBig2 in list_appListItemBig2)
                                                         {
                                                             if (itemBig2 == null)
                                                             {
@@ -870,7 +864,7 @@ namespace APPManager
                                                         {
                                                             foreach (Object o in AppManagement2.self.stackPanel.Children)
                                                             {
-                                                                AppListItemSmall2 item = o as AppListItemSmall2;
+                                                                AppListItemSmall item = o as AppListItemSmall;
                                                                 if (item.appId == dict["ID"])
                                                                 {
                                                                     isExist = true;
@@ -925,7 +919,7 @@ namespace APPManager
                                                         {
                                                             foreach (Object o in AppManagement2.self.stackPanel.Children)
                                                             {
-                                                                AppListItemSmall2 item = o as AppListItemSmall2;
+                                                                AppListItemSmall item = o as AppListItemSmall;
                                                                 if (item.appId == dict["ID"])
                                                                 {
                                                                     isExist = true;
@@ -954,12 +948,12 @@ namespace APPManager
                                                         {
                                                             if (appIsInstalled)
                                                             {
-                                                                needDeleteItemBig = new AppListItemBig(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update);
+                                                                needDeleteItemBig = new AppListItem(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update);
                                                                 list_appListItemBig.Add(needDeleteItemBig);
 
                                                                 if (AppItemOrder.Count == 0)
                                                                 {
-                                                                    AppList2.self.AddAppListItem(needDeleteItemBig);
+                                                                    AppList.self.AddAppListItem(needDeleteItemBig);
                                                                 }
 
                                                             }
@@ -968,7 +962,7 @@ namespace APPManager
                                                             AppManagement.self.AddItem(needDeleteItemSmall);
                                                             if (MainWindowPostfix == "4")
                                                             {
-                                                                needDeleteItemSmall2 = new AppListItemSmall2(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "", time, "");
+                                                                needDeleteItemSmall2 = new AppListItemSmall(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "", time, "");
                                                                 list_appListItemSmall2.Add(needDeleteItemSmall2);
                                                                 AppManagement2.self.AddItem(appid);
                                                                 AddAppMenuItem(appid, appname);
@@ -976,19 +970,19 @@ namespace APPManager
                                                         }
                                                         else if (NewAppManager == "2" || MainWindowPostfix == "4")
                                                         {
-                                                            needDeleteItemBig2 = new AppListItemBig2(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, "");
+                                                            needDeleteItemBig2 = new AppListItem(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, "");
                                                             list_appListItemBig2.Add(needDeleteItemBig2);
 
-                                                            if (AppItemOrder.Count == 0 && AppList3.self != null)
+                                                            if (AppItemOrder.Count == 0 && AppList.self != null)
                                                             {
-                                                                AppList3.self.AddAppListItem(needDeleteItemBig2);
+                                                                AppList.self.AddAppListItem(needDeleteItemBig2);
                                                             }
 
                                                             needDeleteItemSmall = new AppListItemSmall(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "", "", "");
                                                             list_appListItemSmall.Add(needDeleteItemSmall);
                                                             if (MainWindowPostfix == "4")
                                                             {
-                                                                needDeleteItemSmall2 = new AppListItemSmall2(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "", "", "");
+                                                                needDeleteItemSmall2 = new AppListItemSmall(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "", "", "");
                                                                 list_appListItemSmall2.Add(needDeleteItemSmall2);
                                                             }
 
@@ -1203,17 +1197,17 @@ namespace APPManager
                         {
                             if (AppItemOrder.Count > 0)
                             {
-                                List<AppListItemBig> tt = new List<AppListItemBig>();
-                                List<AppListItemBig> u = new List<AppListItemBig>();
+                                List<AppListItem> tt = new List<AppListItem>();
+                                List<AppListItem> u = new List<AppListItem>();
 
-                                foreach (AppListItemBig temp1 in list_appListItemBig)
+                                foreach (AppListItem temp1 in list_appListItemBig)
                                 {
                                     if (AppItemOrder.IndexOf(temp1.appId) >= 0)
                                     {
                                         if (tt.Count > 0)
                                         {
                                             bool isExist = false;
-                                            foreach (AppListItemBig temp2 in tt)
+                                            foreach (AppListItem temp2 in tt)
                                             {
                                                 int i1 = AppItemOrder.IndexOf(temp1.appId);
                                                 int i2 = AppItemOrder.IndexOf(temp2.appId);
@@ -1242,9 +1236,9 @@ namespace APPManager
                                 tt.AddRange(u);
                                 list_appListItemBig = tt;
 
-                                foreach (AppListItemBig item in list_appListItemBig)
+                                foreach (AppListItem item in list_appListItemBig)
                                 {
-                                    AppList2.self.AddAppListItem(item);
+                                    AppList.self.AddAppListItem(item);
                                 }
                             }
                             SaveAppItemOrder();
@@ -1263,17 +1257,17 @@ namespace APPManager
                         {
                             if (AppItemOrder.Count > 0)
                             {
-                                List<AppListItemBig2> tt = new List<AppListItemBig2>();
-                                List<AppListItemBig2> u = new List<AppListItemBig2>();
+                                List<AppListItem> tt = new List<AppListItem>();
+                                List<AppListItem> u = new List<AppListItem>();
 
-                                foreach (AppListItemBig2 temp1 in list_appListItemBig2)
+                                foreach (AppListItem temp1 in list_appListItemBig2)
                                 {
                                     if (AppItemOrder.IndexOf(temp1.appId) >= 0)
                                     {
                                         if (tt.Count > 0)
                                         {
                                             bool isExist = false;
-                                            foreach (AppListItemBig2 temp2 in tt)
+                                            foreach (AppListItem temp2 in tt)
                                             {
                                                 int i1 = AppItemOrder.IndexOf(temp1.appId);
                                                 int i2 = AppItemOrder.IndexOf(temp2.appId);
@@ -1302,11 +1296,11 @@ namespace APPManager
                                 tt.AddRange(u);
                                 list_appListItemBig2 = tt;
 
-                                if (AppList3.self != null)
+                                if (AppList.self != null)
                                 {
-                                    foreach (AppListItemBig2 item in list_appListItemBig2)
+                                    foreach (AppListItem item in list_appListItemBig2)
                                     {
-                                        AppList3.self.AddAppListItem(item);
+                                        AppList.self.AddAppListItem(item);
                                     }
                                 }
                             }
@@ -1325,11 +1319,11 @@ namespace APPManager
                     {
                         try
                         {
-                            foreach (AppListItemBig o in list_appListItemBig.ToList<AppListItemBig>())
+                            foreach (AppListItem o in list_appListItemBig.ToList<AppListItem>())
                             {
                                 if (!add_appid.Contains(o.appId))
                                 {
-                                    AppList2.self.RemoveAppListItem(o.appId);
+                                    AppList.self.RemoveAppListItem(o.appId);
                                 }
                             }
                             foreach (Object o in AppManagement.self.stackPanel.Children.Cast<Object>().ToList())
@@ -1356,11 +1350,11 @@ namespace APPManager
                     {
                         try
                         {
-                            foreach (AppListItemBig2 o in list_appListItemBig2.ToList<AppListItemBig2>())
+                            foreach (AppListItem o in list_appListItemBig2.ToList<AppListItem>())
                             {
                                 if (!add_appid.Contains(o.appId))
                                 {
-                                    AppList3.self.RemoveAppListItem(o.appId);
+                                    AppList.self.RemoveAppListItem(o.appId);
                                 }
                             }
                             foreach (Object o in AppManagement.self.stackPanel.Children.Cast<Object>().ToList())
@@ -1378,7 +1372,7 @@ namespace APPManager
                             {
                                 foreach (Object o in AppManagement2.self.stackPanel.Children.Cast<Object>().ToList())
                                 {
-                                    AppListItemSmall2 item2 = o as AppListItemSmall2;
+                                    AppListItemSmall item2 = o as AppListItemSmall;
                                     if (item2 != null)
                                     {
                                         if (!add_appid.Contains(item2.appId) && item2.btn_cancel.Visibility != Visibility.Visible)

@@ -1,10 +1,6 @@
-using APPManager.FormResizeDemo;
-using APPManager.I4Controls;
-using APPManager.I4Forms;
 using APPManager.SystemManager;
-using APPManager.Utility;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -17,7 +13,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using WebModules;
 
 namespace APPManager
 {
@@ -293,7 +288,7 @@ namespace APPManager
                             var appItem = o as AppListItem;
                             if (appItem != null && appItem.appId == appid)
                             {
-                                appItem.GoInfoPage();
+                                appItem.GoToInfoPage();
                                 break;
                             }
                         }
@@ -347,7 +342,7 @@ namespace APPManager
 
                             break;
                         case "exit":
-                            MainContent.CloseSystem(true,true,true);
+                            CloseSystem(true,true,true);
                             break;
                         case "connections":
 

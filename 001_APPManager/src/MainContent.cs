@@ -12,10 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
-using CefSharp;
-using CefSharp.Wpf;
 using Newtonsoft.Json;
-using PopupKeyboard;
 using System.Net.NetworkInformation;
 using ReadINI;
 using Microsoft.Win32;
@@ -473,7 +470,7 @@ namespace APPManager
 
         private void btn_back_Click(object sender, RoutedEventArgs e)
         {
-            if (Context.Content == AppInfoPage2.self)
+            if (Context.Content == AppInfoPage.self)
             {
                 ShowPage(1, 1);
             }

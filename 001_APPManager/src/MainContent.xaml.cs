@@ -1,10 +1,6 @@
-using APPManager.Update;
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using SevenZip;
 using System;
 using System.Collections.Generic;
 using System.Data;

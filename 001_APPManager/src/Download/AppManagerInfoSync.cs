@@ -1,6 +1,6 @@
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Serializable;
+using static I4Framework.Define;
+using static I4Framework.Serializable;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,6 +1,6 @@
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Serializable;
+using static I4Framework.Define;
+using static I4Framework.Serializable;
 using System;
 using System.IO;
 using System.Threading;
@@ -182,9 +182,9 @@ namespace APPManager.Download
 
                                 MainContent.self.btn3.Visibility = Visibility.Visible;
 
-                                if (MenuBar.btn4 != null)
+                                if (MenuBar2.self != null && MenuBar2.self.btn4 != null)
                                 {
-                                    MenuBar.btn4.Visibility = Visibility.Visible;
+                                    MenuBar2.self.btn4.Visibility = Visibility.Visible;
                                 }
                                 if (MenuBar2.self != null && MenuBar2.self.btn4 != null)
                                 {

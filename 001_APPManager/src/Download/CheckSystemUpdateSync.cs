@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using I4Framework;
-using I4Framework.Serializable;
+using static I4Framework.Serializable;
 using System.Xml;
 using System.Xml.Linq;
 using System.IO;

@@ -12,7 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
 using I4Framework;
-using I4Framework.Serializable;
+using static I4Framework.Serializable;
 using System.Collections.Generic;
 
 #endregion

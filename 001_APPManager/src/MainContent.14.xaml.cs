@@ -1,0 +1,386 @@
+using APPManager.SystemManager;
+using I4Framework;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+namespace APPManager
+{
+    /// <summary>
+    /// MainContent.xaml 的互動邏輯：建構子與欄位
+    /// </summary>
+    public partial class MainContent : UserControl
+    {
+        #region settings and paths (LoadProperties)
+        public static string ServerURL = "";
+        public static List<string> list_ServerURL = new List<string>();
+        public static string AppStore_URL = "";
+        public static string region = "";
+        public static string url_locale = "";
+        public static string appPath = "";
+        public static string controllerPath = "";
+        public static string AppFilesPath = "";
+        public static string ExternalPath = "";
+        public static string AppTagsPath = "";
+        public static string AppImagesPath = "";
+        public static string CEFLogPath = "";
+        public static int AppsPerPage = 12;
+        public static List<string> AppItemOrder = new List<string>();
+        public static string AppCategoryOrder = "";
+        public static string AppExtendedResources = "";
+        public static string AppRegions = "";
+        public static string ShowApps = "1";
+        public static string UseRunKey = "1";
+        public static int SystemTrayMessageTimeout = 10000;
+        public static Dictionary<string, string> dict_appName = new Dictionary<string, string>();
+        public static List<string> FavoriteApps = new List<string>();
+        public static string SessionType = "";
+        public static string TACRegion = "";
+        public static string UpdateBeta = "0";
+        public static bool isReviewVersion = false;
+        public static System.Net.WebProxy m_proxy = null;
+        public static string History_DataPath = "";
+        public static string mc_root32 = "";
+        public static string mc_root64 = "";
+        public static string mc_exe32 = "";
+        public static string mc_exe64 = "";
+        /// <summary>管理員身分執行</summary>
+        public static bool IsInRole_Administrator = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent()).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+        #endregion
+
+        #region start-up state
+        public static bool alreadyCheckUpdate = false;
+        public static bool flag_CheckUpdate_0 = false;
+        public static bool flag_CheckUpdate_1 = false;
+        public static bool flag_RegisterTCoreComponents = false;
+        public static string extern_id = "";
+        public static string extern_pwd = "";
+        public static string extern_broker = "";
+        public static string extern_account = "";
+        public static string extern_args = "";
+        public static bool extern_login = false;
+        public static int windowSate = 0;
+        public static bool isFirstTimeHideWindow = true;
+        public static bool showManager = true;
+        public static int TCoreLoginTime = 0;
+        public static int TCore_ReConnect_count = 0;
+        public static System.Threading.Timer IsRemoteDesktopTimer = null;
+        public static Window loginWin = null;
+        public static Window startWin = null;
+        public static RemoteVirtualAuthWindow remoteVirtualAuthWindow0 = null;
+        public static RemoteVirtualAuthWindow remoteVirtualAuthWindow1 = null;
+        public static double workingArea_left = 0;
+        public static double workingArea_right = 0;
+        public static double workingArea_top = 0;
+        public static double workingArea_bottom = 0;
+        /// <summary>登入後的顯示狀態 (空字串表示未登入)</summary>
+        public static new string IsVisible = "";
+        #endregion
+
+        #region trading core
+        public static TCMemberLoginAPILib.MemberLoginAPI memberAPI = null;
+        public static bool memberAPI_connected = false;
+        public static TCQuoteWrapperAPILib.TCQuoteAPIEx QuoteAPI = null;
+        public static TCQuoteAdvAPILib.QuoteAdvAPI QuoteAdvAPI = null;
+        public static TCQuoteAccountAPILib.QuoteAccountAPI QuoteAccountAPI = null;
+        public static TCTradeWrapperAPILib.CTCTradeAPIEx TradeAPI = null;
+        public static TCTradeAccountAPILib.TradeAccountAPI TradeAccountAPI = null;
+        public static TCTradeAdvAPILib.TradeAdvAPI TradeAdvAPI = null;
+        public static bool quoteAPI_connected = false;
+        public static bool quoteAdvAPI_connected = false;
+        public static Process tcore_process = null;
+        public static string TradePassword = "";
+        public static List<string> list_broker_list = new List<string>();
+        public static List<TradePasswordWindow> list_TradePasswordWindow = new List<TradePasswordWindow>();
+        public static int m_MarketingCount = 0;
+        public static int tradecc = -1;
+        public static int tradecc_s = -1;
+        public static int tradecc_f = -1;
+        public static int tradecc_o = -1;
+        public static int member_left_day = int.MinValue;
+        public static string member_expire = "";
+        public static bool is_member_expired = false;
+        public static Dictionary<string, int> dict_orderCount = new Dictionary<string, int>();
+        public static Dictionary<string, int> dict_fillCount = new Dictionary<string, int>();
+        #endregion
+
+        #region apps and processes
+        public static List<AppListItem> list_appListItemBig = new List<AppListItem>();
+        public static List<AppListItemSmall> list_appListItemSmall2 = new List<AppListItemSmall>();
+        public static List<string> list_keepAliveAppID = new List<string>();
+        public static List<Process> list_wait_app_close = new List<Process>();
+        public static List<string> wait_for_kill_appids = new List<string>();
+        public static Hashtable hash_layout_appid = new Hashtable();
+        public static List<string> layout_list_app = new List<string>();
+        public static string run_as_appid = "";
+        public static Hashtable alertAppid = new Hashtable();
+        #endregion
+
+        #region updates
+        public static System.Threading.Timer updateTimer = null;
+        public static int timerStartTime = 0;
+        public static int appstore_connect_error_count = 0;
+        public static Dictionary<string, string> manager_update_info = new Dictionary<string, string>();
+        public static Dictionary<string, string> manager_update_ver = new Dictionary<string, string>();
+        public static Dictionary<string, string> manager_update_fver = new Dictionary<string, string>();
+        public static Dictionary<string, string> manager_update_finfo = new Dictionary<string, string>();
+        public static Dictionary<string, string> dict_system_update_info = new Dictionary<string, string>();
+        public static Dictionary<string, string> dict_system_update_title = new Dictionary<string, string>();
+        public static Hashtable hash_update_system2 = new Hashtable();
+        public static bool useAppBinaryEx = false;
+        public static bool useAppManagerBinaryEx = false;
+        #endregion
+
+        #region pages and windows
+        public static AppList page1 = null;
+        public static AppList page1_3 = null;
+        public static TradeAccount page3 = null;
+        public static QuoteAccountEX page4 = null;
+        public static WorkSpace page9 = null;
+        public static AppStoreWindow appStoreWin = null;
+        public static AllSettingWindow allSettingWin = null;
+        public static HelpWindow helpWin = null;
+        public static MCgoSettingWindow mcgoWin = null;
+        public static AnnouncementWindow announceWin = null;
+        public static TradePreference tradePreference = null;
+        public static RiskSetting riskSetting = null;
+        public static SlicedSetting slicedSetting = null;
+        public static MarketConvertSetting marketConvertSetting = null;
+        public static InvestGroupSetting investGropuSetting = null;
+        public static AdjustedPriceSetting adjustedPriceSetting = null;
+        public static MessageBoxContainer messageBoxContainer = null;
+        public static ServerTimeData serverTimeData = new ServerTimeData();
+        public static Dictionary<string, DialogWindow_ChangePassword> dict_changePwd_win = new Dictionary<string, DialogWindow_ChangePassword>();
+        public static System.Windows.Forms.NotifyIcon m_notifyIcon = null;
+        /// <summary>主視窗 (Prop.MainWindow) 上的返回、解鎖按鈕與解鎖密碼</summary>
+        public static Button btn_back = null;
+        public static Button btn_unlock = null;
+        public static PasswordBox passwordBox_unlock = null;
+        #endregion
+
+        #region instance state
+        private string json_appIdList = "";
+        private Dictionary<string, JArray> rootdict = null;
+        private Hashtable hash_cate_des = new Hashtable();
+        private Hashtable hash_controllerVersion = new Hashtable();
+        public Hashtable hash_update_app = new Hashtable();
+        private Hashtable hash_waitToExec_app = new Hashtable();
+        private Hashtable hash_pid_uid = new Hashtable();
+        private Hashtable hash_appname = new Hashtable();
+        private Hashtable hash_tcorechgpwd = new Hashtable();
+        private Dictionary<int, string> dict_pid_appid = new Dictionary<int, string>();
+        private Dictionary<int, List<int>> dict_parent_child_process_id = new Dictionary<int, List<int>>();
+        private Dictionary<int, string> dict_processId_layoutName = new Dictionary<int, string>();
+        private Dictionary<string, int> dict_appid_instance_limit = new Dictionary<string, int>();
+        private Dictionary<string, int> dict_statusInfo = new Dictionary<string, int>();
+        private Dictionary<string, List<MenuItem>> dict_custom_menu = new Dictionary<string, List<MenuItem>>();
+        private ArrayList list_controller = new ArrayList();
+        private List<string> list_applist_error_server = new List<string>();
+        private List<string> list_do_not_show_margin_center_url = new List<string>();
+        private List<string> lockUpdate = new List<string>();
+        private Queue commandMsg_queue = Queue.Synchronized(new Queue());
+        private Stack<string> reportCount_stack = new Stack<string>();
+        private System.Threading.Timer PopReportCountTimer = null;
+        private string ReportCount_data = "";
+        public System.Threading.Timer appIdListTimer = null;
+        public int appIdListTimerStartTime = 600000;
+        private ManualResetEvent Done = new ManualResetEvent(true);
+        private object writeLock = new object();
+        private bool isLoaded = false;
+        private bool isFirstLoad = true;
+        private bool islogined = false;
+        private bool isInit = false;
+        private bool needLoadDefaultLayout = false;
+        private bool isFirstTimeDoNotShowMainWindow = false;
+        private bool m_hasLoadedAppId = false;
+        private int timeDiff = 0;
+        private int notify_message_width = 300;
+        public int UpdateConfirmDialogCount = 0;
+        /// <summary>MultiCharts 壓縮檔密碼：隱藏於缺漏的程式碼中，此處無值</summary>
+        private string mc_zip_pwd = "";
+        private string tick_download_file_path = "";
+        private string AppServiceKeyList = "";
+        private string AccécssToken = null;
+        private object _nothing = null;
+        private System.Media.SoundPlayer soundPlayer_orderok = null;
+        private System.Media.SoundPlayer soundPlayer_orderfail = null;
+        private System.Media.SoundPlayer soundPlayer_ordercum = null;
+        private Window win_broker = null;
+        private MemberList memberListRet = null;
+        private HttpBrowser httpBrowser_margin = null;
+        private System.Windows.Forms.ToolStripMenuItem loginMenuItem = null;
+        private SystemSettingPage page8 = null;
+        private ConnectionWindow connWin = null;
+        private SettingWindow settingWin = null;
+        private GeneralSettingWindow generalSettingWin = null;
+        private GreeksSettingWindow2 greeksSettingWin = null;
+        private RiskSettingWindow riskWin = null;
+        private SlicedSettingWindow slicedWin = null;
+        private InvestGroupSettingWindow investWin = null;
+        private MarketConvertSettingWin marketConvertWin = null;
+        private TradeAccountGroupWindow tradeAccountGroupWin = null;
+        private TradePreferenceWindow tradePreferenceWin = null;
+        private QuoteAccountWindow quoteWin = null;
+        private PriceDisplayWindow priceWin = null;
+        private LayoutSettingWindow layoutSettingWin = null;
+        private Window systemMessageLogWindow = null;
+        private SystemMessageLogViewer systemMessageLogViewer = null;
+        #endregion
+
+        /// <summary>視窗位置 (x, y, 寬, 高, 顯示狀態)</summary>
+        public class layout_appid
+        {
+            public int x;
+            public int y;
+            public int width;
+            public int height;
+            public int status;
+        }
+
+        private sealed partial class MemberMessageState
+        {
+            public MainContent wn;
+            public string BrokerName;
+            public string LoginID;
+            public string MsgTitle;
+            public string MsgText;
+            public string msg;
+            public string date;
+            public string time;
+            public string URL;
+        }
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
+
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        private static extern bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
+
+        [DllImport("user32.dll")]
+        private static extern bool SetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
+
+        [DllImport("user32.dll")]
+        private static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, int dwExtraInfo);
+
+        public MainContent()
+        {
+            InitializeComponent();
+            self = this;
+            login_id = "";
+            DoNotShowMainWindow = Func.GetAppCommonProperty("DoNotShowMainWindow", "0").ToString();
+
+            memberAPI = new TCMemberLoginAPILib.MemberLoginAPI();
+            memberAPI.OnSetTopic += memberAPI_OnSetTopic;
+            memberAPI.OnCommandMsg += memberAPI_OnCommandMsg;
+            memberAPI.OnGeneralServiceUpdate += MemberAPI_OnGeneralServiceUpdate;
+
+            //啟動畫面
+            startWin = new Window
+            {
+                Title = Func.GetResource("App.Name", "APP Manager").ToString(),
+                Content = new TextBlock { Text = Func.GetResource("App.Name", "APP Manager").ToString(), Margin = new Thickness(40), FontSize = 20 },
+                SizeToContent = SizeToContent.WidthAndHeight,
+                WindowStyle = WindowStyle.ToolWindow,
+                ResizeMode = ResizeMode.NoResize,
+                WindowStartupLocation = WindowStartupLocation.CenterScreen
+            };
+
+            CreateNotifyIcon();
+
+            //頁面
+            page1 = page1_3 = new AppList();
+            new AppManagement();
+            page8 = new SystemSettingPage();
+            appStoreWin = new AppStoreWindow();
+            Grid root = Prop.MainWindow == null ? null : Prop.MainWindow.Content as Grid;
+            if (root != null)
+                root.Children.Add(new FloatingModeUserControl { Visibility = Visibility.Collapsed });
+            messageBoxContainer = new MessageBoxContainer();
+            notifyWin.Child = messageBoxContainer;
+
+            Border border_status = Prop.MainWindow == null ? null : Prop.MainWindow.FindName("border_status") as Border;
+            if (border_status != null)
+            {
+                border_status.Child = new StatusBar();
+            }
+
+            //計時器：系統更新檢查、應用程式清單
+            timerStartTime = Common.GetSystemUpdateTimerTime();
+            updateTimer = new System.Threading.Timer(DoCheckSystemUpdateTimer, null, Timeout.Infinite, Timeout.Infinite);
+            appIdListTimer = new System.Threading.Timer(LoadAppsIdFromServer, null, Timeout.Infinite, Timeout.Infinite);
+        }
+
+        /// <summary>系統列圖示與右鍵選單</summary>
+        private void CreateNotifyIcon()
+        {
+            m_notifyIcon = new System.Windows.Forms.NotifyIcon();
+            m_notifyIcon.Text = Func.GetResource("App.Name", "APP Manager").ToString();
+            m_notifyIcon.Icon = Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly() != null ? Assembly.GetEntryAssembly().Location : Process.GetCurrentProcess().MainModule.FileName);
+            m_notifyIcon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
+            foreach (string[] item in new string[][] {
+                new string[] { "2", "My APPs" }, new string[] { "4", "Trade Connections" }, new string[] { "3", "Quote Connections" },
+                new string[] { "1", "System Setting" }, new string[] { "5", "Lock" }, new string[] { "log", "Message Log" },
+                new string[] { "help", "Help" }, new string[] { "0", "Help Site" }, new string[] { "unlock", "Unlock" },
+                new string[] { "loginout", Func.GetResource("APPM.k807", "Log in").ToString() }, new string[] { "close", "Exit" } })
+            {
+                System.Windows.Forms.ToolStripMenuItem mi = new System.Windows.Forms.ToolStripMenuItem(item[1]);
+                mi.Tag = item[0];
+                mi.Click += mi_Click;
+                mi.Enabled = item[0] == "help" || item[0] == "0" || item[0] == "log" || item[0] == "close";
+                mi.Visible = item[0] != "unlock";
+                m_notifyIcon.ContextMenuStrip.Items.Add(mi);
+                if (item[0] == "loginout")
+                    loginMenuItem = mi;
+            }
+            m_notifyIcon.MouseClick += m_notifyIcon_MouseClick;
+            m_notifyIcon.MouseDoubleClick += m_notifyIcon_MouseDoubleClick;
+        }
+
+        /// <summary>會員 API 的主題：交給執行緒集區處理，避免卡住呼叫端</summary>
+        public void memberAPI_OnSetTopic(string strTopic, int lParam, string strParam, ref object pvParam)
+        {
+            MemberAPIOnSetTopicStruct args = new MemberAPIOnSetTopicStruct();
+            args.strTopic = strTopic;
+            args.lParam = lParam;
+            args.strParam = strParam;
+            args.pvparam = pvParam == null ? "" : pvParam.ToString();
+            ThreadPool.QueueUserWorkItem(HandleMemberAPIOnSetTopic, args);
+            ThreadPool.QueueUserWorkItem(delegate { ProcessRequest(args.strTopic, args.strParam, args.pvparam); });
+        }
+
+        /// <summary>會員 API 的訊息：轉成 JSON 排入佇列後由 DequeueCommandMsg 顯示</summary>
+        private void memberAPI_OnCommandMsg(int nMsgType, int nMsgCode, string strMsgString)
+        {
+            JObject jo = null;
+            try
+            {
+                jo = JsonConvert.DeserializeObject(strMsgString ?? "") as JObject;
+            }
+            catch (JsonException)
+            {
+            }
+            if (jo == null)
+            {
+                jo = new JObject();
+                jo["MsgText"] = strMsgString ?? "";
+            }
+            jo["MsgType"] = nMsgType;
+            jo["MsgCode"] = nMsgCode;
+            commandMsg_queue.Enqueue(jo.ToString(Formatting.None));
+            ThreadPool.QueueUserWorkItem(delegate { DequeueCommandMsg(); });
+        }
+    }
+}
