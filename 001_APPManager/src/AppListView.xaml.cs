@@ -17,6 +17,12 @@ namespace APPManager
         {
             InitializeComponent();
             self = this;
+            Loaded += delegate { ShowLayout(); };
+        }
+
+        /// <summary>依目前的版面設定決定排列方式 (設定在建構之後才讀入)</summary>
+        private void ShowLayout()
+        {
             bool isNew = MainContent.MainWindowPostfix == "4" || MainContent.NewAppManager == "1" || MainContent.NewAppManager == "2";
             scrollViewer_wrap.Visibility = isNew ? Visibility.Visible : Visibility.Collapsed;
             scrollViewer_list.Visibility = isNew ? Visibility.Collapsed : Visibility.Visible;

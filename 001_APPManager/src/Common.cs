@@ -56,7 +56,7 @@ namespace APPManager
         public static string TradeBrokerID = "";
         /// <summary>update.xml 的 AES 金鑰：隱藏於缺漏的程式碼中，此處無值，因此加密的 update.xml 無法讀寫 (明文的 update.xml 照常)</summary>
         public static string cryptoKey = "";
-        public static DialogWindow loadingDialog = null;
+        public static DialogWindow loadingDialog;
         public static ReaderWriterLock _readerWriterLock_updateXml = new ReaderWriterLock();
 
         /// <summary>

@@ -88,6 +88,10 @@ namespace APPManager
             {
                 ReadFavoriteApps();
             }
+            if (page8.tabControl.Items.Count == 0)
+            {
+                AddSystemSetting();
+            }
             SendBrokerListUrlDomain();
             DoLock();
             ShowMainWindow(false);
@@ -317,10 +321,10 @@ namespace APPManager
         #endregion
 
         #region versions, files
-        /// <summary>server 版本較 local 新 (以點分隔的數字逐段比較；空的 local 視為較舊)</summary>
+        /// <summary>伺服器版本與本機版本不同 (以點分隔的數字逐段比較，缺少的段視為 0)：伺服器版本為準，不同即更新</summary>
         public static bool CompareVersion(string server, string local)
         {
-            return CompareVersionParts(server, local) > 0;
+            return CompareVersionParts(server, local) != 0;
         }
 
         /// <summary>強制更新版本 fver 高於目前版本 ver</summary>

@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using APPManager;
+using I4Framework;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The launcher's logic that runs without WPF: update.xml (system update) and the alert's spread legs.</summary>
+    [Collection("Prop")]
+    public class APPManagerTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "APPManagerTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string oldRoot = Prop.AppRootPath;
+
+        public APPManagerTests()
+        {
+            Directory.CreateDirectory(root);
+            Prop.SetRoot(root, "");
+        }
+
+        public void Dispose()
+        {
+            Common.cryptoKey = "";
+            Prop.SetRoot(oldRoot, "");
+            Directory.Delete(root, true);
+        }
+
+        private string UpdateXml { get { return Path.Combine(root, "update.xml"); } }
+
+        [Fact]
+        public void PlainUpdateXmlIsReadAndWrittenBackPlainWithRootOnTheFirstLine()
+        {
+            File.WriteAllText(UpdateXml, "<root>\n  <property key=\"AppManagerKey\" value=\"TradingSuite\" />\n  <property key=\"AppManagerCurrVer\" value=\"1.0.0.0\" />\n</root>");
+
+            Serializable.Property<string, string> data = Common.ReadUpdateXml();
+            data["AppManagerNewVer"] = "1.2.0.0";
+            Common.WriteUpdateXml(data);
+
+            Assert.Contains("<root>", File.ReadLines(UpdateXml).First());
+            Serializable.Property<string, string> again = Common.ReadUpdateXml();
+            Assert.Equal("TradingSuite", again["AppManagerKey"]);
+            Assert.Equal("1.2.0.0", again["AppManagerNewVer"]);
+        }
+
+        [Fact]
+        public void EncryptedUpdateXmlGoesThroughTheAesHelpersBothWays()
+        {
+            Common.cryptoKey = "0123456789abcdef";
+            string plain = Path.Combine(root, "plain.xml");
+            File.WriteAllText(plain, "<root><property key=\"TCoreCurrVer\" value=\"3.1\" /></root>");
+            Common.AesEncryptFile(plain, UpdateXml, Common.cryptoKey);
+
+            Serializable.Property<string, string> data = Common.ReadUpdateXml();
+            Assert.Equal("3.1", data["TCoreCurrVer"]);
+            data["TCoreNewVer"] = "3.2";
+            Common.WriteUpdateXml(data);
+
+            Assert.DoesNotContain("<root>", File.ReadAllText(UpdateXml));
+            Assert.Equal("3.2", Common.ReadUpdateXml()["TCoreNewVer"]);
+            Assert.False(File.Exists(Path.Combine(root, "update_decrypt.xml")));
+        }
+
+        [Fact]
+        public void WithoutTheHiddenKeyAnEncryptedUpdateXmlReadsEmptyAndIsLeftAsItWas()
+        {
+            string plain = Path.Combine(root, "plain.xml");
+            File.WriteAllText(plain, "<root><property key=\"TCoreCurrVer\" value=\"3.1\" /></root>");
+            Common.AesEncryptFile(plain, UpdateXml, "0123456789abcdef");
+            byte[] before = File.ReadAllBytes(UpdateXml);
+
+            Serializable.Property<string, string> data = Common.ReadUpdateXml();
+            Assert.Empty(data);
+            data["TCoreNewVer"] = "9";
+            Common.WriteUpdateXml(data);
+
+            Assert.Equal(before, File.ReadAllBytes(UpdateXml));
+        }
+
+        [Theory]
+        [InlineData("TC.F.TWF.FITX.202612^202701", "TC.F.TWF.FITX.202612", "TC.F.TWF.FITX.202701")]
+        [InlineData("TC.O.TWF.TXO.202612.C.22500^202612.P.22600", "TC.O.TWF.TXO.202612.C.22500", "TC.O.TWF.TXO.202612.P.22600")]
+        [InlineData("TC.S.TWSE.2330", "TC.S.TWSE.2330", "")]
+        public void SpreadSymbolGivesItsTwoLegs(string symbol, string legA, string legB)
+        {
+            string a = null, b = null;
+
+            Common.GetSymbolAB(symbol, ref a, ref b);
+
+            Assert.Equal(legA, a);
+            Assert.Equal(legB, b);
+        }
+    }
+}
