@@ -357,6 +357,12 @@ namespace APPManager
             args.lParam = lParam;
             args.strParam = strParam;
             args.pvparam = pvParam == null ? "" : pvParam.ToString();
+            //閒置鎖定
+            if (strTopic == "App_LockScreen")
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(LockScreen));
+                return;
+            }
             ThreadPool.QueueUserWorkItem(HandleMemberAPIOnSetTopic, args);
             ThreadPool.QueueUserWorkItem(delegate { ProcessRequest(args.strTopic, args.strParam, args.pvparam); });
         }

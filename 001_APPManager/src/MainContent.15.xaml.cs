@@ -633,11 +633,12 @@ namespace APPManager
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>定時的系統更新檢查 (登入後)</summary>
         private void DoCheckSystemUpdateTimer(object state)
         {
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
             {
-                if (lockUpdate.Count == 0)
+                if (login_id != "" && lockUpdate.Count == 0)
                     DoCheckSystemUpdate();
             }));
         }

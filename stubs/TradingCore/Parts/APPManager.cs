@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using TradingCore;
@@ -23,6 +24,11 @@ namespace TCMemberLoginAPILib
         private static readonly List<MemberLoginAPI> clients = new List<MemberLoginAPI>();
         private static readonly Dictionary<string, string> services = new Dictionary<string, string>();
         private static JObject member;
+
+        static MemberLoginAPI()
+        {
+            Core.ExecutionReport += OrderAlert;
+        }
 
         public event _IMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
         public event _IMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
@@ -97,8 +103,8 @@ namespace TCMemberLoginAPILib
 
         /// <summary>
         /// The core's commands: 2 reads a named value (strParam) into result, 8 registers the client version
-        /// (lParam), 12 registers the core's bitness (lParam), 30 unlocks and 33 arms the idle lock (lParam
-        /// minutes, 0 off), both told to the other clients as topics. Others are not supported: -1.
+        /// (lParam), 12 registers the core's bitness (lParam), 30 unlocks (told to the other clients as
+        /// "App_UnlockScreen") and 33 arms the idle lock (lParam minutes, 0 off). Others are not supported: -1.
         /// </summary>
         public int DoSomething(int nCmd, int lParam, string strParam, ref object result)
         {
@@ -114,15 +120,51 @@ namespace TCMemberLoginAPILib
                     SetService("TCoreBits", lParam.ToString());
                     return 0;
                 case 30:
+                    lock (clients)
+                        locked = false;
                     TopicPublish("App_UnlockScreen", 0, "", "");
                     return 0;
                 case 33:
                     SetService("LockMinute", lParam.ToString());
-                    TopicPublish("App_LockTime", lParam, "", "");
+                    lock (clients)
+                        lockMinutes = lParam;
+                    if (lParam > 0 && idleTimer == null)
+                        idleTimer = new Timer(CheckIdle, null, 10000, 10000);
                     return 0;
                 default:
                     return -1;
             }
+        }
+
+        private static int lockMinutes;
+        private static bool locked;
+        private static Timer idleTimer;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct LASTINPUTINFO
+        {
+            public uint cbSize;
+            public uint dwTime;
+        }
+
+        [DllImport("user32.dll")]
+        private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
+
+        /// <summary>The idle lock: no input for the armed minutes sends "App_LockScreen" to every client, once until unlocked.</summary>
+        private static void CheckIdle(object state)
+        {
+            LASTINPUTINFO info = new LASTINPUTINFO();
+            info.cbSize = (uint)Marshal.SizeOf(info);
+            if (!GetLastInputInfo(ref info))
+                return;
+            uint idle = (uint)Environment.TickCount - info.dwTime;
+            lock (clients)
+            {
+                if (locked || lockMinutes <= 0 || member == null || idle < lockMinutes * 60000u)
+                    return;
+                locked = true;
+            }
+            Publish("App_LockScreen", 0, "", "");
         }
 
         /// <summary>Sends a topic to the other connected member clients (OnSetTopic), on a pool thread.</summary>
@@ -184,6 +226,27 @@ namespace TCMemberLoginAPILib
             }
             foreach (MemberLoginAPI api in all)
                 Raise(() => { if (api.OnGeneralServiceUpdate != null) api.OnGeneralServiceUpdate(); });
+        }
+
+        /// <summary>
+        /// The core's order alerts to the logged-in member's clients: OnCommandMsg(6, 1) for a fill, (6, 2) for a
+        /// rejected order, with the order as JSON (prices scaled by 10^10).
+        /// </summary>
+        private static void OrderAlert(OrderRecord order)
+        {
+            int code = order.ExecType == Core.Trade ? 1 : order.ExecType == Core.Rejected ? 2 : 0;
+            MemberLoginAPI[] all;
+            lock (clients)
+                all = member == null || code == 0 ? new MemberLoginAPI[0] : clients.ToArray();
+            string json = new JObject
+            {
+                ["BrokerName"] = order.BrokerID, ["Account"] = order.Account, ["Symbol"] = order.Symbol, ["Side"] = order.Side.ToString(),
+                ["OrderQty"] = order.OrderQty.ToString(), ["CumQty"] = order.CumQty.ToString(), ["AvgPrice"] = order.AvgPrice.ToString(),
+                ["ExecType"] = order.ExecType.ToString(), ["ExecTypeText"] = order.ExecType == Core.Rejected ? "Rejected" : "Trade",
+                ["OrderType"] = order.OrderType.ToString(), ["OrderID"] = order.OrderID
+            }.ToString(Newtonsoft.Json.Formatting.None);
+            foreach (MemberLoginAPI api in all)
+                Raise(() => { if (api.OnCommandMsg != null) api.OnCommandMsg(6, code, json); });
         }
 
         /// <summary>Sends a topic from the core itself to every connected member client.</summary>
