@@ -377,7 +377,7 @@ namespace NorbeNor
 
                 foreach (var item in s.Accounts)
                 {
-                    if (!dictAccount.ContainsKey(item.AccountMask))
+                    if (!dictAccount.ContainsKey(item.AccountID))
                     {
                         // Keyed by AccountID, which Account reads from the JSON field "Account".
                         // SendOrder matches its ACCOUNT value against this key.
