@@ -27,6 +27,63 @@ namespace TimeTable
         long m_upperprice = 0;
         long m_lowerprice = 0;
 
+        public UserControl1()
+        {
+            InitializeComponent();
+            timeTableData = new ObservableCollection<TimeTableData>();
+            myDataGrid.ItemsSource = timeTableData;
+            SizeChanged += UserControl1_SizeChanged;
+            Loaded += TimeTable_Loaded;
+            IsVisibleChanged += TimeTable_IsVisibleChanged;
+            Func.RegisterMessage(this, "TimeTable_ChangeSymbol");
+
+            QuoteAPI = new TCQuoteAPIEx();
+            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            QuoteAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Func.GetAppGlobalPermanentData("TCSystemName", ""));
+        }
+
+        /// <summary>
+        /// Subscribes the symbol's time and sales, after dropping the previous symbol's. The trade
+        /// count starts again at 0, so the new symbol's trades fill the rows from the first.
+        /// </summary>
+        public void SubData(string symbol)
+        {
+            try
+            {
+                if (m_symbol != "" && m_symbol != symbol)
+                    UnsubData();
+                m_symbol = symbol;
+                m_itemCount = 0;
+                m_TimeAndSales = null;
+                if (symbol == "")
+                    return;
+                DataParameters param = new DataParameters();
+                param.Symbol = symbol;
+                QuoteAPI.SubQuote((int)TCQuoteAPI_DATATYPE.DATATYPE_EXECUTION, param);
+            }
+            catch (Exception err)
+            {
+                Func.SystemLogger(Define.LogStatus.FAIL, this, err.Message + Environment.NewLine + err.StackTrace);
+            }
+        }
+
+        public void UnsubData()
+        {
+            try
+            {
+                if (m_symbol == "")
+                    return;
+                DataParameters param = new DataParameters();
+                param.Symbol = m_symbol;
+                QuoteAPI.UnsubQuote((int)TCQuoteAPI_DATATYPE.DATATYPE_EXECUTION, param);
+            }
+            catch (Exception err)
+            {
+                Func.SystemLogger(Define.LogStatus.FAIL, this, err.Message + Environment.NewLine + err.StackTrace);
+            }
+        }
+
         #region < 화면 컨트롤 이벤트 >
 
         // 뷰 리사이즈

@@ -133,6 +133,8 @@ namespace TCQuoteWrapperAPILib
                 string symbol = param.Symbol;
                 Raise(() => SendQuote(symbol));
             }
+            else if (DataType == 2)
+                SubMatchList(param.Symbol);
             return "0";
         }
 
@@ -141,6 +143,8 @@ namespace TCQuoteWrapperAPILib
             if (param != null && DataType == 1)
                 lock (subscribed)
                     subscribed.Remove(param.Symbol);
+            else if (param != null && DataType == 2)
+                UnsubMatchList(param.Symbol);
             return "0";
         }
 
