@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
-using System.Windows.Controls.Input;
 using I4Framework;
 
 namespace Q7Trader

@@ -17,7 +17,7 @@ namespace Q7Trader
         public SettingWindow()
         {
             InitializeComponent();
-            Owner = App.Current.MainWindow;
+            Owner = Application.Current.MainWindow;
             Loaded += new RoutedEventHandler(SettingWindow_Loaded);
             btn_cancel.Click += new RoutedEventHandler(btn_cancel_Click);
             btn_ok.Click += new RoutedEventHandler(btn_ok_Click);

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using TCQuoteWrapperAPILib;
 using I4Framework;
@@ -24,7 +25,7 @@ namespace Q7Trader
         {
             InitializeComponent();
 
-            Owner = App.Current.MainWindow;
+            Owner = Application.Current.MainWindow;
             // Loaded fires once; since Escape and the close button only Hide the window, reopening
             // it does not rerun this handler.
             Loaded += new RoutedEventHandler(SymbolLookupWindow2_Loaded);
@@ -48,6 +49,8 @@ namespace Q7Trader
             if (QuoteAPI == null)
                 new Thread(() =>
                 {
+                    QuoteAPI = new TCQuoteAPIEx();
+                    QuoteAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Func.GetAppGlobalPermanentData("TCSystemName", ""));
                 }).Start();
         }
 
@@ -130,6 +133,31 @@ namespace Q7Trader
             }            
         }
 
+
+        /// <summary>
+        /// Fills the list with the lookup's "id,name" rows, at most listResultCount of them; rows
+        /// without a comma are skipped.
+        /// </summary>
+        private void DoSymbolLookup(string contract)
+        {
+            try
+            {
+                if (string.IsNullOrWhiteSpace(contract))
+                    return;
+                List<string> strList = QuasaVan.Quote.SymbolLookup(QuoteAPI, 0, contract);
+                symbolList.Clear();
+                for (int i = 0; i < strList.Count && i < listResultCount; i++)
+                {
+                    string[] p = strList[i].Split(',');
+                    if (p.Length > 1)
+                        symbolList.Add(new SymbolLookupData(p[0], p[1]));
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
 
         private void ResetList() {
             symbolList.Clear();

@@ -37,7 +37,7 @@ namespace Q7Trader
 
             m_DataGrid = d;
 
-            this.Owner = App.Current.MainWindow;
+            this.Owner = Application.Current.MainWindow;
             this.myDataGrid.ItemsSource = colDatas;
             this.btn_cancel.Click += new RoutedEventHandler(btn_cancel_Click);
             this.btn_ok.Click += new RoutedEventHandler(btn_ok_Click);
