@@ -18,6 +18,15 @@ namespace QuasaVan
             Closing += (s, e) => e.Cancel = !this.closable && DialogResult == null;
         }
 
+        /// <summary>
+        /// A box for a numbered message of the running app: its text is the resource "DialogWindow.k&lt;code&gt;",
+        /// in which {0} stands for app and {1} for param.
+        /// </summary>
+        public DialogWindow(int code, bool closable, string app = "", string param = "") : this(closable)
+        {
+            txtBlock1.Text = I4Framework.Func.GetResource("DialogWindow.k" + code, "").ToString().Replace("{0}", app).Replace("{1}", param);
+        }
+
         private void btn_ok_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;

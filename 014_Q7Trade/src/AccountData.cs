@@ -3,8 +3,6 @@ namespace Q7_Trade
     using System.ComponentModel;
 
 
-    using Q7Models;
-    using FIA;
 
     /// <summary>
     /// Observable trading account record holding the account, its name, its broker and a combined

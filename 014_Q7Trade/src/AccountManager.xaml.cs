@@ -9,8 +9,8 @@ using TCTradeWrapperAPILib;
 using QuasaVan;
 using System.Collections.Concurrent;
 using TCQuoteWrapperAPILib;
-using I4Framework.Define;
-using TCoreAPI.Util;
+using static I4Framework.Define;
+using static QuasaVan.Util;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Windows.Threading;
@@ -160,6 +160,9 @@ namespace Q7_Trade
 
         private void TradeAPI_OnAccountUpdate(int dataType, string AccMask, int itemCount)
         {
+            // The core names the account as "BrokerID-Account"; rows and the selection use the account.
+            ADIAccount maskAccount = accountMap.Values.FirstOrDefault(a => a.BrokerID + "-" + a.Account == AccMask);
+            string strAccount = maskAccount != null ? maskAccount.Account : AccMask;
             switch (dataType)
             {
                 case (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ALL_ACCOUNT:
@@ -239,9 +242,9 @@ namespace Q7_Trade
                             if (cnt == 1)
                             {
                                 MarginData myData = null;
-                                if (dict_marginData.ContainsKey(AccMask))
+                                if (dict_marginData.ContainsKey(strAccount))
                                 {
-                                    myData = dict_marginData[AccMask];
+                                    myData = dict_marginData[strAccount];
                                 }
                                 else
                                 {
@@ -249,8 +252,8 @@ namespace Q7_Trade
                                     // reused. The list add is sent to the UI thread because
                                     // marginDataList may be bound to controls, while this callback
                                     // runs on the API thread.
-                                    myData = new MarginData("", margin.LoginID, AccMask, "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "");
-                                    dict_marginData[AccMask] = myData;
+                                    myData = new MarginData("", margin.LoginID, strAccount, "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "");
+                                    dict_marginData[strAccount] = myData;
 
                                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                                     {
@@ -340,7 +343,7 @@ namespace Q7_Trade
                                     {
                                         foreach (PositionData posData in positionDataList)
                                         {
-                                            if (posData.Account == AccMask && posData.Symbol == pos.Symbol)
+                                            if (posData.Account == strAccount && posData.Symbol == pos.Symbol)
                                             {
                                                 posData.Qty = 0;
                                                 posData.SumBuyQty = 0;
@@ -362,7 +365,7 @@ namespace Q7_Trade
                                     Int64 settlementPrice = 0; Int64.TryParse(pos.GetItemData("SettlementPrice"), out settlementPrice);
 
                                     PositionData data = new PositionData(
-                                    AccMask,
+                                    strAccount,
                                     QuasaVan.Util.GetProductShowName(pos.Symbol),
                                     pos.Side.ToString(),
                                     pos.Quantity,
@@ -388,7 +391,7 @@ namespace Q7_Trade
                                     data.dataobj = data;
                                     AddPositionData(data);
 
-                                    if (AccMask == strSelectedAccount)
+                                    if (strAccount == strSelectedAccount)
                                     {
                                         if (!m_subSymbolList.Contains(data.Symbol))
                                         {
@@ -410,7 +413,7 @@ namespace Q7_Trade
                     List<PositionData> removeList = new List<PositionData>();
                     foreach (PositionData posData2 in positionDataList)
                     {
-                        if (posData2.Account == AccMask && !holdSymbols.Contains(posData2.Symbol))
+                        if (posData2.Account == strAccount && !holdSymbols.Contains(posData2.Symbol))
                         {
                             removeList.Add(posData2);
                             m_subSymbolList.Remove(posData2.Symbol);
@@ -690,6 +693,103 @@ namespace Q7_Trade
                         Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
                     }
                 }));
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Creates the part's trade connection (shared by the order screens) and attaches the account,
+        /// report and reset handlers before connecting, so the first account list is not missed.
+        /// </summary>
+        private void ResetTradeAPI()
+        {
+            try
+            {
+                CTCTradeAPIEx api = Trade.GetTradeAPI();
+                api.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                api.OnExecutionReport += TradeAPI_OnExecutionReport;
+                api.OnReportReset += TradeAPI_OnReportReset;
+                TradeAPI = api;
+                OrderBox.TradeAPI = api;
+                Trade.Connect(api);
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Creates the quote connection that prices the positions (and serves the symbol lookup).
+        /// </summary>
+        private void ResetQuoteAPI()
+        {
+            try
+            {
+                TCQuoteAPIEx api = new TCQuoteAPIEx();
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                api.OnQuoteData += QuoteAPI_OnQuoteData;
+                api.OnInstrumentInfoUpdate += TradeAPI_OnInstrumentInfoUpdate;
+                QuoteAPI = api;
+                api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Func.GetAppGlobalPermanentData("TCSystemName", ""));
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        private void DoSubSymbol(string symbol)
+        {
+            if (symbol == "" || QuoteAPI == null) return;
+            Quote.SubSymbol(QuoteAPI, 1, symbol);
+        }
+
+        private void DoUnSubSymbol(string symbol)
+        {
+            if (symbol == "" || QuoteAPI == null) return;
+            Quote.UnSubSymbol(QuoteAPI, 1, symbol);
+        }
+
+        /// <summary>
+        /// A real-time quote of a held symbol: its rows take the bid, ask and last price, and their PL
+        /// is worked out at the last price.
+        /// </summary>
+        private void QuoteAPI_OnQuoteData(int SecurityType, int DataType, object QuoteData)
+        {
+            if (DataType != 1) return;
+            try
+            {
+                string symbol;
+                Int64 bid, ask, last;
+                switch (SecurityType)
+                {
+                    case 1:
+                        QuoteDataStock stock = (QuoteDataStock)QuoteData;
+                        symbol = stock.Symbol; bid = stock.Bid; ask = stock.Ask; last = stock.TradingPrice;
+                        break;
+                    case 2:
+                        QuoteDataFuture future = (QuoteDataFuture)QuoteData;
+                        symbol = future.Symbol; bid = future.Bid; ask = future.Ask; last = future.TradingPrice;
+                        break;
+                    case 3:
+                        QuoteDataOption option = (QuoteDataOption)QuoteData;
+                        symbol = option.Symbol; bid = option.Bid; ask = option.Ask; last = option.TradingPrice;
+                        break;
+                    default:
+                        return;
+                }
+                foreach (PositionData data in dict_positionData.Values.ToList())
+                {
+                    if (data.Symbol != symbol) continue;
+                    data.Bid = bid == Int64.MinValue ? "" : Util.ConvertToDisplay(symbol, bid);
+                    data.Ask = ask == Int64.MinValue ? "" : Util.ConvertToDisplay(symbol, ask);
+                    data.TradingPrice = last == Int64.MinValue ? "" : Util.ConvertToDisplay(symbol, last);
+                    CalculatePL(data, last);
+                }
             }
             catch (Exception ex)
             {

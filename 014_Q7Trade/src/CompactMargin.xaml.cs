@@ -6,8 +6,6 @@ using System.Windows.Data;
 using System.Windows.Threading;
 
 using I4Framework;
-using TCoreAPI.Quote;
-using TCoreAPI.OrderSystem;
 
 namespace Q7_Trade
 {

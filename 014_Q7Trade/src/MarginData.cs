@@ -3,8 +3,6 @@ namespace Q7_Trade
     using System.ComponentModel;
 
 
-    using Q7Models;
-    using FIA;
 
     /// <summary>
     /// Observable margin record for one account. Every figure is held as text, and only the inputs

@@ -17,7 +17,7 @@ using Xceed.Wpf.Toolkit;
 using Newtonsoft.Json.Linq;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Q7Trader;
 
 using TCQuoteWrapperAPILib;
@@ -72,16 +72,15 @@ namespace Q7_Trade
         private OrderBoxData orderData;
         private int OrderBoxType;
         /// <summary>
-        /// Price step for one tick. At 0 every tick step is ignored. SetData resets it to 0 and
-        /// nothing in this file sets it again.
+        /// Price step for one tick. At 0 every tick step is ignored. SetData resets it to 0 and the
+        /// contract's next quote sets it from the instrument's tick size at that price.
         /// </summary>
         private decimal m_priceInterval = 0;
         /// <summary>
-        /// Maps an order type name ("MARKET", "LIMIT") to the time-in-force names it allows. It is
-        /// never assigned in this file, so the Market and Limit branches of the order type handler
-        /// throw at ContainsKey, and that exception is logged.
+        /// Maps an order type name ("MARKET", "LIMIT") to the time-in-force names it allows. Nothing
+        /// fills it, so the order type handler leaves the time-in-force items as they are.
         /// </summary>
-        private Dictionary<string, string> OrderTypeMatrix;
+        private Dictionary<string, string> OrderTypeMatrix = new Dictionary<string, string>();
 
         public OrderBox()
         {
@@ -479,8 +478,8 @@ namespace Q7_Trade
         }
 
         /// <summary>
-        /// Returns early for an empty symbol or a null QuoteAPI; the thread it starts has an empty
-        /// body.
+        /// Returns early for an empty symbol or a null QuoteAPI; the subscription runs on its own
+        /// thread.
         /// </summary>
         private void DoSubSymbol(string symbol)
         {
@@ -488,7 +487,7 @@ namespace Q7_Trade
 
             new Thread(() =>
             {
-
+                Quote.SubSymbol(QuoteAPI, 1, symbol);
             }).Start();
         }
 
@@ -498,7 +497,84 @@ namespace Q7_Trade
             
             new Thread(() =>
             {
+                Quote.UnSubSymbol(QuoteAPI, 1, symbol);
             }).Start();
+        }
+
+        /// <summary>
+        /// Creates the ticket's quote connection once, for the one-row quote of its contract, and
+        /// subscribes a contract set before the ticket was loaded.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (QuoteAPI != null) return;
+
+            QuoteAPI = new TCQuoteAPIEx();
+            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Func.GetAppGlobalPermanentData("TCSystemName", ""));
+            DoSubSymbol(orderData.Symbol);
+        }
+
+        /// <summary>
+        /// A real-time quote of the ticket's contract fills the quote row; its last price gives the
+        /// tick the price spinners step by.
+        /// </summary>
+        private void QuoteAPI_OnQuoteData(int SecurityType, int DataType, object QuoteData)
+        {
+            if (DataType != 1) return;
+            try
+            {
+                string symbol;
+                long bid, ask, last, upper, lower;
+                switch (SecurityType)
+                {
+                    case 1:
+                        QuoteDataStock stock = (QuoteDataStock)QuoteData;
+                        symbol = stock.Symbol; bid = stock.Bid; ask = stock.Ask; last = stock.TradingPrice; upper = stock.UpperLimitPrice; lower = stock.LowerLimitPrice;
+                        break;
+                    case 2:
+                        QuoteDataFuture future = (QuoteDataFuture)QuoteData;
+                        symbol = future.Symbol; bid = future.Bid; ask = future.Ask; last = future.TradingPrice; upper = future.UpperLimitPrice; lower = future.LowerLimitPrice;
+                        break;
+                    case 3:
+                        QuoteDataOption option = (QuoteDataOption)QuoteData;
+                        symbol = option.Symbol; bid = option.Bid; ask = option.Ask; last = option.TradingPrice; upper = option.UpperLimitPrice; lower = option.LowerLimitPrice;
+                        break;
+                    default:
+                        return;
+                }
+                if (orderData == null || symbol != orderData.Symbol || dataList.Count == 0) return;
+
+                MiniQuoteData mData = dataList[0];
+                mData.Bid = bid == long.MinValue ? "" : Util.ConvertToDisplay(symbol, bid);
+                mData.Ask = ask == long.MinValue ? "" : Util.ConvertToDisplay(symbol, ask);
+                mData.LastPrice = last == long.MinValue ? "" : Util.ConvertToDisplay(symbol, last);
+                mData.UpperLimitPrice = upper == long.MinValue ? "" : Util.ConvertToDisplay(symbol, upper);
+                mData.LowerLimitPrice = lower == long.MinValue ? "" : Util.ConvertToDisplay(symbol, lower);
+                if (last != long.MinValue)
+                    m_priceInterval = Util.GetPriceTickSize(symbol, last / 10000000000m);
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Critical, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Puts the focus on the quantity once the ticket's pending updates have run, as a popup
+        /// ticket (its contract fixed) opens.
+        /// </summary>
+        public void SetDefaultFocus()
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new System.Threading.ThreadStart(() =>
+            {
+                TextBox qtyTextBox = Common.FindVisualChild<TextBox>(Text_Qty);
+                if (qtyTextBox != null)
+                {
+                    qtyTextBox.Focus();
+                    qtyTextBox.SelectAll();
+                }
+            }));
         }
 
         //更新Now Position

@@ -9,7 +9,7 @@ using System.Diagnostics;
 
 using QuasaVan;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Q7Trader;
 
 using TCQuoteWrapperAPILib;

@@ -638,10 +638,10 @@ namespace Q7_Trade
                     myDataGrid.FrozenColumnCount = Convert.ToInt16(frozenColumn);
                 }
 
-                // Restore reads the keys without the Tag suffix that SaveColumnSetting appends, so
-                // a control with a non-empty Tag saves to keys it does not read back.
-                string visibleList = Func.GetAppCommonProperty("KeyTrader.OrderReport.ColumnVisible", "").ToString();
-                string indexList = Func.GetAppCommonProperty("KeyTrader.OrderReport.ColumnIndex", "").ToString();
+                // Read with the Tag suffix that SaveColumnSetting appends.
+                string key = (this.Tag == null || this.Tag.ToString() == "") ? "" : ("." + this.Tag.ToString());
+                string visibleList = Func.GetAppCommonProperty("KeyTrader.OrderReport.ColumnVisible" + key, "").ToString();
+                string indexList = Func.GetAppCommonProperty("KeyTrader.OrderReport.ColumnIndex" + key, "").ToString();
 
 
                 if (visibleList != "")

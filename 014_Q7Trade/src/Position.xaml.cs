@@ -9,7 +9,7 @@ using System.Windows.Data;
 using I4Framework;
 using System.Collections.Generic;
 using Q7Trader;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using QuasaVan;
 
@@ -320,7 +320,7 @@ namespace Q7_Trade
                 case 0: // market
                     NOP.OrderType = 1;
                     NOP.TimeInForce = 2;
-                    NOP.Price = 0;
+                    NOP.Price = "0";
                     break;
                 // A long position closes at the current bid and a short one at the ask, so the
                 // price is the one the opposite side is quoting.
@@ -329,11 +329,11 @@ namespace Q7_Trade
                     NOP.TimeInForce = 1;
                     if (side == 1)
                     {
-                        NOP.Price = Util.ConvertToTrade(pdata.Symbol, pdata.Bid);
+                        NOP.Price = Util.ConvertToTrade(pdata.Symbol, pdata.Bid).ToString();
                     }
                     else
                     {
-                        NOP.Price = Util.ConvertToTrade(pdata.Symbol, pdata.Ask);
+                        NOP.Price = Util.ConvertToTrade(pdata.Symbol, pdata.Ask).ToString();
                     }
                     break;
                 // Last price plus ticks moves away from the last trade in the closing direction. A
@@ -356,7 +356,7 @@ namespace Q7_Trade
                         lastPrice += (tick * ilongTickSize);
                     }
 
-                    NOP.Price = lastPrice;
+                    NOP.Price = lastPrice.ToString();
                     break;
             }
 
@@ -607,7 +607,7 @@ namespace Q7_Trade
             try
             {
                 var dialog = new DialogWindow(2, true, "", "");
-                dialog.Owner = App.Current.MainWindow;
+                dialog.Owner = Application.Current.MainWindow;
                 dialog.ShowDialog();
                 if (dialog.DialogResult.HasValue && dialog.DialogResult.Value && dialog.DialogResult == true)
                 {
@@ -642,7 +642,7 @@ namespace Q7_Trade
             {
                 PositionData pdata = myDataGrid.SelectedItem as PositionData;
                 var win = new CloseAllPositionWindow(pdata);
-                win.Owner = App.Current.MainWindow;
+                win.Owner = Application.Current.MainWindow;
                 win.ShowDialog();
                 if (win.DialogResult.HasValue && win.DialogResult.Value && win.DialogResult == true)
                 {
@@ -1069,6 +1069,19 @@ namespace Q7_Trade
         /// </summary>
         public static OrderBoxWindow win_OrderBox1;
 
+        /// <summary>
+        /// The lookup row ("id,name") of exactly this symbol, or "" when the lookup has none.
+        /// </summary>
+        private string DoSymbolLookup(string symbol)
+        {
+            foreach (string row in SymbolManager.getLookUp(symbol))
+            {
+                if (row.Split(',')[0] == symbol)
+                    return row;
+            }
+            return "";
+        }
+
         public void ShowOrderBoxWindow(int type, string symbol, string symbolName, int qty = 1, int side = 1, string price = "")
         {
             try
@@ -1080,15 +1093,15 @@ namespace Q7_Trade
                 if (symresarr.Length < 2)
                     return;
 
-                KBOrderBox page = null;
+                OrderBox page = null;
                 if (win_OrderBox1 == null)
                 {
-                    page = new KBOrderBox();
+                    page = new OrderBox();
                     page.bPopupOrderBox = true;
                     win_OrderBox1 = new OrderBoxWindow();
                     win_OrderBox1.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     win_OrderBox1.ShowInTaskbar = true;
-                    win_OrderBox1.Icon = App.Current.MainWindow.Icon;
+                    win_OrderBox1.Icon = Application.Current.MainWindow.Icon;
                     win_OrderBox1.Title += " - ";
                     win_OrderBox1.Content = page;
                     win_OrderBox1.Topmost = true;
@@ -1096,12 +1109,12 @@ namespace Q7_Trade
                 }
                 else
                 {
-                    // If the shared window's content is no longer a KBOrderBox, a fresh one is put
+                    // If the shared window's content is no longer a OrderBox, a fresh one is put
                     // in its place.
-                    page = win_OrderBox1.Content as KBOrderBox;
+                    page = win_OrderBox1.Content as OrderBox;
                     if (page == null)
                     {
-                        page = new KBOrderBox();
+                        page = new OrderBox();
                         win_OrderBox1.Content = page;
                     }
                 }
@@ -1119,7 +1132,7 @@ namespace Q7_Trade
                 // An empty symbol opens the ticket without filling in any order data.
                 if (symbol != "")
                 {
-                    page.SetData(true, type, symbol, symresarr[1], qty, side, price);
+                    page.SetData(type, symbol, symresarr[1], qty, side, price);
                 }
                 page.IsPopupWindow(true);
                 page.SetDefaultFocus();

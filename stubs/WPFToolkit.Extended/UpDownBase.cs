@@ -79,6 +79,13 @@ namespace Xceed.Wpf.Toolkit
             set { SetValue(IncrementProperty, value); }
         }
 
+        /// <summary>The text shown; setting it sets Value from it, as typing does.</summary>
+        public string Text
+        {
+            get { return textBox.Text; }
+            set { textBox.Text = value; }
+        }
+
         public event RoutedPropertyChangedEventHandler<object> ValueChanged
         {
             add { AddHandler(ValueChangedEvent, value); }

@@ -143,3 +143,204 @@ namespace TCQuoteWrapperAPILib
         }
     }
 }
+
+namespace TCTradeWrapperAPILib
+{
+    /// <summary>ADIAccount.Status of an account that may trade (the value ADIAccount.Fill gives).</summary>
+    public enum ADIAccountStatus { ADI_ENABLE = 1 }
+
+    /// <summary>Reads the parts of a symbol "TC.kind.exchange.security.month.callput.strike".</summary>
+    internal static class SymbolParts
+    {
+        public static string Part(string symbol, int index)
+        {
+            string[] parts = (symbol ?? "").Split('.');
+            return parts.Length > index ? parts[index] : "";
+        }
+
+        /// <summary>An option's strike scaled by 10^10, else long.MinValue.</summary>
+        public static long Strike(string symbol)
+        {
+            string[] parts = (symbol ?? "").Split('.');
+            decimal strike;
+            if (parts.Length > 6 && decimal.TryParse(string.Join(".", parts.Skip(6)), NumberStyles.Number, CultureInfo.InvariantCulture, out strike))
+                return Core.ToLong(strike);
+            return long.MinValue;
+        }
+
+        /// <summary>A position's open profit at the last price: quantity × (last − average) × point value, negated when short.</summary>
+        public static decimal OpenProfit(TradingCore.PositionData position)
+        {
+            InstrumentData data = Core.Find(position.Symbol);
+            string text;
+            decimal point;
+            if (data == null || !data.Quote.Last.HasValue || !data.Info.TryGetValue("6", out text) || !decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out point))
+                return 0;
+            return position.Quantity * (data.Quote.Last.Value - position.AvgPrice) * point * (position.Side == 2 ? -1 : 1);
+        }
+    }
+
+    public partial class CTCTradeAPIEx
+    {
+        /// <summary>
+        /// Asks for an account's data of a kind (5 futures margin, 7 real-time positions ...); the answer comes
+        /// as OnAccountUpdate(kind, "BrokerID-Account", count). Returns 1, or -1 for an unknown account.
+        /// </summary>
+        public int QueryAccountData(int dataType, string brokerID, string account)
+        {
+            AccountData data = Core.FindAccount(brokerID, account);
+            if (data == null)
+                return -1;
+            string mask = data.Mask;
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                int count = GetAccountDataCount(dataType, mask);
+                _ICTCTradeAPIExEvents_OnAccountUpdateEventHandler handler = OnAccountUpdate;
+                if (connected && handler != null)
+                    handler(dataType, mask, count);
+            });
+            return 1;
+        }
+    }
+
+    /// <summary>A futures account's margin figures (GetAccountData kind 5), scaled by 10^6.</summary>
+    public partial class ADIFutureMargin : ADIMargin
+    {
+        public string LoginID { get { return Account; } }
+
+        /// <summary>
+        /// A figure by name: the balance (BeginningBalance, EndingBalance), the open profit of the account's
+        /// positions at the last prices (OpenTradeEquity), ExcessEquity; long.MinValue for the figures the
+        /// core does not keep (deposits, commissions, margins ...).
+        /// </summary>
+        public long GetMarginValue(string name)
+        {
+            AccountData account = Core.FindAccount(BrokerID, Account);
+            if (account == null)
+                return long.MinValue;
+            lock (Core.Sync)
+                switch (name)
+                {
+                    case "BeginningBalance":
+                    case "EndingBalance":
+                        return (long)(account.Balance * 1000000);
+                    case "OpenTradeEquity":
+                        return (long)(account.Positions.Sum(p => SymbolParts.OpenProfit(p)) * 1000000);
+                    case "ExcessEquity":
+                        return ExcessEquity;
+                    default:
+                        return long.MinValue;
+                }
+        }
+    }
+
+    /// <summary>
+    /// A futures or options position (GetAccountData kind 7). The core does not tell today's trades from
+    /// earlier ones: the whole quantity counts as today's.
+    /// </summary>
+    public partial class ADIFuturePosition : ADIPosition
+    {
+        public string AccountName
+        {
+            get
+            {
+                AccountData account = Core.FindAccount(BrokerID, Account);
+                return account == null ? "" : account.AccountName;
+            }
+        }
+
+        public string Security { get { return SymbolParts.Part(Symbol, 3); } }
+        public string Month { get { return SymbolParts.Part(Symbol, 4); } }
+        public string CallPut { get { return SymbolParts.Part(Symbol, 5); } }
+        public long StrikePrice { get { return SymbolParts.Strike(Symbol); } }
+
+        public string CurrencyToSystem
+        {
+            get
+            {
+                InstrumentData data = Core.Find(Symbol);
+                string currency;
+                return data != null && data.Info.TryGetValue("Currency", out currency) ? currency : "";
+            }
+        }
+
+        public int SumBuyQty { get { return Side == 1 ? Quantity : 0; } }
+        public int SumSellQty { get { return Side == 2 ? Quantity : 0; } }
+        public int TodayBuyQty { get { return SumBuyQty; } }
+        public int TodaySellQty { get { return SumSellQty; } }
+        public int YdBuyQty { get { return 0; } }
+        public int YdSellQty { get { return 0; } }
+        public long BuyAvgPrice { get { return Side == 1 ? AvgPrice : long.MinValue; } }
+        public long SellAvgPrice { get { return Side == 2 ? AvgPrice : long.MinValue; } }
+        public long UsedMargin { get { return long.MinValue; } }
+        public long PrevSettlementPrice { get { return long.MinValue; } }
+
+        public long SettlementPrice
+        {
+            get
+            {
+                InstrumentData data = Core.Find(Symbol);
+                lock (Core.Sync)
+                    return data == null ? long.MinValue : Core.ToLong(data.Quote.Settlement);
+            }
+        }
+
+        /// <summary>The open profit at the last price, in money scaled by 10^10.</summary>
+        public long UnrealizedPL
+        {
+            get
+            {
+                lock (Core.Sync)
+                    return Core.ToLong(SymbolParts.OpenProfit(new TradingCore.PositionData { Symbol = Symbol, Side = Side, Quantity = Quantity, AvgPrice = Core.ToDecimal(AvgPrice) }));
+            }
+        }
+
+        /// <summary>Further fields by name; the core keeps none of them ("").</summary>
+        public string GetItemData(string key)
+        {
+            return "";
+        }
+    }
+
+    public partial class RPTExecutionReport
+    {
+        public long StrikePrice { get { return SymbolParts.Strike(Symbol); } }
+        public string CallPut { get { return SymbolParts.Part(Symbol, 5); } }
+        /// <summary>The broker's result text; the core gives none.</summary>
+        public string OrderResult { get { return ""; } }
+
+        /// <summary>Further fields by name; the core keeps none of them ("").</summary>
+        public string GetItemData(string key)
+        {
+            return "";
+        }
+    }
+
+    /// <summary>A futures order; its callers set the prices as longs scaled by 10^10 (kept as the order's text price).</summary>
+    public partial class NOPFuture
+    {
+        public new long Price { get { return NOPPrice.Get(base.Price); } set { base.Price = NOPPrice.Text(value); } }
+        public new long StopPrice { get { return NOPPrice.Get(base.StopPrice); } set { base.StopPrice = NOPPrice.Text(value); } }
+    }
+
+    /// <summary>An options order; its callers set the prices as longs scaled by 10^10 (kept as the order's text price).</summary>
+    public partial class NOPOption
+    {
+        public new long Price { get { return NOPPrice.Get(base.Price); } set { base.Price = NOPPrice.Text(value); } }
+        public new long StopPrice { get { return NOPPrice.Get(base.StopPrice); } set { base.StopPrice = NOPPrice.Text(value); } }
+    }
+
+    internal static class NOPPrice
+    {
+        public static long Get(string text)
+        {
+            long value;
+            return long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
+        public static string Text(long value)
+        {
+            return value.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}
