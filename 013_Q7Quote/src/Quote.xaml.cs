@@ -171,6 +171,156 @@ namespace Q7_Quote
         {
         }
 
+        /// <summary>
+        /// Creates the board's quote connection and attaches its handlers; at login the watch list and
+        /// the classifications load (QuoteAPI_OnCommandMsg).
+        /// </summary>
+        private void ThreadRun()
+        {
+            try
+            {
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                api.OnQuoteData += QuoteAPI_OnQuoteData;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                QuoteAPI = api;
+                api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Func.GetAppGlobalPermanentData("TCSystemName", ""));
+            }
+            catch (Exception e1)
+            {
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, this, e1.Message + Environment.NewLine + e1.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Reads the watch list ("symbol,name" a line) from watchlist.ini in the users folder, which
+        /// SaveWatchList writes; no file gives an empty list.
+        /// </summary>
+        private void LoadWatchList()
+        {
+            try
+            {
+                string file = I4Framework.Prop.AppUsersRootPath + "watchlist.ini";
+                watchList = File.Exists(file) ? File.ReadAllLines(file).Where(l => l.Trim() != "").ToList() : new List<string>();
+            }
+            catch (Exception e1)
+            {
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, this, e1.Message + Environment.NewLine + e1.StackTrace);
+            }
+        }
+
+        private void DoSubSymbol(string symbol)
+        {
+            if (symbol == "" || QuoteAPI == null)
+            {
+                return;
+            }
+            lock (subscribeList)
+            {
+                if (subscribeList.Contains(symbol))
+                {
+                    return;
+                }
+                subscribeList.Add(symbol);
+            }
+            QuasaVan.Quote.SubSymbol(QuoteAPI, 1, symbol);
+        }
+
+        private void DoUnSubSymbol(string symbol)
+        {
+            if (symbol == "" || QuoteAPI == null)
+            {
+                return;
+            }
+            lock (subscribeList)
+            {
+                subscribeList.Remove(symbol);
+            }
+            QuasaVan.Quote.UnSubSymbol(QuoteAPI, 1, symbol);
+        }
+
+        /// <summary>
+        /// Adds a watch-list row for the symbol unless the board has one, subscribing it while the
+        /// board is visible.
+        /// </summary>
+        private void OnUpdateQuoteObject(QuasaVan.DataObject quoteObj)
+        {
+            if (quoteObj == null || dataList.Any(d => d.Symbol == quoteObj.Symbol))
+            {
+                return;
+            }
+            Data data = new Data(quoteObj.Symbol, quoteObj.SecurityName, "", "", "", "", "", "", "", "", -1, "", "", "", true, Visibility.Hidden);
+            data.dataobj = data;
+            dataList.Add(data);
+            if (this.IsVisible)
+            {
+                new Thread(() => DoSubSymbol(quoteObj.Symbol)).Start();
+            }
+        }
+
+        /// <summary>
+        /// The board's focus group puts the focus on the grid. "KeyTrader_EditWatchList" carries
+        /// "ADD|DELETE,symbol,name[,...]": the shared watch list (saved by a watch-list board) and the
+        /// rows follow it.
+        /// </summary>
+        public void OnFrameworkMessageEx(object sender, I4Framework.Define.MessageType MsgType, object MsgData, object Group)
+        {
+            try
+            {
+                if (Group.ToString() == ucFocusGroup)
+                {
+                    SetDataGridFocus();
+                }
+                else if (Group.ToString() == "KeyTrader_EditWatchList")
+                {
+                    string[] items = (MsgData as string ?? "").Split(',');
+                    if (items.Length < 3)
+                    {
+                        return;
+                    }
+                    string symbol = items[1];
+                    bool add = items[0] == "ADD";
+                    if (add && !watchList.Exists(p => p.Split(',')[0] == symbol))
+                    {
+                        watchList.Add(symbol + "," + items[2]);
+                    }
+                    else if (!add)
+                    {
+                        watchList.RemoveAll(p => p.Split(',')[0] == symbol);
+                    }
+                    SaveWatchList();
+
+                    if (IsWatchList && add)
+                    {
+                        QuasaVan.DataObject quoteObj = new QuasaVan.DataObject();
+                        quoteObj.Symbol = symbol;
+                        quoteObj.SecurityName = items[2];
+                        OnUpdateQuoteObject(quoteObj);
+                    }
+                    else if (IsWatchList)
+                    {
+                        Data row = dataList.FirstOrDefault(d => d.Symbol == symbol);
+                        if (row != null)
+                        {
+                            DoUnSubSymbol(symbol);
+                            dataList.Remove(row);
+                        }
+                    }
+                    else
+                    {
+                        foreach (Data row in dataList.Where(d => d.Symbol == symbol))
+                        {
+                            row.InWatchList = add;
+                        }
+                    }
+                }
+            }
+            catch (Exception e1)
+            {
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, this, e1.Message + Environment.NewLine + e1.StackTrace);
+            }
+        }
+
         private void Quote_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.NewValue != e.OldValue)
@@ -1320,7 +1470,7 @@ namespace Q7_Quote
                         string symbol = sary[0];
                         string secName = sary[1];
 
-                        bool bInWatchList = watchList.Exists(p => p == symbol);
+                        bool bInWatchList = watchList.Exists(p => p.Split(',')[0] == symbol);
                         // C10 starts at -1, the same "no ratio" value the feed handler uses.
                         Data data = new Data(symbol, secName, "", "", "", "", "", "", "", "", -1, "", "", "", bInWatchList, Visibility.Hidden);
                         data.dataobj = data;
@@ -1396,9 +1546,10 @@ namespace Q7_Quote
             }
 
             //寫在新進程是為了避免訂閱動作造成Program hang住, 使得UI反映遲緩
+            List<string> symbols = dataList.Select(d => d.Symbol).ToList();
             new Thread(delegate()
             {
-                foreach (string symbol in subscribeList) //重新訂閱
+                foreach (string symbol in symbols) //重新訂閱
                 {
                     DoSubSymbol(symbol);
                 }
@@ -1856,7 +2007,7 @@ namespace Q7_Quote
                     if (IsWatchList == true && data.InWatchList == false)
                     {
                         //報價界面是KeyTrader.Watchlist，且若該報價商品被從Watchlist移除列表，則整個商品會消失於報價DataGrid
-                        watchList.Remove(data.Symbol);
+                        watchList.RemoveAll(p => p.Split(',')[0] == data.Symbol);
                         SaveWatchList();
 
                         // The new index is taken before the row is removed, so the selection moves
@@ -1953,12 +2104,12 @@ namespace Q7_Quote
         {
             try
             {
-                KBOrderBox c = null;
+                OrderBox c = null;
                 // The order box window is static, so all instances share one window and reuse its
                 // content.
                 if (win_OrderBox1 == null)
                 {
-                    c = new KBOrderBox();
+                    c = new OrderBox();
                     c.bPopupOrderBox = true;
 
                     win_OrderBox1 = new OrderBoxWindow();
@@ -1972,10 +2123,10 @@ namespace Q7_Quote
                 }
                 else
                 {
-                    c = win_OrderBox1.Content as KBOrderBox;
+                    c = win_OrderBox1.Content as OrderBox;
                     if (c == null)
                     {
-                        c = new KBOrderBox();
+                        c = new OrderBox();
                         win_OrderBox1.Content = c;
                     }
                 }
@@ -1992,7 +2143,7 @@ namespace Q7_Quote
                 if (symbol != "")
                 {
                     // An empty symbol opens the box without changing its data.
-                    c.SetData(true, type, symbol, symbolName, qty, side, price);
+                    c.SetData(type, symbol, symbolName, qty, side, price);
                 }
                 c.IsPopupWindow(true);
                 c.SetDefaultFocus();
@@ -2051,8 +2202,10 @@ namespace Q7_Quote
                 win_TechChart1.Width = 800;
                 win_TechChart1.Height = 600;
                 
+#if TECHCHARTS
                 TechTrader.UserControl1 userControl = new TechTrader.UserControl1("ChangeTechSymbol");
                 win_TechChart1.Content = userControl;
+#endif
             }
 
             // The chart symbol is passed by message on the "ChangeTechSymbol" channel that the

@@ -109,6 +109,29 @@ namespace TCQuoteWrapperAPILib
         private readonly HashSet<string> matchLists = new HashSet<string>();
         private bool tapeHooked;
 
+        /// <summary>
+        /// The classification level below the given keys (the first empty key ends them), read from the
+        /// parts of the symbols "TC.kind.exchange.security.month.callput.strike": "id,name|..." for the next
+        /// part's values, or, where that part is the symbols' last (or five keys are given), the matching
+        /// symbols as "symbol,name|...".
+        /// </summary>
+        public string GetSymbolClassifications(string key1, string key2, string key3, string key4, string key5)
+        {
+            string[] keys = new[] { key1, key2, key3, key4, key5 }.TakeWhile(k => !string.IsNullOrEmpty(k)).ToArray();
+            int next = keys.Length + 1;
+            List<InstrumentData> matches;
+            lock (Core.Sync)
+                matches = Core.Instruments.Values.Where(i =>
+                {
+                    string[] parts = i.Symbol.Split('.');
+                    return parts.Length > next && keys.Select((k, n) => parts[n + 1] == k).All(same => same);
+                }).OrderBy(i => i.Symbol, StringComparer.Ordinal).ToList();
+            if (keys.Length == 5 || matches.Any(i => i.Symbol.Split('.').Length == next + 1))
+                return string.Join("|", matches.Select(i => i.Symbol + "," + i.Name));
+            return string.Join("|", matches.Select(i => i.Symbol.Split('.')[next]).Distinct()
+                .Select(id => id + "," + (keys.Length > 0 ? id : id == "S" ? "Stock" : id == "F" ? "Future" : id == "O" ? "Option" : id)));
+        }
+
         /// <summary>Subscribes a symbol's time and sales: sent at once, then after each of its trades.</summary>
         private void SubMatchList(string symbol)
         {
