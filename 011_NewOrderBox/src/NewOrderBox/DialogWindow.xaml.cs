@@ -25,6 +25,15 @@ namespace NewOrderBox
 
         }
 
+        /// <summary>
+        /// The ticket's message box: the callers set its text. Like QuasaVan.DialogWindow, a closable box
+        /// (true) may also be closed from its title bar; otherwise one of the buttons must answer it.
+        /// </summary>
+        public DialogWindow(bool closable) : this()
+        {
+            Closing += (s, e) => e.Cancel = !closable && DialogResult == null;
+        }
+
         void btn_no_Click(object sender, RoutedEventArgs e)
         {
             // Setting DialogResult closes a dialog opened with ShowDialog; choosing No never

@@ -9,6 +9,10 @@ namespace NewOrderBox
 	/// </summary>
 	public class FiveData : System.ComponentModel.INotifyPropertyChanged
 	{
+		private string _Symbol;
+
+		private string _Product;
+
 		private string _Bid1;
 
 		private string _Bid2;
@@ -57,6 +61,40 @@ namespace NewOrderBox
 
 		public FiveData()
 		{
+		}
+
+		public string Symbol
+		{
+			get
+			{
+				return this._Symbol;
+			}
+			set
+			{
+				if (this._Symbol == value)
+				{
+					return;
+				}
+				this._Symbol = value;
+				this.Notify("Symbol");
+			}
+		}
+
+		public string Product
+		{
+			get
+			{
+				return this._Product;
+			}
+			set
+			{
+				if (this._Product == value)
+				{
+					return;
+				}
+				this._Product = value;
+				this.Notify("Product");
+			}
 		}
 
 		public string Bid1

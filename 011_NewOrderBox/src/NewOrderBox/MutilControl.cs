@@ -52,6 +52,7 @@ namespace NewOrderBox
                     MutilControl.TradeAPI = new CTCTradeAPIEx();
                     MutilControl.TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
                     MutilControl.TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                    QuasaVan.Trade.Connect(MutilControl.TradeAPI);
                 }).Start();
             }
         }
@@ -465,18 +466,18 @@ namespace NewOrderBox
             }
         }
 
-        public static void ShowOrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying = "", List<string> list_account = null, int OrderTypes = 0, string Price = "0")
+        public static void ShowOrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying, List<string> list_account, int OrderTypes, string Price)
         {
             ShowOrderBox(type, account, brokerid, symbol, qty, side, underlying, list_account, OrderTypes, Price.ToString(), false);
         }
 
-        public static void ShowOrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying = "", List<string> list_account = null, int OrderTypes = 0, double Price = 0, bool SymLock = false)
+        public static void ShowOrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying, List<string> list_account, int OrderTypes, double Price, bool SymLock = false)
         {
             // double.ToString uses the current culture, so 12.5 can become "12.5" or "12,5".
             ShowOrderBox(type, account, brokerid, symbol, qty, side, underlying, list_account, OrderTypes, Price.ToString(), SymLock);
         }
 
-        public static void ShowOrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying = "", List<string> list_account = null, int OrderTypes = 0, double Price = 0)
+        public static void ShowOrderBox(int type, string account, string brokerid, string symbol, int qty, int side, string underlying, List<string> list_account, int OrderTypes, double Price)
         {
             ShowOrderBox(type, account, brokerid, symbol, qty, side, underlying, list_account, OrderTypes, Price.ToString(), false);
         }

@@ -311,7 +311,7 @@ namespace NewOrderBox {
         /// Drops both the quote and the greeks subscription for every tracked symbol, then forgets
         /// them all.
         /// </summary>
-        private void UnSubAll() {
+        public void UnSubAll() {
             try {
                 Func.SystemLogger(Define.LogStatus.Debug, this, "UnSubAll");
                 foreach (string s in m_list_subSymbol) {

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 using QuasaVan;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using static NewOrderBox.MutilControl;
 using System.Windows.Controls;
 using System.Windows.Threading;

@@ -2,16 +2,12 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using NewOrderBox.Model;
-using NewOrderBox.DataCore;
 using I4Framework;
-using MoneyControl.Shared;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using System.Windows.Interop;
 using System.Windows.Ink;
 using QuasaVan;
-using MoneyControl.Extra;
 using NewOrderBox;
 
 namespace NewOrderBox

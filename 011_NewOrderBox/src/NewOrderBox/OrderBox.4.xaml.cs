@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using System.Windows.Resources;
 using System.Windows.Controls.Primitives;
 

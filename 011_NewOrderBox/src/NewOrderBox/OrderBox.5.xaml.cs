@@ -26,7 +26,7 @@ namespace NewOrderBox
             try
             {
                 Func.SystemLogger(Define.LogStatus.MESSAGE, this, "[ChangeCoverSetting] m_type=" + m_type + " m_covered=" + m_covered);
-                InstrumentInfo info = Util.GetInstrumentInfo(symbol);
+                Util.InstrumentInfo info = Util.GetInstrumentInfo(symbol);
 
                 Func.SystemLogger(Define.LogStatus.MESSAGE, this, "symbol=" + symbol + " info.PositionEffect=" + info.PositionEffect);
 

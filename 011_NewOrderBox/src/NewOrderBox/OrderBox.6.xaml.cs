@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 using System.Xml;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using QuasaVan;
 using TCTradeWrapperAPILib;
@@ -18,8 +18,6 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
 namespace NewOrderBox
 {

@@ -1,7 +1,7 @@
 namespace NewOrderBox
 {
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using Newtonsoft.Json.Linq;
     using System;
     using System.Collections.Generic;
@@ -17,7 +17,6 @@ namespace NewOrderBox
     using System.Windows.Threading;
     using QuasaVan;
     using Xceed.Wpf.Toolkit;
-    using Xceed.Wpf.Toolkit.Primitives;
 
     public partial class OrderBox : UserControl, IComponentConnector, IStyleConnector
     {

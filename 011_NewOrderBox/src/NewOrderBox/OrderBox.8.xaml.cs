@@ -7,10 +7,8 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using I4Framework;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 using Newtonsoft.Json.Linq;
 using System.Timers;
-using System.Windows.Controls.Input;
 namespace NewOrderBox
 {
     /// <summary>

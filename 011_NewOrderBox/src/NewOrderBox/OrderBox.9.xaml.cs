@@ -6,6 +6,10 @@ namespace NewOrderBox
 	{
 		private sealed partial class u
 		{
+			public OrderBox gh;
+
+			public string symbol;
+
 			/// <summary>
 			/// The point value is written on both branches. Only the visibility of grid_msg2 and
 			/// stackPanel_msg3 depends on SetPRIADJ. A null SetPRIADJ is not equal to "", so it

@@ -1,11 +1,7 @@
-using CorporatesCurrency;
-using DllInjection.TAI.Core;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;
-using NewOrderBox.Message;
-using Grid.Object;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,16 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using Utils;
-using SourceType = TCoreAPI.Define.SourceType;
-using SOURCETYPE = TCoreAPI.Define.SOURCETYPE;
-using DWSTATUSTYPE = DllInjection.TAI.I4.DWSTATUSTYPE;
 using QuasaVan;
-using PriceTypeName = TCoreAPI.Define.PriceTypeName;
-using PriceRangOpsTypeName = TCoreAPI.Define.PriceRangOpsTypeName;
-using HoldStatusName = TCoreAPI.Define.HoldStatusName;
-using TCoreMsgUtility = TCoreAPI.TCoreMsgUtility;
-using HTORDERTYPE = TCoreAPI.Define.HTORDERTYPE;
 using I4Framework;
 
 namespace NewOrderBox
