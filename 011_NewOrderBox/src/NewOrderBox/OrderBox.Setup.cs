@@ -32,7 +32,7 @@ namespace NewOrderBox
         /// <summary>Order types and their times in force ("LIMIT" -> ROD, IOC ...) of the exchange and of the synthetic engine.</summary>
         private Dictionary<string, List<string>> dict_orderTypeMatrix = new Dictionary<string, List<string>>();
         private Dictionary<string, List<string>> dict_orderTypeMatrix_synthetic = new Dictionary<string, List<string>>();
-        /// <summary>Symbols subscribed by this box, with the quote API's reply to each subscription.</summary>
+        /// <summary>Symbols subscribed by this box (UnSubAll drops them).</summary>
         private List<string> m_list_subSymbol = new List<string>();
         private Dictionary<string, string> Dic_quotesymbol = new Dictionary<string, string>();
 
@@ -132,7 +132,9 @@ namespace NewOrderBox
                             int dataType = Convert.ToInt32(MsgData);
                             if (dataType == 1 || dataType == 31)
                             {
+                                // The reload starts the box's data afresh; subscribing again brings the quote back into it.
                                 SetData(m_type, m_account, m_brokerid, m_symbol, 0, m_side, symbol_underlying, null, ordertype, price, symbollock);
+                                Connect();
                             }
                             else if (dataType == 6 || dataType == 7)
                             {
@@ -191,11 +193,13 @@ namespace NewOrderBox
                 if (orderData == null || string.IsNullOrEmpty(orderData.Symbol))
                     return;
                 SubscribeSymbol();
-                m_list_subSymbol.Add(orderData.Symbol);
+                if (!m_list_subSymbol.Contains(orderData.Symbol))
+                    m_list_subSymbol.Add(orderData.Symbol);
                 if (!string.IsNullOrEmpty(symbol_underlying))
                 {
                     SubscribeUnderlying();
-                    m_list_subSymbol.Add(symbol_underlying);
+                    if (!m_list_subSymbol.Contains(symbol_underlying))
+                        m_list_subSymbol.Add(symbol_underlying);
                 }
             }
             catch (Exception ex)
@@ -421,19 +425,13 @@ namespace NewOrderBox
             }
         }
 
-        /// <summary>Rebuilds the order type list from the matrix and selects again the type the user last chose, where it is offered.</summary>
+        /// <summary>
+        /// Rebuilds the order type list from the matrix and selects the user's preferred price type
+        /// (m_OrderTypeSelect, from the trade preferences); the selection handler then sets the rest.
+        /// </summary>
         private void RestoreOrderTypeOption()
         {
-            string last = OrderType;
             LoadOrderTypeComboxDataNew();
-            foreach (ComboBoxItem item in combobox_OrderType.Items)
-            {
-                if (last != null && item.Tag != null && item.Tag.ToString() == last && item.Visibility == Visibility.Visible)
-                {
-                    combobox_OrderType.SelectedItem = item;
-                    break;
-                }
-            }
         }
 
         /// <summary>Makes sure an order type and a shown time in force are selected.</summary>
