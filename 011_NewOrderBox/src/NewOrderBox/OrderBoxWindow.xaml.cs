@@ -1,10 +1,12 @@
 using System.Windows;
+using I4Framework;
 
 namespace NewOrderBox
 {
     /// <summary>
     /// The window MutilControl.ShowOrderBox opens around an OrderBox. However it closes, it leaves
-    /// MutilControl's window list and its box drops its quote subscriptions, so a closed window is never reused.
+    /// MutilControl's window list and its box drops its quote subscriptions and messages, so a closed window is
+    /// never reused.
     /// </summary>
     public partial class OrderBoxWindow : Window
     {
@@ -18,6 +20,8 @@ namespace NewOrderBox
                 {
                     ob.UnSubProduct();
                     ob.UnSubAll();
+                    foreach (string group in new[] { "NewOrderBox_ChangeSymbol", "NewOrderBox_ChangeAccount", "NewOrderBox_OnAccountUpdate", "NewOrderBox_UpdateEnableCoverQty" })
+                        Func.UnRegisterMessage(ob, group);
                 }
                 MutilControl.windowlist.RemoveAll(p => p.Item1 == this);
             };
