@@ -15,12 +15,12 @@ namespace QuasaVan
             return QuoteAPI.SubQuote(Defines.DATA_TYPE_REALTIME, Parameters(Symbol, ""));
         }
 
-        public static void UnSubSymbol(TCQuoteAPIEx QuoteAPI, int TradingPeriod, string Symbol)
+        public static string UnSubSymbol(TCQuoteAPIEx QuoteAPI, int TradingPeriod, string Symbol)
         {
-            QuoteAPI.UnsubQuote(Defines.DATA_TYPE_REALTIME, Parameters(Symbol, ""));
+            return QuoteAPI.UnsubQuote(Defines.DATA_TYPE_REALTIME, Parameters(Symbol, ""));
         }
 
-        public static string SubGreeks(TCQuoteAPIEx QuoteAPI, string Symbol, string GreeksType)
+        public static string SubGreeks(TCQuoteAPIEx QuoteAPI, string Symbol, string GreeksType = "")
         {
             return QuoteAPI.SubQuote(Defines.DATA_OPTION_GREEKS, Parameters(Symbol, GreeksType));
         }
@@ -93,7 +93,7 @@ namespace QuasaVan
     public enum SideDefineEX { BUY = 1, SELL = 2 }
     public enum OrderTypeDefineEX { MARKET = 1, LIMIT = 2, STOP = 3, STOP_LIMIT = 4, OCO = 25, OCO_LIMIT = 26 }
     public enum TimeInForceDefineEX { ROD = 1, IOC = 2, FOK = 3, GTC = 4, GTD = 5 }
-    public enum PositionEffectDefineEX { A = 0, O = 1, C = 2 }
+    public enum PositionEffectDefineEX { A = 4, O = 0, C = 1 }
 
     public static class DataEnumDefineEX
     {
