@@ -235,6 +235,22 @@ namespace QuasaVan
         static char[] letter_num = "0123456789".ToCharArray();
 
         /// <summary>
+        /// The core sends its events to every connected client, so the shared connection's events
+        /// reach the handlers below.
+        /// </summary>
+        static Util()
+        {
+            TCQuoteWrapperAPILib.TCQuoteAPIEx api = ConnectChecker.QuoteAPI;
+            if (api != null)
+            {
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                api.OnSymbolLookupUpdate += QuoteAPI_OnSymbolLookupUpdate;
+                api.OnInstrumentInfoUpdate += QuoteAPI_OnInstrumentInfoUpdate;
+            }
+        }
+
+        /// <summary>
         /// New classifications can change instrument attributes and currencies, so both caches are
         /// dropped and rebuilt lazily.
         /// </summary>
@@ -339,9 +355,9 @@ namespace QuasaVan
                 InstrumentInfo ret1 = new InstrumentInfo();
                 ret1.dict_key_value = new Dictionary<string, string>();
 
-                // No quote source at all. The empty struct is returned without caching, so a later
+                // No connected quote source. The empty struct is returned without caching, so a later
                 // call after connecting will build the real one.
-                if ((QuoteAPI == null && ConnectChecker.QuoteAPI == null))
+                if ((QuoteAPI == null && !ConnectChecker.QuoteAPI_connected))
                 {
                     return ret1;
                 }
@@ -561,8 +577,8 @@ namespace QuasaVan
                 ret1.OrderTypeMatrix = new Dictionary<string, string>();
 
                 // Sessions are "HH:mm~HH:mm" joined by ';', e.g. "08:45~13:45;15:00~23:00" gives 5
-                // + 8 = 13 hours. A session that crosses midnight subtracts hours instead. A parse
-                // error leaves TotalTradableHour at 0.
+                // + 8 = 13 hours. A session that crosses midnight runs into the next day, e.g.
+                // "15:00~05:00" is 14 hours. A parse error leaves TotalTradableHour at 0.
                 try
                 {
                     double totalHour = 0.0;
@@ -576,7 +592,7 @@ namespace QuasaVan
                             {
                                 DateTime d1 = DateTime.ParseExact(hhmms[0], "HH:mm", CultureInfo.InvariantCulture);
                                 TimeSpan span = DateTime.ParseExact(hhmms[1], "HH:mm", CultureInfo.InvariantCulture) - d1;
-                                totalHour += span.TotalHours;
+                                totalHour += span.TotalHours < 0 ? span.TotalHours + 24 : span.TotalHours;
                             }
                         }
                     }
@@ -3478,9 +3494,9 @@ namespace QuasaVan
 
                 decimal TickSize = 0;
                 InstrumentInfo info = GetInstrumentInfo(Symbol);
-                string tempTickSize = info.TickSize;
-                // Only the first tick is used, so for band instruments the step count is
-                // approximate. The loop below walks with band-aware steps.
+                // The step up from the bid gives the tick count to the mid. The loop below walks
+                // with band-aware steps.
+                string tempTickSize = GetPriceTickSize2(Symbol, PriceBid)[1].ToString();
                 if (decimal.TryParse(tempTickSize, out TickSize))
                 {
                     decimal.TryParse(tempTickSize, out TickSize);
@@ -3609,7 +3625,7 @@ namespace QuasaVan
                 strCenter = (Bid + Ask) / 2;//中心價
 
                 decimal TickSize = 0;
-                string tempTickSize = GetInstrumentInfo(Symbol).TickSize;
+                string tempTickSize = GetPriceTickSize2(Symbol, (decimal)Bid / 10000000000)[1].ToString();
                 if (decimal.TryParse(tempTickSize, out TickSize))
                 {
                     decimal.TryParse(tempTickSize, out TickSize);
