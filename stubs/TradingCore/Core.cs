@@ -70,6 +70,8 @@ namespace TradingCore
         public static event Action<OrderRecord> ExecutionReport;
         /// <summary>Raised with the symbol whose quote a fill has moved.</summary>
         public static event Action<string> QuoteChanged;
+        /// <summary>Raised after Load has replaced the core's state.</summary>
+        public static event Action Loaded;
 
         static Core()
         {
@@ -97,6 +99,9 @@ namespace TradingCore
                 Holidays = data.Holidays;
                 Orders = new List<OrderRecord>();
             }
+            Action loaded = Loaded;
+            if (loaded != null)
+                loaded();
         }
 
         public static InstrumentData Find(string symbol)
