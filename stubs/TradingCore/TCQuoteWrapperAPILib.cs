@@ -121,7 +121,7 @@ namespace TCQuoteWrapperAPILib
                 return Core.Holidays.Contains(date) ? 1 : 0;
         }
 
-        /// <summary>Subscribes a symbol's data; real-time quotes (type 1) are sent at once and on each change.</summary>
+        /// <summary>Subscribes a symbol's data; real-time quotes (type 1) are sent at once and on each change, day bars (5) once.</summary>
         public string SubQuote(int DataType, DataParameters param)
         {
             if (param == null || Core.Find(param.Symbol) == null)
@@ -133,6 +133,8 @@ namespace TCQuoteWrapperAPILib
                 string symbol = param.Symbol;
                 Raise(() => SendQuote(symbol));
             }
+            else if (DataType == (int)DATA_TYPE.DATA_TYPE_1DK)
+                SendDayBars(param);
             return "0";
         }
 

@@ -121,7 +121,10 @@ namespace TCTradeWrapperAPILib
             return Core.Cancel(reportID) ? 1 : -1;
         }
 
-        /// <summary>Replaces a working order from a NOPReplaceOrder (ReportID, OrderQty, Price).</summary>
+        /// <summary>
+        /// Replaces a working order from a NOPReplaceOrder: OrderQty takes that many off its working quantity
+        /// (a negative one adds; all of it cancels the order), a Price other than 0 or long.MinValue moves it.
+        /// </summary>
         public int ReplaceOrder(object replace)
         {
             NOPReplaceOrder order = replace as NOPReplaceOrder;
@@ -132,7 +135,9 @@ namespace TCTradeWrapperAPILib
                 record = Core.Orders.FirstOrDefault(o => o.ReportID == order.ReportID);
             if (record == null)
                 return -1;
-            return Core.Replace(order.ReportID, order.OrderQty, PriceOf(record.Symbol, order.Price, record.Side)) ? 1 : -1;
+            if (order.OrderQty != 0 && record.LeavesQty - order.OrderQty <= 0)
+                return Core.Cancel(order.ReportID) ? 1 : -1;
+            return Core.Replace(order.ReportID, order.OrderQty == 0 ? 0 : record.LeavesQty - order.OrderQty, order.Price) ? 1 : -1;
         }
 
         /// <summary>
@@ -262,8 +267,8 @@ namespace TCTradeWrapperAPILib
     {
         public string ReportID { get; set; }
         public int OrderQty { get; set; }
-        public string Price { get; set; }
-        public string StopPrice { get; set; }
+        public long Price { get; set; }
+        public long StopPrice { get; set; }
         public int ReplaceExecType { get; set; }
     }
 
@@ -293,7 +298,7 @@ namespace TCTradeWrapperAPILib
         public string ExtCommands { get; set; }
         public string GroupID { get; set; }
         public long TransactDate { get; set; }
-        public long TransactTime { get; set; }
+        public int TransactTime { get; set; }
 
         internal void Fill(OrderRecord order)
         {
@@ -302,7 +307,7 @@ namespace TCTradeWrapperAPILib
             OrderQty = order.OrderQty; CumQty = order.CumQty; LeavesQty = order.LeavesQty; ExecType = order.ExecType;
             Price = order.Price; StopPrice = order.StopPrice; AvgPrice = order.CumQty > 0 ? order.AvgPrice : long.MinValue;
             UserKey1 = order.UserKey1; UserKey2 = order.UserKey2; UserKey3 = order.UserKey3; ExtCommands = order.ExtCommands; GroupID = order.GroupID;
-            TransactDate = long.Parse(order.Time.ToString("yyyyMMdd")); TransactTime = long.Parse(order.Time.ToString("HHmmssfff"));
+            TransactDate = long.Parse(order.Time.ToString("yyyyMMdd")); TransactTime = int.Parse(order.Time.ToString("HHmmssfff"));
         }
     }
 
@@ -326,7 +331,7 @@ namespace TCTradeWrapperAPILib
         internal void Fill(AccountData account)
         {
             BrokerID = account.BrokerID; BrokerName = account.BrokerID; Account = account.Account; AccountName = account.AccountName;
-            AccountType = account.AccountType; Status = 1;
+            AccountType = account.AccountType; Status = 2;
         }
     }
 
