@@ -15,9 +15,9 @@ namespace QuasaVan
             return QuoteAPI.SubQuote(Defines.DATA_TYPE_REALTIME, Parameters(Symbol, ""));
         }
 
-        public static void UnSubSymbol(TCQuoteAPIEx QuoteAPI, int TradingPeriod, string Symbol)
+        public static string UnSubSymbol(TCQuoteAPIEx QuoteAPI, int TradingPeriod, string Symbol)
         {
-            QuoteAPI.UnsubQuote(Defines.DATA_TYPE_REALTIME, Parameters(Symbol, ""));
+            return QuoteAPI.UnsubQuote(Defines.DATA_TYPE_REALTIME, Parameters(Symbol, ""));
         }
 
         public static string SubGreeks(TCQuoteAPIEx QuoteAPI, string Symbol, string GreeksType)
