@@ -329,11 +329,11 @@ namespace FastOrderBox
                             // place nothing.
                             if (parent.strSymbol.StartsWith("TC.S."))
                             {
-                                parent.NewOrderStock(inputQty, side, orderType, timeInforce, parent.strRpWinPrice, synthetic);
+                                parent.NewOrderStock(addQty, side, orderType, timeInforce, parent.strRpWinPrice, synthetic);
                             }
                             else if (parent.strSymbol.StartsWith("TC.F.") || parent.strSymbol.StartsWith("TC.O."))
                             {
-                                parent.NewOrderFutureOption(inputQty, side, positionEffect, orderType, timeInforce, parent.strRpWinPrice, synthetic);
+                                parent.NewOrderFutureOption(addQty, side, positionEffect, orderType, timeInforce, parent.strRpWinPrice, synthetic);
                             }
                         }
                     }

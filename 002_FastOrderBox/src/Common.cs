@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using QuasaVan;
-using TCoreDEFINE;
 using I4Framework;
 
 

@@ -5,7 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
+using Define = QuasaVan.Define;
 using QuasaVan;
 
 namespace FastOrderBox

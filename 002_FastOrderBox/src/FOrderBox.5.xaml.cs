@@ -9,11 +9,11 @@ using System.Windows.Media.Animation;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using QuasaVan;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using TCoreAPI.Define;
+using QuasaVan.Define;
 
 namespace FastOrderBox
 {

@@ -1,6 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
-using I4Tools;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -11,14 +10,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using QuasaVan;
-using TCoreAPI.Data;
 using TCTradeWrapperAPILib;
 using System.Timers;
 using System.Threading;
-using I4Tools.Service;
 using System.Collections.ObjectModel;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using System.Windows.Threading;
 
 namespace FastOrderBox
@@ -100,6 +96,7 @@ namespace FastOrderBox
                             }
                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new ThreadStart(delegate ()
                             {
+                                SetAccountList(list_accountInfo);
                             }));
 
                         }

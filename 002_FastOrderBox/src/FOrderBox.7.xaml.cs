@@ -14,7 +14,7 @@ using Newtonsoft.Json;
 using TCQuoteWrapperAPILib;
 
 using Define = I4Framework.Define;
-using DataObject = TCoreAPI.DataObject;
+using DataObject = QuasaVan.DataObject;
 
 namespace FastOrderBox
 {

@@ -15,7 +15,6 @@ using System.Collections.Concurrent;
 using QuasaVan;
 using TCTradeWrapperAPILib;
 using static I4Framework.Define;
-using TCoreAPI.ReportModel;
 
 
 namespace FastOrderBox
@@ -258,8 +257,7 @@ namespace FastOrderBox
                             // keys are sent again on later passes.
                             foreach (RPTExecutionReport report in changeVolumeReports)
                             {
-                                // Creates the replace-order object through COM from its CLSID.
-                                var m_logic = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0F9B6537-B2A4-4888-A2CD-70914309773F"))) as NOPReplaceOrder;
+                                var m_logic = new NOPReplaceOrder();
                                 m_logic.ReplaceExecType = (int)TCTradeWrapperAPILib.E_REPLACE_EXEC_TYPE.ORDER_QTY_CHANGE;
                                 m_logic.ReportID = report.ReportID;
                                 // long.MinValue marks a report with no stop price. A stop order

@@ -9,9 +9,7 @@ using System.Windows.Media;
 using System.Diagnostics;
 using QuasaVan;
 using I4Framework;
-using TAIFEXAPI_Doc.version;
 using System.Windows.Controls.Primitives;
-using TradeDataLib;
 using System.Threading;
 using Newtonsoft.Json;
 using Xceed.Wpf.Toolkit;
@@ -204,10 +202,10 @@ namespace FastOrderBox
             string ReportID = strReportID;
             try
             {
-                // A fresh COM report object is created for each callback and filled in by
+                // A fresh report object is created for each callback and filled in by
                 // GetReportData. The maps keep this instance, so it must never be reused between
                 // calls.
-                TCTradeWrapperAPILib.RPTExecutionReport arg = (TCTradeWrapperAPILib.RPTExecutionReport)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("C4D0CDB7-8F21-4752-AF97-025ADC7B7FD9")));
+                TCTradeWrapperAPILib.RPTExecutionReport arg = new TCTradeWrapperAPILib.RPTExecutionReport();
                 TCTradeWrapperAPILib.RPTExecutionReport arg1 = null;
                 // ret 1 means new or updated, and ret -1 means removed. Any other value changes no
                 // map but still queues a UI refresh.
@@ -773,10 +771,7 @@ namespace FastOrderBox
                 reportMapbySymbol.Clear();
                 reportMapbyPrice.Clear();
 
-                TCTradeWrapperAPILib.RPTReports reportlist =
-                (TCTradeWrapperAPILib.RPTReports)
-                Activator.CreateInstance(
-                  Type.GetTypeFromCLSID(new Guid("597B9AE7-55D3-48B4-92F0-12840541C8C7")));
+                TCTradeWrapperAPILib.RPTReports reportlist = new TCTradeWrapperAPILib.RPTReports();
 
                 // Query type 3 fills reportlist with every report ID. Each one is then fetched in
                 // full below with query type 0.
@@ -793,7 +788,7 @@ namespace FastOrderBox
                     // ReportID is the part before the first '-'. Only the reportMapbySymbol
                     // removal uses it, while every other map is keyed by the full ID.
                     string ReportID = strReportID.Split('-')[0];
-                    TCTradeWrapperAPILib.RPTExecutionReport arg = (TCTradeWrapperAPILib.RPTExecutionReport)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("C4D0CDB7-8F21-4752-AF97-025ADC7B7FD9")));
+                    TCTradeWrapperAPILib.RPTExecutionReport arg = new TCTradeWrapperAPILib.RPTExecutionReport();
 
                     var ret = TradeAPI.GetReportData(0, strReportID, arg);
                     string price = "";
