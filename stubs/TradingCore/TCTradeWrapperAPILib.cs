@@ -33,7 +33,8 @@ namespace TCTradeWrapperAPILib
                 if (OnExecutionReport != null)
                     OnExecutionReport(order.ReportID);
                 if (OnAccountUpdate != null && order.ExecType == Core.Trade)
-                    OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, order.BrokerID + "-" + order.Account, 1);
+                    OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, order.BrokerID + "-" + order.Account,
+                        GetAccountDataCount((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, order.BrokerID + "-" + order.Account));
             };
         }
 
