@@ -164,7 +164,10 @@ namespace FastOrderBox
             }
         }
 
-        /// <summary>Sets the account and symbol of the box; another symbol starts the ladder afresh.</summary>
+        /// <summary>
+        /// Sets the account and symbol of the box; another symbol starts the ladder afresh, with its own centre
+        /// line and first mid price.
+        /// </summary>
         public void SetData(string account, string brokerid, string symbol)
         {
             try
@@ -173,7 +176,11 @@ namespace FastOrderBox
                 m_brokerid = brokerid;
                 m_account_brokerid = brokerid + "-" + account;
                 if (symbol != strSymbol)
+                {
                     ClearDataGrid();
+                    last_centerLinePrice = 0;
+                    SetFirstPrice = false;
+                }
                 strSymbol = symbol;
                 symbolName = Util.GetSymbolName(symbol);
                 foreach (QuoteData data in Listdata)
