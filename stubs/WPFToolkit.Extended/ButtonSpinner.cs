@@ -1,5 +1,5 @@
-// Stand-in for the Xceed WPF toolkit's ButtonSpinner, not the toolkit itself: its content (a text box ...)
-// with up and down buttons beside it; each click raises Spin with the direction.
+// Stand-in for the Xceed WPF toolkit's ButtonSpinner, not the toolkit itself: its content (a text box, say)
+// beside an up and a down button; each click raises Spin with the direction, and the handler changes the content.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,7 +11,7 @@ namespace Xceed.Wpf.Toolkit
 
     public class SpinEventArgs : RoutedEventArgs
     {
-        public SpinEventArgs(SpinDirection direction)
+        public SpinEventArgs(RoutedEvent routedEvent, SpinDirection direction) : base(routedEvent)
         {
             Direction = direction;
         }
@@ -21,47 +21,44 @@ namespace Xceed.Wpf.Toolkit
 
     public class ButtonSpinner : ContentControl
     {
-        public event EventHandler<SpinEventArgs> Spin;
+        public static readonly RoutedEvent SpinEvent = EventManager.RegisterRoutedEvent("Spin", RoutingStrategy.Bubble,
+            typeof(EventHandler<SpinEventArgs>), typeof(ButtonSpinner));
 
-        public ButtonSpinner()
+        static ButtonSpinner()
         {
-            Focusable = false;
-            IsTabStop = false;
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(DockPanel));
             FrameworkElementFactory buttons = new FrameworkElementFactory(typeof(UniformGrid));
+            buttons.SetValue(UniformGrid.RowsProperty, 2);
             buttons.SetValue(UniformGrid.ColumnsProperty, 1);
             buttons.SetValue(DockPanel.DockProperty, Dock.Right);
-            buttons.AppendChild(Arrow("\u25B2", SpinDirection.Increase));
-            buttons.AppendChild(Arrow("\u25BC", SpinDirection.Decrease));
-            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(DockPanel));
+            buttons.AppendChild(SpinButton("\u25B2", SpinDirection.Increase));
+            buttons.AppendChild(SpinButton("\u25BC", SpinDirection.Decrease));
             panel.AppendChild(buttons);
             panel.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
-            Template = new ControlTemplate(typeof(ButtonSpinner)) { VisualTree = panel };
-            AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
-            {
-                RepeatButton button = e.OriginalSource as RepeatButton;
-                if (button == null || !(button.Tag is SpinDirection))
-                    return;
-                e.Handled = true;
-                OnSpin(new SpinEventArgs((SpinDirection)button.Tag));
-            }));
+            TemplateProperty.OverrideMetadata(typeof(ButtonSpinner), new FrameworkPropertyMetadata(new ControlTemplate(typeof(ButtonSpinner)) { VisualTree = panel }));
         }
 
-        private static FrameworkElementFactory Arrow(string text, SpinDirection direction)
+        private static FrameworkElementFactory SpinButton(string glyph, SpinDirection direction)
         {
             FrameworkElementFactory button = new FrameworkElementFactory(typeof(RepeatButton));
-            button.SetValue(ContentProperty, text);
+            button.SetValue(ContentProperty, glyph);
             button.SetValue(FontSizeProperty, 7.0);
             button.SetValue(PaddingProperty, new Thickness(3, 0, 3, 0));
             button.SetValue(IsTabStopProperty, false);
-            button.SetValue(TagProperty, direction);
+            button.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
+            {
+                ButtonSpinner spinner = ((FrameworkElement)s).TemplatedParent as ButtonSpinner;
+                if (spinner != null)
+                    spinner.RaiseEvent(new SpinEventArgs(SpinEvent, direction));
+                e.Handled = true;
+            }));
             return button;
         }
 
-        protected virtual void OnSpin(SpinEventArgs e)
+        public event EventHandler<SpinEventArgs> Spin
         {
-            EventHandler<SpinEventArgs> handler = Spin;
-            if (handler != null)
-                handler(this, e);
+            add { AddHandler(SpinEvent, value); }
+            remove { RemoveHandler(SpinEvent, value); }
         }
     }
 }

@@ -20,7 +20,7 @@ namespace TradingCore
         public decimal High, Low;
     }
 
-    /// <summary>The day bars of the data file that Core reads ("DayBars": { symbol: [ bars ] }).</summary>
+    /// <summary>The day bars of the data file that Core reads ("DayBars": { symbol: [ bars ] }), read again after a reload.</summary>
     public static class DayBars
     {
         private class DataFile
@@ -29,6 +29,11 @@ namespace TradingCore
         }
 
         private static Dictionary<string, List<DayBar>> bars;
+
+        static DayBars()
+        {
+            Core.Loaded += () => bars = null;
+        }
 
         /// <summary>The earlier days of a symbol, then today's bar from its quote where it has traded.</summary>
         public static List<DayBar> Of(string symbol)
