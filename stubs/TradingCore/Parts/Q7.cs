@@ -331,12 +331,6 @@ namespace TCTradeWrapperAPILib
         public string CallPut { get { return SymbolParts.Part(Symbol, 5); } }
         /// <summary>The broker's result text; the core gives none.</summary>
         public string OrderResult { get { return ""; } }
-
-        /// <summary>Further fields by name; the core keeps none of them ("").</summary>
-        public string GetItemData(string key)
-        {
-            return "";
-        }
     }
 
     /// <summary>A futures order; its callers set the prices as longs scaled by 10^10 (kept as the order's text price).</summary>
