@@ -2,7 +2,7 @@
 // the enums and constants the parts name, nested in one static class.
 namespace I4Framework
 {
-    public static class Define
+    public static partial class Define
     {
         /// <summary>Log levels the parts pass to Func.SystemLogger; Func maps each name to a log type.</summary>
         public enum LogStatus

@@ -124,6 +124,8 @@ namespace TCQuoteWrapperAPILib
         /// <summary>Subscribes a symbol's data; real-time quotes (type 1) are sent at once and on each change.</summary>
         public string SubQuote(int DataType, DataParameters param)
         {
+            if (param != null && DataType >= 4 && DataType <= 6)
+                return SubChartData(DataType, param);
             if (param == null || Core.Find(param.Symbol) == null)
                 return "-1";
             if (DataType == 1)
@@ -141,6 +143,8 @@ namespace TCQuoteWrapperAPILib
             if (param != null && DataType == 1)
                 lock (subscribed)
                     subscribed.Remove(param.Symbol);
+            if (param != null && DataType == 6)
+                UnsubChartData(DataType, param);
             return "0";
         }
 

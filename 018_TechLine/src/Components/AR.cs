@@ -148,7 +148,7 @@ namespace TechLine.Components
                         lowSum = lowSum + (dataNow.Open - dataNow.Low) - (dataNow_1.Open - dataNow_1.Low);
                     }
 
-                    DataPoint dataPoint;
+                    DataPoint dataPoint = new DataPoint();
                     dataPoint.high = highSum;
                     dataPoint.low = lowSum;
                     // A zero fall sum would divide by zero, so the ratio is plotted as 0 in that
@@ -284,7 +284,7 @@ namespace TechLine.Components
                     sm1 = sm1 + (data.High - data.Open) - (data_1.High - data_1.Open);
                     sm2 = sm2 + (data.Open - data.Low) - (data_1.Open - data_1.Low);
                 }
-                DataPoint dataPoint;
+                DataPoint dataPoint = new DataPoint();
                 dataPoint.high = sm1;
                 dataPoint.low = sm2;
                 if (sm2 == 0)
@@ -324,7 +324,7 @@ namespace TechLine.Components
                     else
                         list_k[list_k.Count - 1] = sm1 / sm2;
 
-                    DataPoint dataPoint;
+                    DataPoint dataPoint = new DataPoint();
                     dataPoint.high = sm1;
                     dataPoint.low = sm2;
                     list_sm[list_sm.Count - 1] = dataPoint;

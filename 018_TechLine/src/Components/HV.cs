@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 
 using TechLine.Components.Base;
-using TechLine.Components.TechLineScale;
 using TechLine.Controller;
 using I4Framework;
 

@@ -114,10 +114,10 @@ namespace TechLine.Components
             // paths with valid colours.
             this.drawPath.Stroke = line_color;
             this.drawPath2.Stroke = line_color2;
-            SetGlobalBinding(drawPathUp, System.Windows.Shapes.Shape.StrokeProperty, TechLine.Controller.GlobalSettingKey.ChartUpColor);
-            SetGlobalBinding(drawPathDn, System.Windows.Shapes.Shape.StrokeProperty, TechLine.Controller.GlobalSettingKey.ChartDnColor);
-            SetGlobalBinding(drawPathUp, System.Windows.Shapes.Shape.FillProperty, TechLine.Controller.GlobalSettingKey.ChartUpColor);
-            SetGlobalBinding(drawPathDn, System.Windows.Shapes.Shape.FillProperty, TechLine.Controller.GlobalSettingKey.ChartDnColor);
+            SetGlobalBinding(drawPathUp, System.Windows.Shapes.Shape.StrokeProperty, TechLine.Components.GlobalSettingKey.ChartUpColor);
+            SetGlobalBinding(drawPathDn, System.Windows.Shapes.Shape.StrokeProperty, TechLine.Components.GlobalSettingKey.ChartDnColor);
+            SetGlobalBinding(drawPathUp, System.Windows.Shapes.Shape.FillProperty, TechLine.Components.GlobalSettingKey.ChartUpColor);
+            SetGlobalBinding(drawPathDn, System.Windows.Shapes.Shape.FillProperty, TechLine.Components.GlobalSettingKey.ChartDnColor);
 
             this.infoItem2.SetPathColorBinding(this.drawPath);
             this.infoItem3.SetPathColorBinding(this.drawPath2);

@@ -10,9 +10,8 @@ using System.Windows.Controls;
 using TechLine.Components.Base;
 using TechLine.Controller;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Xml.Serialization;
-using TechLine.Components.Scale;
 
 namespace TechLine.Components
 {

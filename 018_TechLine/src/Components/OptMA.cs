@@ -8,11 +8,10 @@ using System.Windows.Markup;
 using System.Windows.Controls;
 
 using TechLine.Components.Base;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 using TechLine.Controller;
 using System.Xml.Serialization;
-using TechLine.Components.Scale;
 
 namespace TechLine.Components
 {

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using QuasaVan;
 
 namespace TechLine.Controller
@@ -43,7 +43,7 @@ namespace TechLine.Controller
                 {
                     case TCCommAPILib.TCConstant.TC_DATATYPE.DATA_TYPE_QUOTE:
                     case TCCommAPILib.TCConstant.TC_DATATYPE.DATA_TYPE_TICKBIDASK:
-                        QuoteAPI_OnQuoteDataSyn(SecurityType, DataType, QuoteData);
+                        QuoteAPI_OnQuoteDataSyn(SecurityType, DataType, QuoteData, "");
                         return;
                     case TCCommAPILib.TCConstant.TC_DATATYPE.DATA_TYPE_1DK:
                         // Locks the reply object itself. Two deliveries of the same reply cannot

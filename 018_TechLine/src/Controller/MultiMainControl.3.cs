@@ -8,10 +8,8 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
-using TechLine.View;
-using TechLine.Model;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Dynamic;
 using System.Security.Authentication;
 using System.Linq;
@@ -786,10 +784,10 @@ namespace TechLine.Controller
                 // divided by 10^10, and the result is rounded then multiplied back by 10^10 into
                 // the stored fixed-point long. For example, a stored Open of 215000000000000 with
                 // m_NumVal1 = 1 enters the formula as 21500.0.
-                newData.Open = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, new object[] { (m_NumVal1 * data1.Open) * 1.0 / 10000000000, (m_NumVal2 * data2.Open * 1.0) / 10000000000 }), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
-                newData.High = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, new object[] { (m_NumVal1 * data1.High) * 1.0 / 10000000000, (m_NumVal2 * data2.High * 1.0) / 10000000000 }), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
-                newData.Low = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, new object[] { (m_NumVal1 * data1.Low) * 1.0 / 10000000000, (m_NumVal2 * data2.Low * 1.0) / 10000000000 }), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
-                newData.Close = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, new object[] { (m_NumVal1 * data1.Close) * 1.0 / 10000000000, (m_NumVal2 * data2.Close * 1.0) / 10000000000 }), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
+                newData.Open = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, (m_NumVal1 * data1.Open) * 1.0 / 10000000000, (m_NumVal2 * data2.Open * 1.0) / 10000000000), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
+                newData.High = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, (m_NumVal1 * data1.High) * 1.0 / 10000000000, (m_NumVal2 * data2.High * 1.0) / 10000000000), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
+                newData.Low = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, (m_NumVal1 * data1.Low) * 1.0 / 10000000000, (m_NumVal2 * data2.Low * 1.0) / 10000000000), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
+                newData.Close = (long)(Math.Round(formulaTool.Calculate("DradaRen.AlgoStars.ByZifei.FormulaTool", result, (m_NumVal1 * data1.Close) * 1.0 / 10000000000, (m_NumVal2 * data2.Close * 1.0) / 10000000000), iDecimal, MidpointRounding.AwayFromZero) * 10000000000);
             }
 
 

@@ -12,7 +12,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TechLine.Components;
 using TechLine.Components.Base;
 using TechLine.Container;
@@ -21,11 +21,9 @@ using I4Framework;
 using QuasaVan;
 using System.Windows.Threading;
 using System.Data.OleDb;
-using System.Windows.Controls.DataVisualization;
 using System.Collections.Concurrent;
 using System.Reflection.Emit;
 using System.Linq;
-using TechLine.Components.Kbar;
 using System.Security;
 using TechLine.DrawLine;
 
@@ -409,7 +407,7 @@ namespace TechLine.Controller
         {            
             // The setting table gets a single "RowTitle" column, and its default view forbids add,
             // edit and delete.
-            if (!this.GlobalSetting_db.ContainsKey(m_GlogbalBindingName))
+            if (!GlobalSetting_db.ContainsKey(m_GlogbalBindingName))
             {
                 DataTable GlobalTable = new DataTable("SETTING");
                 GlobalTable.Columns.Add("RowTitle", typeof(String));
@@ -417,34 +415,34 @@ namespace TechLine.Controller
                 GlobalTable.DefaultView.AllowEdit = false;
                 GlobalTable.DefaultView.AllowNew = false;
                 GlobalTable.DefaultView.ApplyDefaultSort = false;
-                this.GlobalSetting_db.Add(m_GlogbalBindingName, GlobalTable);
+                GlobalSetting_db.Add(m_GlogbalBindingName, GlobalTable);
             }
             // As in the binding map, value is only the default for a column that does not exist
             // yet. Existing columns keep their current value.
-            if (!this.GlobalSetting_db[m_GlogbalBindingName].Columns.Contains(skey))
+            if (!GlobalSetting_db[m_GlogbalBindingName].Columns.Contains(skey))
             {
                 switch (type)
                 {
                     case TechLine.Components.GlobalSettingType.BrushProperty:
-                        this.GlobalSetting_db[m_GlogbalBindingName].Columns.Add(skey, typeof(Brush));
+                        GlobalSetting_db[m_GlogbalBindingName].Columns.Add(skey, typeof(Brush));
                         Brush obrush = (new System.Windows.Media.BrushConverter()).ConvertFromString(value) as System.Windows.Media.Brush;
                         // This writes to Rows[0], so the table must already hold one row.
-                        this.GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = obrush;
+                        GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = obrush;
                         break;
                     case TechLine.Components.GlobalSettingType.IntegerProperty:
-                        this.GlobalSetting_db[m_GlogbalBindingName].Columns.Add(skey, typeof(Int32));
-                        this.GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = Int32.Parse(value);
+                        GlobalSetting_db[m_GlogbalBindingName].Columns.Add(skey, typeof(Int32));
+                        GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = Int32.Parse(value);
                         break;
                     case TechLine.Components.GlobalSettingType.BooleanProperty:
                         BaseProperty<bool> booleanObject = new BaseProperty<bool>(System.Convert.ToBoolean(value));
-                        this.GlobalSetting_db[m_GlogbalBindingName].Columns.Add(skey, typeof(Boolean));
-                        this.GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = System.Convert.ToBoolean(value);
+                        GlobalSetting_db[m_GlogbalBindingName].Columns.Add(skey, typeof(Boolean));
+                        GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = System.Convert.ToBoolean(value);
                         break;
 
                 }
 
             }
-            return this.GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey];
+            return GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey];
         }
 
         public void TC_SetGlobalValue(TechLine.Components.GlobalSettingType type, string skey, string value)
@@ -463,7 +461,7 @@ namespace TechLine.Controller
                         GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = Int32.Parse(value);
                         break;
                     case TechLine.Components.GlobalSettingType.BooleanProperty:
-                        this.GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = System.Convert.ToBoolean(value);
+                        GlobalSetting_db[m_GlogbalBindingName].Rows[0][skey] = System.Convert.ToBoolean(value);
                         break;
                 }
                
@@ -475,9 +473,9 @@ namespace TechLine.Controller
         {
             string Keystring = Key.ToString();
 
-            if (this.GlobalSetting_db.ContainsKey(m_GlogbalBindingName))
+            if (GlobalSetting_db.ContainsKey(m_GlogbalBindingName))
             {
-                if (this.GlobalSetting_db[m_GlogbalBindingName].Columns.Contains(Keystring))
+                if (GlobalSetting_db[m_GlogbalBindingName].Columns.Contains(Keystring))
                 {
                     // The binding path is the column name and the source is the DataTable, so each
                     // control follows the value in that table and refreshes when TC_SetGlobalValue
@@ -487,7 +485,7 @@ namespace TechLine.Controller
                     {
                         mbind.Converter = BindConvert;
                     }
-                    mbind.Source = this.GlobalSetting_db[m_GlogbalBindingName];
+                    mbind.Source = GlobalSetting_db[m_GlogbalBindingName];
                     control.SetBinding(dp, mbind);
                 }
             }
@@ -541,7 +539,7 @@ namespace TechLine.Controller
         {
             get
             {
-                return this.myPopup;
+                return myPopup;
             }
         }
 
@@ -775,15 +773,15 @@ namespace TechLine.Controller
 
         public void TC_AddLineClass(int type, BaseDrawLine lineComponent)
         {
-            this.mapLineClass[type]=lineComponent;
+            mapLineClass[type]=lineComponent;
             return;
         }
 
         public BaseDrawLine TC_DrawLineClass(int type)
         {
-            if (this.mapLineClass.ContainsKey(type))
+            if (mapLineClass.ContainsKey(type))
             {
-                return this.mapLineClass[type] ;
+                return mapLineClass[type] ;
             }
             return null;
         }

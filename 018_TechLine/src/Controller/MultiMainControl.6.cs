@@ -11,16 +11,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.LogHelper;
-using I4Framework.Worker;
+using static I4Framework.Define;
 using QuasaVan;
 using TechLine.Components;
 using TechLine.Components.Base;
 using TechLine.Container;
 using TechLine.DrawLine;
-using TechLine.TALib;
-using TechLine.TALib.Model;
 using TCQuoteWrapperAPILib;
 using DataTable = System.Data.DataTable;
 

@@ -7,10 +7,7 @@ using QuasaVan;
 using System.Diagnostics;
 
 using TechLine.Container;
-using I4Framework.Define;
-using I4Framework.DataCore.Format;
-using I4Framework.DataCore.DB;
-using I4Framework.DataCore.DataConvert;
+using static I4Framework.Define;
 
 namespace TechLine.Controller
 {

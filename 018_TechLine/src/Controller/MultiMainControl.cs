@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using System.Threading;
 using System.Reflection;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using QuasaVan;
 using TechLine.Components.Base;
 using TechLine.Components;
@@ -628,7 +628,7 @@ namespace TechLine.Controller
                                         var date = UtcToLocal(nData.utcDate, nData.utcTime);
                                         todayData_db.Rows[0]["TIME"] = string.Format("{0:HH:mm:ss}", date);
                                         if (m_type != 4)
-                                            date = UtcToLocal(nData.utcDate);
+                                            date = UtcToLocal(nData.utcDate, 0);
                                         todayData_db.Rows[0]["DATE"] = string.Format("{0:yyyy/MM/dd}", date);
                                         // When there is no reference price, yesterday's close is
                                         // used as the base for the day's change.

@@ -6,15 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Diagnostics;
-using WPFToolkit.Extended.Charting;
-using WPFToolkit.Extended.Charting.ChartGridLines;
 
-using I4Framework.Define;
-using I4Framework.Element;
-using I4Framework.Element.Grid;
+using static I4Framework.Define;
 
-using TCoreModelMania;
-using TCoreUIMania;
 using QuasaVan;
 using TCQuoteWrapperAPILib;
 using TechLine;

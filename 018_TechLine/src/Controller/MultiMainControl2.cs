@@ -3,10 +3,7 @@ using System.Windows.Controls;
 using QuasaVan;
 
 using TechLine.Container;
-using I4Framework.Define;
-using I4Framework.DataCore.Format;
-using I4Framework.DataCore.DB;
-using I4Framework.DataCore.DataConvert;
+using static I4Framework.Define;
 
 namespace TechLine.Controller
 {

@@ -8,11 +8,9 @@ using System.Collections.Generic;
 using System.Windows.Data;
 using System.Globalization;
 using TechLine.Controller;
-using Com.Utility;
-using Com.Dings.TCore;
 using QuasaVan;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace TechLine.Components.Base
 {

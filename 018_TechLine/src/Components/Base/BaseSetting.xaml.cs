@@ -1,7 +1,5 @@
-using Com.Dings.TCore;
-using Com.Utility;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Windows;
