@@ -178,8 +178,8 @@ namespace TechLine
                     if (i == avg_day)
                     {//碰到了N日
 
-                        dbPreMA = dbSum / avg_day;
-                        dbMA = dbPrice * (1 - dK) + dbPreMA * dK;//算出平均
+                        dbPreMA = (dbSum - dbPrice) / avg_day;
+                        dbMA = dbPrice * dK + dbPreMA * (1 - dK);//算出平均
                         if (line_type == 0)
                         {
                             maday.Add(dbMA);
@@ -252,8 +252,8 @@ namespace TechLine
                     if (i == avg_day)
                     {//碰到了N日
 
-                        dbPreMA = dbSum / avg_day;
-                        dbMA = dataList[i] * (1 - dK) + dbPreMA * dK;//算出平均
+                        dbPreMA = (dbSum - dataList[i]) / avg_day;
+                        dbMA = dataList[i] * dK + dbPreMA * (1 - dK);//算出平均
 
                         maday.Add(dbMA);
                     }

@@ -183,19 +183,13 @@ namespace TechLine.Controller
             IsKDataReady = false;
             IsRecoverNoData = false;
             IsExtendDataRecovering = false;
-            lock (XDataList) lock (OriDataList)
-            {
-                KDataList.Clear();
-                XDataList.Clear();
-                OriDataList.Clear();
-                todayDataList.Clear();
-            }
-            lock (XDataList2) lock (OriDataList2)
-            {
-                XDataList2.Clear();
-                OriDataList2.Clear();
-                todayDataList2.Clear();
-            }
+            KDataList.Clear();
+            XDataList.Clear();
+            OriDataList.Clear();
+            todayDataList.Clear();
+            XDataList2.Clear();
+            OriDataList2.Clear();
+            todayDataList2.Clear();
             timeScaleMonthList.Clear();
             dictNeedAddToday.Clear();
             foreach (BaseControl tech in techList)
@@ -233,12 +227,9 @@ namespace TechLine.Controller
         {
             if (reload)
             {
-                lock (XDataList) lock (OriDataList)
-                {
-                    OriDataList.Clear();
-                    XDataList.Clear();
-                    todayDataList.Clear();
-                }
+                OriDataList.Clear();
+                XDataList.Clear();
+                todayDataList.Clear();
                 IsKDataReady = false;
             }
             if (type == TCoreLine.PERIOD_TYPE_MK)
@@ -259,12 +250,9 @@ namespace TechLine.Controller
         /// <summary>Queues the second symbol's history request, over the same period as the first's.</summary>
         public void OrderData2(string symbol)
         {
-            lock (XDataList2) lock (OriDataList2)
-            {
-                OriDataList2.Clear();
-                XDataList2.Clear();
-                todayDataList2.Clear();
-            }
+            OriDataList2.Clear();
+            XDataList2.Clear();
+            todayDataList2.Clear();
             string start = m_type == TCoreLine.PERIOD_TYPE_MK ? "2" : m_start_date_k;
             string end = m_type == TCoreLine.PERIOD_TYPE_MK ? "2" : DateTime.Now.ToString("yyyyMMdd");
             m_chgSymbolList2.Enqueue(new SymbolOrder { symbol = symbol, start_time = start, end_time = end, type = m_type });
@@ -312,29 +300,22 @@ namespace TechLine.Controller
                 todayList.Add(nData.Clone());
             if (m_type == TCoreLine.PERIOD_TYPE_MK)
             {
-                lock (xList)
-                    isAddData |= setNowDataToMK(nData.Clone(), xList, offUI);
+                isAddData |= setNowDataToMK(nData.Clone(), xList, offUI);
                 return;
             }
             KData bar = nData.Clone();
             bar.Volume = nData.todayVolume;
-            lock (xList)
-            {
-                lock (oriList)
-                {
-                    if (oriList.Count > 0 && oriList.Last().Date > bar.Date)
-                        return;
-                    int before = xList.Count;
-                    if (oriList.Count > 0)
-                        bar.Time = oriList.Last().Time;
-                    if (oriList.Count > 0 && oriList.Last().Date == bar.Date)
-                        oriList[oriList.Count - 1] = bar;
-                    else
-                        oriList.Add(bar);
-                    setDaysData(oriList, xList);
-                    isAddData |= xList.Count > before;
-                }
-            }
+            if (oriList.Count > 0 && oriList.Last().Date > bar.Date)
+                return;
+            int before = xList.Count;
+            if (oriList.Count > 0)
+                bar.Time = oriList.Last().Time;
+            if (oriList.Count > 0 && oriList.Last().Date == bar.Date)
+                oriList[oriList.Count - 1] = bar;
+            else
+                oriList.Add(bar);
+            setDaysData(oriList, xList);
+            isAddData |= xList.Count > before;
             bRedraw |= bar.High > max_price || bar.Low < min_price || bar.Volume / m_nShowVolumeDivUnit > max_volume;
             if (offUI)
                 UpdateMuiltiData(isAddData);

@@ -93,15 +93,10 @@ namespace TCQuoteWrapperAPILib
             return History.OptionsOf(symbol).Count > 0 ? 1 : 0;
         }
 
-        /// <summary>
-        /// Commands to the core. 31 toggles its debug log (answered in OnCommandMsg); others are unknown (-1).
-        /// </summary>
+        /// <summary>Commands to the core: 31 toggles its debug log (this core keeps none: 0); others are unknown (-1).</summary>
         public int DoSomething(int command, int lParam, string strParam, ref object pvParam)
         {
-            if (command != 31)
-                return -1;
-            Raise(() => { if (OnCommandMsg != null) OnCommandMsg(3, 31, "DebugLog"); });
-            return 0;
+            return command == 31 ? 0 : -1;
         }
 
         /// <summary>
