@@ -200,8 +200,6 @@ namespace TechLine.Controller
                 return;
 
             TC_GetSymbolInfo(m_symbol);
-            if (m_symbol2 != "")
-                TC_GetSymbolInfo(m_symbol2);
             TC_SymbolName = (string.IsNullOrEmpty(Formula) || m_symbol2 == "" ? "" : Formula + " ") + TC_GetSymbolName(m_symbol)
                 + (m_symbol2 == "" ? "" : " - " + TC_GetSymbolName(m_symbol2));
             todayData_db.Rows[0]["SYMBOL"] = TC_SymbolName;
@@ -295,12 +293,13 @@ namespace TechLine.Controller
         /// </summary>
         private void setNowData(string symbol, KData nData, List<KData> oriList, List<KData> xList, List<KData> todayList, ref bool isAddData, ref bool bRedraw)
         {
-            bool offUI = !Dispatcher.CheckAccess();
+            // The live bar goes on to KDataList from a quote thread; a history reply (holding xList) combines the lists itself.
+            bool updateMulti = !Dispatcher.CheckAccess() && !Monitor.IsEntered(xList);
             if (oriList.Count == 0)
                 todayList.Add(nData.Clone());
             if (m_type == TCoreLine.PERIOD_TYPE_MK)
             {
-                isAddData |= setNowDataToMK(nData.Clone(), xList, offUI);
+                isAddData |= setNowDataToMK(nData.Clone(), xList, updateMulti);
                 return;
             }
             KData bar = nData.Clone();
@@ -317,7 +316,7 @@ namespace TechLine.Controller
             setDaysData(oriList, xList);
             isAddData |= xList.Count > before;
             bRedraw |= bar.High > max_price || bar.Low < min_price || bar.Volume / m_nShowVolumeDivUnit > max_volume;
-            if (offUI)
+            if (updateMulti)
                 UpdateMuiltiData(isAddData);
         }
         #endregion

@@ -222,7 +222,6 @@ namespace TechLine.Components.Base
 
         public virtual void TC_Close()
         {
-            TC_ClearView();
             TC_mainCtrl = null;
         }
         #endregion
