@@ -159,7 +159,8 @@ namespace TechLine.Controller
                 return;
             }
             SystemLogger(LogStatus.INFO, this, m_Name + ":TC_GetKData:" + symbol + "," + symbol2 + " type:" + type + " min:" + minute_interval);
-            if (!string.IsNullOrEmpty(m_symbol))
+            // The lines of the chart shown so far are kept, once they were put back.
+            if (!string.IsNullOrEmpty(m_symbol) && !m_bNeedPutDrawLine)
                 TC_SaveDrawLine();
             TC_drawLineClear();
             foreach (string old in new[] { m_symbol, m_symbol2 }.Where(s => !string.IsNullOrEmpty(s) && s != symbol && s != symbol2 && QuoteAPI != null))
@@ -196,7 +197,8 @@ namespace TechLine.Controller
                 tech.TC_ClearView();
             if (timeLine != null)
                 timeLine.TC_ClearView();
-            if (m_symbol == "")
+            // Until the quote API is connected and its symbol master is in, the chart waits: those events load it.
+            if (m_symbol == "" || !isQuoteApiConnected || !isOnSymbolLookupUpdate)
                 return;
 
             TC_GetSymbolInfo(m_symbol);
@@ -554,7 +556,7 @@ namespace TechLine.Controller
         {
             if (string.IsNullOrEmpty(price))
                 return DBNull.Value;
-            long value = IsOneSymbol ? Util.ConvertToTrade(m_symbol, price) : (long)(decimal.Parse(price) * 10000000000m);
+            long value = string.IsNullOrEmpty(m_symbol) ? (long)(decimal.Parse(price) * 10000000000m) : Util.ConvertToTrade(m_symbol, price);
             if (!string.IsNullOrEmpty(stick) && stick.IndexOf(".") >= 0)
                 value = (long)(Math.Round(value / 10000000000m, stick.Length - stick.IndexOf(".") - 1) * 10000000000m);
             return value;
