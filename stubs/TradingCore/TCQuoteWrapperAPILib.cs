@@ -121,9 +121,11 @@ namespace TCQuoteWrapperAPILib
                 return Core.Holidays.Contains(date) ? 1 : 0;
         }
 
-        /// <summary>Subscribes a symbol's data; real-time quotes (type 1) are sent at once and on each change, day bars (5) once.</summary>
+        /// <summary>Subscribes a symbol's data; real-time quotes (type 1) are sent at once and on each change.</summary>
         public string SubQuote(int DataType, DataParameters param)
         {
+            if (param != null && DataType >= 4 && DataType <= 6)
+                return SubChartData(DataType, param);
             if (param == null || Core.Find(param.Symbol) == null)
                 return "-1";
             if (DataType == 1)
@@ -135,8 +137,6 @@ namespace TCQuoteWrapperAPILib
             }
             else if (DataType == 2)
                 SubMatchList(param.Symbol);
-            else if (DataType == (int)DATA_TYPE.DATA_TYPE_1DK)
-                SendDayBars(param);
             return "0";
         }
 
@@ -147,6 +147,8 @@ namespace TCQuoteWrapperAPILib
                     subscribed.Remove(param.Symbol);
             else if (param != null && DataType == 2)
                 UnsubMatchList(param.Symbol);
+            if (param != null && DataType == 6)
+                UnsubChartData(DataType, param);
             return "0";
         }
 

@@ -1,90 +1,24 @@
 // Part of the trading-core stand-in (not the core itself): the members 002_FastOrderBox calls that the
-// shared files lack. Day bars (data type 5, the "1DK" history): the instrument's earlier days from the data
-// file's "DayBars" section plus today's bar from its live quote. Account, position, margin and report
+// shared files lack. Day bars (data type 5) are read through TechanicalAnalysis.GetItem. Account, position, margin and report
 // objects answer GetItemData from the core's state; the order objects carry the fields the part logs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Threading;
-using Newtonsoft.Json;
 using TradingCore;
-
-namespace TradingCore
-{
-    /// <summary>One day bar of the data file's "DayBars" section (display prices).</summary>
-    public class DayBar
-    {
-        public int Date;
-        public decimal High, Low;
-    }
-
-    /// <summary>The day bars of the data file that Core reads ("DayBars": { symbol: [ bars ] }), read again after a reload.</summary>
-    public static class DayBars
-    {
-        private class DataFile
-        {
-            public Dictionary<string, List<DayBar>> DayBars = new Dictionary<string, List<DayBar>>();
-        }
-
-        private static Dictionary<string, List<DayBar>> bars;
-
-        static DayBars()
-        {
-            Core.Loaded += () => bars = null;
-        }
-
-        /// <summary>The earlier days of a symbol, then today's bar from its quote where it has traded.</summary>
-        public static List<DayBar> Of(string symbol)
-        {
-            if (bars == null)
-            {
-                string file = I4Framework.Func.GetAppGlobalPermanentData("TCoreDataFile", "");
-                string path = file != "" ? file : Path.Combine(Path.GetDirectoryName(typeof(Core).Assembly.Location), "TCoreData.json");
-                bars = File.Exists(path) ? JsonConvert.DeserializeObject<DataFile>(File.ReadAllText(path)).DayBars : new Dictionary<string, List<DayBar>>();
-            }
-            List<DayBar> list;
-            List<DayBar> result = bars.TryGetValue(symbol, out list) ? list.ToList() : new List<DayBar>();
-            InstrumentData data = Core.Find(symbol);
-            lock (Core.Sync)
-                if (data != null && data.Quote.High.HasValue && data.Quote.Low.HasValue)
-                    result.Add(new DayBar { Date = int.Parse(DateTime.Now.ToString("yyyyMMdd")), High = data.Quote.High.Value, Low = data.Quote.Low.Value });
-            return result;
-        }
-    }
-}
 
 namespace TCQuoteWrapperAPILib
 {
-    public partial class TCQuoteAPIEx
-    {
-        /// <summary>Answers a day-bar subscription (data type 5) with the symbol's bars, once.</summary>
-        private void SendDayBars(DataParameters param)
-        {
-            InstrumentData data = Core.Find(param.Symbol);
-            _ITCQuoteAPIExEvents_OnQuoteDataEventHandler handler = OnQuoteData;
-            if (data == null || handler == null)
-                return;
-            TechanicalAnalysis bars = new TechanicalAnalysis { Symbol = param.Symbol, Items = DayBars.Of(param.Symbol) };
-            ThreadPool.QueueUserWorkItem(_ => handler(QuoteData.From(data).SecurityType, (int)DATA_TYPE.DATA_TYPE_1DK, bars));
-        }
-    }
-
-    /// <summary>A symbol's bars, as OnQuoteData hands them for data type 5.</summary>
     public partial class TechanicalAnalysis
     {
-        internal List<DayBar> Items = new List<DayBar>();
-        public string Symbol { get; set; }
-        public int ItemCount { get { return Items.Count; } }
-
-        /// <summary>Copies the index-th bar into item.</summary>
+        /// <summary>Copies the index-th bar's date, high and low into item.</summary>
         public void GetItem(int index, TechanicalAnalysisItem item)
         {
-            DayBar bar = Items[index];
-            item.Date = bar.Date;
-            item.High = Core.ToLong(bar.High);
-            item.Low = Core.ToLong(bar.Low);
+            string[] fields = lines[index].Split('|');
+            item.Date = int.Parse(fields[0], CultureInfo.InvariantCulture);
+            item.High = long.Parse(fields[4], CultureInfo.InvariantCulture);
+            item.Low = long.Parse(fields[5], CultureInfo.InvariantCulture);
         }
     }
 
