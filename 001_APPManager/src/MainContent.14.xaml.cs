@@ -367,9 +367,11 @@ namespace APPManager
             ThreadPool.QueueUserWorkItem(delegate { ProcessRequest(args.strTopic, args.strParam, args.pvparam); });
         }
 
-        /// <summary>會員 API 的訊息：轉成 JSON 排入佇列後由 DequeueCommandMsg 顯示</summary>
+        /// <summary>會員 API 的訊息：轉成 JSON 排入佇列後由 DequeueCommandMsg 顯示 (權限的通知 MsgType 4、MsgCode ≥ 0 不是警示)</summary>
         private void memberAPI_OnCommandMsg(int nMsgType, int nMsgCode, string strMsgString)
         {
+            if (nMsgType == 4 && nMsgCode >= 0)
+                return;
             JObject jo = null;
             try
             {

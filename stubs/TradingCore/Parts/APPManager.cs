@@ -1,7 +1,8 @@
 // Stand-in for the trading core's member log-in API (COM namespace TCMemberLoginAPILib) and the other TC*
-// members the launcher (001_APPManager) calls, not the core itself. The member API keeps the core's member
-// state in this process: connected clients, the logged-in member (checked against "Members" of the core's
-// data file), the general-service values, and the topic bus between member clients. Asked for the
+// members the launcher (001_APPManager) and the chart (018_TechLine) call, not the core itself. The member API
+// keeps the core's member state in this process: connected clients, the logged-in member (checked against
+// "Members" of the core's data file), the general-service values, the topic bus between member clients, and
+// the permissions (it grants none). Asked for the
 // app-service-key list, it answers the member's list, which holds no key, so the launcher's service-key
 // check stays in force.
 using System;
@@ -15,9 +16,9 @@ using TradingCore;
 
 namespace TCMemberLoginAPILib
 {
-    public delegate void _IMemberLoginAPIEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
-    public delegate void _IMemberLoginAPIEvents_OnCommandMsgEventHandler(int nMsgType, int nMsgCode, string strMsgString);
-    public delegate void _IMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler();
+    public delegate void _ITCMemberLoginAPIEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
+    public delegate void _ITCMemberLoginAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
+    public delegate void _ITCMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler();
 
     public partial class MemberLoginAPI
     {
@@ -30,9 +31,9 @@ namespace TCMemberLoginAPILib
             Core.ExecutionReport += OrderAlert;
         }
 
-        public event _IMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
-        public event _IMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
-        public event _IMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
+        public event _ITCMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
+        public event _ITCMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _ITCMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
 
         /// <summary>The logged-in member's ID, "" when none.</summary>
         public static string LoginID
@@ -40,7 +41,7 @@ namespace TCMemberLoginAPILib
             get { lock (clients) return member == null ? "" : (string)member["ID"]; }
         }
 
-        /// <summary>Connects to the core (in this process). Returns 1.</summary>
+        /// <summary>Connects to the core (in this process); reports the permissions as loaded (OnCommandMsg 4, 0). Returns 1.</summary>
         public int Connect(string host, string systemName)
         {
             lock (clients)
@@ -49,6 +50,7 @@ namespace TCMemberLoginAPILib
                     clients.Add(this);
                 services["TCSystemName"] = systemName ?? "";
             }
+            Raise(() => { if (OnCommandMsg != null) OnCommandMsg(4, 0, ""); });
             return 1;
         }
 
@@ -61,15 +63,11 @@ namespace TCMemberLoginAPILib
         /// <summary>The core quits: the member is logged out and every client is disconnected.</summary>
         public void CoreQuit()
         {
-            MemberLoginAPI[] all;
             lock (clients)
             {
                 member = null;
-                all = clients.ToArray();
                 clients.Clear();
             }
-            foreach (MemberLoginAPI api in all)
-                Raise(() => { if (api.OnCommandMsg != null) api.OnCommandMsg(2, 0, ""); });
         }
 
         /// <summary>
@@ -102,16 +100,21 @@ namespace TCMemberLoginAPILib
         }
 
         /// <summary>
-        /// The core's commands: 2 reads a named value (strParam) into result, 8 registers the client version
-        /// (lParam), 12 registers the core's bitness (lParam), 30 unlocks (told to the other clients as
-        /// "App_UnlockScreen") and 33 arms the idle lock (lParam minutes, 0 off). Others are not supported: -1.
+        /// The core's commands: 2 asks for a permission's entries (answered in OnCommandMsg(4, 1) with its name),
+        /// 3 reads entry number lParam of it (this member service grants no permission: no entry is held, ""),
+        /// 8 registers the client version (lParam), 12 registers the core's bitness (lParam), 30 unlocks (told
+        /// to the other clients as "App_UnlockScreen") and 33 arms the idle lock (lParam minutes, 0 off). Others
+        /// are not supported: -1.
         /// </summary>
         public int DoSomething(int nCmd, int lParam, string strParam, ref object result)
         {
             switch (nCmd)
             {
                 case 2:
-                    result = GetGeneralService(strParam);
+                    Raise(() => { if (OnCommandMsg != null) OnCommandMsg(4, 1, strParam); });
+                    return 0;
+                case 3:
+                    result = "";
                     return 0;
                 case 8:
                     SetService("ClientVersion", lParam.ToString());
