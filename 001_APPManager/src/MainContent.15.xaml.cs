@@ -277,6 +277,11 @@ namespace APPManager
         /// </summary>
         public void ShowSystemTrayMessage(string title, string msg, string url = "", string appId = "", string ver = "", bool isNewApp = false, int msgType = 0, int msgCode = 0, string brokerName = "", string loginId = "", string date = "", string time = "", bool disableNewAnn = true)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ShowSystemTrayMessage(title, msg, url, appId, ver, isNewApp, msgType, msgCode, brokerName, loginId, date, time, disableNewAnn)));
+                return;
+            }
             try
             {
                 if (m_notifyIcon != null && m_notifyIcon.Visible)
