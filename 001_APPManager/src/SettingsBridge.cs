@@ -152,6 +152,7 @@ namespace APPManager
         public void Reload() { }
     }
 
-    // No file holds it yet (issue 5 writes it).
+    // No file holds them yet (issue 5 writes them; the launcher only keeps the open ones).
     public partial class AdjustedPriceSetting : UserControl { }
+    public partial class DialogWindow_ChangePassword : Window { }
 }
