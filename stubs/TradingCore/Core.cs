@@ -104,6 +104,19 @@ namespace TradingCore
                 loaded();
         }
 
+        /// <summary>
+        /// Raises a client event on a pool thread, as the core's events arrive. An exception of the client's
+        /// handler goes back to the core, which logs it, as a COM event source gets it back.
+        /// </summary>
+        public static void Post(Action action)
+        {
+            System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+            {
+                try { action(); }
+                catch (Exception ex) { I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TradingCore", ex.Message + Environment.NewLine + ex.StackTrace); }
+            });
+        }
+
         public static InstrumentData Find(string symbol)
         {
             InstrumentData data;

@@ -193,7 +193,7 @@ namespace TCQuoteWrapperAPILib
         /// <summary>Runs an event on a pool thread, as the core's events arrive.</summary>
         private static void Raise(Action action)
         {
-            ThreadPool.QueueUserWorkItem(_ => action());
+            Core.Post(action);
         }
     }
 

@@ -41,7 +41,7 @@ namespace TCTradeWrapperAPILib
         public int Connect(string host, string systemName, string serviceKey, int connectType)
         {
             connected = true;
-            ThreadPool.QueueUserWorkItem(_ =>
+            Core.Post(() =>
             {
                 if (OnCommandMsg != null)
                     OnCommandMsg(2, 1, "");

@@ -281,7 +281,7 @@ namespace TCMemberLoginAPILib
 
         private static void Raise(Action action)
         {
-            ThreadPool.QueueUserWorkItem(_ => action());
+            Core.Post(action);
         }
     }
 }

@@ -215,7 +215,7 @@ namespace TCTradeWrapperAPILib
             if (data == null)
                 return -1;
             string mask = data.Mask;
-            ThreadPool.QueueUserWorkItem(_ =>
+            Core.Post(() =>
             {
                 int count = GetAccountDataCount(dataType, mask);
                 _ICTCTradeAPIExEvents_OnAccountUpdateEventHandler handler = OnAccountUpdate;
