@@ -993,7 +993,7 @@ namespace Order
 
                             DialogWindow win = new DialogWindow(6, true);
                             win.Owner = Prop.MainWindow;
-                            win.text1.Text = (des + Environment.NewLine + "(" + Symbolstring + ")");
+                            win.txtBlock1.Text = (des + Environment.NewLine + "(" + Symbolstring + ")");
                             win.ShowDialog();
                         }
                     }
@@ -1174,7 +1174,7 @@ namespace Order
                         Func.SystemLogger(Define.LogStatus.Notice, Application.Current, "[New Order] error message = " + des + " symbol = " + fo.Symbol);
                         DialogWindow win = new DialogWindow(6, true);
                         win.Owner = Prop.MainWindow;
-                        win.text1.Text = (des + Environment.NewLine + "(" + Symbolstring + ")");
+                        win.txtBlock1.Text = (des + Environment.NewLine + "(" + Symbolstring + ")");
                         win.ShowDialog();
                     }
                 }

@@ -11,6 +11,10 @@ namespace Order
 {
     public static partial class Common
     {
+        /// <summary>The margin queries' last summary line per account, under its lock.</summary>
+        public static readonly object dict_log_string_lock_queryMargin = new object();
+        public static System.Collections.Concurrent.ConcurrentDictionary<string, string> dict_queryMargin_log_string = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+
         /// <summary>
         /// This currently does nothing, so column order saved by SaveDataGridColumnInfo is not
         /// applied back to the grid here.

@@ -1,13 +1,6 @@
-using EZ98;
 using I4Framework;
-using I4Framework.CommonControl;
-using I4Framework.Define;
-using Order.Definitions;
-using OrderBook.MainPage;
+using static I4Framework.Define;
 using Newtonsoft.Json;
-using NewOrderBoxAPI;
-using NewOrderBoxAPI.Definitions;
-using OrderBook.OrderHelper;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,11 +13,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using QuasaVan;
 using TCTradeWrapperAPILib;
-using static FastOrderBox.ClassInstance;
-using static OrderBook.OrderHelper.CommonImports;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
-using ConversionClass;
 using System.Windows.Documents;
 namespace Order
 {

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
 using System.Xml.XPath;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace Order
 {

@@ -10,7 +10,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
-using I4Framework.Define;
+using QuasaVan;
+using static I4Framework.Define;
 
 namespace Order
 {
@@ -466,16 +467,16 @@ namespace Order
                                 if (Common.dict_broker_id_name.ContainsKey(broker))
                                 {
                                     broker = Common.dict_broker_id_name[broker];
-                                    dialog.text1.Text = broker + "-" + acc + " " + dialog.text1.Text;
+                                    dialog.txtBlock1.Text = broker + "-" + acc + " " + dialog.txtBlock1.Text;
                                 }
                                 else
                                 {
-                                    dialog.text1.Text = m_broker_acc + " " + dialog.text1.Text;
+                                    dialog.txtBlock1.Text = m_broker_acc + " " + dialog.txtBlock1.Text;
                                 }
                             }
                             else
                             {
-                                dialog.text1.Text = m_broker_acc + " " + dialog.text1.Text;
+                                dialog.txtBlock1.Text = m_broker_acc + " " + dialog.txtBlock1.Text;
                             }
                         }
                         dialog.ShowDialog();

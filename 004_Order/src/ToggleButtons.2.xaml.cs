@@ -5,13 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Threading;
 using FastOrderBox;
 using TCTradeWrapperAPILib;
 using Order;
 using Newtonsoft.Json;
-using CommonControl;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Threading;
 

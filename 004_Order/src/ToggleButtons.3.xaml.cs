@@ -21,7 +21,7 @@ namespace Order
         /// completed load. Throughout, long.MinValue is the "no value" marker and amounts arrive
         /// scaled by 1,000,000.
         /// </summary>
-        private void QueryMargin()
+        private void QueryMargin(int dataType, string AccMask, int itemCount)
         {
             try
             {

@@ -27,11 +27,7 @@ namespace Order
                     {
                         try
                         {
-                            var adiposition = (TCTradeWrapperAPILib.ADIPosition)
-                                              System.Activator.CreateInstance(
-                                                                              System.Type
-                                                                                  .GetTypeFromCLSID(new System
-                                                                                                    .Guid("D5F1627F-0150-45C4-86EB-6FAAC952775C")));
+                            var adiposition = new TCTradeWrapperAPILib.ADIPosition();
                             var num = ToggleButtons.TradeAPI.GetAccountData(this.dataType, i, this.AccMask, adiposition);
 
                             if (num != 1)
@@ -734,12 +730,7 @@ namespace Order
                             }
                             else
                             {
-                                var adifutureClosedPosition =
-                                    (TCTradeWrapperAPILib.ADIFutureClosedPosition)
-                                    System.Activator.CreateInstance(
-                                                                    System.Type.GetTypeFromCLSID(System.Guid
-                                                                                                 .Parse(
-                                                                                                        "968D1177-66B6-4115-9272-B140B4B41537")));
+                                var adifutureClosedPosition = new TCTradeWrapperAPILib.ADIFutureClosedPosition();
                                 // The return code is not checked here, unlike fd. The fields are
                                 // read whatever the call returned.
                                 var num = ToggleButtons.TradeAPI.GetAccountData(this.dataType, i, this.AccMask,

@@ -12,14 +12,10 @@ using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using Timer = System.Timers.Timer;
-using Util;
 using I4Framework;
 using System.Collections.Concurrent;
-using I4Framework.Extend;
 using System.Windows.Media.Effects;
-using System.Windows.Controls.DataVisualization.Charting;
-using I4Framework.Init;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Media.Animation;
 
 namespace Order

@@ -9,11 +9,8 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Order.Models;
 using Newtonsoft.Json;
-using Order.Converter;
 using I4Framework;
-using Order.Order;
 
 namespace Order
 {

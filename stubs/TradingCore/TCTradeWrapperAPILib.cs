@@ -170,7 +170,7 @@ namespace TCTradeWrapperAPILib
                 return Items(dataType, accountMask).Count;
         }
 
-        /// <summary>Fills the index-th item of the type (accounts, positions, margins) into the object; 1 when there is one.</summary>
+        /// <summary>Fills the index-th item of the type (accounts, positions, margins, and Parts/Order.cs's kinds) into the object; 1 when there is one.</summary>
         public int GetAccountData(int dataType, int index, string accountMask, object data)
         {
             lock (Core.Sync)
@@ -186,7 +186,7 @@ namespace TCTradeWrapperAPILib
                     ((ADIMargin)data).Fill(account);
                 else if (data is ADIPosition && position.HasValue)
                     ((ADIPosition)data).Fill(position.Value.Key, position.Value.Value);
-                else
+                else if (!FillOrderItem(data, items[index]))
                     return 0;
                 return 1;
             }
@@ -201,7 +201,7 @@ namespace TCTradeWrapperAPILib
                 case ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION:
                     return accounts.SelectMany(a => a.Positions.Where(p => p.Quantity != 0).Select(p => (object)new KeyValuePair<AccountData, PositionData>(a, p))).ToList();
                 default:
-                    return accounts.Cast<object>().ToList();
+                    return OrderItems(dataType, accounts) ?? accounts.Cast<object>().ToList();
             }
         }
 

@@ -9,12 +9,16 @@ namespace TCTradeWrapperAPILib
     {
         /// <summary>
         /// A general query of an account ("COVER_QTY", "COVER_LOCK" ...) as "KEY=value&amp;..." parameters.
-        /// Returns 0 when the core knows the account mask ("BrokerID-Account"), else -1.
+        /// Returns 0 when the core knows the account mask ("BrokerID-Account"), else -1; Parts/Order.cs answers the
+        /// queries it knows.
         /// </summary>
         public int GeneralQuery(int queryType, string queryName, string param, int flag, string accountMask)
         {
             lock (Core.Sync)
-                return Core.Accounts.Any(a => a.Mask == accountMask) ? 0 : -1;
+                if (!Core.Accounts.Any(a => a.Mask == accountMask))
+                    return -1;
+            OrderQuery(queryName, param, accountMask);
+            return 0;
         }
     }
 
