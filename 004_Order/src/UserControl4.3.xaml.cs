@@ -166,6 +166,22 @@ namespace Order
             return filter_type == "product" ? p.Symbol : filter_type == "account" ? p.BrokerID + "-" + p.Account : p.CurrencyToSystem;
         }
 
+        /// <summary>Opens the split window for the selected row's combined position.</summary>
+        private void btn_dissolve_Click(object sender, RoutedEventArgs e)
+        {
+            PositionData data = myDataGrid.SelectedItem as PositionData;
+            if (data == null)
+                return;
+            PositionDissolveSettingWindow window = new PositionDissolveSettingWindow(data);
+            window.Owner = Window.GetWindow(this) ?? Application.Current.MainWindow;
+            window.ShowDialog();
+        }
+
+        private void btn_export_Click(object sender, RoutedEventArgs e)
+        {
+            Common.ExportCsv(myDataGrid, "Position", 2);
+        }
+
         /// <summary>Drops the three filters: every row shows again and the headers lose their filter mark.</summary>
         private void btn_clearFilter_Click(object sender, RoutedEventArgs e)
         {

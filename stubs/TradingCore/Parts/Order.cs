@@ -180,10 +180,10 @@ namespace TCTradeWrapperAPILib
             });
         }
 
-        /// <summary>The volume of the symbol on that side in the account's filled combination orders (of one code, or all).</summary>
+        /// <summary>The volume of the symbol on that side in the account's filled combination orders (of one code, or of all: none or "").</summary>
         private static int Combined(string accountMask, string symbol, int side, string code)
         {
-            return combinations.Where(c => c["BrokerID"] + "-" + c["Account"] == accountMask && c["ExecType"] == "3" && (code == null || c["OptCombCode"] == code))
+            return combinations.Where(c => c["BrokerID"] + "-" + c["Account"] == accountMask && c["ExecType"] == "3" && (string.IsNullOrEmpty(code) || c["OptCombCode"] == code))
                 .Sum(c => c["Symbol"].Split('^').Select((s, n) => s == symbol && c["Sides"].Split('^')[n] == side.ToString() ? 1 : 0).Sum()
                     * int.Parse(c["FilledQuantity"]) * (c["CombSide"] == "1" ? 1 : -1));
         }
