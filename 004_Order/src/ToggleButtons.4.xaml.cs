@@ -42,7 +42,6 @@ namespace Order
         public ToggleButtons()
         {
             InitializeComponent();
-            Common.DispatcherHelper.Initialize();
             Func.RegisterMessage(this, "OrderManager_ChangeAccount");
             Func.RegisterMessage(this, "Order.UserControl2.CancelReport");
             if (TradeAPI == null)

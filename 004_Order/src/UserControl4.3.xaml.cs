@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
 using TCQuoteWrapperAPILib;
@@ -175,6 +176,24 @@ namespace Order
             PositionDissolveSettingWindow window = new PositionDissolveSettingWindow(data);
             window.Owner = Window.GetWindow(this) ?? Application.Current.MainWindow;
             window.ShowDialog();
+        }
+
+        /// <summary>A double click on a row opens the price ladder of its account and symbol, or brings up the one open.</summary>
+        private void myDataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            PositionData data = myDataGrid.SelectedItem as PositionData;
+            if (data == null)
+                return;
+            string key = data.BrokerID + "-" + data.Account + "," + data.Symbol;
+            FastOrderBox.FastOrderBoxMainWindow win;
+            if (Common.dict_orderWin.TryGetValue(key, out win))
+            {
+                win.Activate();
+                return;
+            }
+            win = FastOrderBox.MutilControl.ShowOrderBox(data.Account, data.BrokerID, data.Symbol);
+            Common.dict_orderWin[key] = win;
+            win.Closed += (s, a) => Common.dict_orderWin.Remove(key);
         }
 
         private void btn_export_Click(object sender, RoutedEventArgs e)
