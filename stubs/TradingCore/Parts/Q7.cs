@@ -229,8 +229,6 @@ namespace TCTradeWrapperAPILib
     /// <summary>A futures account's margin figures (GetAccountData kind 5), scaled by 10^6.</summary>
     public partial class ADIFutureMargin : ADIMargin
     {
-        public string LoginID { get { return Account; } }
-
         /// <summary>
         /// A figure by name: the balance (BeginningBalance, EndingBalance), the open profit of the account's
         /// positions at the last prices (OpenTradeEquity), ExcessEquity; long.MinValue for the figures the
@@ -263,29 +261,8 @@ namespace TCTradeWrapperAPILib
     /// </summary>
     public partial class ADIFuturePosition : ADIPosition
     {
-        public string AccountName
-        {
-            get
-            {
-                AccountData account = Core.FindAccount(BrokerID, Account);
-                return account == null ? "" : account.AccountName;
-            }
-        }
-
         public string Security { get { return SymbolParts.Part(Symbol, 3); } }
         public string Month { get { return SymbolParts.Part(Symbol, 4); } }
-        public string CallPut { get { return SymbolParts.Part(Symbol, 5); } }
-        public long StrikePrice { get { return SymbolParts.Strike(Symbol); } }
-
-        public string CurrencyToSystem
-        {
-            get
-            {
-                InstrumentData data = Core.Find(Symbol);
-                string currency;
-                return data != null && data.Info.TryGetValue("Currency", out currency) ? currency : "";
-            }
-        }
 
         public int SumBuyQty { get { return Side == 1 ? Quantity : 0; } }
         public int SumSellQty { get { return Side == 2 ? Quantity : 0; } }
@@ -295,19 +272,6 @@ namespace TCTradeWrapperAPILib
         public int YdSellQty { get { return 0; } }
         public long BuyAvgPrice { get { return Side == 1 ? AvgPrice : long.MinValue; } }
         public long SellAvgPrice { get { return Side == 2 ? AvgPrice : long.MinValue; } }
-        public long UsedMargin { get { return long.MinValue; } }
-        public long PrevSettlementPrice { get { return long.MinValue; } }
-
-        public long SettlementPrice
-        {
-            get
-            {
-                InstrumentData data = Core.Find(Symbol);
-                lock (Core.Sync)
-                    return data == null ? long.MinValue : Core.ToLong(data.Quote.Settlement);
-            }
-        }
-
         /// <summary>The open profit at the last price, in money scaled by 10^10.</summary>
         public long UnrealizedPL
         {
@@ -316,12 +280,6 @@ namespace TCTradeWrapperAPILib
                 lock (Core.Sync)
                     return Core.ToLong(SymbolParts.OpenProfit(new TradingCore.PositionData { Symbol = Symbol, Side = Side, Quantity = Quantity, AvgPrice = Core.ToDecimal(AvgPrice) }));
             }
-        }
-
-        /// <summary>Further fields by name; the core keeps none of them ("").</summary>
-        public string GetItemData(string key)
-        {
-            return "";
         }
     }
 
