@@ -18,7 +18,7 @@ using System.Runtime.InteropServices;
 // 組件沒有任何要公開的類型。
 [assembly: ComVisible(false)]
 
-[assembly: NeutralResourceLanguage("zh-tw", UltimateResourceFallbackLocation.Satellite)]
+[assembly: NeutralResourcesLanguage("zh-tw", UltimateResourceFallbackLocation.Satellite)]
 
 [assembly: AssemblyVersion("1.0.7.0")]
 [assembly: AssemblyFileVersion("1.0.7.0")]

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using GreeksCalculator;
 
 using Order;
 using QuasaVan;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Xceed.Wpf.Toolkit.Primitives;
 using static I4Framework.Define;
 using static I4Framework.Func;
 

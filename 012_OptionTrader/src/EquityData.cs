@@ -36,7 +36,7 @@ namespace OptionTrader
             _OpentradeEquityColor = Brushes.White;
             // A setting of "1", or no setting at all, gives isint = true, which formats amounts
             // with no decimals. Any other value gives decimals.
-            string st = I4Framework.Func.GetAppCommonProperty("OrderManager_IsDecimal", "1");
+            string st = I4Framework.Func.GetAppCommonProperty("OrderManager_IsDecimal", "1").ToString();
             if (st.ToString() == "1")
                 isint = true;
             else

@@ -2,23 +2,18 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using I4Framework;
-using I4Framework.Base;
 using System.Windows;
 using System.Windows.Controls;
 using Order;
 using System.Windows.Interop;
 using System.Windows.Resources;
-using OrderUI;
 using System.Net.Sockets;
-using TCoreAPI.Data;
 using System.Linq;
 
 namespace OptionTrader
 {
     public partial class TQuote : System.Windows.Controls.UserControl
     {
-        public static TCQuoteWrapperAPILib.TCQuoteAPIEx QuoteAPI;
-        public static int fontsize;
        
         #region ==  Event Method  ==
         private void RestoreColumnSetting()

@@ -1,4 +1,3 @@
-using OptionTrader.Common;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;

@@ -1,4 +1,3 @@
-using CommonControl;
 using I4Framework;
 using Order;
 using System;
@@ -202,6 +201,12 @@ namespace OptionTrader
                 {
                     Thread thConnect = new Thread(() =>
                     {
+                        TCQuoteAPIEx api = new TCQuoteAPIEx();
+                        api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                        api.OnServerTimeDiff += OnServerTimeDiff;
+                        api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                        QuoteAPI = api;
+                        api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Func.GetAppGlobalPermanentData("TCSystemName", ""));
                     });
                     thConnect.Start();
 
@@ -363,17 +368,17 @@ namespace OptionTrader
                 //停掉就是為什麼要用combobox_product.SelectionChanged -= combobox_product_SelectionChanged; 到需要時再用 SelectionChanged += combobox_product_SelectionChanged;
                 List<string> list_unsub = Common.list_sub_symbols.ToList();
                 // The hot contract is unsubscribed only for futures underlyings ("TC.F.").
-                // TargetQuote takes precedence over TargetQuote2 when both exist.
+                // The header is TargetQuote2; the first branch (once its older sibling TargetQuote's) is taken.
                 if (reflashtqute)
                 {
-                    if (TargetQuote.self != null)
+                    if (TargetQuote2.self != null)
                     {
                         if (Common.target_symbol_underlying.StartsWith("TC.F."))
                         {
-                            TargetQuote.self.UnSubHot();
+                            TargetQuote2.self.UnSubHot();
                         }
-                        TargetQuote.self.UnSubFuture();
-                        TargetQuote.self.UnSubUnderlying();
+                        TargetQuote2.self.UnSubFuture();
+                        TargetQuote2.self.UnSubUnderlying();
 
                         Common.target.LookUpName = "";
                         Common.target.LookUpName_Future = "";
@@ -544,13 +549,13 @@ namespace OptionTrader
                                     Common.Underlying = tempUnderlying;
                                     Common.target.Symbol_Underlying = Common.Underlying;
 
-                                    // With TargetQuote, the option rows are built here right after
-                                    // subscribing to the underlying. With TargetQuote2, they are
-                                    // built later by its timer.
-                                    if (TargetQuote.self != null)
+                                    // The option rows are built here right after subscribing to the
+                                    // underlying (the first branch, once the older TargetQuote's, is
+                                    // taken).
+                                    if (TargetQuote2.self != null)
                                     {
-                                        TargetQuote.self.needSetTQuoteData = true;
-                                        TargetQuote.self.SubUnderlying(Common.Underlying);
+                                        TargetQuote2.self.needSetTQuoteData = true;
+                                        TargetQuote2.self.SubUnderlying(Common.Underlying);
                                         SetOptionData();
                                         if (s.Contains(".SSE.") || s.Contains(".SZSE."))
                                             Common.IsSSE = true;
@@ -578,9 +583,9 @@ namespace OptionTrader
                                     Common.Future = Util.GetUnderlying_F(s);
                                     Common.target.Symbol = Common.Future;
 
-                                    if (TargetQuote.self != null)
+                                    if (TargetQuote2.self != null)
                                     {
-                                        TargetQuote.self.SubFuture(Common.Future);
+                                        TargetQuote2.self.SubFuture(Common.Future);
                                     }
                                 }
                             }
@@ -1063,9 +1068,9 @@ namespace OptionTrader
                         }
                         if (TQuote.self != null)
                         {
-                            if (TargetQuote.self != null)
+                            if (TargetQuote2.self != null)
                             {
-                                TQuote.self.SetHighLowPrice(TargetQuote.self.m_high, TargetQuote.self.m_low);
+                                TQuote.self.SetHighLowPrice(TargetQuote2.self.m_high, TargetQuote2.self.m_low);
                             }
                             else if (TargetQuote2.self != null)
                             {
@@ -1077,6 +1082,7 @@ namespace OptionTrader
                     // Positions take part in analysis only when their symbol is among the
                     // subscribed options, or when it is the target underlying and the future month
                     // is not shifted. Scenario type 1 turns analysis off for all positions.
+#if STRATEGYPARTS
                     foreach (Order.PositionData pd in Order.Common.list_all_position.ToList())
                     {
                         if (Common.scenarioType == 1)
@@ -1099,6 +1105,7 @@ namespace OptionTrader
                             }
                         }
                     }
+#endif
 
                     if (MaximumPainChart.self != null && MaximumPainChart.self.calcPainTimer != null)
                     {

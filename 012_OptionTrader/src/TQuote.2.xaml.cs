@@ -7,11 +7,9 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 using I4Framework          ;
-using I4Framework.Define   ;
-using TCoreAPILib          ;
+using static I4Framework.Define;
 using QuasaVan             ;
-using TechApp              ;
-using DrawTool             ; 
+ 
 using TCQuoteWrapperAPILib;
 
 using System.Xml.Serialization;
@@ -20,10 +18,7 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using System.Windows.Markup;
 
-using TradingLib;
-using TradingLib.API;
 using System.Windows.Controls.Primitives;
-using CommonControl;
 
 namespace OptionTrader
 {

@@ -4,9 +4,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,7 +18,6 @@ using Order;
 using System.Windows.Controls.Primitives;
 using FastOrderBox;
 using NewOrderBox;
-using LastFiveOrderBox;
 
 namespace OptionTrader
 {
@@ -203,7 +201,7 @@ namespace OptionTrader
                             if (MsgData.ToString() == "0")  //scenario type tradebook.
                             {
                                 if (Common.strAppExtendedResources == "") return;
-                                var win = new DialogWindow(false)
+                                var win = new QuasaVan.DialogWindow(false)
                                 {
                                     Owner = Application.Current.MainWindow,
                                     btn_no = { Visibility = Visibility.Collapsed },
@@ -223,7 +221,7 @@ namespace OptionTrader
                             else
                             {
                                 if (Common.strAppExtendedResources != "") return;
-                                var win = new DialogWindow(false)
+                                var win = new QuasaVan.DialogWindow(false)
                                 {
                                     Owner = Application.Current.MainWindow,
                                     btn_no = { Visibility = Visibility.Collapsed },

@@ -534,7 +534,7 @@ namespace OptionTrader
                     decimal.TryParse(image.Tag.ToString(), out price);
                     if (Common.dict_optionDatas_call.ContainsKey(price))
                     {
-                        TargetQuote.ShowDayTrendMultiChart(Common.dict_optionDatas_call[price].Symbol, Common.target.Name);
+                        TargetQuote2.ShowDayTrendChart(Common.dict_optionDatas_call[price].Symbol, Common.target.Name);
                     }
                 }
                 e.Handled = true;
@@ -558,7 +558,7 @@ namespace OptionTrader
                     decimal.TryParse(image.Tag.ToString(), out price);
                     if (Common.dict_optionDatas_put.ContainsKey(price))
                     {
-                        TargetQuote.ShowDayTrendMultiChart(Common.dict_optionDatas_put[price].Symbol, Common.target.Name);
+                        TargetQuote2.ShowDayTrendChart(Common.dict_optionDatas_put[price].Symbol, Common.target.Name);
                     }
                 }
                 e.Handled = true;

@@ -1,14 +1,6 @@
-using CommonControl;
-using GreeksCalculator;
 using I4Framework;
-using I4Framework.Api;
-using I4Framework.Codec;
-using I4Framework.Database;
 using Newtonsoft.Json;
 using OptionTrader.Converter;
-using OptionTrader.MessageData;
-using OptionTrader.ModelData;
-using ServiceAPI;
 using System;
 using System.Collections.Generic;
 using System.Windows;

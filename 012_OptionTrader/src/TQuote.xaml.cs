@@ -10,12 +10,12 @@ using System.Collections;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Order;
-using OptionTrader.Common;
 using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
 
 using QuasaVan;
 using I4Framework;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Point = System.Windows.Point;
 
@@ -57,21 +57,21 @@ namespace OptionTrader
             dataGrid_Put.FontSize = fontsize;
 
             string FilePath = Prop.AppRootPath + "UserSetting.ini";
-            Common.Common.ShowSetPRIADJ = QuasaVan.Util.ReadString("OptionTrader", "ShowSetPRIADJ", "1", FilePath, "utf-8", 1024);
+            Common.ShowSetPRIADJ = QuasaVan.Util.ReadString("OptionTrader", "ShowSetPRIADJ", "1", FilePath, "utf-8", 1024);
             string StrikePriceSortType = Func.GetAppCommonProperty("StrikePriceSortType", "1").ToString();
-            Common.Common.BarValueShowHide = Func.GetAppCommonProperty("TQuoteBarValueShowHide", "1").ToString();
-            Common.Common.UpdateChangeColor = Func.GetAppCommonProperty("TQuoteUpdateChangeColor", "0").ToString();
+            Common.BarValueShowHide = Func.GetAppCommonProperty("TQuoteBarValueShowHide", "1").ToString();
+            Common.UpdateChangeColor = Func.GetAppCommonProperty("TQuoteUpdateChangeColor", "0").ToString();
 
             // All three views get the same sort key and direction below, so the price, call and
             // put grids list strikes in the same order.
-            view1 = new ListCollectionView(Common.Common.priceDatas);   
+            view1 = new ListCollectionView(Common.priceDatas);   
             this.dataGrid_Price.ItemsSource = view1;
-            this.dataGrid_Price.DataContext = Common.Common.enddata;
+            this.dataGrid_Price.DataContext = Common.enddata;
 
-            view2 = new ListCollectionView(Common.Common.optionDatasCall);
+            view2 = new ListCollectionView(Common.optionDatasCall);
             this.dataGrid_Call.ItemsSource = view2;
 
-            view3 = new ListCollectionView(Common.Common.optionDatasPut);
+            view3 = new ListCollectionView(Common.optionDatasPut);
             this.dataGrid_Put.ItemsSource = view3;
 
             // "1" sorts ascending and "2" descending. Any other value leaves the views in
@@ -118,9 +118,8 @@ namespace OptionTrader
 
             ColumnSync = Func.GetAppCommonProperty("ColumnSync", "1").ToString();
             ColumnSymmetry = Func.GetAppCommonProperty("ColumnSymmetry", "1").ToString();
-            Common.Common.BarValuePropertyName = Func.GetAppCommonProperty("BarValuePropertyName", "").ToString();
+            Common.BarValuePropertyName = Func.GetAppCommonProperty("BarValuePropertyName", "").ToString();
 
-            CommonControl.MainControl mc = new CommonControl.MainControl(true, true);
                        
             Func.RegisterMessage(this, "OptionTrader_AddOrderToTQuote", false);
             Func.RegisterMessage(this, "OptionTrader_DeleteOrder", false);
@@ -377,7 +376,7 @@ namespace OptionTrader
                             }
                         }                       
                                                 
-                        Common.Common.ShowOrderBox(opt.Symbol, 0, 0, 0);
+                        Common.ShowOrderBox(opt.Symbol, 0, 0, 0);
                     }
                 }
             }
@@ -467,7 +466,7 @@ namespace OptionTrader
                             }
                         }
                         
-                        Common.Common.ShowOrderBox(opt.Symbol, 0, 0, 0);
+                        Common.ShowOrderBox(opt.Symbol, 0, 0, 0);
                     }
                 }
             }
@@ -697,7 +696,7 @@ namespace OptionTrader
                 Separator spr = dataGrid.ContextMenu.Items[4] as Separator;
                 if (spr != null)
                 {
-                    if (Common.Common.scenarioType == 1)
+                    if (Common.scenarioType == 1)
                     {
                         spr.Visibility = Visibility.Collapsed;
                     }
@@ -728,7 +727,7 @@ namespace OptionTrader
                     MenuItem mi = obj as MenuItem;
                     if (mi != null)
                     {
-                        if (Common.Common.scenarioType == 1)
+                        if (Common.scenarioType == 1)
                         {
                             if (mi.Tag != null && (mi.Tag.ToString() == "7" || mi.Tag.ToString() == "8"))
                             {
@@ -787,7 +786,7 @@ namespace OptionTrader
 
                             if (mi.Tag != null && (mi.Tag.ToString() == "6"))
                             {
-                                if (Common.Common.scenarioType == 1)
+                                if (Common.scenarioType == 1)
                                 {
                                     mi.IsEnabled = false;
                                 }

@@ -10,8 +10,7 @@ using System.Windows.Input;
 using System.Threading;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Extension;
+using static I4Framework.Define;
 using QuasaVan;
 
 namespace OptionTrader
@@ -157,7 +156,8 @@ namespace OptionTrader
                 // and a new window and chart control are built.
                 if (win_TechChart1 == null || !win_TechChart1.IsLoaded)
                 {
-                    UserControl tcw;
+                    UserControl tcw = null;
+#if TECHCHARTS
                     if (Common.IsM2)
                     {
                         tcw = new TechApp.UserControl5("ChangeSymbol1", 0);
@@ -166,6 +166,9 @@ namespace OptionTrader
                         tcw = new TechApp.UserControl4("ChangeSymbol1", 1);
                     else
                         tcw = new TechApp.UserControl4("ChangeSymbol1", 0);
+#else
+                    tcw = new UserControl();
+#endif
                     // The chart control is tagged "1", and the chart is driven by the
                     // "ChangeSymbol1" message sent below.
                     tcw.Tag = "1";
@@ -351,6 +354,23 @@ namespace OptionTrader
             }
         }
         
+        /// <summary>Creates the header's quote API, attaches its handlers and connects it (the thread TargetQuote_Loaded starts).</summary>
+        private void ch()
+        {
+            try
+            {
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                api.OnQuoteData += QuoteAPI_OnQuoteData;
+                this.QuoteAPI = api;
+                api.Connect(I4Framework.Func.GetAppGlobalPermanentData("TCHostAddress", "."), I4Framework.Func.GetAppGlobalPermanentData("TCSystemName", ""));
+            }
+            catch (Exception err)
+            {
+                I4Framework.Func.SystemLogger(Define.LogStatus.Error, this, new string[] { err.Message + Environment.NewLine + err.StackTrace });
+            }
+        }
+
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
             try
@@ -1342,10 +1362,12 @@ namespace OptionTrader
                     // missed.
                     Common.target.Name_Future = Common.target.LookUpName_Future;
 
+#if STRATEGYPARTS
                     if (Common.scenarioType == 2)
                     {
                         StrategyOrder.sodata.AddTargetButtonEnable = true;
                     }
+#endif
 
                     Common.target_symbol_future = symbol;
 
@@ -1420,7 +1442,9 @@ namespace OptionTrader
                         Common.target.Name = QuasaVan.Util.GetProductShowName(Common.target_symbol_future);
                     }
 
+#if STRATEGYPARTS
                     StrategyOrder.ChangePositionEnableAnalysis();
+#endif
                 }
             }
             catch (Exception err)

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 
 namespace OptionTrader.Charts

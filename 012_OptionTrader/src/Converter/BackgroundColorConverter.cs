@@ -1,5 +1,4 @@
 using I4Framework;
-using Order.Define;
 using System;
 using System.Globalization;
 using System.Windows.Data;

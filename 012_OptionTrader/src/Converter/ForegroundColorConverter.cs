@@ -2,7 +2,6 @@ using I4Framework;
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using Order.Define;
 
 namespace OptionTrader.Converter
 {

@@ -113,11 +113,12 @@ namespace TCQuoteWrapperAPILib
         /// The classification level below the given keys (the first empty key ends them), read from the
         /// parts of the symbols "TC.kind.exchange.security.month.callput.strike": "id,name|..." for the next
         /// part's values, or, where that part is the symbols' last (or five keys are given), the matching
-        /// symbols as "symbol,name|...".
+        /// symbols as "symbol,name|...". An option's call/put part (C or P) is the level "CALL" or "PUT".
         /// </summary>
         public string GetSymbolClassifications(string key1, string key2, string key3, string key4, string key5)
         {
-            string[] keys = new[] { key1, key2, key3, key4, key5 }.TakeWhile(k => !string.IsNullOrEmpty(k)).ToArray();
+            string[] keys = new[] { key1, key2, key3, key4, key5 }.TakeWhile(k => !string.IsNullOrEmpty(k))
+                .Select((k, n) => n == 4 && (k == "CALL" || k == "PUT") ? k.Substring(0, 1) : k).ToArray();
             int next = keys.Length + 1;
             List<InstrumentData> matches;
             lock (Core.Sync)
@@ -129,7 +130,8 @@ namespace TCQuoteWrapperAPILib
             if (keys.Length == 5 || matches.Any(i => i.Symbol.Split('.').Length == next + 1))
                 return string.Join("|", matches.Select(i => i.Symbol + "," + i.Name));
             return string.Join("|", matches.Select(i => i.Symbol.Split('.')[next]).Distinct()
-                .Select(id => id + "," + (keys.Length > 0 ? id : id == "S" ? "Stock" : id == "F" ? "Future" : id == "O" ? "Option" : id)));
+                .Select(id => next == 5 && (id == "C" || id == "P") ? (id == "C" ? "CALL,Call" : "PUT,Put")
+                    : id + "," + (keys.Length > 0 ? id : id == "S" ? "Stock" : id == "F" ? "Future" : id == "O" ? "Option" : id)));
         }
 
         /// <summary>Subscribes a symbol's time and sales: sent at once, then after each of its trades.</summary>

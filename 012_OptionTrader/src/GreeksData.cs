@@ -1,0 +1,85 @@
+using System.ComponentModel;
+
+namespace OptionTrader
+{
+    /// <summary>
+    /// The Greeks summary of the legs: each Greek's total and its value on the four P/L charts (1-4), the
+    /// step change of the price, volatility or time it is tried with and the P/L that step gives, the premium,
+    /// the futures-equivalent quantity and the P/L's maximum and minimum.
+    /// </summary>
+    public class GreeksData : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void Notify(string propName)
+        {
+            if (this.PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propName));
+        }
+
+        private decimal _Delta;
+        public decimal Delta { get { return _Delta; } set { if (_Delta == value) return; _Delta = value; Notify("Delta"); } }
+        private decimal _Delta1;
+        public decimal Delta1 { get { return _Delta1; } set { if (_Delta1 == value) return; _Delta1 = value; Notify("Delta1"); } }
+        private decimal _Delta2;
+        public decimal Delta2 { get { return _Delta2; } set { if (_Delta2 == value) return; _Delta2 = value; Notify("Delta2"); } }
+        private decimal _Delta3;
+        public decimal Delta3 { get { return _Delta3; } set { if (_Delta3 == value) return; _Delta3 = value; Notify("Delta3"); } }
+        private decimal _Delta4;
+        public decimal Delta4 { get { return _Delta4; } set { if (_Delta4 == value) return; _Delta4 = value; Notify("Delta4"); } }
+        private decimal _DeltaChange;
+        public decimal DeltaChange { get { return _DeltaChange; } set { if (_DeltaChange == value) return; _DeltaChange = value; Notify("DeltaChange"); } }
+        private decimal _DeltaPL;
+        public decimal DeltaPL { get { return _DeltaPL; } set { if (_DeltaPL == value) return; _DeltaPL = value; Notify("DeltaPL"); } }
+        private decimal _Gamma;
+        public decimal Gamma { get { return _Gamma; } set { if (_Gamma == value) return; _Gamma = value; Notify("Gamma"); } }
+        private decimal _Gamma1;
+        public decimal Gamma1 { get { return _Gamma1; } set { if (_Gamma1 == value) return; _Gamma1 = value; Notify("Gamma1"); } }
+        private decimal _Gamma2;
+        public decimal Gamma2 { get { return _Gamma2; } set { if (_Gamma2 == value) return; _Gamma2 = value; Notify("Gamma2"); } }
+        private decimal _Gamma3;
+        public decimal Gamma3 { get { return _Gamma3; } set { if (_Gamma3 == value) return; _Gamma3 = value; Notify("Gamma3"); } }
+        private decimal _Gamma4;
+        public decimal Gamma4 { get { return _Gamma4; } set { if (_Gamma4 == value) return; _Gamma4 = value; Notify("Gamma4"); } }
+        private decimal _GammaChange;
+        public decimal GammaChange { get { return _GammaChange; } set { if (_GammaChange == value) return; _GammaChange = value; Notify("GammaChange"); } }
+        private decimal _GammaPL;
+        public decimal GammaPL { get { return _GammaPL; } set { if (_GammaPL == value) return; _GammaPL = value; Notify("GammaPL"); } }
+        private decimal _Theta;
+        public decimal Theta { get { return _Theta; } set { if (_Theta == value) return; _Theta = value; Notify("Theta"); } }
+        private decimal _Theta1;
+        public decimal Theta1 { get { return _Theta1; } set { if (_Theta1 == value) return; _Theta1 = value; Notify("Theta1"); } }
+        private decimal _Theta2;
+        public decimal Theta2 { get { return _Theta2; } set { if (_Theta2 == value) return; _Theta2 = value; Notify("Theta2"); } }
+        private decimal _Theta3;
+        public decimal Theta3 { get { return _Theta3; } set { if (_Theta3 == value) return; _Theta3 = value; Notify("Theta3"); } }
+        private decimal _Theta4;
+        public decimal Theta4 { get { return _Theta4; } set { if (_Theta4 == value) return; _Theta4 = value; Notify("Theta4"); } }
+        private decimal _ThetaChange;
+        public decimal ThetaChange { get { return _ThetaChange; } set { if (_ThetaChange == value) return; _ThetaChange = value; Notify("ThetaChange"); } }
+        private decimal _ThetaPL;
+        public decimal ThetaPL { get { return _ThetaPL; } set { if (_ThetaPL == value) return; _ThetaPL = value; Notify("ThetaPL"); } }
+        private decimal _Vega;
+        public decimal Vega { get { return _Vega; } set { if (_Vega == value) return; _Vega = value; Notify("Vega"); } }
+        private decimal _Vega1;
+        public decimal Vega1 { get { return _Vega1; } set { if (_Vega1 == value) return; _Vega1 = value; Notify("Vega1"); } }
+        private decimal _Vega2;
+        public decimal Vega2 { get { return _Vega2; } set { if (_Vega2 == value) return; _Vega2 = value; Notify("Vega2"); } }
+        private decimal _Vega3;
+        public decimal Vega3 { get { return _Vega3; } set { if (_Vega3 == value) return; _Vega3 = value; Notify("Vega3"); } }
+        private decimal _Vega4;
+        public decimal Vega4 { get { return _Vega4; } set { if (_Vega4 == value) return; _Vega4 = value; Notify("Vega4"); } }
+        private decimal _VegaChange;
+        public decimal VegaChange { get { return _VegaChange; } set { if (_VegaChange == value) return; _VegaChange = value; Notify("VegaChange"); } }
+        private decimal _VegaPL;
+        public decimal VegaPL { get { return _VegaPL; } set { if (_VegaPL == value) return; _VegaPL = value; Notify("VegaPL"); } }
+        private string _Cost = "";
+        public string Cost { get { return _Cost; } set { if (_Cost == value) return; _Cost = value; Notify("Cost"); } }
+        private string _EqualQty = "";
+        public string EqualQty { get { return _EqualQty; } set { if (_EqualQty == value) return; _EqualQty = value; Notify("EqualQty"); } }
+        private string _MaxPL = "";
+        public string MaxPL { get { return _MaxPL; } set { if (_MaxPL == value) return; _MaxPL = value; Notify("MaxPL"); } }
+        private string _MinPL = "";
+        public string MinPL { get { return _MinPL; } set { if (_MinPL == value) return; _MinPL = value; Notify("MinPL"); } }
+    }
+}
