@@ -110,11 +110,12 @@ namespace OptionTrader
         public static decimal max_TCore = 0;
         public static decimal min_TCore = 0;
         public static double max_barValue = 0;
-        public static int frac_Delta = Order.Common.frac_Delta;
-        public static int frac_Gamma = Order.Common.frac_Gamma;
-        public static int frac_Theta = Order.Common.frac_Theta;
-        public static int frac_Vega = Order.Common.frac_Vega;
-        public static int frac_IV = Order.Common.frac_IV;
+        /// <summary>Decimals of the Greeks and the implied volatility.</summary>
+        public static int frac_Delta = 4;
+        public static int frac_Gamma = 4;
+        public static int frac_Theta = 4;
+        public static int frac_Vega = 4;
+        public static int frac_IV = 2;
         public static int prob_digit = 2;
         /// <summary>The width (pixels) a price label takes on the charts' axis.</summary>
         public static double price_text_length = 40;
@@ -159,9 +160,9 @@ namespace OptionTrader
 
         #region 計算
         /// <summary>Days as a fraction of a year (YearDays).</summary>
-        public static double CalcTime(int days)
+        public static double CalcTime(double days)
         {
-            return (double)days / YearDays;
+            return days / YearDays;
         }
 
         /// <summary>
@@ -305,8 +306,8 @@ namespace OptionTrader
 #endif
         }
 
-        private static Charts.TechChartWindow win_TechChart = null;
-        private static Charts.TechChartWindow win_TechChartTarget = null;
+        private static Charts.TechChartWindow win_TechChart;
+        private static Charts.TechChartWindow win_TechChartTarget;
 
         /// <summary>
         /// Shows the technical chart window and the symbol in it: one window for the options, another for the

@@ -9,6 +9,7 @@ namespace OptionTrader
     /// One strategy leg or order-ticket row: the contract and its quote, IVs and Greeks (display texts), the
     /// side and quantity, the position it stands for, the order settings of the ticket (order type, price
     /// type, time in force, open/close, iceberg) and the core's greeks list of the leg.
+    /// Visibilities are kept as the int of their System.Windows.Visibility value.
     /// </summary>
     public class OrderData : INotifyPropertyChanged
     {
@@ -151,12 +152,14 @@ namespace OptionTrader
         }
 
         /// <summary>
-        /// Sets the limit price the price type shows: hit takes the other side's price (the ask to buy, the bid
-        /// to sell), join this side's, mid the middle price; a typed limit price is set from the hit price only
-        /// when it is empty or when forced.
+        /// Sets the limit price the price type shows (show): hit takes the other side's price (the ask to buy,
+        /// the bid to sell), join this side's, mid the middle price; a typed limit price is filled from the hit
+        /// price (else the last price) only while it is empty and fillEmpty is set.
         /// </summary>
-        public void SetShowPrice(bool force)
+        public void SetShowPrice(bool show, bool fillEmpty = true)
         {
+            if (!show)
+                return;
             string hit = Side == 2 ? Bid : Ask, join = Side == 2 ? Ask : Bid;
             if (OrderType2 == 1)
                 LimitPrice = hit;
@@ -164,7 +167,7 @@ namespace OptionTrader
                 LimitPrice = join;
             else if (OrderType2 == 3)
                 LimitPrice = Mid;
-            else if (OrderType2 == 0 && (force || LimitPrice == ""))
+            else if (OrderType2 == 0 && fillEmpty && LimitPrice == "")
                 LimitPrice = hit != "" ? hit : TradingPrice;
         }
 
@@ -278,29 +281,29 @@ namespace OptionTrader
         public int DiscloseQtyIncrement { get { return _DiscloseQtyIncrement; } set { if (_DiscloseQtyIncrement == value) return; _DiscloseQtyIncrement = value; Notify("DiscloseQtyIncrement"); } }
         private int _DiscloseQtyType;
         public int DiscloseQtyType { get { return _DiscloseQtyType; } set { if (_DiscloseQtyType == value) return; _DiscloseQtyType = value; Notify("DiscloseQtyType"); } }
-        private Visibility _IcebergVisibility = Visibility.Collapsed;
-        public Visibility IcebergVisibility { get { return _IcebergVisibility; } set { if (_IcebergVisibility == value) return; _IcebergVisibility = value; Notify("IcebergVisibility"); } }
-        private Visibility _LimitPriceVisibility = Visibility.Visible;
-        public Visibility LimitPriceVisibility { get { return _LimitPriceVisibility; } set { if (_LimitPriceVisibility == value) return; _LimitPriceVisibility = value; Notify("LimitPriceVisibility"); } }
-        private Visibility _PriceVisibility = Visibility.Visible;
-        public Visibility PriceVisibility { get { return _PriceVisibility; } set { if (_PriceVisibility == value) return; _PriceVisibility = value; Notify("PriceVisibility"); } }
-        private Visibility _OrderTypeVisibility = Visibility.Visible;
-        public Visibility OrderTypeVisibility { get { return _OrderTypeVisibility; } set { if (_OrderTypeVisibility == value) return; _OrderTypeVisibility = value; Notify("OrderTypeVisibility"); } }
-        private Visibility _TimeInForceVisibility = Visibility.Visible;
-        public Visibility TimeInForceVisibility { get { return _TimeInForceVisibility; } set { if (_TimeInForceVisibility == value) return; _TimeInForceVisibility = value; Notify("TimeInForceVisibility"); } }
-        private Visibility _PositionEffectVisibility = Visibility.Visible;
-        public Visibility PositionEffectVisibility { get { return _PositionEffectVisibility; } set { if (_PositionEffectVisibility == value) return; _PositionEffectVisibility = value; Notify("PositionEffectVisibility"); } }
-        private Visibility _RODVisibility = Visibility.Visible;
-        public Visibility RODVisibility { get { return _RODVisibility; } set { if (_RODVisibility == value) return; _RODVisibility = value; Notify("RODVisibility"); } }
-        private Visibility _IOCVisibility = Visibility.Visible;
-        public Visibility IOCVisibility { get { return _IOCVisibility; } set { if (_IOCVisibility == value) return; _IOCVisibility = value; Notify("IOCVisibility"); } }
-        private Visibility _FOKVisibility = Visibility.Visible;
-        public Visibility FOKVisibility { get { return _FOKVisibility; } set { if (_FOKVisibility == value) return; _FOKVisibility = value; Notify("FOKVisibility"); } }
-        private Visibility _OrderType2Visibility_HIT = Visibility.Visible;
-        public Visibility OrderType2Visibility_HIT { get { return _OrderType2Visibility_HIT; } set { if (_OrderType2Visibility_HIT == value) return; _OrderType2Visibility_HIT = value; Notify("OrderType2Visibility_HIT"); } }
-        private Visibility _OrderType2Visibility_JOIN = Visibility.Visible;
-        public Visibility OrderType2Visibility_JOIN { get { return _OrderType2Visibility_JOIN; } set { if (_OrderType2Visibility_JOIN == value) return; _OrderType2Visibility_JOIN = value; Notify("OrderType2Visibility_JOIN"); } }
-        private Visibility _OrderType2Visibility_MID = Visibility.Visible;
-        public Visibility OrderType2Visibility_MID { get { return _OrderType2Visibility_MID; } set { if (_OrderType2Visibility_MID == value) return; _OrderType2Visibility_MID = value; Notify("OrderType2Visibility_MID"); } }
+        private int _IcebergVisibility = 2;
+        public Visibility IcebergVisibility { get { return (Visibility)_IcebergVisibility; } set { if (_IcebergVisibility == (int)value) return; _IcebergVisibility = (int)value; Notify("IcebergVisibility"); } }
+        private int _LimitPriceVisibility;
+        public Visibility LimitPriceVisibility { get { return (Visibility)_LimitPriceVisibility; } set { if (_LimitPriceVisibility == (int)value) return; _LimitPriceVisibility = (int)value; Notify("LimitPriceVisibility"); } }
+        private int _PriceVisibility;
+        public Visibility PriceVisibility { get { return (Visibility)_PriceVisibility; } set { if (_PriceVisibility == (int)value) return; _PriceVisibility = (int)value; Notify("PriceVisibility"); } }
+        private int _OrderTypeVisibility;
+        public Visibility OrderTypeVisibility { get { return (Visibility)_OrderTypeVisibility; } set { if (_OrderTypeVisibility == (int)value) return; _OrderTypeVisibility = (int)value; Notify("OrderTypeVisibility"); } }
+        private int _TimeInForceVisibility;
+        public Visibility TimeInForceVisibility { get { return (Visibility)_TimeInForceVisibility; } set { if (_TimeInForceVisibility == (int)value) return; _TimeInForceVisibility = (int)value; Notify("TimeInForceVisibility"); } }
+        private int _PositionEffectVisibility;
+        public Visibility PositionEffectVisibility { get { return (Visibility)_PositionEffectVisibility; } set { if (_PositionEffectVisibility == (int)value) return; _PositionEffectVisibility = (int)value; Notify("PositionEffectVisibility"); } }
+        private int _RODVisibility;
+        public Visibility RODVisibility { get { return (Visibility)_RODVisibility; } set { if (_RODVisibility == (int)value) return; _RODVisibility = (int)value; Notify("RODVisibility"); } }
+        private int _IOCVisibility;
+        public Visibility IOCVisibility { get { return (Visibility)_IOCVisibility; } set { if (_IOCVisibility == (int)value) return; _IOCVisibility = (int)value; Notify("IOCVisibility"); } }
+        private int _FOKVisibility;
+        public Visibility FOKVisibility { get { return (Visibility)_FOKVisibility; } set { if (_FOKVisibility == (int)value) return; _FOKVisibility = (int)value; Notify("FOKVisibility"); } }
+        private int _OrderType2Visibility_HIT;
+        public Visibility OrderType2Visibility_HIT { get { return (Visibility)_OrderType2Visibility_HIT; } set { if (_OrderType2Visibility_HIT == (int)value) return; _OrderType2Visibility_HIT = (int)value; Notify("OrderType2Visibility_HIT"); } }
+        private int _OrderType2Visibility_JOIN;
+        public Visibility OrderType2Visibility_JOIN { get { return (Visibility)_OrderType2Visibility_JOIN; } set { if (_OrderType2Visibility_JOIN == (int)value) return; _OrderType2Visibility_JOIN = (int)value; Notify("OrderType2Visibility_JOIN"); } }
+        private int _OrderType2Visibility_MID;
+        public Visibility OrderType2Visibility_MID { get { return (Visibility)_OrderType2Visibility_MID; } set { if (_OrderType2Visibility_MID == (int)value) return; _OrderType2Visibility_MID = (int)value; Notify("OrderType2Visibility_MID"); } }
     }
 }

@@ -8,6 +8,7 @@ namespace OptionTrader
     /// One strike row of the quote board's middle column: the strike, the legs checked on it (buy/sell call,
     /// buy/sell put) and whether each may be checked, the settlement high/low marks above or below the
     /// strike, and the ATM colours.
+    /// Visibilities are kept as the int of their System.Windows.Visibility value.
     /// </summary>
     public class PriceData : INotifyPropertyChanged
     {
@@ -55,14 +56,14 @@ namespace OptionTrader
         public bool EnableSellPut { get { return _EnableSellPut; } set { if (_EnableSellPut == value) return; _EnableSellPut = value; Notify("EnableSellPut"); } }
         private double _TechButtonHeight;
         public double TechButtonHeight { get { return _TechButtonHeight; } set { if (_TechButtonHeight == value) return; _TechButtonHeight = value; Notify("TechButtonHeight"); } }
-        private Visibility _HighVisibility1 = Visibility.Collapsed;
-        public Visibility HighVisibility1 { get { return _HighVisibility1; } set { if (_HighVisibility1 == value) return; _HighVisibility1 = value; Notify("HighVisibility1"); } }
-        private Visibility _HighVisibility2 = Visibility.Collapsed;
-        public Visibility HighVisibility2 { get { return _HighVisibility2; } set { if (_HighVisibility2 == value) return; _HighVisibility2 = value; Notify("HighVisibility2"); } }
-        private Visibility _LowVisibility1 = Visibility.Collapsed;
-        public Visibility LowVisibility1 { get { return _LowVisibility1; } set { if (_LowVisibility1 == value) return; _LowVisibility1 = value; Notify("LowVisibility1"); } }
-        private Visibility _LowVisibility2 = Visibility.Collapsed;
-        public Visibility LowVisibility2 { get { return _LowVisibility2; } set { if (_LowVisibility2 == value) return; _LowVisibility2 = value; Notify("LowVisibility2"); } }
+        private int _HighVisibility1 = 2;
+        public Visibility HighVisibility1 { get { return (Visibility)_HighVisibility1; } set { if (_HighVisibility1 == (int)value) return; _HighVisibility1 = (int)value; Notify("HighVisibility1"); } }
+        private int _HighVisibility2 = 2;
+        public Visibility HighVisibility2 { get { return (Visibility)_HighVisibility2; } set { if (_HighVisibility2 == (int)value) return; _HighVisibility2 = (int)value; Notify("HighVisibility2"); } }
+        private int _LowVisibility1 = 2;
+        public Visibility LowVisibility1 { get { return (Visibility)_LowVisibility1; } set { if (_LowVisibility1 == (int)value) return; _LowVisibility1 = (int)value; Notify("LowVisibility1"); } }
+        private int _LowVisibility2 = 2;
+        public Visibility LowVisibility2 { get { return (Visibility)_LowVisibility2; } set { if (_LowVisibility2 == (int)value) return; _LowVisibility2 = (int)value; Notify("LowVisibility2"); } }
         private Brush _PriceBG;
         public Brush PriceBG { get { return _PriceBG; } set { if (_PriceBG == value) return; _PriceBG = value; Notify("PriceBG"); } }
         private Brush _PriceFG;

@@ -6,6 +6,7 @@ namespace OptionTrader
     /// <summary>
     /// The strategy legs' totals: the margin they use, the premium (Point) and the stock legs' market value with
     /// their titles, the Greeks totals, which buttons may be used and whether every leg is in the analysis.
+    /// Visibilities are kept as the int of their System.Windows.Visibility value.
     /// </summary>
     public class SOData : INotifyPropertyChanged
     {
@@ -27,8 +28,8 @@ namespace OptionTrader
         public string MarketValue { get { return _MarketValue; } set { if (_MarketValue == value) return; _MarketValue = value; Notify("MarketValue"); } }
         private string _MarketValueTitle = "";
         public string MarketValueTitle { get { return _MarketValueTitle; } set { if (_MarketValueTitle == value) return; _MarketValueTitle = value; Notify("MarketValueTitle"); } }
-        private Visibility _MarketValueVisibility = Visibility.Collapsed;
-        public Visibility MarketValueVisibility { get { return _MarketValueVisibility; } set { if (_MarketValueVisibility == value) return; _MarketValueVisibility = value; Notify("MarketValueVisibility"); } }
+        private int _MarketValueVisibility = 2;
+        public Visibility MarketValueVisibility { get { return (Visibility)_MarketValueVisibility; } set { if (_MarketValueVisibility == (int)value) return; _MarketValueVisibility = (int)value; Notify("MarketValueVisibility"); } }
         private string _Delta = "";
         public string Delta { get { return _Delta; } set { if (_Delta == value) return; _Delta = value; Notify("Delta"); } }
         private string _Gamma = "";

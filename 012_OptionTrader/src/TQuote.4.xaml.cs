@@ -578,8 +578,9 @@ namespace OptionTrader
                     }
                 }
 
+                // The put is priced the same way as the call.
                 decimal put_value = 0;
-                decimal.TryParse(put.ReferencePrice, out put_value);
+                decimal.TryParse(put.TradingPrice, out put_value);
                 if (put_value == 0)
                 {
                     decimal Bid = 0;
@@ -592,7 +593,7 @@ namespace OptionTrader
                     }
                     else
                     {
-                        decimal.TryParse(put.TradingPrice, out put_value);
+                        decimal.TryParse(put.ReferencePrice, out put_value);
                     }
                 }
 

@@ -9,6 +9,7 @@ namespace OptionTrader
     /// TAIFEX underlyings, the hot contract for other futures), as display texts, volumes, colour codes
     /// (0 par, 1 up, 2 down, 3 upper limit, 4 lower limit), the account's position and the moving averages of
     /// the user-defined quote.
+    /// Visibilities are kept as the int of their System.Windows.Visibility value.
     /// </summary>
     public class TargetData : INotifyPropertyChanged
     {
@@ -174,8 +175,8 @@ namespace OptionTrader
         public long GVX_MA5_Underlying { get { return _GVX_MA5_Underlying; } set { if (_GVX_MA5_Underlying == value) return; _GVX_MA5_Underlying = value; Notify("GVX_MA5_Underlying"); } }
         private long _GVX_MA10_Underlying;
         public long GVX_MA10_Underlying { get { return _GVX_MA10_Underlying; } set { if (_GVX_MA10_Underlying == value) return; _GVX_MA10_Underlying = value; Notify("GVX_MA10_Underlying"); } }
-        private Visibility _BidAskVisibility_Underlying = Visibility.Collapsed;
-        public Visibility BidAskVisibility_Underlying { get { return _BidAskVisibility_Underlying; } set { if (_BidAskVisibility_Underlying == value) return; _BidAskVisibility_Underlying = value; Notify("BidAskVisibility_Underlying"); } }
+        private int _BidAskVisibility_Underlying = 2;
+        public Visibility BidAskVisibility_Underlying { get { return (Visibility)_BidAskVisibility_Underlying; } set { if (_BidAskVisibility_Underlying == (int)value) return; _BidAskVisibility_Underlying = (int)value; Notify("BidAskVisibility_Underlying"); } }
     }
 
     /// <summary>The options' end date shown in the strike column's header (Common.enddata).</summary>

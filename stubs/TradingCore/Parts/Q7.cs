@@ -113,12 +113,12 @@ namespace TCQuoteWrapperAPILib
         /// The classification level below the given keys (the first empty key ends them), read from the
         /// parts of the symbols "TC.kind.exchange.security.month.callput.strike": "id,name|..." for the next
         /// part's values, or, where that part is the symbols' last (or five keys are given), the matching
-        /// symbols as "symbol,name|...". An option's call/put part (C or P) is the level "CALL" or "PUT".
+        /// symbols as "symbol,name|...". An option's call/put part (C or P) is the level "CALL" or "PUT" (either case).
         /// </summary>
         public string GetSymbolClassifications(string key1, string key2, string key3, string key4, string key5)
         {
             string[] keys = new[] { key1, key2, key3, key4, key5 }.TakeWhile(k => !string.IsNullOrEmpty(k))
-                .Select((k, n) => n == 4 && (k == "CALL" || k == "PUT") ? k.Substring(0, 1) : k).ToArray();
+                .Select((k, n) => n == 4 && (k.ToUpperInvariant() == "CALL" || k.ToUpperInvariant() == "PUT") ? k.Substring(0, 1).ToUpperInvariant() : k).ToArray();
             int next = keys.Length + 1;
             List<InstrumentData> matches;
             lock (Core.Sync)
