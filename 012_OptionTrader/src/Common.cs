@@ -292,7 +292,7 @@ namespace OptionTrader
         /// <summary>Opens the five-level order box (005) for the symbol, side 1 buy or 2 sell, with the selected account.</summary>
         public static void ShowOrderBox2(string symbol, int side)
         {
-            string account = m_trade_account == null ? "" : m_trade_account.BrokerID + "-" + m_trade_account.Account;
+            string account = m_trade_account == null ? "" : m_trade_account.Account;
 #if LASTFIVEORDERBOX
             LastFiveOrderBox.MainControl.ShowOrderBox(symbol, side, account);
 #endif
