@@ -481,7 +481,7 @@ namespace TCQuoteWrapperAPILib
             if (data == null)
                 return null;
             DateTime now = DateTime.Now;
-            qdOptionGreeks greeks = new OptionGreeks { Symbol = symbol, TradingDay = ToDate(now), TradingHours = now.Hour * 10000 + now.Minute * 100 + now.Second };
+            qdOptionGreeks greeks = new qdOptionGreeks { Symbol = symbol, TradingDay = ToDate(now), TradingHours = now.Hour * 10000 + now.Minute * 100 + now.Second };
             string underlying = symbol.StartsWith("TC.O.") ? UnderlyingOf(symbol) : symbol;
             if (underlying == null)
                 return greeks;
