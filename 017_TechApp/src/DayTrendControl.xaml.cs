@@ -314,7 +314,7 @@ namespace TechApp
 
         public void SetBrushCustomProperty(string strKey, string strValue)
         {
-            mainControl.TC_SetGlobalValue(GlobalSettingType.BrushCustom, strKey, strValue);
+            mainControl.TC_SetGlobalValue(GlobalSettingType.BrushProperty, strKey, strValue);
         }
 
         /// <summary>

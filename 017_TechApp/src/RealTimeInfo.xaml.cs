@@ -1,9 +1,7 @@
 using System;
-using TechApp.Properties;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Threading;
-using TechLine.TCenum;
 using System.Windows;
 using System.Windows.Controls;
 using TechLine.Controller;
