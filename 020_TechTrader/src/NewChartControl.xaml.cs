@@ -99,8 +99,14 @@ namespace TechTrader
             month_db = CreatDataTable("MONTHDATA");
             cbo_Month.ItemsSource = month_db.DefaultView;
 
-            // QuoteAPI is never assigned in the code here, so this branch always runs; the
-            // exchange list is filled off the UI thread.
+            QuoteAPI = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+            QuoteAPI.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+            string sysName = Func.GetAppGlobalPermanentData("TCSystemName", "", false).ToString();
+            if (Func.GetAppGlobalPermanentData("SessionType", "", false).ToString() == "SIM")
+                sysName += "_SIM";
+            QuoteAPI.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", ".", false).ToString(), sysName);
+
+            // Without a quote API the exchange list is filled off the UI thread.
             if (QuoteAPI == null)
             {
                 new Thread(new ThreadStart(() =>

@@ -6,7 +6,7 @@ namespace TechTrader {
     using System.Windows.Input;
     using System.Windows.Threading;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using TechLine.Controller;
     using System.Threading;
     

@@ -4,7 +4,7 @@ namespace TechTrader
     using System.Windows.Controls;
     using System.Data;
     using System.Collections.Generic;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using I4Framework;
     using System;
 
@@ -13,9 +13,9 @@ namespace TechTrader
         DataTable list_db;
         public UserControl1 m_parent;
 
-        public int m_type = (int)Define.Type.K;
+        public int m_type = (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K;
         public int m_minute_interval = 1;
-        public int m_TechType = (int)Define.Type.K;
+        public int m_TechType = (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K;
 
         bool isInit = false;
         
@@ -43,9 +43,9 @@ namespace TechTrader
 
             #endregion
 
-            listMap.Add((int)Define.Type.K, new List<int>(new int[] { 1, 2, 3, 5, 10, 15, 30, 60 }));
-            listMap.Add((int)Define.Type.Ticket, new List<int>(new int[] { 1, 5, 10, 50, 100, 250, 500, 1000, 2500, 5000 }));
-            listMap.Add((int)Define.Type.Range, new List<int>(new int[] { 1000, 5000, 10000, 15000, 25000 }));
+            listMap.Add((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K, new List<int>(new int[] { 1, 2, 3, 5, 10, 15, 30, 60 }));
+            listMap.Add((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_TICK_K, new List<int>(new int[] { 1, 5, 10, 50, 100, 250, 500, 1000, 2500, 5000 }));
+            listMap.Add((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_VOLUMN_K, new List<int>(new int[] { 1000, 5000, 10000, 15000, 25000 }));
 
             m_list.SelectionChanged += m_list_SelectionChanged;
             Loaded += TechPeriodControl_Loaded;
@@ -56,15 +56,15 @@ namespace TechTrader
         {
             switch (m_type)
             {
-                case (int)Define.Type.K:
+                case (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K:
                     // strType is the unit suffix in each row name, e.g. period 5 under K shows as
                     // "5 Mins".
                     strType = (Func.GetResource("TechTrader.k17", "Mins")).ToString();
                     break;
-                case (int)Define.Type.Ticket:
+                case (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_TICK_K:
                     strType = "Tick";
                     break;
-                case (int)Define.Type.Range:
+                case (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_VOLUMN_K:
                     strType = (Func.GetResource("TechTrader.k48", "Qty")).ToString();
                     break;
             }

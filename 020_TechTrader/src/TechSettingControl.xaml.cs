@@ -189,7 +189,7 @@ namespace TechTrader
             if (techline != null)
             {
                 string text = string.Format("{0}:{1}", 4, ChartBackground.SelectedColorText);
-                Func.SetAppCommonProperty(GlobalSettingKey.ChartBackgroundColor.ToString(), text, false);
+                Func.SetAppCommonProperty(GlobalSettingKey.ChartBackground.ToString(), text, false);
             }
         }
 
@@ -246,16 +246,16 @@ namespace TechTrader
                 // These fields are static, so they are shared by every TechSettingControl instance
                 // and overwritten by whichever instance initialises last. The brush arguments are
                 // the fallback passed when the property is fetched.
-                m_upBrush = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.UpColor, Brushes.Red) as BaseProperty<Brush>;
-                m_dnBrush = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.DnColor, Brushes.Green) as BaseProperty<Brush>;
-                m_parBrush = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.ParColor, Brushes.White) as BaseProperty<Brush>;
-                m_background = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.ChartBackgroundColor, Brushes.Black) as BaseProperty<Brush>;
+                m_upBrush = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.UpColor.ToString(), Brushes.Red) as BaseProperty<Brush>;
+                m_dnBrush = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.DnColor.ToString(), Brushes.Green) as BaseProperty<Brush>;
+                m_parBrush = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.ParColor.ToString(), Brushes.White) as BaseProperty<Brush>;
+                m_background = techline.GetGlobalProperty(GlobalSettingType.Color, GlobalSettingKey.ChartBackground.ToString(), Brushes.Black) as BaseProperty<Brush>;
                 // The two-way link between each control and its global setting is created by
                 // TC_SetGlobalBinding. The change handlers below only persist the new value.
                 mainCtrl.TC_SetGlobalBinding(upColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.UpColor, new BrushToColorValueConverter());
                 mainCtrl.TC_SetGlobalBinding(dnColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.DnColor, new BrushToColorValueConverter());
                 mainCtrl.TC_SetGlobalBinding(parColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ParColor, new BrushToColorValueConverter());
-                mainCtrl.TC_SetGlobalBinding(ChartBackground, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartBackgroundColor, new BrushToColorValueConverter());
+                mainCtrl.TC_SetGlobalBinding(ChartBackground, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartBackground, new BrushToColorValueConverter());
                 mainCtrl.TC_SetGlobalBinding(ChartFontColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartFontColor, new BrushToColorValueConverter());
                 mainCtrl.TC_SetGlobalBinding(ChartTitleColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartTitleColor, new BrushToColorValueConverter());
                 mainCtrl.TC_SetGlobalBinding(ChartBorderColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartBorderColor, new BrushToColorValueConverter());
@@ -311,7 +311,7 @@ namespace TechTrader
                 val = s[1];
                 parColor.SelectedColor = (Color)ColorConverter.ConvertFromString(val);
 
-                s = Func.GetAppCommonDefaultProperty(GlobalSettingKey.ChartBackgroundColor.ToString(), "").ToString().Split(new char[] { ':' });
+                s = Func.GetAppCommonDefaultProperty(GlobalSettingKey.ChartBackground.ToString(), "").ToString().Split(new char[] { ':' });
                 val = s[1];
                 ChartBackground.SelectedColor = (Color)ColorConverter.ConvertFromString(val);
 

@@ -1,15 +1,11 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using TechLine.Controller;
 using TechLine.Components;
-using TechLine.Components.BaseObject;
-using TechLine.Components.Extension.CandleStick;
-using TechLine.Components.Extension.KBar;
-using TechLine.Components.Extension.Tech;
 using TechLine.Components.Base;
 using System.Windows;
 using System.Windows.Controls;

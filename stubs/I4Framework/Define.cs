@@ -12,7 +12,7 @@ namespace I4Framework
             LOG_ERROR, LOG_INFO, LV0, LV15, Log, MESSAGE, MSG, Message, Msg, NORMAL, Normal, Notice, RUN, SUCC, SUCCESS,
             SYS, SYSTEM, SYSTEM_LOG, SYS_DEBUG, SYS_MAJOR_ERROR, Status, Success, System, SystemCriticalError, TRACE,
             TRADE_LOG, TRC, Trace, Trade, Verbose, WARNING, Warn, Warning, Warnning, XML, debug, error, importantmessage,
-            info, status
+            info, status, 固定, 錯誤
         }
 
         /// <summary>Kinds of message on the message bus; the receiver gets it as its second argument.</summary>

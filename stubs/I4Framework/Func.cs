@@ -46,7 +46,7 @@ namespace I4Framework
         public static string LogType(Define.LogStatus status)
         {
             string name = status.ToString().ToLowerInvariant();
-            foreach (string s in new[] { "err", "fatal", "fail", "exception", "exeception", "critical" })
+            foreach (string s in new[] { "err", "fatal", "fail", "exception", "exeception", "critical", "錯誤" })
                 if (name.Contains(s)) return "Exception";
             foreach (string s in new[] { "debug", "trace", "trc", "verbose", "detail", "lv" })
                 if (name.Contains(s)) return "Debug";
@@ -240,16 +240,31 @@ namespace I4Framework
         #endregion
 
         #region Resources, assemblies, images
-        /// <summary>The application's resource of that key, else the default (also where no WPF application runs).</summary>
+        /// <summary>The strings of the loaded dictionaries, where WPF does not load (the tests).</summary>
+        private static readonly Dictionary<string, object> plainResources = new Dictionary<string, object>();
+
+        /// <summary>The application's resource of that key, else the default (where no WPF application runs, a loaded string, else the default).</summary>
         public static object GetResource(string key, object defaultValue = null)
         {
-            return Wpf.Available ? Wpf.FindResource(key) ?? defaultValue : defaultValue;
+            if (Wpf.Available)
+                return Wpf.FindResource(key) ?? defaultValue;
+            lock (plainResources)
+                return key != null && plainResources.ContainsKey(key) ? plainResources[key] : defaultValue;
         }
 
-        /// <summary>Merges a XAML resource dictionary file into the application's resources.</summary>
+        /// <summary>Merges a XAML resource dictionary file into the application's resources; without WPF, reads its strings.</summary>
         public static void LoadResourceDictionary(string path)
         {
-            Wpf.LoadResourceDictionary(LocalPath(path));
+            if (Wpf.Available)
+            {
+                Wpf.LoadResourceDictionary(LocalPath(path));
+                return;
+            }
+            XmlDocument dictionary = new XmlDocument();
+            dictionary.Load(LocalPath(path));
+            lock (plainResources)
+                foreach (XmlElement item in dictionary.DocumentElement.ChildNodes.OfType<XmlElement>().Where(e => e.LocalName == "String"))
+                    plainResources[item.GetAttribute("Key", "http://schemas.microsoft.com/winfx/2006/xaml")] = item.InnerText;
         }
 
         /// <summary>Creates className from the assembly file dll (relative paths from AppRootPath).</summary>

@@ -345,6 +345,6 @@ namespace TCQuoteWrapperAPILib
     public enum E_TC_SIDE { SIDE_BUY = 1, SIDE_SELL = 2 }
     /// <summary>Indexes of QuoteData.GetValueFromIndex for the simulated (pre-open) match.</summary>
     public enum SIMULATE_DATA_INDEX { SIMULATE_PRICE = 101, SIMULATE_TRADE_VOLUME = 102, SIMULATE_BID_ASK_FLAG = 103 }
-    /// <summary>Bar periods of history requests.</summary>
-    public enum _ETimeUnitType { TIT_TICK_K = 1, TIT_MIN_K = 2, TIT_DAY_K = 3, TIT_WEEK_K = 4, TIT_MONTH_K = 5, TIT_VOLUMN_K = 6 }
+    /// <summary>Bar periods, numbered as the chart's period types (0 day, 1 week, 2 month, 4 minute; 5 tick, 6 volume bars).</summary>
+    public enum _ETimeUnitType { TIT_DAY_K = 0, TIT_WEEK_K = 1, TIT_MONTH_K = 2, TIT_MIN_K = 4, TIT_TICK_K = 5, TIT_VOLUMN_K = 6 }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Xceed WPF toolkit's ColorPicker, not the toolkit itself: a drop-down of the available and
-// standard colours (a swatch, with the name when DisplayColorAndName is set) editing SelectedColor.
+// standard colours (a swatch, with the name when DisplayColorAndName is set; the toolkit's standard colours until
+// the caller sets its lists) editing SelectedColor.
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -17,7 +18,9 @@ namespace Xceed.Wpf.Toolkit
             typeof(RoutedPropertyChangedEventHandler<Color>), typeof(ColorPicker));
 
         private ObservableCollection<ColorItem> availableColors = new ObservableCollection<ColorItem>();
-        private ObservableCollection<ColorItem> standardColors = new ObservableCollection<ColorItem>();
+        /// <summary>The toolkit's standard colours, offered until the caller sets its own lists.</summary>
+        private ObservableCollection<ColorItem> standardColors = new ObservableCollection<ColorItem>(new[] { Colors.Transparent, Colors.White,
+            Colors.Gray, Colors.Black, Colors.Red, Colors.Green, Colors.Blue, Colors.Yellow, Colors.Orange, Colors.Purple }.Select(c => new ColorItem(c, c.ToString())));
         private bool filling;
 
         public ColorPicker()
@@ -28,12 +31,19 @@ namespace Xceed.Wpf.Toolkit
                 if (!filling && item != null)
                     SelectedColor = item.Color;
             };
+            Fill();
         }
 
         public Color SelectedColor
         {
             get { return (Color)GetValue(SelectedColorProperty); }
             set { SetValue(SelectedColorProperty, value); }
+        }
+
+        /// <summary>The selected colour as text (#AARRGGBB).</summary>
+        public string SelectedColorText
+        {
+            get { return SelectedColor.ToString(); }
         }
 
         public bool DisplayColorAndName { get; set; }

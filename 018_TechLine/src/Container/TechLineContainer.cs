@@ -420,7 +420,7 @@ namespace TechLine.Container
                 {
                     if (str2 == "5")
                     {
-                        Type type = Assembly.Load("TechOrder").GetType("TechOrder.OrderItem");
+                        Type type = Assembly.Load("TechOrder2").GetType("TechOrder2.OrderItem");
                         if (!(type == null))
                         {
                             try
