@@ -2202,10 +2202,8 @@ namespace Q7_Quote
                 win_TechChart1.Width = 800;
                 win_TechChart1.Height = 600;
                 
-#if TECHCHARTS
                 TechTrader.UserControl1 userControl = new TechTrader.UserControl1("ChangeTechSymbol");
                 win_TechChart1.Content = userControl;
-#endif
             }
 
             // The chart symbol is passed by message on the "ChangeTechSymbol" channel that the

@@ -9,19 +9,15 @@ using static I4Framework.Define;
 using System.Media;
 using System.Windows.Threading;
 using QuasaVan.Define;
-#if TECHCHARTS
 using TechApp;
 using TechTrader;
-#endif
 using Q7_Trade;
 
 namespace Q7_Quote
 {
    public partial class TechChart : UserControl
    {
-#if TECHCHARTS
-      UserControl4 uc1 = null;
-#endif
+      UserControl1 uc1 = null;
       public TechChart()
       {
          InitializeComponent();
@@ -35,14 +31,12 @@ namespace Q7_Quote
          {
             // Loaded can fire again after the control is re-added to the tree, so the guard keeps
             // a single chart child.
-#if TECHCHARTS
             if (uc1 == null)
             {
-               uc1 = new UserControl4("I4_ChangeSymbol");
+               uc1 = new UserControl1("I4_ChangeSymbol");
                uc1.Tag = "1";
                grid.Children.Add(uc1);
             }
-#endif
          }
          catch (Exception ex)
          {
