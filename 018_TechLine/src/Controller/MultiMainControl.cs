@@ -283,6 +283,7 @@ namespace TechLine.Controller
                         }
 
                         isQuoteApiConnected = true;
+                        Func.SendMessage(this, MessageType.Action, "QuoteConnect", M_StatusChange);
                         break;
 
                     case 0: //disconnected
