@@ -10,7 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using QuasaVan;
 using TCTradeWrapperAPILib;
-using TradeCustom;
+using TCQuoteWrapperAPILib;
 using I4Framework;
 using Define = I4Framework.Define;
 

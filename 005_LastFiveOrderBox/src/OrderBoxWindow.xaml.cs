@@ -12,7 +12,7 @@ using System.Windows.Media;
 using QuasaVan;
 using TCTradeWrapperAPILib;
 using TechApp;
-using Xceed.Wpf.Toolkit.Primitives;
+using DataObject = QuasaVan.DataObject;
 
 namespace LastFiveOrderBox
 {

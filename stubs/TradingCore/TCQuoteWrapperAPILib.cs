@@ -336,7 +336,7 @@ namespace TCQuoteWrapperAPILib
     /// <summary>Data kinds of OnQuoteData's second argument and of SubQuote's first.</summary>
     public enum TCQuoteAPI_DATATYPE { DATATYPE_QUOTE = 1, DATATYPE_EXECUTION = 2 }
     public enum DATA_TYPE { DATA_TYPE_1 = 1, DATA_TYPE_1MK = 4, DATA_TYPE_1DK = 5 }
-    public enum TCQuote_DataType { TCDATATYPE_QUOTE = 1, TCDATATYPE_TRADE = 2, TCDATATYPE_OPTIONGREEKS = 6 }
+    public enum TCQuote_DataType { TCDATATYPE_QUOTE = 1, TCDATATYPE_TRADE = 1, TCDATATYPE_OPTIONGREEKS = 6 }
     public enum SubscribeType { COMMON_SYMBOL_QUOTE = 1, COMMON_SYMBOL_CHART = 5 }
 
     public enum TCQuoteTradingPeriod { TradingPeriod_Session = 1 }
