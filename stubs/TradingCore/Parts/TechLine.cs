@@ -506,7 +506,8 @@ namespace TCQuoteWrapperAPILib
             }
             double[] g = Black(option.Call, forward, option.Strike, Years(option, now), option.Sigma);
             greeks.ImpVol = (long)(option.Sigma * 100 * Core.Scale);
-            greeks.Delta = (long)(g[1] * Core.Scale);
+            // Delta in percent, as the greeks' readers (005, 012) divide it by 100 after the scale.
+            greeks.Delta = (long)(g[1] * 100 * Core.Scale);
             greeks.Gamma = (long)(g[2] * Core.Scale);
             greeks.Vega = (long)(g[3] * Core.Scale);
             greeks.Theta = (long)(g[4] * Core.Scale);
