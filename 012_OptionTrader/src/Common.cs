@@ -293,17 +293,13 @@ namespace OptionTrader
         public static void ShowOrderBox2(string symbol, int side)
         {
             string account = m_trade_account == null ? "" : m_trade_account.Account;
-#if LASTFIVEORDERBOX
             LastFiveOrderBox.MainControl.ShowOrderBox(symbol, side, account);
-#endif
         }
 
         /// <summary>Switches the five-level order box (005) to the symbol.</summary>
         public static void ChangeOrderBoxSymbol(string symbol)
         {
-#if LASTFIVEORDERBOX
             LastFiveOrderBox.MainControl.ChangeSymbol(symbol);
-#endif
         }
 
         private static Charts.TechChartWindow win_TechChart;
@@ -323,9 +319,7 @@ namespace OptionTrader
                 win.ShowInTaskbar = true;
                 win.Width = 800;
                 win.Height = 600;
-#if TECHCHARTS
                 win.Content = new TechTrader.UserControl1("ChangeSymbol1");
-#endif
                 if (isTarget)
                     win_TechChartTarget = win;
                 else

@@ -83,7 +83,8 @@ namespace OptionTrader
                     od.BIV = Value(greeks.BIV, Common.frac_IV);
                     od.SIV = Value(greeks.SIV, Common.frac_IV);
                     od.HV20 = Value(greeks.HV_W4, Common.frac_IV);
-                    od.Delta = Value(greeks.Delta, Common.frac_Delta);
+                    // The core gives the delta in percent.
+                    od.Delta = greeks.Delta == long.MinValue ? "-" : Value(greeks.Delta / 100, Common.frac_Delta);
                     od.Gamma = Value(greeks.Gamma, Common.frac_Gamma);
                     od.Theta = Value(greeks.Theta, Common.frac_Theta);
                     od.Vega = Value(greeks.Vega, Common.frac_Vega);

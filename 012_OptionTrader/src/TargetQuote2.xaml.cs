@@ -156,8 +156,7 @@ namespace OptionTrader
                 // and a new window and chart control are built.
                 if (win_TechChart1 == null || !win_TechChart1.IsLoaded)
                 {
-                    UserControl tcw = null;
-#if TECHCHARTS
+                    UserControl tcw;
                     if (Common.IsM2)
                     {
                         tcw = new TechApp.UserControl5("ChangeSymbol1", 0);
@@ -166,9 +165,6 @@ namespace OptionTrader
                         tcw = new TechApp.UserControl4("ChangeSymbol1", 1);
                     else
                         tcw = new TechApp.UserControl4("ChangeSymbol1", 0);
-#else
-                    tcw = new UserControl();
-#endif
                     // The chart control is tagged "1", and the chart is driven by the
                     // "ChangeSymbol1" message sent below.
                     tcw.Tag = "1";

@@ -336,7 +336,7 @@ namespace TCQuoteWrapperAPILib
     /// <summary>Data kinds of OnQuoteData's second argument and of SubQuote's first.</summary>
     public enum TCQuoteAPI_DATATYPE { DATATYPE_QUOTE = 1, DATATYPE_EXECUTION = 2 }
     public enum DATA_TYPE { DATA_TYPE_1 = 1, DATA_TYPE_1MK = 4, DATA_TYPE_1DK = 5 }
-    public enum TCQuote_DataType { TCDATATYPE_QUOTE = 1, TCDATATYPE_TRADE = 2, TCDATATYPE_OPTIONGREEKS = 6 }
+    public enum TCQuote_DataType { TCDATATYPE_QUOTE = 1, TCDATATYPE_TRADE = 1, TCDATATYPE_OPTIONGREEKS = 6 }
     public enum SubscribeType { COMMON_SYMBOL_QUOTE = 1, COMMON_SYMBOL_CHART = 5 }
 
     public enum TCQuoteTradingPeriod { TradingPeriod_Session = 1 }
@@ -345,6 +345,6 @@ namespace TCQuoteWrapperAPILib
     public enum E_TC_SIDE { SIDE_BUY = 1, SIDE_SELL = 2 }
     /// <summary>Indexes of QuoteData.GetValueFromIndex for the simulated (pre-open) match.</summary>
     public enum SIMULATE_DATA_INDEX { SIMULATE_PRICE = 101, SIMULATE_TRADE_VOLUME = 102, SIMULATE_BID_ASK_FLAG = 103 }
-    /// <summary>Bar periods of history requests.</summary>
-    public enum _ETimeUnitType { TIT_TICK_K = 1, TIT_MIN_K = 2, TIT_DAY_K = 3, TIT_WEEK_K = 4, TIT_MONTH_K = 5, TIT_VOLUMN_K = 6 }
+    /// <summary>Bar periods, numbered as the chart's period types (0 day, 1 week, 2 month, 4 minute; 5 tick, 6 volume bars).</summary>
+    public enum _ETimeUnitType { TIT_DAY_K = 0, TIT_WEEK_K = 1, TIT_MONTH_K = 2, TIT_MIN_K = 4, TIT_TICK_K = 5, TIT_VOLUMN_K = 6 }
 }
