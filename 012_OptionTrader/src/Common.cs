@@ -303,29 +303,23 @@ namespace OptionTrader
         }
 
         private static Charts.TechChartWindow win_TechChart;
-        private static Charts.TechChartWindow win_TechChartTarget;
 
         /// <summary>
-        /// Shows the technical chart window and the symbol in it: one window for the options, another for the
-        /// target (isTarget). Its chart follows the ChangeSymbol1 messages.
+        /// Shows the technical chart window (020's chart, following the ChangeSymbol1 messages) with the symbol
+        /// in it; the target header's calls (isTarget) and the board's share the one window.
         /// </summary>
         public static void ShowTechWindow(string symbol, string name, bool isTarget = false)
         {
-            Charts.TechChartWindow win = isTarget ? win_TechChartTarget : win_TechChart;
-            if (win == null || !win.IsLoaded)
+            if (win_TechChart == null || !win_TechChart.IsLoaded)
             {
-                win = new Charts.TechChartWindow();
-                win.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
-                win.ShowInTaskbar = true;
-                win.Width = 800;
-                win.Height = 600;
-                win.Content = new TechTrader.UserControl1("ChangeSymbol1");
-                if (isTarget)
-                    win_TechChartTarget = win;
-                else
-                    win_TechChart = win;
+                win_TechChart = new Charts.TechChartWindow();
+                win_TechChart.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
+                win_TechChart.ShowInTaskbar = true;
+                win_TechChart.Width = 800;
+                win_TechChart.Height = 600;
+                win_TechChart.Content = new TechTrader.UserControl1("ChangeSymbol1");
             }
-            win.Title = Func.GetResource("OptionTrader.k1203", "Tech Chart").ToString() + " - " + name;
+            win_TechChart.Title = Func.GetResource("OptionTrader.k1203", "Tech Chart").ToString() + " - " + name;
             if (symbol != "")
             {
                 QuasaVan.DataObject param = new QuasaVan.DataObject();
@@ -333,10 +327,10 @@ namespace OptionTrader
                 param.SecurityName = name;
                 Func.SendMessage(null, Define.MessageType.Quote, param, "ChangeSymbol1");
             }
-            win.Show();
-            if (win.WindowState == System.Windows.WindowState.Minimized)
-                win.WindowState = System.Windows.WindowState.Normal;
-            win.Activate();
+            win_TechChart.Show();
+            if (win_TechChart.WindowState == System.Windows.WindowState.Minimized)
+                win_TechChart.WindowState = System.Windows.WindowState.Normal;
+            win_TechChart.Activate();
         }
 
         /// <summary>Counts the orders placed from the page and tells the count on the host's notification panel.</summary>
