@@ -3,9 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.CompilerServices;
-using static I4Framework.MathFunc;
 using static I4Framework.Func;
-using static I4Framework.T4S;
 using Xceed.Wpf.Toolkit;
 using CommonControl;
 

@@ -2,9 +2,7 @@ using CommonControl;
 using I4Framework;
 using System;
 using System.Runtime.CompilerServices;
-using static I4Framework.MathFunc;
 using static I4Framework.Func;
-using static I4Framework.T4S;
 using System.Windows;
 
 namespace OptionTrader
