@@ -55,13 +55,21 @@ namespace TCQuoteWrapperAPILib
             };
         }
 
-        /// <summary>Connects to the core (in this process); raises OnCommandMsg(2, 1) when connected. Returns 1.</summary>
+        /// <summary>
+        /// Connects to the core (in this process); raises OnCommandMsg(2, 1) when connected, the time difference to
+        /// the core (0) and that the classifications are ready. Returns 1.
+        /// </summary>
         public int Connect(string host = ".", string systemName = "", string serviceKey = "", int connectType = 1)
         {
             lock (all)
                 if (!all.Contains(this))
                     all.Add(this);
-            Raise(() => { if (OnCommandMsg != null) OnCommandMsg(2, 1, ""); });
+            Raise(() =>
+            {
+                if (OnCommandMsg != null) OnCommandMsg(2, 1, "");
+                if (OnServerTimeDiff != null) OnServerTimeDiff(0);
+                if (OnSymbolClassificationsUpdate != null) OnSymbolClassificationsUpdate();
+            });
             return 1;
         }
 

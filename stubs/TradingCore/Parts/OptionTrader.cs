@@ -61,32 +61,14 @@ namespace TCQuoteWrapperAPILib
 
     public partial class TCQuoteAPIEx
     {
-        private static readonly HashSet<TCQuoteAPIEx> told = new HashSet<TCQuoteAPIEx>();
-        private static int clockTicks;
-        private static readonly Timer serverClock = new Timer(_ => TellClients(), null, 200, 200);
-
-        /// <summary>
-        /// Tells each client that has connected since the last tick the time difference (0 seconds: the core
-        /// keeps this machine's clock) and that the classifications are ready; every minute the difference again.
-        /// </summary>
-        private static void TellClients()
+        /// <summary>Every minute the connected clients hear the time difference again (0: the core keeps this machine's clock).</summary>
+        private static readonly Timer serverClock = new Timer(_ =>
         {
             TCQuoteAPIEx[] connected;
             lock (all)
                 connected = all.ToArray();
-            bool minute = ++clockTicks % 300 == 0;
             foreach (TCQuoteAPIEx api in connected)
-            {
-                bool first;
-                lock (told)
-                    first = told.Add(api);
-                if (first || minute)
-                    Raise(() => { if (api.OnServerTimeDiff != null) api.OnServerTimeDiff(0); });
-                if (first)
-                    Raise(() => { if (api.OnSymbolClassificationsUpdate != null) api.OnSymbolClassificationsUpdate(); });
-            }
-            lock (told)
-                told.RemoveWhere(api => !connected.Contains(api));
-        }
+                Raise(() => { if (api.OnServerTimeDiff != null) api.OnServerTimeDiff(0); });
+        }, null, 60000, 60000);
     }
 }
