@@ -154,6 +154,25 @@ namespace Order
         public decimal AbsMarketValue { get; set; }
         public decimal SumNetMarketValue { get; set; }
         public object dataobj { get; set; }
+        /// <summary>
+        /// The symbol's quote and greeks (display texts, "" for none) as the option trader's strategy legs take
+        /// them over from a position, and the position's analysis flags there (may be analysed, is analysed).
+        /// </summary>
+        public string Bid { get; set; } = "";
+        public string Ask { get; set; } = "";
+        public int BidVolume { get; set; }
+        public int AskVolume { get; set; }
+        public string IV { get; set; } = "";
+        public string BIV { get; set; } = "";
+        public string SIV { get; set; } = "";
+        public string Gamma { get; set; } = "";
+        public string Theta { get; set; } = "";
+        public string Vega { get; set; } = "";
+        public bool EnableAnalysis { get; set; }
+        public bool IsAnalysis { get; set; }
+        /// <summary>The long and short average prices as the symbol shows them ("" for none).</summary>
+        public string LongAvgPriceString { get { return LongAvgPrice == long.MinValue ? "" : Util.ConvertToDisplay(Symbol, LongAvgPrice); } }
+        public string ShortAvgPriceString { get { return ShortAvgPrice == long.MinValue ? "" : Util.ConvertToDisplay(Symbol, ShortAvgPrice); } }
 
         /// <summary>A price is known for the row.</summary>
         public bool HasPrice { get { return TradingPrice != ""; } }

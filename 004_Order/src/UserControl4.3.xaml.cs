@@ -49,7 +49,7 @@ namespace Order
                 column.Header = Func.GetResource(column.Header.ToString(), column.Header).ToString();
             view = CollectionViewSource.GetDefaultView(Common.positionDatas);
             myDataGrid.ItemsSource = view;
-            foreach (string group in new[] { "OrderManager_RefreshPositionData", "OrderManager_PositionDataSumChange", "OrderManager_ChangeAccount", "Order.UserControl4.CloseFutureOptionPosition" })
+            foreach (string group in new[] { "OrderManager_RefreshPositionData", "OrderManager_PositionDataSumChange", "OrderManager_ChangeAccount", "Order.UserControl4.CloseFutureOptionPosition", "OrderManager_AddAllPosition" })
                 Func.RegisterMessage(this, group);
             if (QuoteAPI == null)
             {
@@ -81,6 +81,14 @@ namespace Order
                         // A ticket without its own trade connection hands its futures/options order here.
                         int ret = ToggleButtons.TradeAPI == null ? -1 : ToggleButtons.TradeAPI.NewOrder2(9, MsgData);
                         Func.SystemLogger(Define.LogStatus.Notice, this, "[CloseFutureOptionPosition] ret=" + ret);
+                        break;
+                    case "OrderManager_AddAllPosition":
+                        // The option trader's legs ask for the positions: those it may analyse are handed to it.
+                        List<PositionData> analysed = Common.positionDatas.Where(p => p.IsShow && p.EnableAnalysis).ToList();
+                        foreach (PositionData p in analysed)
+                            p.IsAnalysis = true;
+                        if (analysed.Count > 0)
+                            Func.SendMessage(this, Define.MessageType.WPF_MESSAGE, analysed, "OrderManager_PositionAddAnalysis");
                         break;
                 }
             }

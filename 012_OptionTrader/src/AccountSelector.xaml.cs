@@ -25,6 +25,9 @@ namespace OptionTrader
         public static ConcurrentDictionary<string, List<string>> accountGroupDetail = new ConcurrentDictionary<string, List<string>>();
         /// <summary>Each account's ("BrokerID-Account") positions by symbol.</summary>
         public static ConcurrentDictionary<string, Dictionary<string, ADIPosition>> dict_account_position = new ConcurrentDictionary<string, Dictionary<string, ADIPosition>>();
+        /// <summary>The P/L and Greeks charts' own windows, when popped out of their tabs (none here: the charts stay in the tabs).</summary>
+        public System.Windows.Window win_grid2 = null;
+        public System.Windows.Window win_grid3 = null;
 
         public AccountSelector()
         {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Runtime.CompilerServices;
 using static I4Framework.Func;
 using Xceed.Wpf.Toolkit;
-using CommonControl;
 
 namespace OptionTrader
 {

@@ -1,4 +1,3 @@
-using CommonControl;
 using I4Framework;
 using System;
 using System.Runtime.CompilerServices;

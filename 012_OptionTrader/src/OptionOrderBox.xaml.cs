@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using I4Framework;
 using System.IO;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCTradeWrapperAPILib;
 using System.ComponentModel;
 using System.Timers;
@@ -142,13 +142,13 @@ namespace OptionTrader
                                 // base-currency row counts; with a single row it is taken whatever
                                 // its currency. long.MinValue marks "no value" and is skipped.
                                 int cnt = 0;
-                                foreach (Order.MarginData md in Order.Common.list_all_margin)
+                                foreach (Order.MarginData md in Order.Common.marginData)
                                 {
                                     if ((md.BrokerID + "-" + md.Account) == ba)
                                         cnt++;
                                 }
 
-                                foreach (Order.MarginData md in Order.Common.list_all_margin)
+                                foreach (Order.MarginData md in Order.Common.marginData)
                                 {
                                     if (cnt > 1)
                                     {
@@ -183,13 +183,13 @@ namespace OptionTrader
                         if (!string.IsNullOrWhiteSpace(brokerAccount))
                         {
                             int cnt = 0;
-                            foreach (Order.MarginData md in Order.Common.list_all_margin)
+                            foreach (Order.MarginData md in Order.Common.marginData)
                             {
                                 if ((md.BrokerID + "-" + md.Account) == brokerAccount)
                                     cnt++;
                             }
 
-                            foreach (Order.MarginData md in Order.Common.list_all_margin)
+                            foreach (Order.MarginData md in Order.Common.marginData)
                             {
                                 if (cnt > 1)
                                 {
@@ -594,9 +594,9 @@ namespace OptionTrader
                                     if (pd.Account == Common.m_trade_account.Account && pd.Symbol == od.Symbol && pd.IsShow)
                                     {
                                         positionQty = pd.Qty;
-                                        if (pd.Side == 2)
+                                        if (pd.Side == "2")
                                             positionQty = -pd.Qty;
-                                        availableQty = pd.AvailableAmount;
+                                        availableQty = pd.LongAvailable;
                                     }
                                 }
                             }
@@ -727,7 +727,7 @@ namespace OptionTrader
                     return;
                 }
 
-                NOPFutOpt order2 = (TCTradeWrapperAPILib.NOPFutOpt)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")));
+                NOPFutOpt order2 = new TCTradeWrapperAPILib.NOPFutOpt();
 
                 // With more than two rows, row 0 is the synthetic spread row inserted by
                 // ChangeNewOrderTypeSetting and rows 1 and 2 are the legs; equal leg strike text
@@ -1035,8 +1035,7 @@ namespace OptionTrader
                 // NOPStock with fokStock. A symbol matching neither prefix does nothing.
                 if (data.Symbol.StartsWith("TC.O.") || data.Symbol.StartsWith("TC.F."))
                 {
-                    Type objType = System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607"));
-                    NOPFutOpt order = (TCTradeWrapperAPILib.NOPFutOpt)Activator.CreateInstance(objType);
+                    NOPFutOpt order = new TCTradeWrapperAPILib.NOPFutOpt();
 
                     int PositionEffect = 4;
                     if (data.PositionIndex == 1)
@@ -1260,7 +1259,7 @@ namespace OptionTrader
                 }
                 else if (data.Symbol.StartsWith("TC.S."))
                 {
-                    NOPStock order = (TCTradeWrapperAPILib.NOPStock)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")));
+                    NOPStock order = new TCTradeWrapperAPILib.NOPStock();
                     
                     order.BrokerID = Common.m_trade_account.BrokerID;
                     order.Account = Common.m_trade_account.Account;

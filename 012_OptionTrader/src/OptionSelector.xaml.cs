@@ -1082,7 +1082,6 @@ namespace OptionTrader
                     // Positions take part in analysis only when their symbol is among the
                     // subscribed options, or when it is the target underlying and the future month
                     // is not shifted. Scenario type 1 turns analysis off for all positions.
-#if STRATEGYPARTS
                     foreach (Order.PositionData pd in Order.Common.list_all_position.ToList())
                     {
                         if (Common.scenarioType == 1)
@@ -1105,7 +1104,6 @@ namespace OptionTrader
                             }
                         }
                     }
-#endif
 
                     if (MaximumPainChart.self != null && MaximumPainChart.self.calcPainTimer != null)
                     {

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Drawing.Imaging;
 
 namespace OptionTrader

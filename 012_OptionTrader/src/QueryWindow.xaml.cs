@@ -5,7 +5,6 @@ using System.Windows.Media;
 using I4Framework;
 using System.Windows.Threading;
 using System.Threading;
-using ContextMenuExtension;
 using System.Diagnostics;
 
 namespace OptionTrader

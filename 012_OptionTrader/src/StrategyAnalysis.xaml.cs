@@ -12,11 +12,8 @@ using System.Text.RegularExpressions;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Order;
-using Order.OrderCollection;
-using Order.Define;
-using static OptionTrader.Greeks;
 
 namespace OptionTrader
 {

@@ -1,4 +1,3 @@
-using GreeksCalculator;
 using Order;
 using System;
 using System.Collections.Generic;
@@ -7,10 +6,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Controls;
 using System.Timers;
-using CommonControl;
 using I4Framework;
 using QuasaVan;
-using NewOrderBox;
 using TCQuoteAdvAPILib;
 using Newtonsoft.Json.Linq;
 using System.Windows.Threading;
@@ -20,7 +17,6 @@ using System.ComponentModel;
 using Microsoft.Win32;
 using System.Windows;
 using static I4Framework.Define;
-using static OptionTrader.Defin;
 
 namespace OptionTrader
 {
@@ -46,7 +42,11 @@ namespace OptionTrader
                         // below polls for it every 100 ms.
                         Thread thGetOrderHistory = new Thread(delegate ()
                         {
-                            QuoteAPI = Common.GetQuoteAPI();
+                            TCQuoteAPIEx api = Common.GetQuoteAPI();
+                            api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                            api.OnQuoteData += QuoteAPI_OnQuoteData;
+                            api.OnSetTopic += QuoteAPI_OnSetTopic;
+                            QuoteAPI = api;
                         });
                         thGetOrderHistory.Start();
                     }

@@ -1,4 +1,3 @@
-using CommonControl;
 using FastOrderBox;
 using I4Framework;
 using System;

@@ -1,6 +1,4 @@
-using Append.ActiveFilter;
 using I4Framework;
-using LogicPitcher;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

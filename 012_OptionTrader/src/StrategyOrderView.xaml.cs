@@ -24,7 +24,7 @@ namespace OptionTrader
         /// added only if it belongs to the current trade account or to its account group. Any
         /// exception is swallowed silently.
         /// </summary>
-        private void AddPositionDataToAnalysis(OptionTrader.Order.PositionData pd)
+        private void AddPositionDataToAnalysis(Order.PositionData pd)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace OptionTrader
                     {
                         string securityName = "";
                         Common.strike_strikePrice_map.TryGetValue(d1, out securityName);
-                        OrderData orderData1 = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 1, pd.TradingPrice, pd.LongAvgPriceString, d1, securityName, "", pd.EndDate, "－", "－", "－", strikePrice_SetPRIADJ, "－", "－", "－", pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, pd.SumLongQty, pd.ReferencePrice, true, "", "－", "－", 0);
+                        OrderData orderData1 = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 1, pd.TradingPrice, pd.LongAvgPriceString, d1, securityName, "", pd.ExpirationDate, "－", "－", "－", strikePrice_SetPRIADJ, "－", "－", "－", pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, pd.SumLongQty, pd.ReferencePrice, true, "", "－", "－", 0);
                         orderData1.dataobj = orderData1;
                         // Symbols starting with "TC.S." trade in steps of 100. The option branch
                         // below never sets this.
@@ -123,7 +123,7 @@ namespace OptionTrader
                         // The short quantity is passed as a negative position. The position sign,
                         // not the side alone, marks a short leg. A position of zero means a leg
                         // that is not backed by a holding.
-                        OrderData orderData1 = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 2, pd.TradingPrice, pd.ShortAvgPriceString, d1, securityName, "", pd.EndDate, "－", "－", "－", strikePrice_SetPRIADJ, "－", "－", "－", pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, -pd.SumShortQty, pd.ReferencePrice, true, "", "－", "－", 0);
+                        OrderData orderData1 = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 2, pd.TradingPrice, pd.ShortAvgPriceString, d1, securityName, "", pd.ExpirationDate, "－", "－", "－", strikePrice_SetPRIADJ, "－", "－", "－", pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, -pd.SumShortQty, pd.ReferencePrice, true, "", "－", "－", 0);
                         orderData1.dataobj = orderData1;
                         if (orderData1.Symbol.StartsWith("TC.S."))
                             orderData1.QtyIncrement = 100;
@@ -182,7 +182,7 @@ namespace OptionTrader
                     {
                         string securityName = "";
                         Common.strike_strikePrice_map.TryGetValue(d1, out securityName);
-                        OrderData orderData = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 1, pd.TradingPrice, pd.LongAvgPriceString, d1, securityName, "", pd.EndDate, pd.IV, pd.BIV, pd.SIV, str, pd.Gamma, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, pd.SumLongQty, pd.ReferencePrice, true, "", "－", "－", 0);
+                        OrderData orderData = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 1, pd.TradingPrice, pd.LongAvgPriceString, d1, securityName, "", pd.ExpirationDate, pd.IV, pd.BIV, pd.SIV, str, pd.Gamma, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, pd.SumLongQty, pd.ReferencePrice, true, "", "－", "－", 0);
                         orderData.dataobj = orderData;
                         orderData.ChangeOrderTypeByOrderType2();
                         orderData.TimeInForce = 1;
@@ -219,7 +219,7 @@ namespace OptionTrader
                     {
                         string securityName = "";
                         Common.strike_strikePrice_map.TryGetValue(d1, out securityName);
-                        OrderData orderData = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 2, pd.TradingPrice, pd.ShortAvgPriceString, d1, securityName, "", pd.EndDate, pd.IV, pd.BIV, pd.SIV, str, pd.Gamma, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, -pd.SumShortQty, pd.ReferencePrice, true, "", "－", "－", 0);
+                        OrderData orderData = new OrderData(pd.Symbol, Util.GetProductShowNameWithSetPRIADJ(pd.Symbol, pd.SetPRIADJ), "", 2, pd.TradingPrice, pd.ShortAvgPriceString, d1, securityName, "", pd.ExpirationDate, pd.IV, pd.BIV, pd.SIV, str, pd.Gamma, pd.Theta, pd.Vega, pd.Bid, pd.Ask, pd.TradingPrice, pd.BidVolume, pd.AskVolume, -pd.SumShortQty, pd.ReferencePrice, true, "", "－", "－", 0);
                         orderData.dataobj = orderData;
                         orderData.ChangeOrderTypeByOrderType2();
                         orderData.TimeInForce = 1;
@@ -264,7 +264,7 @@ namespace OptionTrader
         /// message per held side. Side 1 is long and side 2 is short, matching the values used when
         /// the rows were added. The method does nothing when neither side is held.
         /// </summary>
-        private void RemovePositionDataFromAnalysis(OptionTrader.Order.PositionData pd)
+        private void RemovePositionDataFromAnalysis(Order.PositionData pd)
         {
             if (pd.SumLongQty <= 0 && pd.SumShortQty <= 0)
                 return;
@@ -298,9 +298,9 @@ namespace OptionTrader
             {
                 if (Common.scenarioType == 1)
                 {
-                    lock (OptionTrader.Order.Common.positionDatas)
+                    lock (Order.Common.positionDatas)
                     {
-                        foreach (OptionTrader.Order.PositionData positionData in OptionTrader.Order.Common.positionDatas.ToList<OptionTrader.Order.PositionData>())
+                        foreach (Order.PositionData positionData in Order.Common.positionDatas.ToList<Order.PositionData>())
                             positionData.EnableAnalysis = false;
                     }
                 }
@@ -308,9 +308,9 @@ namespace OptionTrader
                 {
                     if (Common.scenarioType != 2)
                         return;
-                    lock (OptionTrader.Order.Common.positionDatas)
+                    lock (Order.Common.positionDatas)
                     {
-                        foreach (OptionTrader.Order.PositionData positionData in OptionTrader.Order.Common.positionDatas.ToList<OptionTrader.Order.PositionData>())
+                        foreach (Order.PositionData positionData in Order.Common.positionDatas.ToList<Order.PositionData>())
                         {
                             if (Common.list_sub_symbols.Contains(positionData.Symbol) || !Common.futureMonthShift && Common.target_symbol_underlying == positionData.Symbol)
                                 positionData.EnableAnalysis = true;
@@ -350,9 +350,9 @@ namespace OptionTrader
                         Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)parameter, (object)"OptionTrader_DeleteOrder");
                         if (orderData.Position != 0)
                         {
-                            lock (OptionTrader.Order.Common.positionDatas)
+                            lock (Order.Common.positionDatas)
                             {
-                                foreach (OptionTrader.Order.PositionData positionData in OptionTrader.Order.Common.positionDatas.ToList<OptionTrader.Order.PositionData>())
+                                foreach (Order.PositionData positionData in Order.Common.positionDatas.ToList<Order.PositionData>())
                                 {
                                     // The lookup is checked against accountGroupMap but the index
                                     // is taken from accountGroupDetail. The key must exist in
@@ -388,9 +388,9 @@ namespace OptionTrader
                                 Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)parameter, (object)"OptionTrader_DeleteOrder");
                                 if (orderData1.Position != 0)
                                 {
-                                    lock (OptionTrader.Order.Common.positionDatas)
+                                    lock (Order.Common.positionDatas)
                                     {
-                                        foreach (OptionTrader.Order.PositionData positionData in OptionTrader.Order.Common.positionDatas.ToList<OptionTrader.Order.PositionData>())
+                                        foreach (Order.PositionData positionData in Order.Common.positionDatas.ToList<Order.PositionData>())
                                         {
                                             if (AccountSelector.accountGroupMap.ContainsKey(Common.m_trade_account.BrokerID + "-" + Common.m_trade_account.Account))
                                             {
@@ -417,13 +417,13 @@ namespace OptionTrader
                 if (StrategyAnalysis.self == null)
                     StrategyAnalysis.self = new StrategyAnalysis();
                 StrategyAnalysis.self.ClearData();
-                foreach (OrderData orderData in Common.orderDatas)
+                foreach (OrderData leg in Common.orderDatas)
                 {
-                    lock (OptionTrader.Order.Common.positionDatas)
+                    lock (Order.Common.positionDatas)
                     {
-                        foreach (OptionTrader.Order.PositionData positionData in OptionTrader.Order.Common.positionDatas.ToList<OptionTrader.Order.PositionData>())
+                        foreach (Order.PositionData positionData in Order.Common.positionDatas.ToList<Order.PositionData>())
                         {
-                            if (positionData.IsShow && positionData.IsAnalysis && positionData.Symbol == orderData.Symbol && positionData.BrokerID == Common.m_trade_account.BrokerID && positionData.Account == Common.m_trade_account.Account && orderData.Position != 0)
+                            if (positionData.IsShow && positionData.IsAnalysis && positionData.Symbol == leg.Symbol && positionData.BrokerID == Common.m_trade_account.BrokerID && positionData.Account == Common.m_trade_account.Account && leg.Position != 0)
                                 StrategyAnalysis.analysisData.PositionPL += positionData.DayPL;
                         }
                     }
@@ -566,7 +566,7 @@ namespace OptionTrader
                 {
                     // The inner try keeps a failure in the position reset from skipping the
                     // reattachment of the handler below.
-                    foreach (OptionTrader.Order.PositionData positionData in OptionTrader.Order.Common.list_all_position.ToList<OptionTrader.Order.PositionData>())
+                    foreach (Order.PositionData positionData in Order.Common.list_all_position.ToList<Order.PositionData>())
                         positionData.IsAnalysis = false;
                     ChangePositionEnableAnalysis();
                     StrategyOrder.sodata.IsAnalysisAll = false;

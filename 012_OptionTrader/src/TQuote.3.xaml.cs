@@ -483,9 +483,7 @@ namespace OptionTrader
 
                     case "GreeksCalc":
                         if (temp_option_data == null) break;
-#if STRATEGYPARTS
                         GreeksCalculators.MultiControl.SetData(temp_option_data.Symbol);
-#endif
                         break;
 
                     case "Flash":
@@ -559,7 +557,6 @@ namespace OptionTrader
 
                     // Each menu tag maps to a strategy code for StrategyItem, applied at the
                     // selected strike. For example, "73" maps to "5" and "83" maps to "12".
-#if STRATEGYPARTS
                     case "71":
                         StrategyItem.SetStrategy("1", temp_option_data.StrikePrice);
                         break;
@@ -597,7 +594,6 @@ namespace OptionTrader
                     case "86":
                         StrategyItem.SetStrategy("8", temp_option_data.StrikePrice);
                         break;
-#endif
                 }
             }
             catch (Exception ex)

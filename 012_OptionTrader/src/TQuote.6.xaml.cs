@@ -130,6 +130,28 @@ namespace OptionTrader
         }
 
         /// <summary>
+        /// A buy or sell box of the board (Tag: side "1"/"2", call "C" or put "P") ticked adds its option to the
+        /// strategy legs on that side, unticked takes it out; the opposite boxes then lock or free.
+        /// </summary>
+        void CheckBox_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            try
+            {
+                CheckBox checkBox = sender as CheckBox;
+                PriceData pd = checkBox.DataContext as PriceData;
+                string[] tag = checkBox.Tag.ToString().Split(',');
+                OptionData od;
+                if (pd != null && (tag[1] == "C" ? Common.dict_optionDatas_call : Common.dict_optionDatas_put).TryGetValue(pd.Price, out od))
+                    AddDeleteOrder(od, tag[0], checkBox.IsChecked == true ? "Add" : "Delete");
+                LockBuySell();
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
         /// While legs are picked freely, an option may not be bought and sold at once: the box opposite a
         /// checked one is locked. Under the scenario picker the boxes stay as the scenario set them.
         /// </summary>

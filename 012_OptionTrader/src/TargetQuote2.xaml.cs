@@ -1358,12 +1358,10 @@ namespace OptionTrader
                     // missed.
                     Common.target.Name_Future = Common.target.LookUpName_Future;
 
-#if STRATEGYPARTS
                     if (Common.scenarioType == 2)
                     {
                         StrategyOrder.sodata.AddTargetButtonEnable = true;
                     }
-#endif
 
                     Common.target_symbol_future = symbol;
 
@@ -1438,9 +1436,7 @@ namespace OptionTrader
                         Common.target.Name = QuasaVan.Util.GetProductShowName(Common.target_symbol_future);
                     }
 
-#if STRATEGYPARTS
                     StrategyOrder.ChangePositionEnableAnalysis();
-#endif
                 }
             }
             catch (Exception err)

@@ -153,6 +153,7 @@ namespace TCQuoteWrapperAPILib
             qdOptionGreeks greeks = History.Greeks(symbol);
             if (greeks != null && OnQuoteData != null)
                 OnQuoteData(symbol.StartsWith("TC.O.") ? 3 : 2, 6, greeks);
+            SendCustomGreeks(symbol);
         }
     }
 
