@@ -63,7 +63,8 @@ namespace OptionTrader
         private int _Side;
         public int Side { get { return _Side; } set { if (_Side == value) return; _Side = value; Notify("Side"); NotifyShown(); } }
         private int _Qty;
-        public int Qty { get { return _Qty; } set { if (_Qty == value) return; _Qty = value; Notify("Qty"); NotifyShown(); } }
+        /// <summary>The leg's quantity; the quantity to order (OrderQty) follows it (the ticket takes the legs with one).</summary>
+        public int Qty { get { return _Qty; } set { if (_Qty == value) return; _Qty = value; OrderQty = value; Notify("Qty"); NotifyShown(); } }
         private int _Position;
         /// <summary>The signed quantity held (a position row), and the same as text ("" for none).</summary>
         public int Position { get { return _Position; } set { if (_Position == value) return; _Position = value; Notify("Position"); Notify("PositionString"); NotifyShown(); } }

@@ -404,21 +404,22 @@ namespace OptionTrader
 
 						#region -- 群組預設委託參數 --
 						string price_setting = Util.GetTradePreferenceSetting(option_data.Symbol).PRICE;
-						// Maps the preference code to the front-end order type; any other code
-						// keeps the type set in the constructor.
+						// Maps the preference code to the front-end price type (the order ticket's
+						// list: 0 limit, 1 hit, 2 join, 3 mid, 4 market); any other code keeps the
+						// type set in the constructor.
 						switch (price_setting)
 						{
 							case "1":
-								order_data.OrderType2 = (int)OrderTypeDefineEX.LIMIT;
+								order_data.OrderType2 = 2;
 								break;
 							case "2":
-								order_data.OrderType2 = (int)OrderTypeDefineEX.MARKET;
+								order_data.OrderType2 = 1;
 								break;
 							case "3":
-								order_data.OrderType2 = (int)OrderTypeDefineEX.STOP;
+								order_data.OrderType2 = 3;
 								break;
 							case "0":
-								order_data.OrderType2 = (int)OrderTypeDefineEX.STOP_LIMIT;
+								order_data.OrderType2 = 4;
 								break;
 							default:
 								break;

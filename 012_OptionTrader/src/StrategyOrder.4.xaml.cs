@@ -77,7 +77,7 @@ namespace OptionTrader
                              //開啟單式委託視窗時，因為不知道災害復原下單的狀況，
                             //所以先不帶入一些與價格單位有關的資訊
                             var point = objects[1].ToString();
-                            objects[2].ToString();
+                            var orderType = objects[2].ToString();
                             var timeInForce = objects[3].ToString();
                             var positionEffect = objects[4].ToString();
                            
@@ -168,6 +168,9 @@ namespace OptionTrader
                             orderData.Qty = int.Parse(dataObj.Qty);
 
                             #region 委托类型下拉框数据
+                            // The box's order type: "1" market (the ticket's price type 4), else limit.
+                            if (orderType == "1")
+                                orderData.OrderType2 = 4;
                             orderData.ChangeOrderTypeByOrderType2();
                             #endregion
 

@@ -590,16 +590,16 @@ namespace OptionTrader
                     switch (Util.GetTradePreferenceSetting(symbol1).PRICE)
                     {
                         case "1":
-                            od.OrderType2 = 2; //市價
+                            od.OrderType2 = 2; // JOIN
                             break;
                         case "2":
-                            od.OrderType2 = 1; // 限價
+                            od.OrderType2 = 1; // HIT
                             break;
                         case "3":
-                            od.OrderType2 = 3; //止損
+                            od.OrderType2 = 3; // MID
                             break;
                         case "0":
-                            od.OrderType2 = 4; // 止損限價
+                            od.OrderType2 = 4; // MARKET
                             break;
                     }
 
