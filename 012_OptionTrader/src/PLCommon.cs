@@ -250,9 +250,9 @@ namespace OptionTrader
         }
 
         /// <summary>
-        /// The charts' prices: the P/L charts span the chain's strikes (Common.list_price; without a chain the
-        /// strikes' average ± 20 %), which the core's greeks list of the legs spans too (Common.min_TCore ..
-        /// max_TCore); zoomed (multi 2, 3) the shown range (PLChartContainer.price_min .. price_max) narrows to a
+        /// The charts' prices: the P/L charts span the chain's strikes (Common.list_price) widened by one strike
+        /// step on each side (without a chain the strikes' average ± 20 %), which the core's greeks list of the
+        /// legs spans too (Common.min_TCore .. max_TCore); zoomed (multi 2, 3) the shown range (PLChartContainer.price_min .. price_max) narrows to a
         /// half, a third, around the strikes' average. Common.list_S holds that range's prices and the
         /// break-evens, Common.list_PDF the lognormal density of the target's final price at each (m_sigma over
         /// the days left).
@@ -260,10 +260,12 @@ namespace OptionTrader
         public static void CalcS()
         {
             decimal min, max;
-            if (Common.list_price.Count > 1)
+            if (Common.list_price.Count > 0)
             {
-                min = Common.list_price.Min();
-                max = Common.list_price.Max();
+                decimal low = Common.list_price.Min(), high = Common.list_price.Max();
+                decimal step = Common.list_price.Count > 1 ? (high - low) / (Common.list_price.Count - 1) : low / 10;
+                min = Math.Max(low - step, low / 2);
+                max = high + step;
             }
             else
             {

@@ -7,7 +7,8 @@
 // The custom greeks (TCQuoteAdvAPILib.QuoteAdvAPI.SetCustomGreeksSetting): once a client of this process has set
 // a greeks type ({"GreeksType", "PriceType", "Interval", "ChgIV", "ChgEndDate"}), every greeks (data type 6)
 // subscription of the process also gets the greeks of that type, worked out with the setting (the option's
-// implied volatility moved by ChgIV points, its expiry by ChgEndDate days), with the greeks list by price
+// implied volatility moved by ChgIV points, its expiry by ChgEndDate days) and again every Interval seconds,
+// with the greeks list by price
 // (GetValueFromIndex 1001..2500): three blocks (at the volatility, + ChgIV, - ChgIV) of 50 underlying prices
 // spread evenly over the option month's strikes widened by one strike step on each side; per price, at index
 // 1000 + 500 x block + 10 x price + 1 delta (percent), 2 gamma, 3 vega (per point), 4 theta (per day), 6 the
@@ -111,14 +112,54 @@ namespace TCQuoteWrapperAPILib
                 Raise(() => { if (api.OnServerTimeDiff != null) api.OnServerTimeDiff(0); });
         }, null, 60000, 60000);
 
+        private static Timer customGreeksClock;
+        private static readonly Dictionary<string, DateTime> customGreeksSent = new Dictionary<string, DateTime>();
+
         /// <summary>After the core's own greeks of a symbol, those of each custom greeks type set in this process.</summary>
         private void SendCustomGreeks(string symbol)
         {
             foreach (KeyValuePair<string, JObject> setting in TCQuoteAdvAPILib.QuoteAdvAPI.CustomSettings())
+                SendCustomGreeks(symbol, setting.Key, setting.Value);
+        }
+
+        private void SendCustomGreeks(string symbol, string greeksType, JObject setting)
+        {
+            qdOptionGreeks greeks = CustomGreeks.Of(symbol, greeksType, setting);
+            if (greeks != null && OnQuoteData != null)
+                OnQuoteData(symbol.StartsWith("TC.O.") ? 3 : 2, 6, greeks);
+        }
+
+        /// <summary>The custom greeks engine works each type's greeks out again every Interval seconds of its setting.</summary>
+        internal static void StartCustomGreeksClock()
+        {
+            lock (customGreeksSent)
+                if (customGreeksClock == null)
+                    customGreeksClock = new Timer(_ => PushCustomGreeks(), null, 1000, 1000);
+        }
+
+        private static void PushCustomGreeks()
+        {
+            foreach (KeyValuePair<string, JObject> setting in TCQuoteAdvAPILib.QuoteAdvAPI.CustomSettings())
             {
-                qdOptionGreeks greeks = CustomGreeks.Of(symbol, setting.Key, setting.Value);
-                if (greeks != null && OnQuoteData != null)
-                    OnQuoteData(symbol.StartsWith("TC.O.") ? 3 : 2, 6, greeks);
+                double interval = (double)(setting.Value["Interval"] ?? 0);
+                DateTime last;
+                lock (customGreeksSent)
+                {
+                    if (interval <= 0 || customGreeksSent.TryGetValue(setting.Key, out last) && (DateTime.Now - last).TotalSeconds < interval)
+                        continue;
+                    customGreeksSent[setting.Key] = DateTime.Now;
+                }
+                TCQuoteAPIEx[] connected;
+                lock (all)
+                    connected = all.ToArray();
+                foreach (TCQuoteAPIEx api in connected)
+                {
+                    string[] symbols;
+                    lock (api.greeksSubscribed)
+                        symbols = api.greeksSubscribed.ToArray();
+                    foreach (string symbol in symbols)
+                        api.SendCustomGreeks(symbol, setting.Key, setting.Value);
+                }
             }
         }
     }
@@ -250,6 +291,7 @@ namespace TCQuoteAdvAPILib
                 if (OnGreeksListUpadte != null)
                     OnGreeksListUpadte(list);
             });
+            TCQuoteWrapperAPILib.TCQuoteAPIEx.StartCustomGreeksClock();
             return 0;
         }
 
