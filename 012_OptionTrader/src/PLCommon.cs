@@ -263,9 +263,9 @@ namespace OptionTrader
             if (Common.list_price.Count > 0)
             {
                 decimal low = Common.list_price.Min(), high = Common.list_price.Max();
-                decimal step = Common.list_price.Count > 1 ? (high - low) / (Common.list_price.Count - 1) : low / 10;
-                min = Math.Max(low - step, low / 2);
-                max = high + step;
+                decimal strikeStep = Common.list_price.Count > 1 ? (high - low) / (Common.list_price.Count - 1) : low / 10;
+                min = Math.Max(low - strikeStep, low / 2);
+                max = high + strikeStep;
             }
             else
             {
