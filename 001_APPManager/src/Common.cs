@@ -46,6 +46,20 @@ namespace APPManager
         }
 
         public static LoginData loginData = new LoginData();
+        /// <summary>登入的會員帳號</summary>
+        public static string id { get { return loginData.Id; } }
+        /// <summary>登入密碼逐字經 memberAPI.IceEncode 編碼，以 "|" 連接 (記住密碼時存為 MemberPwd2 "ice:...")</summary>
+        public static string pwd_ice = "";
+        /// <summary>MultiCharts PRO 帳號登入 (2) 時密碼不存、改密碼走網頁；此版本無此登入方式</summary>
+        public static int LoginMCPRO = 0;
+        public static string tac_server_name = "";
+        /// <summary>手機登入的區碼：顯示名稱 → 區碼</summary>
+        public static Dictionary<string, string> list_mobile_section = new Dictionary<string, string>();
+        public static string oem_enable_auto_login = "";
+        /// <summary>說明頁下載遠端協助後，由 MCgo 設定視窗要求再開啟 MCgo</summary>
+        public static bool install_teamviewer_enable_mcgo = false;
+        /// <summary>風控商品代碼 → 自訂名稱 (RiskSetting 的 "Name")</summary>
+        public static Dictionary<string, string> dict_product_name = new Dictionary<string, string>();
         /// <summary>登入方式 (Define.LoginType.UserPwdLogin 為帳號密碼)</summary>
         public static int loginType = Define.LoginType.UserPwdLogin;
         /// <summary>登入密碼的 Base64(MD5)</summary>
@@ -77,6 +91,67 @@ namespace APPManager
         {
             new EncryptLib.Encrypt().AesDecryptFile(encryptFile, decryptFile, key);
         }
+
+        /// <summary>
+        /// 交易帳號密碼欄位存的字元還原成輸入的字元：ConnectSettingWindow 存入的即是輸入的字元，
+        /// 原樣傳回 (再由 memberAPI.IceEncode 編碼後送出)。
+        /// </summary>
+        public static char DecryptChar(char ch)
+        {
+            return ch;
+        }
+
+        /// <summary>MD5 的十六進位字串 (大寫)</summary>
+        public static string CreateMD5Hash(string input)
+        {
+            byte[] hash = System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(input ?? ""));
+            return string.Concat(hash.Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>變更會員密碼：開啟 ChangePwdUrl 網頁</summary>
+        public static void ChangePwd()
+        {
+            MainContent.self.ShowWebPage(System.Windows.Application.Current.MainWindow, Func.GetAppGlobalPermanentData("ChangePwdUrl", "", false), true, false);
+        }
+
+        /// <summary>讀出記下的風控商品名稱 (PermanentData ProductKeyName，JSON 物件)</summary>
+        public static void ReadProductKeyName()
+        {
+            try
+            {
+                Newtonsoft.Json.Linq.JObject jo = Newtonsoft.Json.JsonConvert.DeserializeObject(Func.GetAppPermanentData("ProductKeyName", "")) as Newtonsoft.Json.Linq.JObject;
+                if (jo != null)
+                    foreach (Newtonsoft.Json.Linq.JProperty p in jo.Properties())
+                        dict_product_name[p.Name] = p.Value.ToString();
+            }
+            catch (Newtonsoft.Json.JsonException ex)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, null, "[ReadProductKeyName] " + ex.Message);
+            }
+        }
+
+        /// <summary>記下一個商品名稱 (key 非空時) 並存下全部</summary>
+        public static void SaveProductName(string key, string name)
+        {
+            if (key != "")
+                dict_product_name[key] = name;
+            Newtonsoft.Json.Linq.JObject jo = new Newtonsoft.Json.Linq.JObject();
+            foreach (KeyValuePair<string, string> p in dict_product_name.ToList())
+                jo[p.Key] = p.Value;
+            Func.SetAppPermanentData("ProductKeyName", jo.ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        #region trading-core items
+        public static TCTradeAccountAPILib.InvestorItem Get_TCTradeAccountAPILib_InvestorItem() { return new TCTradeAccountAPILib.InvestorItem(); }
+        public static TCTradeAccountAPILib.GroupAccountItem Get_TCTradeAccountAPILib_GroupAccountItem() { return new TCTradeAccountAPILib.GroupAccountItem(); }
+        public static TCTradeAccountAPILib.AccountItem Get_TCTradeAccountAPILib_AccountItem() { return new TCTradeAccountAPILib.AccountItem(); }
+        public static TCTradeAccountAPILib.TradeAlertItem Get_TCTradeAccountAPILib_TradeAlertItem() { return new TCTradeAccountAPILib.TradeAlertItem(); }
+        public static TCTradeAccountAPILib.BrokerItem Get_TCTradeAccountAPILib_BrokerItem() { return new TCTradeAccountAPILib.BrokerItem(); }
+        public static TCTradeAdvAPILib.OrderSecurityItem Get_TCTradeAdvAPILib_OrderSecurityItem() { return new TCTradeAdvAPILib.OrderSecurityItem(); }
+        public static TCTradeAdvAPILib.MCGORTMonitorSettingItem Get_TCTradeAdvAPILib_MCGORTMonitorSettingItem() { return new TCTradeAdvAPILib.MCGORTMonitorSettingItem(); }
+        public static TCQuoteAccountAPILib.QuoteItem Get_TCQuoteAccountAPILib_QuoteItem() { return new TCQuoteAccountAPILib.QuoteItem(); }
+        public static TCQuoteAdvAPILib.GreeksParameters Get_TCQuoteAdvAPILib_GreeksParameters() { return new TCQuoteAdvAPILib.GreeksParameters(); }
+        #endregion
 
         #region update.xml
         private static string UpdateXmlPath { get { return Func.LocalPath(Prop.AppRootPath + "update.xml"); } }

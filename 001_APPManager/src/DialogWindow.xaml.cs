@@ -11,7 +11,33 @@ namespace APPManager
     /// </summary>
     public partial class DialogWindow : Window
     {
-        public enum MSG_CODE { TRADE_AUTO_RECONNECT = 78, NO_PWD_PERIOD = 79 }
+        public enum MSG_CODE { TRADE_AUTO_RECONNECT = 78, NO_PWD_PERIOD = 1079 }
+        /// <summary>Dialogs named by kind: change password, the MCgo add-on notice, loading (no buttons)</summary>
+        public enum DialogType { ChangePassword, HelpAdditionalFunction, UpdateData }
+        public enum BUTTONTYPE { OK, OKCancel }
+
+        /// <summary>開啟中的對話框 (關閉即移除)</summary>
+        public static List<DialogWindow> list_all_dialogWindow = new List<DialogWindow>();
+        /// <summary>警示對話框的帳號 (代碼 46 以文字參數傳入) 與重複警示的次數</summary>
+        public string broker_acc = "";
+        public int count = 0;
+        /// <summary>進度 (代碼 83 搬移歷史資料)</summary>
+        public DialogData dialogData = new DialogData();
+        public int m_type { get { return m_code; } }
+
+        public class DialogData : System.ComponentModel.INotifyPropertyChanged
+        {
+            private double progressTotal;
+            private double progressValue;
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+            public double ProgressTotal { get { return progressTotal; } set { progressTotal = value; Changed("ProgressTotal"); } }
+            public double ProgressValue { get { return progressValue; } set { progressValue = value; Changed("ProgressValue"); } }
+            private void Changed(string name)
+            {
+                if (PropertyChanged != null)
+                    PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(name));
+            }
+        }
 
         public int m_code;
         public string appId = "";
@@ -31,6 +57,14 @@ namespace APPManager
             { 10, new[] { "{0}", "{0} is not authorized to run (run key mismatch)." } },
             { 11, new[] { "{0}", "The installation of {0} is damaged and will be downloaded again." } },
             { 17, new[] { "Exit", "Close the system?" } },
+            { 26, new[] { "System Update", "Beta versions are not fully tested. You will be offered them from now on." } },
+            { 28, new[] { "Clear Data", "Clear the history data cache of the trading core?" } },
+            { 35, new[] { "Delete Account", "Delete this trade account?" } },
+            { 40, new[] { "MultiCharts", "Close all MultiCharts programs?" } },
+            { 41, new[] { "MultiCharts", "The MultiCharts programs are closed." } },
+            { 44, new[] { "Risk Control", "[ACCOUNT]: the net open position reached the limit of [VALUE]." } },
+            { 46, new[] { "Risk Control", "[ACCOUNT]: the number of trades reached the alert of [VALUE]." } },
+            { 47, new[] { "Risk Control", "The number of trades reached the limit. New orders are blocked." } },
             { 30, new[] { "{0}", "{0} is not installed." } },
             { 32, new[] { "Exit", "The system is closing..." } },
             { 37, new[] { "Trading Core", "The trading core stopped unexpectedly. Please check your working orders." } },
@@ -41,19 +75,28 @@ namespace APPManager
             { 58, new[] { "Invest Group", "Please enter a group name." } },
             { 59, new[] { "Invest Group", "The group name already exists." } },
             { 60, new[] { "{0}", "{0} did not start." } },
+            { 61, new[] { "Trade Accounts", "The number of logged-in trade accounts reached its limit." } },
             { 62, new[] { "Tick Downloader", "The tick downloader is still running. Close it before exiting." } },
             { 67, new[] { "Import Layout", "Import the layout [LAYOUT]? All APPs will be closed." } },
             { 68, new[] { "Export Layout", "The layout was exported." } },
             { 69, new[] { "Restore Default Setting", "Restore the default layout and settings? All APPs will be closed." } },
+            { 71, new[] { "Risk Control", "The order quantity is over the maximum of [VALUE]." } },
             { 72, new[] { "APP", "The APP is running too many instances." } },
             { 75, new[] { "{0}", "{0} is running. Close it?" } },
+            { 76, new[] { "Risk Control", "The value is below the minimum." } },
+            { 77, new[] { "Risk Control", "The value is over the maximum." } },
             { 78, new[] { "Reconnect", "The connection of {1} was lost. Reconnect now?" } },
-            { 79, new[] { "Password", "Your password period is over. Please change your password." } },
+            { 79, new[] { "History Cache", "Move the history data cache to the new folder? The tick downloader will be restarted." } },
+            { 80, new[] { "History Cache", "The folder is not valid." } },
+            { 81, new[] { "History Cache", "There is not enough free space on the drive." } },
+            { 82, new[] { "History Cache", "The drive has less than 30 GB free. Move the history data cache anyway?" } },
+            { 83, new[] { "History Cache", "Moving the history data cache..." } },
+            { 1079, new[] { "Password", "Your password period is over. Please change your password." } },
             { 88, new[] { "Log out", "You have been logged out. Please log in again." } },
             { 91, new[] { "{0}", "{0} has reached its instance limit." } },
         };
 
-        private static readonly HashSet<int> confirmCodes = new HashSet<int> { 1, 2, 17, 49, 57, 62, 67, 69, 75, 78 };
+        private static readonly HashSet<int> confirmCodes = new HashSet<int> { 1, 2, 17, 28, 35, 40, 49, 57, 62, 67, 69, 75, 78, 79, 82, 83 };
 
         public DialogWindow(int code, bool hasButtons = true, string app = "", string text = "", bool setOwner = true)
         {
@@ -70,6 +113,11 @@ namespace APPManager
             text3.Text = code == 57 && text != "" ? extra : string.Format(message[1], name, extra);
             grid_buttons.Visibility = hasButtons ? Visibility.Visible : Visibility.Collapsed;
             btn_no.Visibility = confirmCodes.Contains(code) && !(code == 2 && text == "1") ? Visibility.Visible : Visibility.Collapsed;
+            broker_acc = text;
+            progressBar.Visibility = code == 83 ? Visibility.Visible : Visibility.Collapsed;
+            progressBar.DataContext = dialogData;
+            list_all_dialogWindow.Add(this);
+            Closed += (s, e) => list_all_dialogWindow.Remove(this);
             if (setOwner && Application.Current != null && Application.Current.MainWindow != null && Application.Current.MainWindow.IsLoaded && Application.Current.MainWindow != this)
                 Owner = Application.Current.MainWindow;
         }
@@ -102,6 +150,31 @@ namespace APPManager
             }
         }
 
+        public DialogWindow(DialogType type, bool hasButtons, string app, string text, bool setOwner)
+            : this(0, hasButtons, app, text, setOwner)
+        {
+            switch (type)
+            {
+                case DialogType.ChangePassword:
+                    text2.Text = "Change Password";
+                    break;
+                case DialogType.HelpAdditionalFunction:
+                    text2.Text = text;
+                    text3.Text = "Remote assistance must be installed before " + text + " can be enabled.";
+                    break;
+                case DialogType.UpdateData:
+                    text2.Text = app;
+                    text3.Text = app + " is loading...";
+                    break;
+            }
+        }
+
+        public DialogWindow(BUTTONTYPE type, bool hasButtons, string app, string text, bool setOwner)
+            : this(0, hasButtons, app, text, setOwner)
+        {
+            btn_no.Visibility = type == BUTTONTYPE.OKCancel ? Visibility.Visible : Visibility.Collapsed;
+        }
+
         private void btn_yes_Click(object sender, RoutedEventArgs e)
         {
             Close(true);
@@ -112,6 +185,9 @@ namespace APPManager
 
         private void btn_no_Click(object sender, RoutedEventArgs e)
         {
+            // 搬移歷史資料時取消：複製執行緒在下一個檔案前停止
+            if (m_code == 83)
+                SystemManager.Setting.flag_abort_db_move = true;
             Close(false);
         }
 

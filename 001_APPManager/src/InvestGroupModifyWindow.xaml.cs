@@ -413,6 +413,33 @@ namespace APPManager
             }
         }
 
+        /// <summary>
+        /// Takes the launcher's quote API (MainContent.QuoteAPI, made at log-in) once it exists and hears
+        /// its classification updates; classifications already loaded count as an update.
+        /// </summary>
+        private void ObtainQuoteCoreFromMainContent()
+        {
+            try
+            {
+                while (MainContent.QuoteAPI == null)
+                {
+                    Thread.Sleep(200);
+                }
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = MainContent.QuoteAPI;
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                QuoteAPI = api;
+                if (api.GetSymbolClassifications(param1, "", "", "", "") != "")
+                {
+                    QuoteAPI_OnSymbolClassificationsUpdate();
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.EXECEPTION, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+            }
+        }
+
         private void QuoteAPI_OnSymbolClassificationsUpdate()
         {
             try

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -107,6 +108,30 @@ namespace APPManager
         public static int tradecc_s = -1;
         public static int tradecc_f = -1;
         public static int tradecc_o = -1;
+        /// <summary>同一物件：系統設定頁以小寫名稱取用 TradeAdvAPI</summary>
+        public static TCTradeAdvAPILib.TradeAdvAPI tradeAdvAPI { get { return TradeAdvAPI; } }
+        /// <summary>交易帳號的數量 (核心以 OnTradeStatus("tradecc", S/F/O, "", 數量) 告知)</summary>
+        public static int trade_count_s = 0;
+        public static int trade_count_f = 0;
+        public static int trade_count_o = 0;
+        /// <summary>模擬券商 (轉接器 AlgoTradeSIM) 與其績效中心的查詢位址 (由權限查詢取得)</summary>
+        public static string sim_broker = "";
+        public static string QueryAddress = "";
+        public static bool canQueryPermission = false;
+        /// <summary>交易密碼 (TORTEZO)：需要時的券商帳號</summary>
+        public static string NeedTradePassword = "";
+        public static string NeedTradePassword_BrokerAcc = "";
+        /// <summary>核心的登入選項 (記住帳號、記住密碼、自動登入)，DoSomething(20) 告知核心</summary>
+        public static string RememberID = "0";
+        public static string RememberPassword = "0";
+        public static string AutoLogin = "0";
+        /// <summary>記住密碼的券商帳號 ("券商-帳號"，PermanentData TradeAccountRememberPwd)</summary>
+        public static List<string> list_broker_acc_remember_pwd = new List<string>();
+        /// <summary>自動確認結算單的券商帳號 (使用者資料夾 DontShowSettlementMsg.txt)</summary>
+        public static List<string> list_autoCheckSettlement_account = new List<string>();
+        public static string CEFVersion = "";
+        public static string netVersion = "";
+        public static string netRelease = "";
         public static int member_left_day = int.MinValue;
         public static string member_expire = "";
         public static bool is_member_expired = false;
@@ -148,6 +173,12 @@ namespace APPManager
         public static QuoteAccountEX page4 = null;
         public static WorkSpace page9 = null;
         public static AppStoreWindow appStoreWin = null;
+        public static Setting page5 = null;
+        public static Help page6 = null;
+        public static TradeAccountGroup page10 = null;
+        public static LayoutSetting page11 = null;
+        public static PositionTransfer positionTransfer = null;
+        public static GeneralSetting generalSetting = null;
         public static AllSettingWindow allSettingWin = null;
         public static HelpWindow helpWin = null;
         public static MCgoSettingWindow mcgoWin = null;
@@ -205,6 +236,10 @@ namespace APPManager
         private bool m_hasLoadedAppId = false;
         private int timeDiff = 0;
         private int notify_message_width = 300;
+        /// <summary>閒置鎖定電腦：閒置秒數 (LockIdleTime 分鐘) 與檢查計時器</summary>
+        public int LockIdleTime = 600;
+        public System.Threading.Timer idleTimer = null;
+        private bool idleLocked = false;
         public int UpdateConfirmDialogCount = 0;
         /// <summary>MultiCharts 壓縮檔密碼：隱藏於缺漏的程式碼中，此處無值</summary>
         private string mc_zip_pwd = "";
@@ -274,6 +309,12 @@ namespace APPManager
 
         [DllImport("user32.dll")]
         private static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, int dwExtraInfo);
+
+        [DllImport("user32.dll")]
+        private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
+
+        [DllImport("user32.dll")]
+        private static extern bool LockWorkStation();
 
         public MainContent()
         {
@@ -371,7 +412,15 @@ namespace APPManager
         private void memberAPI_OnCommandMsg(int nMsgType, int nMsgCode, string strMsgString)
         {
             if (nMsgType == 4 && nMsgCode >= 0)
+            {
+                // 權限已載入：可向交易進階 API 取委託安全設定 (尚未就緒時等交易警示設定載入後再取)
+                if (nMsgCode == 0)
+                {
+                    Setting.is_COMMAND_MSG_PERMISSION_READY = true;
+                    Setting.GetOrderSecurity();
+                }
                 return;
+            }
             JObject jo = null;
             try
             {
@@ -390,5 +439,98 @@ namespace APPManager
             commandMsg_queue.Enqueue(jo.ToString(Formatting.None));
             ThreadPool.QueueUserWorkItem(delegate { DequeueCommandMsg(); });
         }
+    
+        #region settings pages
+        /// <summary>
+        /// 設定與帳號頁面 (共用)：交易帳號 page3、報價連線 page4、系統設定 page5、說明 page6、帳號群組 page10、
+        /// 版面 page11、風控、部位轉倉、交易偏好等，與交易帳號連線視窗。於 ComponentsReady 讀完版本類型後建立，
+        /// 因各頁依版本與主視窗版型決定顯示。
+        /// </summary>
+        public void CreateSettingPages()
+        {
+            if (page3 != null)
+                return;
+            page3 = new TradeAccount();
+            page4 = new QuoteAccountEX();
+            page5 = new Setting();
+            page6 = new Help();
+            page10 = new TradeAccountGroup();
+            page11 = new LayoutSetting();
+            riskSetting = new RiskSetting();
+            positionTransfer = new PositionTransfer();
+            tradePreference = new TradePreference();
+            slicedSetting = new SlicedSetting();
+            marketConvertSetting = new MarketConvertSetting();
+            investGropuSetting = new InvestGroupSetting();
+            generalSetting = new GeneralSetting();
+            connWin = new ConnectionWindow();
+        }
+
+        /// <summary>登入後連上各設定頁使用的核心 API (已連上的不重複)</summary>
+        private void ConnectSettingAPIs()
+        {
+            page3.TradeAccountAPIConnect();
+            page4.QuoteAccountAPIConnect();
+            page4.QuoteAdvAPIConnect();
+            positionTransfer.TradeAPIConnect();
+            riskSetting.QueryUserConfig();
+            Setting.TradeAdvAPIConnect();
+        }
+
+        /// <summary>開戶：開啟開戶網址 (OpenAccountUrl，否則券商清單 BrokerListUrl)</summary>
+        public static void OpenTradeAccount()
+        {
+            string url = Func.GetAppGlobalPermanentData("OpenAccountUrl", "");
+            if (url == "")
+                url = Func.GetAppGlobalPermanentData("BrokerListUrl", "");
+            if (url != "")
+                self.ShowWebPage(Application.Current.MainWindow, url, false);
+        }
+
+        public static void ReadTradeAccountRememberPwd()
+        {
+            list_broker_acc_remember_pwd = Func.GetAppPermanentData("TradeAccountRememberPwd", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
+
+        public static void SaveTradeAccountRememberPwd()
+        {
+            Func.SetAppPermanentData("TradeAccountRememberPwd", string.Join(",", list_broker_acc_remember_pwd));
+        }
+
+        /// <summary>閒置鎖定電腦：每秒檢查，無輸入達 LockIdleTime 秒即鎖定一次，有輸入後再次計時</summary>
+        public void SetIdleTimer()
+        {
+            int minutes;
+            if (int.TryParse(Func.GetAppCommonProperty("LockIdleTime", "10").ToString(), out minutes) && minutes > 0)
+                LockIdleTime = minutes * 60;
+            if (idleTimer != null)
+                idleTimer.Dispose();
+            idleLocked = false;
+            idleTimer = new System.Threading.Timer(CheckIdleWorkStation, null, 1000, 1000);
+        }
+
+        private void CheckIdleWorkStation(object state)
+        {
+            LASTINPUTINFO info = new LASTINPUTINFO();
+            info.cbSize = (uint)Marshal.SizeOf(info);
+            if (!GetLastInputInfo(ref info))
+                return;
+            uint idle = ((uint)Environment.TickCount - info.dwTime) / 1000;
+            if (idle < LockIdleTime)
+                idleLocked = false;
+            else if (!idleLocked)
+            {
+                idleLocked = true;
+                LockWorkStation();
+            }
+        }
+
+        /// <summary>委託狀態提醒：交易進階 API 連上後 ("1")，將系統設定的提醒時間告知核心</summary>
+        public void OrderStatusAlert(string enable)
+        {
+            if (enable == "1")
+                Setting.RestoreOrderStatusAlert();
+        }
+        #endregion
     }
 }

@@ -38,6 +38,7 @@ namespace APPManager
             if (loginWin != null)
                 loginWin.Hide();
             Common.pwd_md5 = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password)));
+            Common.pwd_ice = string.Join("|", password.Select(c => memberAPI.IceEncode(unchecked((sbyte)c))));
             int ret = memberAPI.Login(id, Common.pwd_md5);
             Func.SystemLogger(Define.LogStatus.INFO, this, "[TCoreLogin] id=" + id + " ret=" + ret.ToString());
             if (ret > 0)
@@ -93,6 +94,7 @@ namespace APPManager
                 AddSystemSetting();
             }
             SendBrokerListUrlDomain();
+            ConnectSettingAPIs();
             DoLock();
             ShowMainWindow(false);
             RestoreOpenApps();
@@ -248,6 +250,8 @@ namespace APPManager
         private static void GetNETVersionFromRegistry()
         {
             object release = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\", "Release", null);
+            netRelease = (release ?? "").ToString();
+            netVersion = Environment.Version.ToString();
             Func.SystemLogger(Define.LogStatus.INFO, null, "[GetNETVersionFromRegistry] Release=" + (release ?? "").ToString());
         }
 

@@ -165,6 +165,7 @@ namespace APPManager
                             }
                             GetVersionType();
                             RegisterTCoreComponents();
+                            self.CreateSettingPages();
 
                             break;
                         }

@@ -12,13 +12,10 @@ using System.IO;
 using I4Framework;
 using QuasaVan;
 using System.Windows.Data;
-using TransCore.AtsService.Interfaces;
-using TransCore.Data;
 using System.ComponentModel;
 using System.Collections.Concurrent;
 using System.Windows.Controls.Primitives;
 using TCMemberLoginAPILib;
-using TCOpenAccCtrlLib;
 
 namespace APPManager.SystemManager
 {

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using QuasaVan;
 using TCQuoteAdvAPILib;
-using CefSharp.Wpf;
 
 namespace APPManager.SystemManager
 {
@@ -518,6 +517,27 @@ namespace APPManager.SystemManager
                 // instead of waiting for this event.
                 symbolClassisifationsReady = true;
                 GetSymbolClassifications();
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.Success, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+            }
+        }
+
+        /// <summary>Connects this window's quote API; classifications already loaded count as an update.</summary>
+        private void GetSymbol()
+        {
+            try
+            {
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                QuoteAPI = api;
+                api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
+                if (api.GetSymbolClassifications(m_param1, "", "", "", "") != "")
+                {
+                    QuoteAPI_OnSymbolClassificationsUpdate();
+                }
             }
             catch (Exception ex)
             {

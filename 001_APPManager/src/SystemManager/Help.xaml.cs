@@ -17,7 +17,7 @@ using System.Diagnostics;
 using Microsoft.Win32;
 using System.Management;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using APPManager.common;
 
 namespace APPManager.SystemManager

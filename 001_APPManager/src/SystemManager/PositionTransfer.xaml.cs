@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -50,6 +50,25 @@ namespace APPManager.SystemManager
         public void TradeAPIConnect()
         {
             new System.Threading.Thread(Connect).Start();
+        }
+
+        private void Connect()
+        {
+            try
+            {
+                if (MainContent.TradeAPI != null)
+                    return;
+                TCTradeWrapperAPILib.CTCTradeAPIEx api = new TCTradeWrapperAPILib.CTCTradeAPIEx();
+                api.OnCommandMsg += TradeAPI_OnCommandMsg;
+                api.OnExtendReport += TradeAPI_OnExtendReport;
+                MainContent.TradeAPI = api;
+                int ret = api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName, "", 1);
+                Func.SystemLogger(LogStatus.DEBUG, this, "[Connect] TradeAPI.Connect ret=" + ret);
+            }
+            catch (Exception e)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, e.Message + Environment.NewLine + e.StackTrace);
+            }
         }
 
         private void TradeAPI_OnCommandMsg(int nMsgType, int nMsgCode, string strMsgString)

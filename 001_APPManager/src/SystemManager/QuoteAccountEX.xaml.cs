@@ -11,8 +11,7 @@ using I4Framework;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using APPManager;
-using APPManager.Protection;
-using I4Framework.Define;
+using static I4Framework.Define;
 using APPManager.SystemManager;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
@@ -111,6 +110,44 @@ namespace APPManager.SystemManager
             Func.SystemLogger(LogStatus.DEBUG, this, "[QuoteAdvAPIConnect]");
             Thread thrd = new Thread(new ThreadStart(quoteAdvAPIConnect));
             thrd.Start();
+        }
+
+        private void quoteAPIConnect()
+        {
+            try
+            {
+                if (MainContent.QuoteAccountAPI != null)
+                    return;
+                TCQuoteAccountAPILib.QuoteAccountAPI api = new TCQuoteAccountAPILib.QuoteAccountAPI();
+                api.OnCommandMsg += quoteAcc_OnCommandMsg;
+                api.OnQuoteStatus += quoteAcc_OnQuoteStatus;
+                MainContent.QuoteAccountAPI = api;
+                int ret = api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
+                Func.SystemLogger(LogStatus.DEBUG, this, "[quoteAPIConnect] Connect ret=" + ret);
+            }
+            catch (Exception err)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, err.Message + Environment.NewLine + err.StackTrace);
+            }
+        }
+
+        private void quoteAdvAPIConnect()
+        {
+            try
+            {
+                if (MainContent.QuoteAdvAPI != null)
+                    return;
+                TCQuoteAdvAPILib.QuoteAdvAPI api = new TCQuoteAdvAPILib.QuoteAdvAPI();
+                api.OnCommandMsg += quoteAdv_OnCommandMsg;
+                api.OnGreeksListUpadte += quoteAdv_OnGreeksListUpadte;
+                MainContent.QuoteAdvAPI = api;
+                int ret = api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
+                Func.SystemLogger(LogStatus.DEBUG, this, "[quoteAdvAPIConnect] Connect ret=" + ret);
+            }
+            catch (Exception err)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, err.Message + Environment.NewLine + err.StackTrace);
+            }
         }
 
         public void StartGreeksEngine()
@@ -274,7 +311,7 @@ namespace APPManager.SystemManager
 
                         for (int i = 0; i < greeksSet.Length; i++)
                         {
-                            string[] datas = greeksSet[(0)].Split(new char[] { ',' });
+                            string[] datas = greeksSet[i].Split(new char[] { ',' });
                             string greeksID = datas[0];
                             string brokerGroupName = datas[1];
                             if (i == 0)

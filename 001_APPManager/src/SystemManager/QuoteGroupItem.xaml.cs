@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using APPManager.Protection;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using I4Framework;
 using System.Windows.Threading;

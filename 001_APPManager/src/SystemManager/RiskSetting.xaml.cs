@@ -1,4 +1,5 @@
 using I4Framework;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,7 @@ namespace APPManager.SystemManager
         public static RiskSetting self = null;
 
         private bool queryUserConfig_ready = false;
+        private bool userConfigHooked = false;
 
         public static Dictionary<string, Dictionary<string, string>> dict_account_setting_default = new Dictionary<string, Dictionary<string, string>>();
         public static Dictionary<string, Dictionary<string, string>> dict_account_setting = new Dictionary<string, Dictionary<string, string>>();
@@ -215,6 +217,31 @@ namespace APPManager.SystemManager
             {
                 try
                 {
+                    // The quote API is made and its user-config updates are heard once; the data
+                    // core then reports its log-in state (DCORE.LOGIN.STATUS), which calls this again.
+                    if (MainContent.QuoteAPI == null)
+                    {
+                        TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                        api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
+                        MainContent.QuoteAPI = api;
+                    }
+                    if (!userConfigHooked)
+                    {
+                        userConfigHooked = true;
+                        MainContent.QuoteAPI.OnUserConfigUpdate += QuoteAPI_OnUserConfigUpdate;
+                        return;
+                    }
+                    if (!queryUserConfig_ready)
+                        return;
+                    int func_code = 2;
+                    if (!list_subUserConfig_funCode.Contains(func_code))
+                    {
+                        list_subUserConfig_funCode.Add(func_code);
+                        MainContent.QuoteAPI.SubUserConfig(queryName, func_code);
+                        Func.SystemLogger(LogStatus.LOG, this, "[QueryUserConfig] SubUserConfig " + queryName + " " + func_code.ToString());
+                    }
+                    MainContent.QuoteAPI.QueryUserConfig(queryName, func_code);
+                    Func.SystemLogger(LogStatus.LOG, this, "[QueryUserConfig] QueryUserConfig " + queryName + " " + func_code.ToString());
                 }
                 catch (System.Exception ex)
                 {

@@ -7,7 +7,7 @@ using System.Net.NetworkInformation;
 using System.Management;
 using System.IO;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using QuasaVan;
 using System.Windows.Forms;
 using APPManager.SystemManager;

@@ -11,18 +11,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Dx = System.Windows.Forms;
-using APPManager.INIClass;
-using APPManager.CustomINIClass;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using System.Management;
-using ICSharpCode.AvalonEdit;
 using I4Framework;
 using Xceed.Wpf.Toolkit;
 using System.IO.Compression;
 using System.Collections.Generic;
-using SevenZip.Sdk;
-using SevenZip;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 
@@ -222,9 +217,7 @@ namespace APPManager.SystemManager
                     checkBox_saveid.IsChecked = true;
                 }
 
-                // Clicking this row toggles checkBox_saveid, then runs the password checkbox's
-                // handler.
-                checkBox_savepwd_Click(null, null);
+                CheckBox_saveid_Click(null, null);
             }
             catch (Exception ex)
             {

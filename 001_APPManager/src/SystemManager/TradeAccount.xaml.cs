@@ -302,7 +302,27 @@ namespace APPManager.SystemManager
             Func.SystemLogger(Define.LogStatus.ERROR, this, "[TradeAccountAPIConnect]");
             new Thread(new ThreadStart(delegate ()
             {
-
+                try
+                {
+                    if (MainContent.TradeAccountAPI != null)
+                        return;
+                    string settlementFile = Prop.AppUsersRootPath + "DontShowSettlementMsg.txt";
+                    if (File.Exists(settlementFile))
+                        MainContent.list_autoCheckSettlement_account = File.ReadAllLines(settlementFile).Where(l => l.Trim() != "").ToList();
+                    MainContent.ReadTradeAccountRememberPwd();
+                    TradeAccountAPI api = new TradeAccountAPI();
+                    api.OnAccountUpdate += TradeAccountAPI_OnAccountUpdate;
+                    api.OnGroupAccountUpdate += TradeAccountAPI_OnGroupAccountUpdate;
+                    api.OnCommandMsg += TradeAccountAPI_OnCommandMsg;
+                    api.OnTradeStatus += TradeAccountAPI_OnTradeStatus;
+                    MainContent.TradeAccountAPI = api;
+                    int ret = api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
+                    Func.SystemLogger(Define.LogStatus.ERROR, this, "[TradeAccountAPIConnect] Connect ret=" + ret);
+                }
+                catch (Exception ex)
+                {
+                    Func.SystemLogger(Define.LogStatus.FATAL, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                }
             })).Start();
         }
 

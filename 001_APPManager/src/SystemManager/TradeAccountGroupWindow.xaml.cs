@@ -6,7 +6,6 @@ using System.Diagnostics;
 using I4Framework;
 using Newtonsoft.Json.Linq;
 using Xceed.Wpf.Toolkit;
-using SevenZip;
 
 namespace APPManager.SystemManager
 {

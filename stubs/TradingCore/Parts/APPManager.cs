@@ -102,9 +102,11 @@ namespace TCMemberLoginAPILib
         /// <summary>
         /// The core's commands: 2 asks for a permission's entries (answered in OnCommandMsg(4, 1) with its name),
         /// 3 reads entry number lParam of it (this member service grants no permission: no entry is held, ""),
-        /// 8 registers the client version (lParam), 12 registers the core's bitness (lParam), 30 unlocks (told
-        /// to the other clients as "App_UnlockScreen") and 33 arms the idle lock (lParam minutes, 0 off). Others
-        /// are not supported: -1.
+        /// 8 registers the client version (lParam), 12 registers the core's bitness (lParam), 20 keeps the
+        /// log-in options (remember ID, password, auto log-in as three digits), 30 unlocks (told to the other
+        /// clients as "App_UnlockScreen"), 33 arms the idle lock (lParam minutes, 0 off) and 100 clears the
+        /// history cache (this core builds its history from the data file and caches none). Others are not
+        /// supported: -1.
         /// </summary>
         public int DoSomething(int nCmd, int lParam, string strParam, ref object result)
         {
@@ -118,6 +120,11 @@ namespace TCMemberLoginAPILib
                     return 0;
                 case 8:
                     SetService("ClientVersion", lParam.ToString());
+                    return 0;
+                case 20:
+                    SetService("LoginOptions", lParam.ToString("000"));
+                    return 0;
+                case 100:
                     return 0;
                 case 12:
                     SetService("TCoreBits", lParam.ToString());
@@ -270,12 +277,7 @@ namespace TCMemberLoginAPILib
         /// <summary>The members of the core's data file (the global setting "TCoreDataFile", else TCoreData.json).</summary>
         private static IEnumerable<JObject> Members()
         {
-            string file = I4Framework.Func.GetAppGlobalPermanentData("TCoreDataFile", "");
-            if (file == "")
-                file = Path.Combine(Path.GetDirectoryName(typeof(Core).Assembly.Location), "TCoreData.json");
-            if (!File.Exists(file))
-                return new JObject[0];
-            JArray members = JObject.Parse(File.ReadAllText(file))["Members"] as JArray;
+            JArray members = DataFile.Section("Members") as JArray;
             return members == null ? new JObject[0] : members.OfType<JObject>();
         }
 
@@ -354,10 +356,19 @@ namespace TCTradeAccountAPILib
         public int ResetAccountPassword(string brokerID, string account)
         {
             lock (Core.Sync)
-                return Core.FindAccount(brokerID, account) == null ? -1 : 0;
+            {
+                if (Core.FindAccount(brokerID, account) == null)
+                    return -1;
+                remembered.Remove(brokerID + "-" + account);
+                return 0;
+            }
         }
 
-        public void Disconnect() { }
+        public void Disconnect()
+        {
+            lock (clients)
+                clients.Remove(this);
+        }
     }
 
     public partial class TradeAlertItem
@@ -376,5 +387,1209 @@ namespace TCTradeAdvAPILib
     public partial class OrderSecurityItem
     {
         public string Symbol { get; set; }
+    }
+}
+
+// ---- The settings and account windows of the launcher (its SystemManager): trade accounts and their
+// log-in state, account groups, the alert and order-security rules, user configurations, quote sources,
+// the Greeks engine's options, MCgo push settings, trade customs and the rollover orders (ExtendOrder).
+
+namespace TradingCore
+{
+    /// <summary>The sections of the core's data file (the global setting "TCoreDataFile", else TCoreData.json).</summary>
+    internal static class DataFile
+    {
+        internal static JToken Section(string name)
+        {
+            string file = I4Framework.Func.GetAppGlobalPermanentData("TCoreDataFile", "");
+            if (file == "")
+                file = Path.Combine(Path.GetDirectoryName(typeof(Core).Assembly.Location), "TCoreData.json");
+            if (!File.Exists(file))
+                return null;
+            return JObject.Parse(File.ReadAllText(file))[name];
+        }
+
+        /// <summary>The broker entries ("Brokers": BrokerID, BrokerName, Group, Adapter, CanChangePassword, permissions).</summary>
+        internal static JObject Broker(string brokerID)
+        {
+            JArray brokers = Section("Brokers") as JArray;
+            return brokers == null ? null : brokers.OfType<JObject>().FirstOrDefault(b => (string)b["BrokerID"] == brokerID);
+        }
+    }
+}
+
+namespace TCMemberLoginAPILib
+{
+    public partial class MemberLoginAPI
+    {
+        /// <summary>
+        /// Encodes one character of a trade password as the core takes it: its code, mixed with 0xA5,
+        /// in decimal. The trade-account API decodes it (TradeAccountAPI.Decode).
+        /// </summary>
+        public string IceEncode(sbyte ch)
+        {
+            return (((byte)ch) ^ 0xA5).ToString();
+        }
+
+        /// <summary>Removes a trade account from the member: its clients hear OnTradeStatus -1.</summary>
+        public int RemoveTradeAccount(string brokerID, string inventorID)
+        {
+            return TCTradeAccountAPILib.TradeAccountAPI.Remove(brokerID, inventorID);
+        }
+
+        /// <summary>
+        /// Changes the logged-in member's password (Base64 MD5, as at log-in). The result goes to every
+        /// member client as topic PASSWORD_UPDATE "account,MEMBER,message,0" (or 1 for a wrong old password).
+        /// Returns 0, or -3 when no member is logged in.
+        /// </summary>
+        public int ChangePassword(string account, string oldPasswordMD5, string newPasswordMD5)
+        {
+            bool ok;
+            lock (clients)
+            {
+                if (member == null)
+                    return -3;
+                ok = (string)member["PasswordMD5"] == oldPasswordMD5;
+                if (ok)
+                    member["PasswordMD5"] = newPasswordMD5;
+            }
+            Publish("PASSWORD_UPDATE", 0, account + ",MEMBER," + (ok ? "The password was changed." : "The old password is wrong.") + "," + (ok ? "0" : "1"), "");
+            return 0;
+        }
+
+        public int DoSomething(int nCmd, int lParam, string strParam)
+        {
+            object result = null;
+            return DoSomething(nCmd, lParam, strParam, ref result);
+        }
+
+        public int TopicPublish(string strTopic, int lParam, string strParam)
+        {
+            object pvParam = "";
+            return TopicPublish(strTopic, lParam, strParam, ref pvParam);
+        }
+    }
+}
+
+namespace TCTradeAccountAPILib
+{
+    public delegate void _ITradeAccountAPIEvents_OnAccountUpdateEventHandler(int lCount);
+    public delegate void _ITradeAccountAPIEvents_OnGroupAccountUpdateEventHandler(int lCount);
+    public delegate void _ITradeAccountAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string Msg);
+    public delegate void _ITradeAccountAPIEvents_OnTradeStatusEventHandler(string BrokerID, string InventorID, string InventorName, int Status);
+
+    /// <summary>
+    /// The member's trade accounts: each account of the data file is an investor of its broker with that
+    /// one account. Log-in states 0 not logged in, 1 logging in, 2 logged in; passwords from the data file's
+    /// "TradeAccountPasswords" ("BrokerID-Account": password), the one of the last log-in remembered.
+    /// </summary>
+    public partial class TradeAccountAPI
+    {
+        private static readonly List<TradeAccountAPI> clients = new List<TradeAccountAPI>();
+        private static readonly Dictionary<string, int> status = new Dictionary<string, int>();
+        private static readonly Dictionary<string, int> autoLogin = new Dictionary<string, int>();
+        private static readonly Dictionary<string, string> remembered = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> changedPasswords = new Dictionary<string, string>();
+        private static readonly HashSet<string> removed = new HashSet<string>();
+        private static readonly List<KeyValuePair<string, List<AccountItem>>> groups = new List<KeyValuePair<string, List<AccountItem>>>();
+        private static readonly List<TradeAlertItem> alerts = new List<TradeAlertItem>();
+        private static int nextAlert = 1;
+        /// <summary>The separator of a packed "password, quote account, quote password" log-in.</summary>
+        private const string Separator = "\\\\|||//";
+
+        public event _ITradeAccountAPIEvents_OnAccountUpdateEventHandler OnAccountUpdate;
+        public event _ITradeAccountAPIEvents_OnGroupAccountUpdateEventHandler OnGroupAccountUpdate;
+        public event _ITradeAccountAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _ITradeAccountAPIEvents_OnTradeStatusEventHandler OnTradeStatus;
+
+        private static List<AccountData> Investors()
+        {
+            lock (Core.Sync)
+                return Core.Accounts.Where(a => !removed.Contains(a.Mask)).ToList();
+        }
+
+        private static List<string> Brokers()
+        {
+            return Investors().Select(a => a.BrokerID).Distinct().ToList();
+        }
+
+        internal static int StatusOf(string brokerID, string inventorID)
+        {
+            int value;
+            lock (clients)
+                return status.TryGetValue(brokerID + "-" + inventorID, out value) ? value : 0;
+        }
+
+        /// <summary>
+        /// Connects to the core: the brokers are ready (OnCommandMsg 3 with their count), then the investors,
+        /// the groups and each investor's state follow. Investors set to log in automatically whose password
+        /// is remembered log in.
+        /// </summary>
+        public int Connect(string host, string systemName)
+        {
+            lock (clients)
+                if (!clients.Contains(this))
+                    clients.Add(this);
+            List<AccountData> investors = Investors();
+            int brokers = Brokers().Count, groupCount;
+            lock (clients)
+                groupCount = groups.Count;
+            Core.Post(() =>
+            {
+                if (OnCommandMsg != null) OnCommandMsg(3, brokers, "");
+                if (OnAccountUpdate != null) OnAccountUpdate(investors.Count);
+                if (OnGroupAccountUpdate != null) OnGroupAccountUpdate(groupCount);
+                foreach (AccountData a in investors)
+                    if (OnTradeStatus != null) OnTradeStatus(a.BrokerID, a.Account, a.AccountName, StatusOf(a.BrokerID, a.Account));
+                foreach (AccountData a in investors)
+                {
+                    string password;
+                    lock (clients)
+                        password = GetValue(autoLogin, a.Mask) == 1 && StatusOf(a.BrokerID, a.Account) == 0 && remembered.ContainsKey(a.Mask) ? remembered[a.Mask] : null;
+                    if (password != null)
+                        Login(a.BrokerID, a.Account, password, 0);
+                }
+            });
+            return 1;
+        }
+
+        private static int GetValue(Dictionary<string, int> values, string key)
+        {
+            int value;
+            return values.TryGetValue(key, out value) ? value : 0;
+        }
+
+        private static void SetStatus(AccountData investor, int value)
+        {
+            TradeAccountAPI[] all;
+            lock (clients)
+            {
+                status[investor.Mask] = value;
+                all = clients.ToArray();
+            }
+            foreach (TradeAccountAPI api in all)
+                if (api.OnTradeStatus != null)
+                    api.OnTradeStatus(investor.BrokerID, investor.Account, investor.AccountName, value);
+            TCQuoteAccountAPILib.QuoteAccountAPI.BrokerChanged(investor.BrokerID);
+        }
+
+        /// <summary>The characters IceEncode gave, joined by '|', back as the typed text.</summary>
+        internal static string Decode(string encoded)
+        {
+            if (string.IsNullOrEmpty(encoded))
+                return "";
+            try
+            {
+                return new string(encoded.Split('|').Select(c => (char)(int.Parse(c) ^ 0xA5)).ToArray());
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        private static string PasswordOf(string mask)
+        {
+            lock (clients)
+                if (changedPasswords.ContainsKey(mask))
+                    return changedPasswords[mask];
+            JObject passwords = DataFile.Section("TradeAccountPasswords") as JObject;
+            return passwords == null ? null : (string)passwords[mask];
+        }
+
+        /// <summary>
+        /// Logs an investor in with its password (IceEncode'd, or packed with the quote account and password):
+        /// state 1, then 2 and the password remembered, or back to 0 with OnCommandMsg(1, -1) for a wrong one.
+        /// Returns 0, or -1 for an unknown investor.
+        /// </summary>
+        public int Login(string brokerID, string inventorID, string password, int flag)
+        {
+            AccountData investor = Investors().FirstOrDefault(a => a.BrokerID == brokerID && a.Account == inventorID);
+            if (investor == null)
+                return -1;
+            string tradePassword = (password ?? "").Split(new[] { Separator }, StringSplitOptions.None)[0].Trim();
+            Core.Post(() =>
+            {
+                SetStatus(investor, 1);
+                string expected = PasswordOf(investor.Mask);
+                if (expected != null && Decode(tradePassword) == expected)
+                {
+                    lock (clients)
+                        remembered[investor.Mask] = password;
+                    SetStatus(investor, 2);
+                }
+                else
+                {
+                    SetStatus(investor, 0);
+                    foreach (TradeAccountAPI api in Clients())
+                        if (api.OnCommandMsg != null)
+                            api.OnCommandMsg(1, -1, investor.Mask + " log-in failed: wrong password");
+                }
+            });
+            return 0;
+        }
+
+        private static TradeAccountAPI[] Clients()
+        {
+            lock (clients)
+                return clients.ToArray();
+        }
+
+        public int Logout(string brokerID, string inventorID)
+        {
+            AccountData investor = Investors().FirstOrDefault(a => a.BrokerID == brokerID && a.Account == inventorID);
+            if (investor == null)
+                return -1;
+            Core.Post(() => SetStatus(investor, 0));
+            return 0;
+        }
+
+        /// <summary>Removes an investor from the member (memberAPI.RemoveTradeAccount): its clients hear state -1.</summary>
+        internal static int Remove(string brokerID, string inventorID)
+        {
+            AccountData investor = Investors().FirstOrDefault(a => a.BrokerID == brokerID && a.Account == inventorID);
+            if (investor == null)
+                return -1;
+            lock (clients)
+            {
+                removed.Add(investor.Mask);
+                status.Remove(investor.Mask);
+                remembered.Remove(investor.Mask);
+            }
+            Core.Post(() =>
+            {
+                foreach (TradeAccountAPI api in Clients())
+                    if (api.OnTradeStatus != null)
+                        api.OnTradeStatus(investor.BrokerID, investor.Account, investor.AccountName, -1);
+            });
+            return 0;
+        }
+
+        public int GetAutoLogin(string brokerID, string inventorID)
+        {
+            lock (clients)
+                return GetValue(autoLogin, brokerID + "-" + inventorID);
+        }
+
+        public int SetAutoLogin(string brokerID, string inventorID, int value)
+        {
+            lock (clients)
+                autoLogin[brokerID + "-" + inventorID] = value;
+            return 0;
+        }
+
+        /// <summary>The password of the investor's last log-in, as it was given, or "".</summary>
+        public string GetAccountPassword(string brokerID, string inventorID)
+        {
+            string value;
+            lock (clients)
+                return remembered.TryGetValue(brokerID + "-" + inventorID, out value) ? value : "";
+        }
+
+        /// <summary>
+        /// Changes an investor's password (both IceEncode'd). The result goes to the member clients as topic
+        /// PASSWORD_UPDATE "BrokerID-Account,TRADE,message,0" (or 1 for a wrong old password). Returns 0, or -1.
+        /// </summary>
+        public int ChangeAccountPassword(string brokerID, string inventorID, string oldPassword, string newPassword)
+        {
+            AccountData investor = Investors().FirstOrDefault(a => a.BrokerID == brokerID && a.Account == inventorID);
+            if (investor == null)
+                return -1;
+            bool ok = PasswordOf(investor.Mask) == Decode(oldPassword) && Decode(newPassword) != "";
+            if (ok)
+                lock (clients)
+                {
+                    changedPasswords[investor.Mask] = Decode(newPassword);
+                    remembered.Remove(investor.Mask);
+                }
+            TCMemberLoginAPILib.MemberLoginAPI.Publish("PASSWORD_UPDATE", 0, investor.Mask + ",TRADE," + (ok ? "The password was changed." : "The old password is wrong.") + "," + (ok ? "0" : "1"), "");
+            return 0;
+        }
+
+        /// <summary>The group of a broker (its "Group" in the data file's "Brokers"), else the broker itself.</summary>
+        public string GetBrokerGroup(string brokerID)
+        {
+            JObject broker = DataFile.Broker(brokerID);
+            string group = broker == null ? null : (string)broker["Group"];
+            return string.IsNullOrEmpty(group) ? brokerID ?? "" : group;
+        }
+
+        /// <summary>A permission of a broker ("NeedQuotePwd" ...) from its data-file entry, or "".</summary>
+        public string GetPermission(string brokerID, string key)
+        {
+            JObject broker = DataFile.Broker(brokerID);
+            return broker == null || broker[key] == null ? "" : (string)broker[key];
+        }
+
+        /// <summary>The investor's accounts (its one account): with index -1 and no item, their count.</summary>
+        public int GetAccount(string brokerID, string inventorID, int index, AccountItem item)
+        {
+            AccountData investor = Investors().FirstOrDefault(a => a.BrokerID == brokerID && a.Account == inventorID);
+            if (investor == null)
+                return 0;
+            if (item == null || index < 0)
+                return 1;
+            if (index > 0)
+                return 0;
+            item.Fill(investor, StatusOf(investor.BrokerID, investor.Account), "1");
+            return 1;
+        }
+
+        /// <summary>The investor's account state at its broker (0 in good standing).</summary>
+        public int GetAccountStatus(string brokerID, string inventorID)
+        {
+            return 0;
+        }
+
+        public int GetBroker(int index, BrokerItem item)
+        {
+            List<string> brokers = Brokers();
+            if (index < 0 || index >= brokers.Count)
+                return 0;
+            JObject broker = DataFile.Broker(brokers[index]);
+            item.BrokerID = brokers[index];
+            item.BrokerName = broker == null || broker["BrokerName"] == null ? brokers[index] : (string)broker["BrokerName"];
+            item.CanChangePassword = broker == null || broker["CanChangePassword"] == null ? 0 : (int)broker["CanChangePassword"];
+            return 1;
+        }
+
+        public int GetInvestor(int index, InvestorItem item)
+        {
+            List<AccountData> investors = Investors();
+            if (index < 0 || index >= investors.Count)
+                return 0;
+            JObject broker = DataFile.Broker(investors[index].BrokerID);
+            item.BrokerID = investors[index].BrokerID;
+            item.InvestorID = investors[index].Account;
+            item.InvestorName = investors[index].AccountName;
+            item.Adapter = broker == null || broker["Adapter"] == null ? "" : (string)broker["Adapter"];
+            return 1;
+        }
+
+        public int GetGroupAccount(int index, GroupAccountItem item)
+        {
+            lock (clients)
+            {
+                if (index < 0 || index >= groups.Count)
+                    return 0;
+                item.UserAdd = 1;
+                item.Name = groups[index].Key;
+                item.Accounts = groups[index].Value.ToList();
+                return 1;
+            }
+        }
+
+        /// <summary>Adds (or replaces) a group of the user: "BrokerID:Account:Type:Multiple:Name|...".</summary>
+        public int AddGroupAccount(string groupName, string accountList)
+        {
+            if (string.IsNullOrEmpty(groupName))
+                return -1;
+            List<AccountItem> accounts = new List<AccountItem>();
+            foreach (string entry in (accountList ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] f = entry.Split(':');
+                if (f.Length < 5)
+                    continue;
+                AccountData data = Core.FindAccount(f[0], f[1]);
+                AccountItem account = new AccountItem();
+                if (data != null)
+                    account.Fill(data, StatusOf(data.BrokerID, data.Account), f[3]);
+                else
+                {
+                    account.BrokerID = f[0];
+                    account.Account = f[1];
+                    account.AccountType = f[2];
+                    account.AccountName = f[4];
+                    account.Multiple = f[3];
+                }
+                accounts.Add(account);
+            }
+            lock (clients)
+            {
+                groups.RemoveAll(g => g.Key == groupName);
+                groups.Add(new KeyValuePair<string, List<AccountItem>>(groupName, accounts));
+            }
+            GroupsChanged();
+            return 0;
+        }
+
+        public int RemoveGroupAccount(string groupName)
+        {
+            int count;
+            lock (clients)
+                count = groups.RemoveAll(g => g.Key == groupName);
+            if (count > 0)
+                GroupsChanged();
+            return count > 0 ? 0 : -1;
+        }
+
+        private static void GroupsChanged()
+        {
+            int count;
+            lock (clients)
+                count = groups.Count;
+            Core.Post(() =>
+            {
+                foreach (TradeAccountAPI api in Clients())
+                    if (api.OnGroupAccountUpdate != null)
+                        api.OnGroupAccountUpdate(count);
+            });
+        }
+
+        #region trade-alert rules
+        /// <summary>The symbols (products) that have rules, joined by ';'.</summary>
+        public string GetTradeAlertSymbolList()
+        {
+            lock (alerts)
+                return string.Join(";", alerts.Select(a => a.Symbol ?? "").Distinct());
+        }
+
+        public int GetTradeAlertItemCount(string account, string symbol)
+        {
+            lock (alerts)
+                return alerts.Count(a => a.Account == account && (a.Symbol ?? "") == (symbol ?? ""));
+        }
+
+        public int GetTradeAlert(string account, string symbol, int index, TradeAlertItem item)
+        {
+            lock (alerts)
+            {
+                List<TradeAlertItem> found = alerts.Where(a => a.Account == account && (a.Symbol ?? "") == (symbol ?? "")).ToList();
+                if (index < 0 || index >= found.Count)
+                    return 0;
+                found[index].CopyTo(item);
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// Keeps a rule by its Action: 1 adds it (its AlertID is set on the item), 2 changes the rule of its
+        /// AlertID, 3 deletes it; -1 and -2 delete every rule. Returns 0, or -1 for an unknown AlertID.
+        /// </summary>
+        public int SetTradeAlert(TradeAlertItem item)
+        {
+            lock (alerts)
+            {
+                switch (item.Action)
+                {
+                    case 1:
+                        item.AlertID = "TA" + (nextAlert++);
+                        TradeAlertItem stored = new TradeAlertItem();
+                        item.CopyTo(stored);
+                        alerts.Add(stored);
+                        return 0;
+                    case 2:
+                        TradeAlertItem old = alerts.FirstOrDefault(a => a.AlertID == item.AlertID);
+                        if (old == null)
+                            return -1;
+                        item.CopyTo(old);
+                        return 0;
+                    case 3:
+                        return alerts.RemoveAll(a => a.AlertID == item.AlertID) > 0 ? 0 : -1;
+                    case -1:
+                    case -2:
+                        alerts.Clear();
+                        return 0;
+                    default:
+                        return -1;
+                }
+            }
+        }
+        #endregion
+    }
+
+    public partial class TradeAlertItem
+    {
+        public string Account { get; set; } = "";
+        public int Action { get; set; }
+        public string AlertID { get; set; } = "";
+        public int ConditionType { get; set; }
+        public string Exchange { get; set; } = "";
+        public string Frequency { get; set; } = "";
+        public int Interval { get; set; }
+        public int Side { get; set; }
+        public int Status { get; set; }
+        public string SymbolType { get; set; } = "";
+        public int Trades { get; set; }
+        public string UserKey { get; set; } = "";
+        public string Extend { get; set; } = "";
+
+        internal void CopyTo(TradeAlertItem to)
+        {
+            to.Account = Account; to.Action = Action; to.AlertID = AlertID; to.ConditionType = ConditionType; to.Exchange = Exchange;
+            to.Frequency = Frequency; to.Interval = Interval; to.Side = Side; to.Status = Status; to.Symbol = Symbol;
+            to.SymbolType = SymbolType; to.Trades = Trades; to.UserKey = UserKey; to.Extend = Extend;
+        }
+    }
+
+    public partial class InvestorItem
+    {
+        public string BrokerID { get; set; } = "";
+        public string InvestorID { get; set; } = "";
+        public string InvestorName { get; set; } = "";
+        public string Adapter { get; set; } = "";
+    }
+
+    public partial class BrokerItem
+    {
+        public string BrokerID { get; set; } = "";
+        public string BrokerName { get; set; } = "";
+        public int CanChangePassword { get; set; }
+    }
+
+    /// <summary>An account of an investor or a group; GetItemData("Mulitple") is its multiple in a group.</summary>
+    public partial class AccountItem
+    {
+        public string Account { get; set; } = "";
+        public string AccountName { get; set; } = "";
+        public string AccountType { get; set; } = "";
+        public int Status { get; set; }
+        public string BrokerID { get; set; } = "";
+        public string BrokerType { get; set; } = "";
+        public string InvestorID { get; set; } = "";
+        public string InvestorName { get; set; } = "";
+        public string OrderExchange { get; set; } = "";
+        internal string Multiple = "1";
+
+        internal void Fill(AccountData data, int status, string multiple)
+        {
+            Account = data.Account; AccountName = data.AccountName; AccountType = data.AccountType; Status = status;
+            BrokerID = data.BrokerID; BrokerType = data.AccountType; InvestorID = data.Account; InvestorName = data.AccountName;
+            Multiple = multiple;
+        }
+
+        internal void CopyTo(AccountItem to)
+        {
+            to.Account = Account; to.AccountName = AccountName; to.AccountType = AccountType; to.BrokerID = BrokerID;
+            to.BrokerType = BrokerType; to.InvestorID = InvestorID; to.InvestorName = InvestorName; to.OrderExchange = OrderExchange;
+            to.Multiple = Multiple;
+            to.Status = TradeAccountAPI.StatusOf(BrokerID, InvestorID);
+        }
+
+        /// <summary>"Mulitple" (the multiple in a group); the core keeps no other attribute of an account: "".</summary>
+        public string GetItemData(string key)
+        {
+            return key == "Mulitple" ? Multiple : "";
+        }
+    }
+
+    public partial class GroupAccountItem
+    {
+        public int UserAdd { get; set; }
+        internal string Name = "";
+        internal List<AccountItem> Accounts = new List<AccountItem>();
+
+        public string GetGroupName() { return Name; }
+        public int GetSubAccountCount() { return Accounts.Count; }
+
+        public int GetSubAccountItem(int index, AccountItem item)
+        {
+            if (index < 0 || index >= Accounts.Count)
+                return 0;
+            Accounts[index].CopyTo(item);
+            return 1;
+        }
+    }
+}
+
+namespace TCTradeAdvAPILib
+{
+    /// <summary>
+    /// The advanced trade service: order-security rules, order-status alert times, the MCgo push
+    /// settings and the trade customs (per account and product type, JSON).
+    /// </summary>
+    public partial class TradeAdvAPI
+    {
+        private static readonly List<OrderSecurityItem> rules = new List<OrderSecurityItem>();
+        private static int nextRule = 1;
+        private static readonly MCGORTMonitorSettingItem mcgo = new MCGORTMonitorSettingItem();
+        private static readonly Dictionary<string, string> customs = new Dictionary<string, string>();
+        /// <summary>Seconds without an answer (0 off): limit orders, market orders until filled.</summary>
+        internal static int OrderTimeOutSecond, MarketTimeOutSecond;
+        private bool connected;
+
+        public void DisConnect()
+        {
+            connected = false;
+        }
+
+        /// <summary>Connection options (reconnect, timeouts); the in-process service needs none.</summary>
+        public void SetProperties(int p1, int p2, int p3, int p4)
+        {
+        }
+
+        /// <summary>Connects to the core (in this process): errCode 0.</summary>
+        public void ReConnect(out short errCode, out string errDesc)
+        {
+            connected = true;
+            errCode = 0;
+            errDesc = "";
+        }
+
+        /// <summary>
+        /// Keeps an order-security rule by its Action: 1 adds it (its AlertID is set on the item), 2 changes the
+        /// rule of its AlertID, 3 deletes it. Returns 0, or -1 (unknown AlertID, or not connected).
+        /// </summary>
+        public int SetOrderSecurity(OrderSecurityItem item)
+        {
+            if (!connected)
+                return -1;
+            lock (rules)
+            {
+                switch (item.Action)
+                {
+                    case 1:
+                        item.AlertID = "OS" + (nextRule++);
+                        OrderSecurityItem stored = new OrderSecurityItem();
+                        item.CopyTo(stored);
+                        rules.Add(stored);
+                        return 0;
+                    case 2:
+                        OrderSecurityItem old = rules.FirstOrDefault(r => r.AlertID == item.AlertID);
+                        if (old == null)
+                            return -1;
+                        item.CopyTo(old);
+                        return 0;
+                    case 3:
+                        return rules.RemoveAll(r => r.AlertID == item.AlertID) > 0 ? 0 : -1;
+                    default:
+                        return -1;
+                }
+            }
+        }
+
+        public string GetOrderSecuritySymbolList()
+        {
+            lock (rules)
+                return string.Join(";", rules.Select(r => r.Symbol ?? "").Distinct());
+        }
+
+        public int GetOrderSecurityItemCount(string account, string symbol)
+        {
+            lock (rules)
+                return rules.Count(r => r.Account == account && (r.Symbol ?? "") == (symbol ?? ""));
+        }
+
+        public int GetOrderSecurity(string account, string symbol, int index, OrderSecurityItem item)
+        {
+            lock (rules)
+            {
+                List<OrderSecurityItem> found = rules.Where(r => r.Account == account && (r.Symbol ?? "") == (symbol ?? "")).ToList();
+                if (index < 0 || index >= found.Count)
+                    return 0;
+                found[index].CopyTo(item);
+                return 1;
+            }
+        }
+
+        /// <summary>The order-status alert times in seconds (0 turns one off).</summary>
+        public int SetOrderStatusAlert(int orderTimeOutSecond, int marketTimeOutSecond)
+        {
+            OrderTimeOutSecond = orderTimeOutSecond;
+            MarketTimeOutSecond = marketTimeOutSecond;
+            return 0;
+        }
+
+        public int GetMCGORTMonitorSetting(MCGORTMonitorSettingItem item)
+        {
+            lock (mcgo)
+                mcgo.CopyTo(item);
+            return 0;
+        }
+
+        public int SetMCGORTMonitorSetting(MCGORTMonitorSettingItem item)
+        {
+            lock (mcgo)
+                item.CopyTo(mcgo);
+            return 0;
+        }
+
+        /// <summary>The trade custom of an account and product type (JSON), "" when none is set.</summary>
+        public string GetTradeCustom(string account, string productType, string key)
+        {
+            string value;
+            lock (customs)
+                return customs.TryGetValue(account + "|" + productType, out value) ? value : "";
+        }
+
+        public int SetTradeCustom(string account, string productType, string data)
+        {
+            lock (customs)
+                customs[account + "|" + productType] = data ?? "";
+            return 0;
+        }
+    }
+
+    public partial class OrderSecurityItem
+    {
+        public string Account { get; set; } = "";
+        public int Action { get; set; }
+        public string AlertID { get; set; } = "";
+        public int OcDelayTime { get; set; }
+        public int OpenLimit { get; set; }
+        public int Status { get; set; }
+        public string UserKey { get; set; } = "";
+
+        internal void CopyTo(OrderSecurityItem to)
+        {
+            to.Account = Account; to.Action = Action; to.AlertID = AlertID; to.OcDelayTime = OcDelayTime;
+            to.OpenLimit = OpenLimit; to.Status = Status; to.Symbol = Symbol; to.UserKey = UserKey;
+        }
+    }
+
+    /// <summary>MCgo push: on/off, what is pushed (fills, quotes, reports, signals, trades) and "key=value;..." extras.</summary>
+    public partial class MCGORTMonitorSettingItem
+    {
+        public int Enable { get; set; }
+        public int FillInfo { get; set; }
+        public int QuoteInfo { get; set; }
+        public int ReportInfo { get; set; }
+        public int SignalInfo { get; set; }
+        public int TradeInfo { get; set; }
+        public string ExtSetting { get; set; } = "";
+
+        internal void CopyTo(MCGORTMonitorSettingItem to)
+        {
+            to.Enable = Enable; to.FillInfo = FillInfo; to.QuoteInfo = QuoteInfo; to.ReportInfo = ReportInfo;
+            to.SignalInfo = SignalInfo; to.TradeInfo = TradeInfo; to.ExtSetting = ExtSetting ?? "";
+        }
+    }
+}
+
+namespace TCQuoteAccountAPILib
+{
+    public delegate void _IQuoteAccountAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string Msg);
+    public delegate void _IQuoteAccountAPIEvents_OnQuoteStatusEventHandler(string QuoteID, int Status);
+
+    /// <summary>
+    /// The quote sources: one per broker of the member's trade accounts (QuoteID the BrokerID), delivered
+    /// through the broker's connection: connected (1) while one of its accounts is logged in, else 0.
+    /// </summary>
+    public partial class QuoteAccountAPI
+    {
+        private static readonly List<QuoteAccountAPI> clients = new List<QuoteAccountAPI>();
+
+        public event _IQuoteAccountAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _IQuoteAccountAPIEvents_OnQuoteStatusEventHandler OnQuoteStatus;
+
+        /// <summary>Connects to the core (in this process): OnCommandMsg(2, 1), then each source's state.</summary>
+        public int Connect(string host, string systemName)
+        {
+            lock (clients)
+                if (!clients.Contains(this))
+                    clients.Add(this);
+            List<QuoteItem> sources = Sources();
+            Core.Post(() =>
+            {
+                if (OnCommandMsg != null) OnCommandMsg(2, 1, "");
+                foreach (QuoteItem item in sources)
+                    if (OnQuoteStatus != null) OnQuoteStatus(item.QuoteID, item.Status);
+            });
+            return 1;
+        }
+
+        private static List<QuoteItem> Sources()
+        {
+            List<AccountData> accounts;
+            lock (Core.Sync)
+                accounts = Core.Accounts.ToList();
+            TCTradeAccountAPILib.TradeAccountAPI api = new TCTradeAccountAPILib.TradeAccountAPI();
+            List<QuoteItem> sources = new List<QuoteItem>();
+            foreach (string broker in accounts.Select(a => a.BrokerID).Distinct())
+            {
+                AccountData loggedIn = accounts.FirstOrDefault(a => a.BrokerID == broker && TCTradeAccountAPILib.TradeAccountAPI.StatusOf(a.BrokerID, a.Account) == 2);
+                JObject entry = DataFile.Broker(broker);
+                sources.Add(new QuoteItem
+                {
+                    QuoteID = broker, QuoteGroup = "Broker", QuoteName = entry == null || entry["BrokerName"] == null ? broker : (string)entry["BrokerName"],
+                    BrokerGroupName = api.GetBrokerGroup(broker), LoginID = loggedIn == null ? "" : loggedIn.Account, Status = loggedIn == null ? 0 : 1, IsDefault = 1
+                });
+            }
+            return sources;
+        }
+
+        /// <summary>A broker's log-in state changed: its source's state goes to the clients.</summary>
+        internal static void BrokerChanged(string brokerID)
+        {
+            QuoteItem source = Sources().FirstOrDefault(s => s.QuoteID == brokerID);
+            QuoteAccountAPI[] all;
+            lock (clients)
+                all = clients.ToArray();
+            if (source != null)
+                foreach (QuoteAccountAPI api in all)
+                    if (api.OnQuoteStatus != null)
+                        api.OnQuoteStatus(source.QuoteID, source.Status);
+        }
+
+        /// <summary>The index-th source into the item (1), or 0; with index -1 and no item, their count.</summary>
+        public int GetList(int index, QuoteItem item)
+        {
+            List<QuoteItem> sources = Sources();
+            if (item == null || index < 0)
+                return sources.Count;
+            if (index >= sources.Count)
+                return 0;
+            sources[index].CopyTo(item);
+            return 1;
+        }
+    }
+
+    public partial class QuoteItem
+    {
+        public string QuoteID { get; set; } = "";
+        public string LoginID { get; set; } = "";
+        public string QuoteGroup { get; set; } = "";
+        public string QuoteName { get; set; } = "";
+        public string BrokerGroupName { get; set; } = "";
+        public int Status { get; set; }
+        public int IsBackup { get; set; }
+        public int IsDefault { get; set; }
+        public int NeedPassword { get; set; }
+        public string MemoCode { get; set; } = "";
+
+        internal void CopyTo(QuoteItem to)
+        {
+            to.QuoteID = QuoteID; to.LoginID = LoginID; to.QuoteGroup = QuoteGroup; to.QuoteName = QuoteName;
+            to.BrokerGroupName = BrokerGroupName; to.Status = Status; to.IsBackup = IsBackup; to.IsDefault = IsDefault;
+            to.NeedPassword = NeedPassword; to.MemoCode = MemoCode;
+        }
+    }
+}
+
+namespace TCQuoteAdvAPILib
+{
+    public delegate void _IQuoteAdvAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
+    public delegate void _IQuoteAdvAPIEvents_OnGreeksListUpadteEventHandler(string GreeksList);
+
+    /// <summary>
+    /// The Greeks engine "TCGREEKS": its options per option type (GetGreeksOptions with the engine's ID)
+    /// and per product ("ID:EXCHANGE.PRODUCT.MONTH"), which read 0 until set, so the type's apply.
+    /// </summary>
+    public partial class QuoteAdvAPI
+    {
+        public const string EngineID = "TCGREEKS";
+        private static readonly Dictionary<string, GreeksParameters> options = new Dictionary<string, GreeksParameters>();
+
+        public event _IQuoteAdvAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _IQuoteAdvAPIEvents_OnGreeksListUpadteEventHandler OnGreeksListUpadte;
+
+        /// <summary>Connects to the core (in this process): OnCommandMsg(2, 1), then the engines ("ID,group;...").</summary>
+        public int Connect(string host, string systemName)
+        {
+            Core.Post(() =>
+            {
+                if (OnCommandMsg != null) OnCommandMsg(2, 1, "");
+                if (OnGreeksListUpadte != null) OnGreeksListUpadte(EngineID + ",Greeks Engine");
+            });
+            return 1;
+        }
+
+        public int GetGreeksOptions(string name, int symbolType, GreeksParameters parameters)
+        {
+            GreeksParameters stored;
+            lock (options)
+            {
+                if (!options.TryGetValue(name + "|" + symbolType, out stored) && !name.Contains(":"))
+                    // The engine's own options of the type: Black-76 (1) on the underlying's price (1), the
+                    // averaged implied volatility (1) used for the calculation (1), 2% interest.
+                    stored = new GreeksParameters { GreeksName = name, Model = 1, UnderlyingType = 1, AveragedVolatility = 1, VolatilityForCalculation = 1, InterestRate = 200000000L, ExtCommands = "0" };
+            }
+            if (stored == null)
+                return 0;
+            stored.CopyTo(parameters);
+            return 1;
+        }
+
+        public int SetGreeksOptions(string name, int symbolType, GreeksParameters parameters)
+        {
+            GreeksParameters stored = new GreeksParameters();
+            parameters.CopyTo(stored);
+            lock (options)
+                options[name + "|" + symbolType] = stored;
+            return 0;
+        }
+    }
+
+    public partial class GreeksParameters
+    {
+        public string GreeksName { get; set; } = "";
+        public int Model { get; set; }
+        public int UnderlyingType { get; set; }
+        public int AveragedVolatility { get; set; }
+        public int VolatilityForCalculation { get; set; }
+        /// <summary>The interest rate scaled by 10^10 (0.02 is 200000000).</summary>
+        public long InterestRate { get; set; }
+        public string ExtCommands { get; set; } = "";
+
+        internal void CopyTo(GreeksParameters to)
+        {
+            to.GreeksName = GreeksName; to.Model = Model; to.UnderlyingType = UnderlyingType; to.AveragedVolatility = AveragedVolatility;
+            to.VolatilityForCalculation = VolatilityForCalculation; to.InterestRate = InterestRate; to.ExtCommands = ExtCommands;
+        }
+    }
+}
+
+namespace TCQuoteWrapperAPILib
+{
+    public delegate void _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler(string strQueryName, string strData);
+
+    public partial class TCQuoteAPIEx
+    {
+        private static readonly Dictionary<string, string> userConfigs = new Dictionary<string, string>();
+        private readonly HashSet<string> userConfigSubscriptions = new HashSet<string>();
+        private _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler onUserConfigUpdate;
+
+        /// <summary>
+        /// The data core's user configurations. A new handler hears the data core's log-in state at once
+        /// ("DCORE.LOGIN.STATUS", "OK" while a member is logged in).
+        /// </summary>
+        public event _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler OnUserConfigUpdate
+        {
+            add
+            {
+                onUserConfigUpdate += value;
+                if (TCMemberLoginAPILib.MemberLoginAPI.LoginID != "")
+                    Raise(() => value("DCORE.LOGIN.STATUS", "OK"));
+            }
+            remove { onUserConfigUpdate -= value; }
+        }
+
+        /// <summary>Asks for a configuration (function 1 the member's, 2 the defaults): OnUserConfigUpdate(name, "function|data").</summary>
+        public int QueryUserConfig(string name, int funcCode)
+        {
+            string data;
+            lock (userConfigs)
+                data = userConfigs.TryGetValue(name + "|" + funcCode, out data) ? data : "";
+            Raise(() =>
+            {
+                _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler handler = onUserConfigUpdate;
+                if (handler != null)
+                    handler(name, funcCode + "|" + data);
+            });
+            return 0;
+        }
+
+        /// <summary>Tells this client, as OnUserConfigUpdate("DCORE.DATAUPDATE", "name|function"), when the configuration changes.</summary>
+        public int SubUserConfig(string name, int funcCode)
+        {
+            lock (userConfigSubscriptions)
+                userConfigSubscriptions.Add(name + "|" + funcCode);
+            return 0;
+        }
+
+        public int SetUserConfig(string name, int funcCode, string data)
+        {
+            lock (userConfigs)
+                userConfigs[name + "|" + funcCode] = data ?? "";
+            TCQuoteAPIEx[] targets;
+            lock (all)
+                targets = all.ToArray();
+            foreach (TCQuoteAPIEx api in targets)
+            {
+                bool wanted;
+                lock (api.userConfigSubscriptions)
+                    wanted = api.userConfigSubscriptions.Contains(name + "|" + funcCode);
+                if (wanted)
+                    Raise(() =>
+                    {
+                        _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler handler = api.onUserConfigUpdate;
+                        if (handler != null)
+                            handler("DCORE.DATAUPDATE", name + "|" + funcCode);
+                    });
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The named classification trees: "Portfolio" is the tree of the symbols' parts (as with no name),
+        /// "TCOREGREEKS" the options the Greeks engine prices: the kinds of underlying ("Future", "Stock",
+        /// "Index"), their option products ("EXCHANGE.PRODUCT"), the months, then the calls ("Call") or puts
+        /// ("Put") as "symbol,name". Null for any other first key.
+        /// </summary>
+        internal string NamedClassifications(string key1, string key2, string key3, string key4, string key5)
+        {
+            if (key1 == "Portfolio")
+                return GetSymbolClassifications(key2, key3, key4, key5, "");
+            if (key1 != "TCOREGREEKS")
+                return null;
+            List<InstrumentData> options;
+            lock (Core.Sync)
+                options = Core.Instruments.Values.Where(i => i.Symbol.StartsWith("TC.O.") && i.Symbol.Split('.').Length >= 7).OrderBy(i => i.Symbol, StringComparer.Ordinal).ToList();
+            Func<InstrumentData, string> kind = o =>
+            {
+                string underlying = History.UnderlyingOf(o.Symbol) ?? "";
+                return underlying.StartsWith("TC.F.") ? "Future" : underlying.StartsWith("TC.S.") ? "Stock" : "Index";
+            };
+            Func<InstrumentData, string> product = o => string.Join(".", o.Symbol.Split('.').Skip(2).Take(2));
+            if (string.IsNullOrEmpty(key2))
+                return string.Join("|", options.Select(kind).Distinct().Select(k => k + "," + k + " Options"));
+            options = options.Where(o => kind(o) == key2).ToList();
+            if (string.IsNullOrEmpty(key3))
+                return string.Join("|", options.Select(product).Distinct().Select(p => p + "," + p.Split('.')[1]));
+            options = options.Where(o => product(o) == key3).ToList();
+            if (string.IsNullOrEmpty(key4))
+                return string.Join("|", options.Select(o => o.Symbol.Split('.')[4]).Distinct().Select(m => m + "," + m));
+            string callPut = key5 == "Put" ? "P" : "C";
+            return string.Join("|", options.Where(o => o.Symbol.Split('.')[4] == key4 && o.Symbol.Split('.')[5] == callPut).Select(o => o.Symbol + "," + o.Name));
+        }
+    }
+}
+
+namespace TCTradeWrapperAPILib
+{
+    public delegate void _ICTCTradeAPIExEvents_OnExtendReportEventHandler(int nType, string strReportData);
+
+    /// <summary>
+    /// The extended orders of type 1, the position rollovers: per account and contract (CloseSymbol) the
+    /// rule of the rollover date (SettlementType 1 fixed dates "yyyyMMdd|...", 2 "week:weekday" of each month,
+    /// 3 "month:trading day" each year, 4 "day" of each month), DayBefore days before it, to the contract
+    /// OpenSymbol "+n" months later, at SettlementTime. Reports carry ReportID, the rule, CalOpen (n),
+    /// OpenSymbol, RolloverDate (yyyyMMdd) and Status (11 active, 12 parked, 0 deleted).
+    /// </summary>
+    public partial class CTCTradeAPIEx
+    {
+        private static readonly List<JObject> extendReports = new List<JObject>();
+        private static readonly List<CTCTradeAPIEx> extendClients = new List<CTCTradeAPIEx>();
+        private static int nextExtend = 1;
+        private _ICTCTradeAPIExEvents_OnExtendReportEventHandler onExtendReport;
+
+        /// <summary>A new handler hears the rollovers kept so far.</summary>
+        public event _ICTCTradeAPIExEvents_OnExtendReportEventHandler OnExtendReport
+        {
+            add
+            {
+                onExtendReport += value;
+                lock (extendReports)
+                {
+                    if (!extendClients.Contains(this))
+                        extendClients.Add(this);
+                    foreach (JObject report in extendReports)
+                    {
+                        string data = report.ToString(Newtonsoft.Json.Formatting.None);
+                        Core.Post(() => value(1, data));
+                    }
+                }
+            }
+            remove { onExtendReport -= value; }
+        }
+
+        /// <summary>
+        /// Type 1 (rollover): action 1 adds or changes one (JSON, with its ReportID to change it), 11
+        /// activates, 12 parks and 0 deletes the one of the ReportID given. Each change is reported to every
+        /// client. Returns 0, or -1 for an unknown type, action or ReportID.
+        /// </summary>
+        public int ExtendOrder(int nType, int nAction, string strOrderData)
+        {
+            if (nType != 1)
+                return -1;
+            JObject report;
+            lock (extendReports)
+            {
+                if (nAction == 1)
+                {
+                    JObject order = JObject.Parse(strOrderData);
+                    string id = (string)order["ReportID"];
+                    report = extendReports.FirstOrDefault(r => (string)r["ReportID"] == id);
+                    if (report == null)
+                    {
+                        report = new JObject { ["ReportID"] = "X" + (nextExtend++), ["Status"] = "11" };
+                        extendReports.Add(report);
+                    }
+                    foreach (string key in new[] { "DataType", "LoginID", "BrokerID", "Account", "CloseSymbol", "SettlementType", "SettlementDate", "SettlementTime", "DayBefore", "OnlyOrder", "UserKey" })
+                        if (order[key] != null)
+                            report[key] = order[key].ToString();
+                    int plus;
+                    int.TryParse(((string)order["OpenSymbol"] ?? "+1").TrimStart('+'), out plus);
+                    report["CalOpen"] = plus.ToString();
+                    report["OpenSymbol"] = OpenSymbol((string)report["CloseSymbol"] ?? "", plus);
+                    report["RolloverDate"] = RolloverDate((string)report["SettlementType"], (string)report["SettlementDate"], (string)report["DayBefore"], DateTime.Today);
+                }
+                else
+                {
+                    report = extendReports.FirstOrDefault(r => (string)r["ReportID"] == strOrderData);
+                    if (report == null || (nAction != 0 && nAction != 11 && nAction != 12))
+                        return -1;
+                    report["Status"] = nAction.ToString();
+                    if (nAction == 0)
+                        extendReports.Remove(report);
+                }
+            }
+            string data = report.ToString(Newtonsoft.Json.Formatting.None);
+            CTCTradeAPIEx[] targets;
+            lock (extendReports)
+                targets = extendClients.ToArray();
+            foreach (CTCTradeAPIEx api in targets)
+                Core.Post(() =>
+                {
+                    _ICTCTradeAPIExEvents_OnExtendReportEventHandler handler = api.onExtendReport;
+                    if (handler != null)
+                        handler(1, data);
+                });
+            return 0;
+        }
+
+        /// <summary>The contract months later: TC.F.TWF.FITX.202612 + 2 is TC.F.TWF.FITX.202702.</summary>
+        internal static string OpenSymbol(string closeSymbol, int months)
+        {
+            string[] parts = closeSymbol.Split('.');
+            DateTime month;
+            if (parts.Length < 5 || !DateTime.TryParseExact(parts[4], "yyyyMM", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out month))
+                return closeSymbol;
+            parts[4] = month.AddMonths(months).ToString("yyyyMM");
+            return string.Join(".", parts);
+        }
+
+        /// <summary>The next settlement date on or after the day by the rule, DayBefore days earlier (yyyyMMdd), or "".</summary>
+        internal static string RolloverDate(string settlementType, string settlementDate, string dayBefore, DateTime today)
+        {
+            int before;
+            int.TryParse(dayBefore, out before);
+            DateTime? next = null;
+            string[] f = (settlementDate ?? "").Split(':');
+            int a, b;
+            for (DateTime month = new DateTime(today.Year, today.Month, 1); next == null && month < today.AddYears(2); month = month.AddMonths(1))
+            {
+                DateTime? date = null;
+                switch (settlementType)
+                {
+                    case "1":
+                        date = (settlementDate ?? "").Split('|').Select(d => { DateTime x; return DateTime.TryParseExact(d, "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out x) ? x : (DateTime?)null; })
+                            .Where(d => d.HasValue && d.Value.AddDays(-before) >= today).OrderBy(d => d).FirstOrDefault();
+                        month = today.AddYears(2);
+                        break;
+                    case "2":
+                        if (f.Length > 1 && int.TryParse(f[0], out a) && int.TryParse(f[1], out b) && b >= 1 && b <= 7)
+                        {
+                            DateTime first = month.AddDays(((b % 7) - (int)month.DayOfWeek + 7) % 7);
+                            date = first.AddDays(7 * (a - 1));
+                            if (date.Value.Month != month.Month)
+                                date = null;
+                        }
+                        break;
+                    case "3":
+                        if (f.Length > 1 && int.TryParse(f[0], out a) && int.TryParse(f[1], out b) && month.Month == a)
+                        {
+                            List<DateTime> trading = Enumerable.Range(0, DateTime.DaysInMonth(month.Year, month.Month)).Select(d => month.AddDays(d))
+                                .Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday && !IsHoliday(d)).ToList();
+                            if (b >= 1 && b <= trading.Count)
+                                date = trading[b - 1];
+                        }
+                        break;
+                    case "4":
+                        if (int.TryParse(settlementDate, out a) && a >= 1)
+                            date = month.AddDays(Math.Min(a, DateTime.DaysInMonth(month.Year, month.Month)) - 1);
+                        break;
+                }
+                if (date.HasValue && date.Value.AddDays(-before) >= today)
+                    next = date;
+            }
+            return next.HasValue ? next.Value.AddDays(-before).ToString("yyyyMMdd") : "";
+        }
+
+        private static bool IsHoliday(DateTime day)
+        {
+            lock (Core.Sync)
+                return Core.Holidays.Contains(day.ToString("yyyyMMdd"));
+        }
     }
 }

@@ -117,6 +117,9 @@ namespace TCQuoteWrapperAPILib
         /// </summary>
         public string GetSymbolClassifications(string key1, string key2, string key3, string key4, string key5)
         {
+            string named = NamedClassifications(key1, key2, key3, key4, key5);
+            if (named != null)
+                return named;
             string[] keys = new[] { key1, key2, key3, key4, key5 }.TakeWhile(k => !string.IsNullOrEmpty(k)).ToArray();
             int next = keys.Length + 1;
             List<InstrumentData> matches;
