@@ -78,6 +78,64 @@ namespace Tests
             Assert.Equal(before, File.ReadAllBytes(UpdateXml));
         }
 
+        [Fact]
+        public void InvestmentGroupsAreKeptAsIniSectionsThatAGroupRenameRemoves()
+        {
+            string ini = Path.Combine(root, "InvestGroupSetting.ini");
+            Common.WriteString("Growth", "Description", "tech", ini);
+            Common.WriteString("Growth", "Account", "SIM-F000001;", ini);
+            Common.WriteString("Hedge", "Product", "F,TWF,FITX;", ini);
+            Common.WriteString("growth", "Account", "SIM-F000001;SIM-O000001;", ini);
+
+            Assert.Equal(new[] { "Growth", "Hedge" }, Common.ReadSections(ini));
+            Assert.Equal("SIM-F000001;SIM-O000001;", Common.ReadValue("Growth", "Account", ini));
+            Assert.Equal("tech", Common.ReadValue("GROWTH", "Description", ini));
+
+            Common.WriteString("Growth", null, null, ini);
+
+            Assert.Equal(new[] { "Hedge" }, Common.ReadSections(ini));
+            Assert.Equal("", Common.ReadValue("Growth", "Description", ini));
+        }
+
+        [Fact]
+        public void CheckingAProductChecksItsMonthsAndTheGroupFollowsTheLastMonth()
+        {
+            Treenotes product = new Treenotes { Id = "FITX" };
+            Treenotes near = new Treenotes { Id = "202612", Parent = product };
+            Treenotes far = new Treenotes { Id = "202701", Parent = product };
+            product.Children.Add(near);
+            product.Children.Add(far);
+
+            product.IsChecked = true;
+            Assert.True(near.IsChecked && far.IsChecked);
+
+            near.IsChecked = false;
+            Assert.False(product.IsChecked);
+            Assert.True(far.IsChecked);
+            Assert.Equal(new[] { far }, product.GetCheckedNote());
+
+            near.IsChecked = true;
+            Assert.True(product.IsChecked);
+        }
+
+        [Fact]
+        public void AGreeksRowTellsEachEditedOptionUnderItsOwnName()
+        {
+            APPManager.SystemManager.GreeksSettingData row = new APPManager.SystemManager.GreeksSettingData("202612", "TWF.TXO.202612");
+            System.Collections.Generic.List<string> changed = new System.Collections.Generic.List<string>();
+            row.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            row.Model = 2;
+            row.InterestRate = 0.015;
+            row.AutoRate = 1;
+            row.RowTitle = "ignored";
+
+            Assert.Equal(new[] { "Model", "InterestRate", "AutoRate" }, changed);
+            Assert.Equal("", row.RowTitle);
+            Assert.Same(row, row.dataobj);
+            Assert.Equal("202612", row.Month);
+        }
+
         [Theory]
         [InlineData("TC.F.TWF.FITX.202612^202701", "TC.F.TWF.FITX.202612", "TC.F.TWF.FITX.202701")]
         [InlineData("TC.O.TWF.TXO.202612.C.22500^202612.P.22600", "TC.O.TWF.TXO.202612.C.22500", "TC.O.TWF.TXO.202612.P.22600")]

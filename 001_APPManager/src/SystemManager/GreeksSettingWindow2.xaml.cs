@@ -534,6 +534,11 @@ namespace APPManager.SystemManager
                 api.OnCommandMsg += QuoteAPI_OnCommandMsg;
                 QuoteAPI = api;
                 api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
+                // The product key reads the instruments' attributes through Util, over this connection.
+                if (Util.QuoteAPI == null)
+                {
+                    Util.QuoteAPI = api;
+                }
                 if (api.GetSymbolClassifications(m_param1, "", "", "", "") != "")
                 {
                     QuoteAPI_OnSymbolClassificationsUpdate();

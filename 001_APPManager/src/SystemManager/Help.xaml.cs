@@ -407,9 +407,9 @@ namespace APPManager.SystemManager
                         {
                             id_temp = ceData.InventorID;
                             string pwd = MainContent.TradeAccountAPI.GetAccountPassword(brokerID, ceData.InventorID);
-                            if (pwd_temp.IndexOf(ConnectionWindow.separator) >= 0)
+                            if (pwd.IndexOf(ConnectionWindow.separator) >= 0)
                             {
-                                string[] listPwd = pwd_temp.Split(new string[] { ConnectionWindow.separator }, StringSplitOptions.None);
+                                string[] listPwd = pwd.Split(new string[] { ConnectionWindow.separator }, StringSplitOptions.None);
                                 string pwd_a = listPwd[0].Trim();
                                 string pwd_b = listPwd.Length > 1 ? listPwd[1] : "";
                                 string pwd_c = listPwd.Length > 2 ? listPwd[2] : "";
@@ -436,9 +436,9 @@ namespace APPManager.SystemManager
                             {
                                 id_temp = dcData.InventorID;
                                 string pwd = MainContent.TradeAccountAPI.GetAccountPassword(brokerID, dcData.InventorID);
-                                if (pwd_temp.IndexOf(ConnectionWindow.separator) >= 0)
+                                if (pwd.IndexOf(ConnectionWindow.separator) >= 0)
                                 {
-                                    string[] listPwd = pwd_temp.Split(new string[] { ConnectionWindow.separator }, StringSplitOptions.None);
+                                    string[] listPwd = pwd.Split(new string[] { ConnectionWindow.separator }, StringSplitOptions.None);
                                     string pwd_a = listPwd[0].Trim();
                                     string pwd_b = listPwd.Length > 1 ? listPwd[1] : "";
                                     string pwd_c = listPwd.Length > 2 ? listPwd[2] : "";

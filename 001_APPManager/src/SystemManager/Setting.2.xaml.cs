@@ -596,6 +596,10 @@ namespace APPManager.SystemManager
         public static void TradeAdvAPIConnect()
         {
             Func.SystemLogger(Define.LogStatus.Debug, Application.Current, "[TradeAdvAPIConnect]");
+            if (MainContent.TradeAdvAPI == null)
+            {
+                MainContent.TradeAdvAPI = new TCTradeAdvAPILib.TradeAdvAPI();
+            }
             System.Threading.Thread thread = new System.Threading.Thread(delegate ()
             {
                 try

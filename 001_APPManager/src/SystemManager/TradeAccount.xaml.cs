@@ -2694,6 +2694,8 @@ namespace APPManager.SystemManager
                         if (MainContent.MainWindowPostfix == "4")
                         {
                             QuoteAccountEX.UpdateConnectQuoteStatus();
+                            ConnectionWindow.self.UpdateDataStatus();
+                            ConnectionWindow.RefreshView();
                         }
                     }
                     catch (Exception ex)
