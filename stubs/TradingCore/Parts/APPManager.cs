@@ -1,5 +1,6 @@
 // Stand-in for the trading core's member log-in API (COM namespace TCMemberLoginAPILib) and the other TC*
-// members the launcher (001_APPManager) and the chart (018_TechLine) call, not the core itself. The member API
+// members the launcher (001_APPManager, with its settings and account windows: see the second half of this
+// file) and the chart (018_TechLine) call, not the core itself. The member API
 // keeps the core's member state in this process: connected clients, the logged-in member (checked against
 // "Members" of the core's data file), the general-service values, the topic bus between member clients, and
 // the permissions (it grants none). Asked for the
@@ -293,12 +294,16 @@ namespace TCQuoteWrapperAPILib
     public partial class TCQuoteAPIEx
     {
         /// <summary>
-        /// A general query: the answer comes back to the member clients as topic "GENERAL.QUERY.RETURN"
-        /// (strParam the query name, pvParam the answer). The core holds no data for general queries, so each
-        /// answer is "ERROR:-1". Returns 0.
+        /// A general query. The two-step verification of a trade account's log-in ("VERTIFICATE" and
+        /// "VERTIFICATE_DDA_CODE" with "ACCOUNT_MASK=...&amp;PASSWORD=code[&amp;EXPIRE=1]", "VERTIFICATE_DDA" and
+        /// "RESENDVERIFYCODE" to send a new code) goes to the trade-account service. Any other answer comes
+        /// back to the member clients as topic "GENERAL.QUERY.RETURN" (strParam the query name, pvParam the
+        /// answer): the core holds no data for them, so each is "ERROR:-1". Returns 0.
         /// </summary>
         public int GeneralQuery(int count, string queryName, string param, int type, string userData)
         {
+            if (TCTradeAccountAPILib.TradeAccountAPI.Verify(queryName, param ?? "", userData ?? ""))
+                return 0;
             TCMemberLoginAPILib.MemberLoginAPI.Publish("GENERAL.QUERY.RETURN", 0, queryName, "ERROR:-1");
             return 0;
         }
@@ -359,7 +364,11 @@ namespace TCTradeAccountAPILib
             {
                 if (Core.FindAccount(brokerID, account) == null)
                     return -1;
+            }
+            lock (clients)
+            {
                 remembered.Remove(brokerID + "-" + account);
+                Save();
                 return 0;
             }
         }
@@ -393,9 +402,59 @@ namespace TCTradeAdvAPILib
 // ---- The settings and account windows of the launcher (its SystemManager): trade accounts and their
 // log-in state, account groups, the alert and order-security rules, user configurations, quote sources,
 // the Greeks engine's options, MCgo push settings, trade customs and the rollover orders (ExtendOrder).
+// What a server keeps between runs (remembered passwords, auto log-in, groups, rules, configurations,
+// options, rollovers) is kept in TCoreState.json in the users folder.
 
 namespace TradingCore
 {
+    /// <summary>
+    /// What the core keeps for the member between runs (its server state): sections of TCoreState.json in
+    /// the users folder, read once and written on each change. Without a users folder nothing is kept.
+    /// </summary>
+    internal static class CoreState
+    {
+        private static readonly object sync = new object();
+        private static JObject state;
+
+        private static string FilePath
+        {
+            get { return string.IsNullOrEmpty(I4Framework.Prop.AppUsersRootPath) ? null : Path.Combine(I4Framework.Prop.AppUsersRootPath, "TCoreState.json"); }
+        }
+
+        internal static T Get<T>(string name) where T : new()
+        {
+            lock (sync)
+            {
+                if (state == null)
+                    state = FilePath != null && File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+                JToken value = state[name];
+                return value == null ? new T() : value.ToObject<T>();
+            }
+        }
+
+        internal static void Set(string name, object value)
+        {
+            lock (sync)
+            {
+                if (state == null)
+                    Get<JObject>(name);
+                state[name] = JToken.FromObject(value);
+                if (FilePath != null)
+                    File.WriteAllText(FilePath, state.ToString());
+            }
+        }
+
+        /// <summary>The number after the prefix of the highest id kept, plus one.</summary>
+        internal static int Next(IEnumerable<string> ids, string prefix)
+        {
+            int max = 0, n;
+            foreach (string id in ids)
+                if (id != null && id.StartsWith(prefix) && int.TryParse(id.Substring(prefix.Length), out n) && n > max)
+                    max = n;
+            return max + 1;
+        }
+    }
+
     /// <summary>The sections of the core's data file (the global setting "TCoreDataFile", else TCoreData.json).</summary>
     internal static class DataFile
     {
@@ -487,13 +546,14 @@ namespace TCTradeAccountAPILib
     {
         private static readonly List<TradeAccountAPI> clients = new List<TradeAccountAPI>();
         private static readonly Dictionary<string, int> status = new Dictionary<string, int>();
-        private static readonly Dictionary<string, int> autoLogin = new Dictionary<string, int>();
-        private static readonly Dictionary<string, string> remembered = new Dictionary<string, string>();
-        private static readonly Dictionary<string, string> changedPasswords = new Dictionary<string, string>();
-        private static readonly HashSet<string> removed = new HashSet<string>();
-        private static readonly List<KeyValuePair<string, List<AccountItem>>> groups = new List<KeyValuePair<string, List<AccountItem>>>();
-        private static readonly List<TradeAlertItem> alerts = new List<TradeAlertItem>();
-        private static int nextAlert = 1;
+        private static readonly Dictionary<string, int> autoLogin = CoreState.Get<Dictionary<string, int>>("AutoLogin");
+        private static readonly Dictionary<string, string> remembered = CoreState.Get<Dictionary<string, string>>("RememberedPasswords");
+        private static readonly Dictionary<string, string> changedPasswords = CoreState.Get<Dictionary<string, string>>("TradeAccountPasswords");
+        private static readonly HashSet<string> removed = CoreState.Get<HashSet<string>>("RemovedTradeAccounts");
+        /// <summary>The user's groups: name and "BrokerID:Account:Type:Multiple:Name|...".</summary>
+        private static readonly List<string[]> groups = CoreState.Get<List<string[]>>("AccountGroups");
+        private static readonly List<TradeAlertItem> alerts = CoreState.Get<List<TradeAlertItem>>("TradeAlerts");
+        private static int nextAlert = CoreState.Next(alerts.Select(a => a.AlertID), "TA");
         /// <summary>The separator of a packed "password, quote account, quote password" log-in.</summary>
         private const string Separator = "\\\\|||//";
 
@@ -551,6 +611,16 @@ namespace TCTradeAccountAPILib
                 }
             });
             return 1;
+        }
+
+        /// <summary>Keeps the member's trade-account state (under the clients' lock) for the next run.</summary>
+        private static void Save()
+        {
+            CoreState.Set("AutoLogin", autoLogin);
+            CoreState.Set("RememberedPasswords", remembered);
+            CoreState.Set("TradeAccountPasswords", changedPasswords);
+            CoreState.Set("RemovedTradeAccounts", removed);
+            CoreState.Set("AccountGroups", groups);
         }
 
         private static int GetValue(Dictionary<string, int> values, string key)
@@ -615,8 +685,12 @@ namespace TCTradeAccountAPILib
                 if (expected != null && Decode(tradePassword) == expected)
                 {
                     lock (clients)
+                    {
                         remembered[investor.Mask] = password;
-                    SetStatus(investor, 2);
+                        Save();
+                    }
+                    if (!AskVerification(investor))
+                        SetStatus(investor, 2);
                 }
                 else
                 {
@@ -628,6 +702,82 @@ namespace TCTradeAccountAPILib
             });
             return 0;
         }
+
+        #region two-step verification
+        private static readonly Dictionary<string, string> pendingCodes = new Dictionary<string, string>();
+        private static readonly HashSet<string> trusted = CoreState.Get<HashSet<string>>("TrustedTwoStep");
+        private static readonly Random codes = new Random();
+
+        /// <summary>
+        /// An account with a phone in the data file's "TradeAccountTwoStep" ("BrokerID-Account": phone), not
+        /// trusted from an earlier verification, stays logging in: a code is sent to the phone (the core's
+        /// SMS gateway writes it to the log) and the member clients hear topic VERTIFICATE_RHQ_CODE
+        /// ("BrokerID-Account;phone;7D;0"). True when a code was asked.
+        /// </summary>
+        private static bool AskVerification(AccountData investor)
+        {
+            JObject phones = DataFile.Section("TradeAccountTwoStep") as JObject;
+            string phone = phones == null ? null : (string)phones[investor.Mask];
+            lock (clients)
+                if (string.IsNullOrEmpty(phone) || trusted.Contains(investor.Mask))
+                    return false;
+            SendCode(investor.Mask, phone);
+            TCMemberLoginAPILib.MemberLoginAPI.Publish("VERTIFICATE_RHQ_CODE", 0, investor.Mask + ";" + phone + ";7D;0", null);
+            return true;
+        }
+
+        private static void SendCode(string mask, string phone)
+        {
+            string code;
+            lock (clients)
+                pendingCodes[mask] = code = codes.Next(0, 1000000).ToString("000000");
+            I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TradingCore SMS", "to " + phone + ": the verification code of " + mask + " is " + code);
+        }
+
+        /// <summary>
+        /// The verification queries (see TCQuoteAPIEx.GeneralQuery). A right code logs the account in and,
+        /// with EXPIRE=1, trusts it from then on; a wrong one ends the log-in. Either way the member clients
+        /// hear topic TRADE.VERTIFICATE (lParam 1 or 0). False for any other query.
+        /// </summary>
+        internal static bool Verify(string queryName, string param, string mask)
+        {
+            string Value(string key) => param.Split('&').Where(p => p.StartsWith(key + "=")).Select(p => p.Substring(key.Length + 1)).FirstOrDefault() ?? "";
+            if (queryName == "VERTIFICATE_DDA" || queryName == "RESENDVERIFYCODE")
+            {
+                JObject phones = DataFile.Section("TradeAccountTwoStep") as JObject;
+                bool pending;
+                lock (clients)
+                    pending = pendingCodes.ContainsKey(mask);
+                if (pending && phones != null && phones[mask] != null)
+                    SendCode(mask, (string)phones[mask]);
+                return true;
+            }
+            if (queryName != "VERTIFICATE" && queryName != "VERTIFICATE_DDA_CODE")
+                return false;
+            if (Value("ACCOUNT_MASK") != "")
+                mask = Value("ACCOUNT_MASK");
+            AccountData investor = Investors().FirstOrDefault(a => a.Mask == mask);
+            string code;
+            bool ok;
+            lock (clients)
+            {
+                ok = investor != null && pendingCodes.TryGetValue(mask, out code) && code == Value("PASSWORD");
+                pendingCodes.Remove(mask);
+                if (ok && Value("EXPIRE") == "1")
+                {
+                    trusted.Add(mask);
+                    CoreState.Set("TrustedTwoStep", trusted);
+                }
+            }
+            if (investor != null)
+                Core.Post(() =>
+                {
+                    SetStatus(investor, ok ? 2 : 0);
+                    TCMemberLoginAPILib.MemberLoginAPI.Publish("TRADE.VERTIFICATE", ok ? 1 : 0, mask, "");
+                });
+            return true;
+        }
+        #endregion
 
         private static TradeAccountAPI[] Clients()
         {
@@ -655,6 +805,7 @@ namespace TCTradeAccountAPILib
                 removed.Add(investor.Mask);
                 status.Remove(investor.Mask);
                 remembered.Remove(investor.Mask);
+                Save();
             }
             Core.Post(() =>
             {
@@ -674,7 +825,10 @@ namespace TCTradeAccountAPILib
         public int SetAutoLogin(string brokerID, string inventorID, int value)
         {
             lock (clients)
+            {
                 autoLogin[brokerID + "-" + inventorID] = value;
+                Save();
+            }
             return 0;
         }
 
@@ -701,6 +855,7 @@ namespace TCTradeAccountAPILib
                 {
                     changedPasswords[investor.Mask] = Decode(newPassword);
                     remembered.Remove(investor.Mask);
+                    Save();
                 }
             TCMemberLoginAPILib.MemberLoginAPI.Publish("PASSWORD_UPDATE", 0, investor.Mask + ",TRADE," + (ok ? "The password was changed." : "The old password is wrong.") + "," + (ok ? "0" : "1"), "");
             return 0;
@@ -768,15 +923,17 @@ namespace TCTradeAccountAPILib
 
         public int GetGroupAccount(int index, GroupAccountItem item)
         {
+            string[] group;
             lock (clients)
             {
                 if (index < 0 || index >= groups.Count)
                     return 0;
-                item.UserAdd = 1;
-                item.Name = groups[index].Key;
-                item.Accounts = groups[index].Value.ToList();
-                return 1;
+                group = groups[index];
             }
+            item.UserAdd = 1;
+            item.Name = group[0];
+            item.Accounts = GroupAccounts(group[1]);
+            return 1;
         }
 
         /// <summary>Adds (or replaces) a group of the user: "BrokerID:Account:Type:Multiple:Name|...".</summary>
@@ -784,8 +941,21 @@ namespace TCTradeAccountAPILib
         {
             if (string.IsNullOrEmpty(groupName))
                 return -1;
+            lock (clients)
+            {
+                groups.RemoveAll(g => g[0] == groupName);
+                groups.Add(new[] { groupName, accountList ?? "" });
+                Save();
+            }
+            GroupsChanged();
+            return 0;
+        }
+
+        /// <summary>A group's accounts, each with its multiple and its log-in state now.</summary>
+        private static List<AccountItem> GroupAccounts(string accountList)
+        {
             List<AccountItem> accounts = new List<AccountItem>();
-            foreach (string entry in (accountList ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string entry in accountList.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] f = entry.Split(':');
                 if (f.Length < 5)
@@ -804,20 +974,17 @@ namespace TCTradeAccountAPILib
                 }
                 accounts.Add(account);
             }
-            lock (clients)
-            {
-                groups.RemoveAll(g => g.Key == groupName);
-                groups.Add(new KeyValuePair<string, List<AccountItem>>(groupName, accounts));
-            }
-            GroupsChanged();
-            return 0;
+            return accounts;
         }
 
         public int RemoveGroupAccount(string groupName)
         {
             int count;
             lock (clients)
-                count = groups.RemoveAll(g => g.Key == groupName);
+            {
+                count = groups.RemoveAll(g => g[0] == groupName);
+                Save();
+            }
             if (count > 0)
                 GroupsChanged();
             return count > 0 ? 0 : -1;
@@ -869,6 +1036,15 @@ namespace TCTradeAccountAPILib
         public int SetTradeAlert(TradeAlertItem item)
         {
             lock (alerts)
+            {
+                int ret = KeepTradeAlert(item);
+                CoreState.Set("TradeAlerts", alerts);
+                return ret;
+            }
+        }
+
+        private static int KeepTradeAlert(TradeAlertItem item)
+        {
             {
                 switch (item.Action)
                 {
@@ -1000,10 +1176,10 @@ namespace TCTradeAdvAPILib
     /// </summary>
     public partial class TradeAdvAPI
     {
-        private static readonly List<OrderSecurityItem> rules = new List<OrderSecurityItem>();
-        private static int nextRule = 1;
-        private static readonly MCGORTMonitorSettingItem mcgo = new MCGORTMonitorSettingItem();
-        private static readonly Dictionary<string, string> customs = new Dictionary<string, string>();
+        private static readonly List<OrderSecurityItem> rules = CoreState.Get<List<OrderSecurityItem>>("OrderSecurity");
+        private static int nextRule = CoreState.Next(rules.Select(r => r.AlertID), "OS");
+        private static readonly MCGORTMonitorSettingItem mcgo = CoreState.Get<MCGORTMonitorSettingItem>("MCGORTMonitorSetting");
+        private static readonly Dictionary<string, string> customs = CoreState.Get<Dictionary<string, string>>("TradeCustoms");
         /// <summary>Seconds without an answer (0 off): limit orders, market orders until filled.</summary>
         internal static int OrderTimeOutSecond, MarketTimeOutSecond;
         private bool connected;
@@ -1035,6 +1211,15 @@ namespace TCTradeAdvAPILib
             if (!connected)
                 return -1;
             lock (rules)
+            {
+                int ret = KeepOrderSecurity(item);
+                CoreState.Set("OrderSecurity", rules);
+                return ret;
+            }
+        }
+
+        private static int KeepOrderSecurity(OrderSecurityItem item)
+        {
             {
                 switch (item.Action)
                 {
@@ -1100,7 +1285,10 @@ namespace TCTradeAdvAPILib
         public int SetMCGORTMonitorSetting(MCGORTMonitorSettingItem item)
         {
             lock (mcgo)
+            {
                 item.CopyTo(mcgo);
+                CoreState.Set("MCGORTMonitorSetting", mcgo);
+            }
             return 0;
         }
 
@@ -1115,7 +1303,10 @@ namespace TCTradeAdvAPILib
         public int SetTradeCustom(string account, string productType, string data)
         {
             lock (customs)
+            {
                 customs[account + "|" + productType] = data ?? "";
+                CoreState.Set("TradeCustoms", customs);
+            }
             return 0;
         }
     }
@@ -1268,7 +1459,7 @@ namespace TCQuoteAdvAPILib
     public partial class QuoteAdvAPI
     {
         public const string EngineID = "TCGREEKS";
-        private static readonly Dictionary<string, GreeksParameters> options = new Dictionary<string, GreeksParameters>();
+        private static readonly Dictionary<string, GreeksParameters> options = CoreState.Get<Dictionary<string, GreeksParameters>>("GreeksOptions");
 
         public event _IQuoteAdvAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
         public event _IQuoteAdvAPIEvents_OnGreeksListUpadteEventHandler OnGreeksListUpadte;
@@ -1305,7 +1496,10 @@ namespace TCQuoteAdvAPILib
             GreeksParameters stored = new GreeksParameters();
             parameters.CopyTo(stored);
             lock (options)
+            {
                 options[name + "|" + symbolType] = stored;
+                CoreState.Set("GreeksOptions", options);
+            }
             return 0;
         }
     }
@@ -1335,7 +1529,7 @@ namespace TCQuoteWrapperAPILib
 
     public partial class TCQuoteAPIEx
     {
-        private static readonly Dictionary<string, string> userConfigs = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> userConfigs = CoreState.Get<Dictionary<string, string>>("UserConfigs");
         private readonly HashSet<string> userConfigSubscriptions = new HashSet<string>();
         private _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler onUserConfigUpdate;
 
@@ -1380,7 +1574,10 @@ namespace TCQuoteWrapperAPILib
         public int SetUserConfig(string name, int funcCode, string data)
         {
             lock (userConfigs)
+            {
                 userConfigs[name + "|" + funcCode] = data ?? "";
+                CoreState.Set("UserConfigs", userConfigs);
+            }
             TCQuoteAPIEx[] targets;
             lock (all)
                 targets = all.ToArray();
@@ -1448,9 +1645,9 @@ namespace TCTradeWrapperAPILib
     /// </summary>
     public partial class CTCTradeAPIEx
     {
-        private static readonly List<JObject> extendReports = new List<JObject>();
+        private static readonly List<JObject> extendReports = CoreState.Get<List<JObject>>("Rollovers");
         private static readonly List<CTCTradeAPIEx> extendClients = new List<CTCTradeAPIEx>();
-        private static int nextExtend = 1;
+        private static int nextExtend = CoreState.Next(extendReports.Select(r => (string)r["ReportID"]), "X");
         private _ICTCTradeAPIExEvents_OnExtendReportEventHandler onExtendReport;
 
         /// <summary>A new handler hears the rollovers kept so far.</summary>
@@ -1513,6 +1710,7 @@ namespace TCTradeWrapperAPILib
                     if (nAction == 0)
                         extendReports.Remove(report);
                 }
+                CoreState.Set("Rollovers", extendReports);
             }
             string data = report.ToString(Newtonsoft.Json.Formatting.None);
             CTCTradeAPIEx[] targets;
