@@ -245,7 +245,12 @@ namespace TCMemberLoginAPILib
         /// </summary>
         private static void OrderAlert(OrderRecord order)
         {
-            int code = order.ExecType == Core.Trade ? 1 : order.ExecType == Core.Rejected ? 2 : 0;
+            OrderAlert(order, order.ExecType == Core.Trade ? 1 : order.ExecType == Core.Rejected ? 2 : 0);
+        }
+
+        /// <summary>An order alert of the code (1 fill, 2 rejected, 5 market order not filled in time); 0 sends none.</summary>
+        internal static void OrderAlert(OrderRecord order, int code)
+        {
             MemberLoginAPI[] all;
             lock (clients)
                 all = member == null || code == 0 ? new MemberLoginAPI[0] : clients.ToArray();
@@ -1183,6 +1188,31 @@ namespace TCTradeAdvAPILib
         /// <summary>Seconds without an answer (0 off): limit orders, market orders until filled.</summary>
         internal static int OrderTimeOutSecond, MarketTimeOutSecond;
         private bool connected;
+
+        /// <summary>
+        /// The order-status alerts: a market order still not filled after MarketTimeOutSecond is told to the
+        /// member (OnCommandMsg 6, 5). The core answers every order at once, so an order is never unanswered
+        /// (no alert 3).
+        /// </summary>
+        static TradeAdvAPI()
+        {
+            Core.ExecutionReport += order =>
+            {
+                int seconds = MarketTimeOutSecond;
+                if (order.ExecType != Core.New || order.OrderType != 1 || order.LeavesQty == 0 || seconds <= 0)
+                    return;
+                System.Threading.Timer timer = null;
+                timer = new System.Threading.Timer(_ =>
+                {
+                    timer.Dispose();
+                    bool open;
+                    lock (Core.Sync)
+                        open = order.LeavesQty > 0 && order.CumQty == 0;
+                    if (open)
+                        TCMemberLoginAPILib.MemberLoginAPI.OrderAlert(order, 5);
+                }, null, seconds * 1000, System.Threading.Timeout.Infinite);
+            };
+        }
 
         public void DisConnect()
         {
