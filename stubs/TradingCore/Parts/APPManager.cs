@@ -431,7 +431,18 @@ namespace TradingCore
             lock (sync)
             {
                 if (state == null)
-                    state = FilePath != null && File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+                {
+                    try
+                    {
+                        state = FilePath != null && File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is Newtonsoft.Json.JsonException)
+                    {
+                        // An unreadable file is started afresh (and replaced at the next change).
+                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TradingCore", "TCoreState.json: " + ex.Message);
+                        state = new JObject();
+                    }
+                }
                 JToken value = state[name];
                 return value == null ? new T() : value.ToObject<T>();
             }
@@ -444,8 +455,15 @@ namespace TradingCore
                 if (state == null)
                     Get<JObject>(name);
                 state[name] = JToken.FromObject(value);
-                if (FilePath != null)
-                    File.WriteAllText(FilePath, state.ToString());
+                try
+                {
+                    if (FilePath != null)
+                        File.WriteAllText(FilePath, state.ToString());
+                }
+                catch (IOException ex)
+                {
+                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, "TradingCore", "TCoreState.json: " + ex.Message);
+                }
             }
         }
 
