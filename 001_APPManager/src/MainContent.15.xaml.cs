@@ -29,16 +29,17 @@ namespace APPManager
         /// <summary>
         /// 會員登入：密碼以 Base64(MD5) 交給會員 API。成功則進入登入後的狀態，
         /// 失敗由 ShowMainWindow 顯示登入失敗並重新啟用登入按鈕。
+        /// 以記住的密碼登入時 (系統設定「記住密碼」) 傳入記下的 MemberPwd (Base64 MD5) 與 MemberPwd2 ("ice:...")。
         /// </summary>
-        public int TCoreLogin(string id, string password)
+        public int TCoreLogin(string id, string password, string rememberedMD5 = null, string rememberedIce = "")
         {
             Common.loginData.LoginEnable = false;
             Common.loginData.RegisterEnable = false;
             Common.loginData.Id = id;
             if (loginWin != null)
                 loginWin.Hide();
-            Common.pwd_md5 = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password)));
-            Common.pwd_ice = string.Join("|", password.Select(c => memberAPI.IceEncode(unchecked((sbyte)c))));
+            Common.pwd_md5 = rememberedMD5 ?? Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password)));
+            Common.pwd_ice = rememberedMD5 != null ? rememberedIce.Replace("ice:", "") : string.Join("|", password.Select(c => memberAPI.IceEncode(unchecked((sbyte)c))));
             int ret = memberAPI.Login(id, Common.pwd_md5);
             Func.SystemLogger(Define.LogStatus.INFO, this, "[TCoreLogin] id=" + id + " ret=" + ret.ToString());
             if (ret > 0)

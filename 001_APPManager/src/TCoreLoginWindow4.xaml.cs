@@ -20,7 +20,7 @@ namespace APPManager
             checkBox_saveid.IsChecked = text_id.Text != "";
         }
 
-        /// <summary>外部登入參數 (id[,]pwd) 時直接登入</summary>
+        /// <summary>外部登入參數 (id[,]pwd) 時直接登入；設定自動登入 (且記住密碼) 時以記住的密碼登入</summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             if (MainContent.extern_login && MainContent.login_id == "")
@@ -29,11 +29,32 @@ namespace APPManager
                 text_password.Password = MainContent.extern_pwd;
                 btn_login_Click(null, null);
             }
+            else if (MainContent.login_id == "" && Func.GetAppCommonProperty("AutoLogin", "0").ToString() == "1" && RememberedPassword != "")
+            {
+                btn_login_Click(null, null);
+            }
+        }
+
+        /// <summary>記住的密碼 (Base64 MD5)：記住密碼且帳號為記下的帳號時</summary>
+        private string RememberedPassword
+        {
+            get
+            {
+                string id = text_id.Text.Trim();
+                if (Func.GetAppCommonProperty("RememberPwd", "0").ToString() != "1" || id == "" || id != Func.GetAppCommonProperty("MemberID", "").ToString())
+                    return "";
+                return Func.GetAppCommonProperty("MemberPwd", "").ToString();
+            }
         }
 
         private void btn_login_Click(object sender, RoutedEventArgs e)
         {
             string id = text_id.Text.Trim();
+            if (text_password.Password == "" && RememberedPassword != "")
+            {
+                MainContent.self.TCoreLogin(id, "", RememberedPassword, Func.GetAppCommonProperty("MemberPwd2", "").ToString());
+                return;
+            }
             if (id == "" || text_password.Password == "")
             {
                 Common.loginData.ErrMsg = Func.GetResource("ErrorMsg.k01", "Please enter the ID and password").ToString();
