@@ -10,8 +10,7 @@ using System.Windows.Input;
 using System.Threading;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Extension;
+using static I4Framework.Define;
 using QuasaVan;
 
 namespace OptionTrader
@@ -351,6 +350,23 @@ namespace OptionTrader
             }
         }
         
+        /// <summary>Creates the header's quote API, attaches its handlers and connects it (the thread TargetQuote_Loaded starts).</summary>
+        private void ch()
+        {
+            try
+            {
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                api.OnQuoteData += QuoteAPI_OnQuoteData;
+                this.QuoteAPI = api;
+                api.Connect(I4Framework.Func.GetAppGlobalPermanentData("TCHostAddress", "."), I4Framework.Func.GetAppGlobalPermanentData("TCSystemName", ""));
+            }
+            catch (Exception err)
+            {
+                I4Framework.Func.SystemLogger(Define.LogStatus.Error, this, new string[] { err.Message + Environment.NewLine + err.StackTrace });
+            }
+        }
+
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
             try
@@ -1342,10 +1358,12 @@ namespace OptionTrader
                     // missed.
                     Common.target.Name_Future = Common.target.LookUpName_Future;
 
+#if STRATEGYPARTS
                     if (Common.scenarioType == 2)
                     {
                         StrategyOrder.sodata.AddTargetButtonEnable = true;
                     }
+#endif
 
                     Common.target_symbol_future = symbol;
 
@@ -1420,7 +1438,9 @@ namespace OptionTrader
                         Common.target.Name = QuasaVan.Util.GetProductShowName(Common.target_symbol_future);
                     }
 
+#if STRATEGYPARTS
                     StrategyOrder.ChangePositionEnableAnalysis();
+#endif
                 }
             }
             catch (Exception err)

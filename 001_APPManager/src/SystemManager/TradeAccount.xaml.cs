@@ -2689,7 +2689,8 @@ namespace APPManager.SystemManager
                                 }
                             }
                         }
-                        // Under postfix "4" the quote connection status is refreshed after every
+                        // Under postfix "4" the quote connection status and the connection window's
+                        // grids (rows moved by status, views re-sorted) are refreshed after every
                         // status event that gets this far, including brand-new accounts.
                         if (MainContent.MainWindowPostfix == "4")
                         {

@@ -11,7 +11,7 @@ using TradingCore;
 namespace TCQuoteWrapperAPILib
 {
     /// <summary>The option greeks OnQuoteData hands over with data type 6 (prices and greeks scaled by 10^10).</summary>
-    public interface OptionGreeks
+    public partial interface OptionGreeks
     {
         string Symbol { get; }
         long ImpVol { get; }
@@ -60,23 +60,23 @@ namespace TCQuoteWrapperAPILib
         /// Historical volatility over 13 weeks, in percent: the annualised standard deviation of the daily log
         /// returns of the underlying's (an option's) or the symbol's day bars of the last 91 days.
         /// </summary>
-        public long HV_W13
+        public long HV_W13 { get { return HistoricalVolatility(13); } }
+
+        /// <summary>The same over the given weeks (the day bars of the last 7 x weeks days).</summary>
+        private long HistoricalVolatility(int weeks)
         {
-            get
-            {
-                string source = Symbol != null && Symbol.StartsWith("TC.O.") ? History.UnderlyingOf(Symbol) : Symbol;
-                if (source == null || Core.Find(source) == null)
-                    return long.MinValue;
-                DateTime now = DateTime.Now;
-                List<double> closes = History.Bars(source, false, int.Parse(now.AddDays(-91).ToString("yyyyMMdd")), int.Parse(now.ToString("yyyyMMdd")))
-                    .Select(line => (double)long.Parse(line.Split('|')[6]) / Core.Scale).Where(c => c > 0).ToList();
-                List<double> returns = closes.Skip(1).Select((c, i) => Math.Log(c / closes[i])).ToList();
-                if (returns.Count < 2)
-                    return long.MinValue;
-                double mean = returns.Average();
-                double variance = returns.Sum(r => (r - mean) * (r - mean)) / (returns.Count - 1);
-                return (long)(Math.Sqrt(variance * 252) * 100 * Core.Scale);
-            }
+            string source = Symbol != null && Symbol.StartsWith("TC.O.") ? History.UnderlyingOf(Symbol) : Symbol;
+            if (source == null || Core.Find(source) == null)
+                return long.MinValue;
+            DateTime now = DateTime.Now;
+            List<double> closes = History.Bars(source, false, int.Parse(now.AddDays(-7 * weeks).ToString("yyyyMMdd")), int.Parse(now.ToString("yyyyMMdd")))
+                .Select(line => (double)long.Parse(line.Split('|')[6]) / Core.Scale).Where(c => c > 0).ToList();
+            List<double> returns = closes.Skip(1).Select((c, i) => Math.Log(c / closes[i])).ToList();
+            if (returns.Count < 2)
+                return long.MinValue;
+            double mean = returns.Average();
+            double variance = returns.Sum(r => (r - mean) * (r - mean)) / (returns.Count - 1);
+            return (long)(Math.Sqrt(variance * 252) * 100 * Core.Scale);
         }
 
         /// <summary>The option's last (else reference) price, when it is an option of a known underlying.</summary>
