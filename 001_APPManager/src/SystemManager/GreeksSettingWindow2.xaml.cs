@@ -524,7 +524,7 @@ namespace APPManager.SystemManager
             }
         }
 
-        /// <summary>Connects this window's quote API; classifications already loaded count as an update.</summary>
+        /// <summary>Connects this window's quote API; the core tells it when the classifications are ready.</summary>
         private void GetSymbol()
         {
             try
@@ -533,16 +533,12 @@ namespace APPManager.SystemManager
                 api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
                 api.OnCommandMsg += QuoteAPI_OnCommandMsg;
                 QuoteAPI = api;
-                api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
                 // The product key reads the instruments' attributes through Util, over this connection.
                 if (Util.QuoteAPI == null)
                 {
                     Util.QuoteAPI = api;
                 }
-                if (api.GetSymbolClassifications(m_param1, "", "", "", "") != "")
-                {
-                    QuoteAPI_OnSymbolClassificationsUpdate();
-                }
+                api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
             }
             catch (Exception ex)
             {
