@@ -29,15 +29,17 @@ namespace APPManager
         /// <summary>
         /// 會員登入：密碼以 Base64(MD5) 交給會員 API。成功則進入登入後的狀態，
         /// 失敗由 ShowMainWindow 顯示登入失敗並重新啟用登入按鈕。
+        /// 以記住的密碼登入時 (系統設定「記住密碼」) 傳入記下的 MemberPwd (Base64 MD5) 與 MemberPwd2 ("ice:...")。
         /// </summary>
-        public int TCoreLogin(string id, string password)
+        public int TCoreLogin(string id, string password, string rememberedMD5 = null, string rememberedIce = "")
         {
             Common.loginData.LoginEnable = false;
             Common.loginData.RegisterEnable = false;
             Common.loginData.Id = id;
             if (loginWin != null)
                 loginWin.Hide();
-            Common.pwd_md5 = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password)));
+            Common.pwd_md5 = rememberedMD5 ?? Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password)));
+            Common.pwd_ice = rememberedMD5 != null ? rememberedIce.Replace("ice:", "") : string.Join("|", password.Select(c => memberAPI.IceEncode(unchecked((sbyte)c))));
             int ret = memberAPI.Login(id, Common.pwd_md5);
             Func.SystemLogger(Define.LogStatus.INFO, this, "[TCoreLogin] id=" + id + " ret=" + ret.ToString());
             if (ret > 0)
@@ -93,6 +95,7 @@ namespace APPManager
                 AddSystemSetting();
             }
             SendBrokerListUrlDomain();
+            ConnectSettingAPIs();
             DoLock();
             ShowMainWindow(false);
             RestoreOpenApps();
@@ -248,6 +251,8 @@ namespace APPManager
         private static void GetNETVersionFromRegistry()
         {
             object release = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\", "Release", null);
+            netRelease = (release ?? "").ToString();
+            netVersion = Environment.Version.ToString();
             Func.SystemLogger(Define.LogStatus.INFO, null, "[GetNETVersionFromRegistry] Release=" + (release ?? "").ToString());
         }
 

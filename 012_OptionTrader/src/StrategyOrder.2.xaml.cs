@@ -55,6 +55,7 @@ namespace OptionTrader
                     if (QuoteAdvAPI == null)
                     {
                         QuoteAdvAPI = Common.GetQuoteAdvAPI();
+                        QuoteAdvAPI.OnCommandMsg += QuoteAdvAPI_OnCommandMsg;
                         //订阅选用的试算公式
                         Thread thQuoteAdvAPI = new Thread(delegate ()
                         {

@@ -28,10 +28,8 @@ namespace Xceed.Wpf.Toolkit
 
         protected override decimal Add(decimal value, decimal step, bool up)
         {
-            decimal room = up ? decimal.MaxValue - value : value - decimal.MinValue;
-            if (step > room)
-                return up ? decimal.MaxValue : decimal.MinValue;
-            return up ? value + step : value - step;
+            try { return up ? value + step : value - step; }
+            catch (System.OverflowException) { return value; }
         }
     }
 }

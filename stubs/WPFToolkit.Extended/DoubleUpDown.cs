@@ -25,7 +25,8 @@ namespace Xceed.Wpf.Toolkit
 
         protected override double Add(double value, double step, bool up)
         {
-            return up ? value + step : value - step;
+            // Rounded to the step's decimals, so that 0.1 + 0.2 shows as 0.3.
+            return System.Math.Round(up ? value + step : value - step, 10);
         }
     }
 }

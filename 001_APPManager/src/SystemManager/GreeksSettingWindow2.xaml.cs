@@ -14,7 +14,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using QuasaVan;
 using TCQuoteAdvAPILib;
-using CefSharp.Wpf;
 
 namespace APPManager.SystemManager
 {
@@ -518,6 +517,28 @@ namespace APPManager.SystemManager
                 // instead of waiting for this event.
                 symbolClassisifationsReady = true;
                 GetSymbolClassifications();
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.Success, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+            }
+        }
+
+        /// <summary>Connects this window's quote API; the core tells it when the classifications are ready.</summary>
+        private void GetSymbol()
+        {
+            try
+            {
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                QuoteAPI = api;
+                // The product key reads the instruments' attributes through Util, over this connection.
+                if (Util.QuoteAPI == null)
+                {
+                    Util.QuoteAPI = api;
+                }
+                api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), MainContent.TCSystemName);
             }
             catch (Exception ex)
             {

@@ -254,17 +254,12 @@ namespace TCQuoteWrapperAPILib
 
 namespace TCQuoteAdvAPILib
 {
-    /// <summary>The core's answer to a custom greeks setting: the list of the greeks types set (JSON).</summary>
-    public delegate void _DTMQuoteAdvAPIEvents_OnGreeksListUpadteEventHandler(string GreeksList);
-
     public partial class QuoteAdvAPI
     {
         private static readonly Dictionary<string, JObject> customSettings = new Dictionary<string, JObject>();
-        public event _DTMQuoteAdvAPIEvents_OnGreeksListUpadteEventHandler OnGreeksListUpadte;
-
         /// <summary>
         /// Sets (or replaces) a custom greeks type from its JSON setting ({"GreeksType", "PriceType", "Interval",
-        /// "ChgIV", "ChgEndDate"}); the client hears the greeks types now set. 0, or -1 for a setting without a type.
+        /// "ChgIV", "ChgEndDate"}); 0, or -1 for a setting without a type.
         /// </summary>
         public int SetCustomGreeksSetting(string setting)
         {
@@ -280,17 +275,8 @@ namespace TCQuoteAdvAPILib
             string type = (string)json["GreeksType"];
             if (string.IsNullOrEmpty(type))
                 return -1;
-            string list;
             lock (customSettings)
-            {
                 customSettings[type] = json;
-                list = new JArray(customSettings.Keys.ToArray()).ToString(Newtonsoft.Json.Formatting.None);
-            }
-            Core.Post(() =>
-            {
-                if (OnGreeksListUpadte != null)
-                    OnGreeksListUpadte(list);
-            });
             TCQuoteWrapperAPILib.TCQuoteAPIEx.StartCustomGreeksClock();
             return 0;
         }
