@@ -193,7 +193,7 @@ namespace TCQuoteWrapperAPILib
             }
             if (forward <= 0 || sigma <= 0)
                 return greeks;
-            double[] g = Black(call, forward, (double)strike, years, sigma);
+            double[] g = History.Black(call, forward, (double)strike, years, sigma);
             greeks.ImpVol = (long)(sigma * 100 * Core.Scale);
             greeks.Delta = (long)(g[1] * 100 * Core.Scale);
             greeks.Gamma = (long)(g[2] * Core.Scale);
@@ -206,7 +206,7 @@ namespace TCQuoteWrapperAPILib
                 {
                     int index = 1000 + 500 * block + 10 * k;
                     double S = (double)prices[k];
-                    double[] at = Black(call, S, (double)strike, years, Math.Max(0.0001, sigma + shocks[block]));
+                    double[] at = History.Black(call, S, (double)strike, years, Math.Max(0.0001, sigma + shocks[block]));
                     greeks.CustomValues[index + 1] = (long)(at[1] * 100 * Core.Scale);
                     greeks.CustomValues[index + 2] = (long)(at[2] * Core.Scale);
                     greeks.CustomValues[index + 3] = (long)(at[3] * Core.Scale);
@@ -229,25 +229,6 @@ namespace TCQuoteWrapperAPILib
             decimal step = strikes.Count > 1 ? (max - min) / (strikes.Count - 1) : min / 10;
             decimal lo = Math.Max(min - step, min / 2), hi = max + step;
             return Enumerable.Range(0, 50).Select(k => lo + (hi - lo) * k / 49).ToList();
-        }
-
-        private static double Cdf(double x)
-        {
-            double t = 1 / (1 + 0.2316419 * Math.Abs(x));
-            double d = 0.3989423 * Math.Exp(-x * x / 2);
-            double p = d * t * (0.3193815 + t * (-0.3565638 + t * (1.781478 + t * (-1.821256 + t * 1.330274))));
-            return x > 0 ? 1 - p : p;
-        }
-
-        /// <summary>Black-76 value and greeks {price, delta, gamma, vega per 1%, theta per day}.</summary>
-        private static double[] Black(bool call, double forward, double strike, double years, double sigma)
-        {
-            double sd = sigma * Math.Sqrt(years);
-            double d1 = (Math.Log(forward / strike) + sd * sd / 2) / sd, d2 = d1 - sd;
-            double pdf = Math.Exp(-d1 * d1 / 2) / Math.Sqrt(2 * Math.PI);
-            double price = call ? forward * Cdf(d1) - strike * Cdf(d2) : strike * Cdf(-d2) - forward * Cdf(-d1);
-            return new[] { price, call ? Cdf(d1) : Cdf(d1) - 1, pdf / (forward * sd), forward * pdf * Math.Sqrt(years) / 100,
-                -forward * pdf * sigma / (2 * Math.Sqrt(years)) / 365 };
         }
     }
 }

@@ -342,7 +342,7 @@ namespace TCQuoteWrapperAPILib
         }
 
         /// <summary>Black-76 value and greeks {price, delta, gamma, vega per 1%, theta per day, rho per 1%}.</summary>
-        private static double[] Black(bool call, double forward, double strike, double years, double sigma)
+        internal static double[] Black(bool call, double forward, double strike, double years, double sigma)
         {
             double sd = sigma * Math.Sqrt(years);
             double d1 = (Math.Log(forward / strike) + sd * sd / 2) / sd, d2 = d1 - sd;
