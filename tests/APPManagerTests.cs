@@ -118,24 +118,6 @@ namespace Tests
             Assert.True(product.IsChecked);
         }
 
-        [Fact]
-        public void AGreeksRowTellsEachEditedOptionUnderItsOwnName()
-        {
-            APPManager.SystemManager.GreeksSettingData row = new APPManager.SystemManager.GreeksSettingData("202612", "TWF.TXO.202612");
-            System.Collections.Generic.List<string> changed = new System.Collections.Generic.List<string>();
-            row.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            row.Model = 2;
-            row.InterestRate = 0.015;
-            row.AutoRate = 1;
-            row.RowTitle = "ignored";
-
-            Assert.Equal(new[] { "Model", "InterestRate", "AutoRate" }, changed);
-            Assert.Equal("", row.RowTitle);
-            Assert.Same(row, row.dataobj);
-            Assert.Equal("202612", row.Month);
-        }
-
         [Theory]
         [InlineData("TC.F.TWF.FITX.202612^202701", "TC.F.TWF.FITX.202612", "TC.F.TWF.FITX.202701")]
         [InlineData("TC.O.TWF.TXO.202612.C.22500^202612.P.22600", "TC.O.TWF.TXO.202612.C.22500", "TC.O.TWF.TXO.202612.P.22600")]

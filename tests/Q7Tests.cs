@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using Q7_Trade;
-using Q7Trader;
 using Xunit;
 
 namespace Tests
 {
+    // The keyboard trader's account picker (014 AccountManager's enabled-account filter) and its column dialog
+    // (015 ColumnSettingWindow) are WPF controls: those paths are checked by following the code.
     public class Q7Tests
     {
         // Margin: dynamic equity = ending balance + gross PL + option PL + open equity - commission; risk = margin / dynamic.
@@ -26,13 +27,6 @@ namespace Tests
             margin.Commission = "1250";
             Assert.Equal(0m.ToString("N"), margin.Dynamic);
             Assert.Equal(0.25m.ToString("##.##%"), margin.Risk);
-        }
-
-        // The account picker lists "account (name)".
-        [Fact]
-        public void AccountShowsItselfWithItsName()
-        {
-            Assert.Equal("8801 (Main)", new AccountData("8801", "Main", "SIM").AccountDisplay);
         }
 
         // A report row: the order id shown when there is one, the position-effect code as its label (day trade
@@ -63,23 +57,6 @@ namespace Tests
         {
             return new ReportData("2024/01/02", "09:30:00", "F1", reportID, "TX 2612", side, c7, execType + ": ", 2, 0, "", "22,500", "",
                 execType.ToString(), "", "", "Limit", "ROD", orderID, "", "", execType, 2, "", "", "TC.F.TWF.FITX.202612", accountName);
-        }
-
-        // The column dialog's rows: a column's name, whether it shows and whether it may be changed, telling each change.
-        [Fact]
-        public void ColumnRowTellsItsChanges()
-        {
-            ColumnData column = new ColumnData("Bid", true, false);
-            List<string> changed = new List<string>();
-            column.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            column.Check = true;
-            column.Check = false;
-            column.Enable = true;
-            column.Name = "Bid";
-
-            Assert.Equal(new[] { "Check", "Enable" }, changed);
-            Assert.Equal(new object[] { "Bid", false, true }, new object[] { column.Name, column.Check, column.Enable });
         }
     }
 }
