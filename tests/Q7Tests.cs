@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Q7_Trade;
+using QuasaVan;
+using TCQuoteWrapperAPILib;
 using Xunit;
 
 namespace Tests
@@ -27,6 +29,28 @@ namespace Tests
             margin.Commission = "1250";
             Assert.Equal(0m.ToString("N"), margin.Dynamic);
             Assert.Equal(0.25m.ToString("##.##%"), margin.Risk);
+        }
+
+        // A position's PL when the core's instrument information arrives (AccountManager's instrument-info handler):
+        // quantity x (last - average) x the core's point value, negated when short.
+        [Fact]
+        public void PositionPLFollowsTheCoresPointValueAndTheSide()
+        {
+            if (Util.QuoteAPI == null)
+                Util.QuoteAPI = new TCQuoteAPIEx();
+            PositionData held = Position("1"), sold = Position("2");
+
+            held.CalcCost();
+            sold.CalcCost();
+
+            Assert.Equal(new[] { 40000d.ToString("N"), (-40000d).ToString("N") }, new[] { held.PL, sold.PL });
+            Assert.Equal(new[] { 1, 2 }, new[] { held.ColorPL, sold.ColorPL });
+        }
+
+        private static PositionData Position(string side)
+        {
+            return new PositionData("F000001", "TX", side, 2, 2, 0, 2, 0, "22400", "22400", "", long.MinValue, "SIM", "TC.F.TWF.FITX.202612", "TWD", "Futures demo",
+                "", "", "", "", "", "", "22500", "", "", 0, true);
         }
 
         // A report row: the order id shown when there is one, the position-effect code as its label (day trade
