@@ -175,7 +175,7 @@ namespace TCQuoteWrapperAPILib
 namespace TCTradeWrapperAPILib
 {
     /// <summary>ADIAccount.Status of an account that may trade (the value ADIAccount.Fill gives).</summary>
-    public enum ADIAccountStatus { ADI_ENABLE = 1 }
+    public enum ADIAccountStatus { ADI_ENABLE = 2 }
 
     /// <summary>Reads the parts of a symbol "TC.kind.exchange.security.month.callput.strike".</summary>
     internal static class SymbolParts
