@@ -13,7 +13,7 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyProduct("I4")]
 [assembly: AssemblyCopyright("Copyright © QuaveVo Tech Corp. 2015")]
 [assembly: AssemblyTrademark("")]
-[assembly: AssemblyCulture("zh-tw")]
+[assembly: AssemblyCulture("")]
 
 // 組件沒有任何要公開的類型。
 [assembly: ComVisible(false)]
