@@ -586,6 +586,8 @@ namespace OptionTrader
                                     if (TargetQuote2.self != null)
                                     {
                                         TargetQuote2.self.SubFuture(Common.Future);
+                                        if (Common.Underlying.StartsWith("TC.F."))
+                                            TargetQuote2.self.SubHot(Common.Future);
                                     }
                                 }
                             }
