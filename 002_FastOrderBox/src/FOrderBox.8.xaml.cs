@@ -270,7 +270,8 @@ namespace FastOrderBox
         /// <summary>
         /// A left click on a price's working buy (sell) orders starts the change mode on them: a click on another
         /// price's orders cell then moves them there (Grid_MouseLeftButtonDown_Report), and the quantity window
-        /// opens at the mouse. The click that has just moved orders starts nothing.
+        /// opens at the mouse. A click on a price with no working orders of that side places the quantity there
+        /// (NewOrder). The click that has just moved orders starts nothing.
         /// </summary>
         private void Grid_MouseLeftButtonUp_ReportBuy(object sender, MouseButtonEventArgs e)
         {
@@ -296,7 +297,10 @@ namespace FastOrderBox
                 Dictionary<string, int> priceQty;
                 if (!(side == 1 ? mapBuyQty_L : mapSellQty_L).TryGetValue(SelectedAccount.Account + "," + SelectedAccount.BrokerID + "," + strSymbol, out priceQty)
                     || !priceQty.ContainsKey(price) || priceQty[price] <= 0)
+                {
+                    NewOrder(side, price);
                     return;
+                }
                 changeVolumePrice = price;
                 strRpWinPrice = price;
                 enableChangeBuyVolume = side == 1;
@@ -312,6 +316,33 @@ namespace FastOrderBox
             {
                 Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
+        }
+
+        /// <summary>
+        /// Places the quantity box's quantity of the side at a ladder price: a limit order, with the side's time in
+        /// force, and for futures and options the position effect auto (the values ChangeOrderWindow adds with).
+        /// </summary>
+        private void NewOrder(int side, string price)
+        {
+            int qty;
+            int.TryParse(textBox_qty.Text, out qty);
+            ComboBoxItem tif = (side == 1 ? combobox_TimeInForceBuy : combobox_TimeInForceSell).SelectedItem as ComboBoxItem;
+            if (qty <= 0)
+                return;
+            int timeInForce = (int)(TimeInForceDefineEX)Enum.Parse(typeof(TimeInForceDefineEX), tif.Tag.ToString());
+            if (strSymbol.StartsWith("TC.S."))
+                NewOrderStock(qty, side, (int)OrderTypeDefineEX.LIMIT, timeInForce, price, 0);
+            else if (strSymbol.StartsWith("TC.F.") || strSymbol.StartsWith("TC.O."))
+                NewOrderFutureOption(qty, side, (int)PositionEffectDefineEX.A, (int)OrderTypeDefineEX.LIMIT, timeInForce, price, 0);
+        }
+
+        /// <summary>
+        /// The Buy / All / Sell cancel buttons: as a right click on the totals row (price text two spaces), every
+        /// working order of the button's side (Tag: 1 buy, 0 both, 2 sell).
+        /// </summary>
+        private void btn_Cancel_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            MouseRightButtonDown_Report(new Grid { Tag = "  " }, e, int.Parse(((FrameworkElement)sender).Tag.ToString()));
         }
 
         /// <summary>Places a stock order of the selected account in the symbol (socket 8) at a ladder price.</summary>
