@@ -234,6 +234,16 @@ namespace NewOrderBox
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => UpdateQuote(quote)));
             }
+            else if (DataType == 6 && QuoteData is TCQuoteWrapperAPILib.OptionGreeks greeks)
+            {
+                // The delta the notices show (ShowGreek, the out-of-the-money notice): scaled by 10^10 and in
+                // percent, as 005's box reads it.
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    if (orderData != null && greeks.Symbol == orderData.Symbol)
+                        m_delta = greeks.Delta == long.MinValue ? "" : string.Format("{0:F4}", Math.Round((decimal)greeks.Delta / 10000000000 / 100, 4));
+                }));
+            }
         }
 
         /// <summary>
