@@ -45,10 +45,11 @@ namespace Order
             InitializeComponent();
             self = this;
             // The column headers name their texts' resource keys.
-            foreach (DataGridColumn column in myDataGrid.Columns)
+            foreach (DataGridColumn column in myDataGrid.Columns.Concat(myDataGrid_sum.Columns))
                 column.Header = Func.GetResource(column.Header.ToString(), column.Header).ToString();
             view = CollectionViewSource.GetDefaultView(Common.positionDatas);
             myDataGrid.ItemsSource = view;
+            myDataGrid_sum.ItemsSource = new[] { Common.SumPositionData };
             foreach (string group in new[] { "OrderManager_RefreshPositionData", "OrderManager_PositionDataSumChange", "OrderManager_ChangeAccount", "Order.UserControl4.CloseFutureOptionPosition", "OrderManager_AddAllPosition" })
                 Func.RegisterMessage(this, group);
             if (QuoteAPI == null)
@@ -110,22 +111,11 @@ namespace Order
             };
         }
 
-        /// <summary>
-        /// Common.SumPositionData: the quantities, profits, market value and margin of the rows shown, of the
-        /// currency chosen (all when none is).
-        /// </summary>
+        /// <summary>The summary row under the report: the sums of the rows shown (PositionSum).</summary>
         private void PositionDataSumChange()
         {
-            List<PositionData> rows = view.Cast<PositionData>().Where(p => Common.MarginCurreccy == "" || p.CurrencyToSystem == Common.MarginCurreccy).ToList();
-            Func<Func<PositionData, decimal>, decimal> sum = figure => rows.Select(figure).Where(d => d != long.MinValue).Sum();
-            PositionData total = Common.SumPositionData;
-            total.CurrencyToSystem = Common.MarginCurreccy;
-            total.SumLongQty = rows.Sum(p => p.SumLongQty);
-            total.SumShortQty = rows.Sum(p => p.SumShortQty);
-            total.FloatProfitByDate = sum(p => p.FloatProfitByDate);
-            total.FloatProfitByTrade = sum(p => p.FloatProfitByTrade);
-            total.MarketValue = sum(p => p.MarketValue);
-            total.UsedMargin = sum(p => p.UsedMargin);
+            PositionSum.Sum(view.Cast<PositionData>(), Common.MarginCurreccy, Common.SumPositionData);
+            myDataGrid_sum.Items.Refresh();
         }
 
         /// <summary>
@@ -220,6 +210,26 @@ namespace Order
                 filter_type = type;
                 btn_filter_ok_Click(sender, e);
             }
+        }
+    }
+
+    /// <summary>
+    /// The summary row (Common.SumPositionData): the quantities, profits, market value and margin of the rows
+    /// shown, of the currency chosen (Common.MarginCurreccy; all when none is).
+    /// </summary>
+    public static class PositionSum
+    {
+        public static void Sum(IEnumerable<PositionData> shown, string currency, PositionData total)
+        {
+            List<PositionData> rows = shown.Where(p => currency == "" || p.CurrencyToSystem == currency).ToList();
+            Func<Func<PositionData, decimal>, decimal> sum = figure => rows.Select(figure).Where(d => d != long.MinValue).Sum();
+            total.CurrencyToSystem = currency;
+            total.SumLongQty = rows.Sum(p => p.SumLongQty);
+            total.SumShortQty = rows.Sum(p => p.SumShortQty);
+            total.FloatProfitByDate = sum(p => p.FloatProfitByDate);
+            total.FloatProfitByTrade = sum(p => p.FloatProfitByTrade);
+            total.MarketValue = sum(p => p.MarketValue);
+            total.UsedMargin = sum(p => p.UsedMargin);
         }
     }
 }
