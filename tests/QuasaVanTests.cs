@@ -164,6 +164,20 @@ namespace Tests
             Util.InstrumentInfo info = Util.GetInstrumentInfo(TX01, "{bad");
             Assert.Equal(new[] { "1", "200", "08:45~13:45;15:00~05:00" }, new[] { info.TickSize, info.PointValue, info.TradableTime });
         }
+
+        [Fact]
+        public void OrderTextsComeFromTheLaidOutDictionary()
+        {
+            // The root's culture dictionary, as the host loads it for every process.
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Trading.sln")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            I4Framework.Func.LoadResourceDictionary(Path.Combine(dir, "001_APPManager", "layout", "Dictionaries", "en-US", "QuasaVan.Strings.xaml"));
+
+            int ret = new TCTradeWrapperAPILib.CTCTradeAPIEx().NewOrder2(9, new TCTradeWrapperAPILib.NOPFutOpt { BrokerID = "SIM", Account = "NONE", Symbol = TX, Side = 1, OrderType = 2, TimeInForce = 1, OrderQty = 1, Price = "22500" });
+            Assert.Equal("The order was rejected (account, symbol or quantity)", Util.GetNewOrderErrorMsg(ret));
+            Assert.Equal(new[] { "Limit", "ROD", "Filled" }, new[] { Util.GetOrderTypeText(2), Util.GetTimeInForceText(1), Util.GetExecTypeText(3) });
+        }
     }
 
     [CollectionDefinition("TradingCore reload", DisableParallelization = true)]
