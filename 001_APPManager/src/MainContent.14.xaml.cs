@@ -456,6 +456,7 @@ namespace APPManager
             page6 = new Help();
             page10 = new TradeAccountGroup();
             page11 = new LayoutSetting();
+            page9 = WorkSpace.self;
             riskSetting = new RiskSetting();
             positionTransfer = new PositionTransfer();
             tradePreference = new TradePreference();
