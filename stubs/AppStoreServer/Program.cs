@@ -1,6 +1,7 @@
 // Stand-in for the launcher's app catalogue and update server (AppServlet/), not the server itself: a small HTTP
 // server on loopback that answers from the built program folder. The catalogue lists the apps laid out in
-// AppFiles\<id>\AppInfo.xml and the controllers in ControllersFiles\<id>\; the system versions are those of the
+// AppFiles\<id>\AppInfo.xml (or a newer <id>.<version>.zip put in AppStoreServer\Packages\) and the controllers in
+// ControllersFiles\<id>\; the system versions are those of the
 // program's update.xml, or newer ones put as <id>.<version>.zip in AppStoreServer\Packages\. It listens on the
 // host and port of the first AppManagerServer address in GlobalPermanentData.xml, which must be loopback.
 using System;
@@ -162,7 +163,11 @@ namespace AppStoreServer
             return properties.TryGetValue(key, out value) ? value : defaultValue;
         }
 
-        /// <summary>The catalogue: every app of AppFiles (category CATE of its AppInfo.xml, default 1) and every controller (category -1).</summary>
+        /// <summary>
+        /// The catalogue: every app of AppFiles (category CATE of its AppInfo.xml, default 1; its version the newer of its
+        /// APPVER and its newest &lt;id&gt;.&lt;version&gt;.zip in the packages folder, which AppBinary serves) and every
+        /// controller (category -1).
+        /// </summary>
         public JObject Catalogue()
         {
             JArray add = new JArray();
@@ -176,9 +181,11 @@ namespace AppStoreServer
                     continue;
                 string cate = Prop(info, "CATE", "1");
                 categories.Add(cate);
+                string package = NewestPackage(Path.GetFileName(dir));
                 add.Add(new JObject
                 {
-                    ["ID"] = Path.GetFileName(dir), ["NAME"] = Prop(info, "APPNAME", Path.GetFileName(dir)), ["VER"] = info["APPVER"],
+                    ["ID"] = Path.GetFileName(dir), ["NAME"] = Prop(info, "APPNAME", Path.GetFileName(dir)),
+                    ["VER"] = package != null && Newer(package, info["APPVER"]) ? package : info["APPVER"],
                     ["CATE"] = cate, ["TIME"] = File.GetLastWriteTime(infoFile).ToString("yyyy-MM-dd HH:mm:ss"), ["STATUS"] = "12",
                     ["FORCE"] = "0", ["DES"] = Prop(info, "DESCRIPTION", Prop(info, "APPNAME"))
                 });
@@ -230,6 +237,14 @@ namespace AppStoreServer
             return Directory.GetFiles(PackageFolder, name + ".*.zip").Select(f => Path.GetFileNameWithoutExtension(f).Substring(name.Length + 1))
                 .Where(v => v.Split('.').All(p => p.All(char.IsDigit)))
                 .OrderByDescending(v => new Version(string.Join(".", (v + ".0.0").Split('.').Take(4)))).FirstOrDefault();
+        }
+
+        /// <summary>Whether version a is above b (numeric parts; one that is not a version counts as 0.0).</summary>
+        private static bool Newer(string a, string b)
+        {
+            Version x, y;
+            return Version.TryParse(string.Join(".", (a + ".0.0").Split('.').Take(4)), out x)
+                && (!Version.TryParse(string.Join(".", (b + ".0.0").Split('.').Take(4)), out y) || x > y);
         }
 
         private bool Package(string name, string version, out byte[] answer)

@@ -1,10 +1,12 @@
 // Stand-in for the host program (the framework's exe), not the host itself: it sets Prop from its folder,
-// its .config and its command line, loads the resource dictionaries, creates the main window, and shows
-// either the launcher (raising its three start stages) or, when the launcher started it as an app, that
-// app's component.
+// its .config and its command line, applies a system update the launcher downloaded, loads the resource
+// dictionaries, creates the main window, and shows either the launcher (raising its three start stages) or,
+// when the launcher started it as an app, that app's component.
 using System;
 using System.Configuration;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using I4Framework;
@@ -36,6 +38,7 @@ namespace Host
             }
             else
             {
+                ApplySystemUpdate(Prop.AppRootPath);
                 string culture = Func.GetAppGlobalPermanentData("AppCulture", "");
                 if (culture != "")
                     Prop.AppCulture = culture;
@@ -65,6 +68,65 @@ namespace Host
             return application.Run();
         }
 
+        /// <summary>
+        /// The framework's update step at start. The launcher's DoSystemUpdate sets NeedUpdate 1 in update.xml and starts
+        /// the host again once it has downloaded Update\&lt;id&gt;.&lt;NewVer&gt;.zip for a system part (update manager, core,
+        /// launcher, its PermanentData and Files, ids as the launcher's update check names them): each such zip is
+        /// unpacked over the program root and the part's CurrVer becomes its NewVer, so the next check finds that
+        /// version installed (and deletes the zip); then NeedUpdate is 0. A part whose zip does not unpack keeps its
+        /// CurrVer. An encrypted update.xml can't be read here (its key is hidden) and is left as it is.
+        /// </summary>
+        public static void ApplySystemUpdate(string root)
+        {
+            string file = Func.LocalPath(Path.Combine(root, "update.xml"));
+            if (!File.Exists(file) || !(File.ReadLines(file).FirstOrDefault() ?? "").ToLower().Contains("<root>"))
+                return;
+            Serializable.Property<string, string> update = new Serializable.Property<string, string>();
+            using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(file))
+                update.ReadXml(reader);
+            string value;
+            if (!update.TryGetValue("NeedUpdate", out value) || value != "1")
+                return;
+            string appm = update.TryGetValue("AppManagerKey", out value) ? value : "";
+            string[][] parts = {
+                new[] { "UpdateManager", update.TryGetValue("UpdateManagerKey", out value) ? value : "" },
+                new[] { "TCore", update.TryGetValue("TCoreKey", out value) ? value : "" },
+                new[] { "AppManager", appm },
+                new[] { "PermanentData", appm + ".PermanentData" },
+                new[] { "Files", appm + ".Files" } };
+            foreach (string[] part in parts)
+            {
+                string newVer = update.TryGetValue(part[0] + "NewVer", out value) ? value : "";
+                string zip = Func.LocalPath(Path.Combine(root, "Update\\" + part[1] + "." + newVer + ".zip"));
+                if (newVer == "" || (update.TryGetValue(part[0] + "CurrVer", out value) && value == newVer) || !File.Exists(zip))
+                    continue;
+                try
+                {
+                    using (ZipArchive archive = ZipFile.OpenRead(zip))
+                        foreach (ZipArchiveEntry entry in archive.Entries)
+                        {
+                            string path = Path.GetFullPath(Path.Combine(root, entry.FullName));
+                            if (entry.FullName.EndsWith("/") || entry.FullName.EndsWith("\\"))
+                            {
+                                Directory.CreateDirectory(path);
+                                continue;
+                            }
+                            Directory.CreateDirectory(Path.GetDirectoryName(path));
+                            entry.ExtractToFile(path, true);
+                        }
+                    update[part[0] + "CurrVer"] = newVer;
+                    Func.SystemLogger(Define.LogStatus.INFO, "Host", "[ApplySystemUpdate] " + part[1] + " " + newVer);
+                }
+                catch (Exception ex)
+                {
+                    Func.SystemLogger(Define.LogStatus.ERROR, "Host", "[ApplySystemUpdate] " + zip + " " + ex.Message);
+                }
+            }
+            update["NeedUpdate"] = "0";
+            using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(file, new System.Xml.XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
+                update.WriteXml(writer);
+        }
+
         private static void LoadDictionaries(string folder)
         {
             if (!Directory.Exists(folder))
@@ -77,9 +139,11 @@ namespace Host
         {
             object content = Activator.CreateInstance(type);
             Prop.MainPage = content as FrameworkElement;
+            window.LauncherMode = true;
             initialize.Invoke(null, new object[] { new I4EventArgs(Define.Status.ComponentsReady) });
             window.main_frame.Content = content;
-            window.Loaded += (s, e) => initialize.Invoke(null, new object[] { new I4EventArgs(Define.Status.MainWindowReady) });
+            // The launcher says at MainWindowReady whether the window is shown now (it shows it itself after log-in).
+            initialize.Invoke(null, new object[] { new I4EventArgs(Define.Status.MainWindowReady) });
             bool activated = false;
             window.Activated += (s, e) =>
             {
