@@ -16,7 +16,7 @@ namespace APPManager
             InitializeComponent();
             DataContext = Common.loginData;
             Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "Log in")).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "");
-            text_id.Text = Func.GetAppCommonProperty("MemberID", "").ToString();
+            text_id.Text = Func.GetAppCommonProperty("RememberID", "0").ToString() == "1" ? Func.GetAppCommonProperty("MemberID", "").ToString() : "";
             checkBox_saveid.IsChecked = text_id.Text != "";
         }
 
@@ -60,7 +60,8 @@ namespace APPManager
                 Common.loginData.ErrMsg = Func.GetResource("ErrorMsg.k01", "Please enter the ID and password").ToString();
                 return;
             }
-            Func.SetAppCommonProperty("MemberID", checkBox_saveid.IsChecked == true ? id : "");
+            Func.SetAppCommonProperty("MemberID", id);
+            Func.SetAppCommonProperty("RememberID", checkBox_saveid.IsChecked == true ? "1" : "0");
             if (MainContent.self.TCoreLogin(id, text_password.Password) > 0)
                 text_password.Password = "";
         }
