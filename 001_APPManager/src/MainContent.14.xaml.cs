@@ -397,7 +397,7 @@ namespace APPManager
             args.strTopic = strTopic;
             args.lParam = lParam;
             args.strParam = strParam;
-            args.pvparam = pvParam == null ? "" : pvParam.ToString();
+            args.pvparam = pvParam == null ? null : pvParam.ToString();
             //閒置鎖定
             if (strTopic == "App_LockScreen")
             {
@@ -470,12 +470,31 @@ namespace APPManager
         /// <summary>登入後連上各設定頁使用的核心 API (已連上的不重複)</summary>
         private void ConnectSettingAPIs()
         {
+            QuoteAPIConnect();
             page3.TradeAccountAPIConnect();
             page4.QuoteAccountAPIConnect();
             page4.QuoteAdvAPIConnect();
             positionTransfer.TradeAPIConnect();
             riskSetting.QueryUserConfig();
             Setting.TradeAdvAPIConnect();
+        }
+
+        /// <summary>
+        /// The launcher's quote API (the two-step codes' queries, the investment groups' products), made at log-in;
+        /// quoteAPI_connected follows its status (MsgType 2: code 1 connected, 0 not).
+        /// </summary>
+        private void QuoteAPIConnect()
+        {
+            if (QuoteAPI != null)
+                return;
+            TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+            api.OnCommandMsg += (type, code, msg) =>
+            {
+                if (type == 2 && (code == 0 || code == 1))
+                    quoteAPI_connected = code == 1;
+            };
+            QuoteAPI = api;
+            api.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), TCSystemName);
         }
 
         /// <summary>開戶：開啟開戶網址 (OpenAccountUrl，否則券商清單 BrokerListUrl)</summary>
