@@ -495,7 +495,7 @@ namespace APPManager
                 DirectoryInfo users = new DirectoryInfo(Prop.AppUsersRootPath);
                 DirectoryInfo source = new DirectoryInfo(users.Parent.FullName + "\\WorkSpace\\" + layoutName + "\\" + appId);
                 if (source.Exists)
-                    CopyTo(source, Prop.AppUsersRootPath + appId, true);
+                    CopyTo(source, users.Parent.FullName + "\\" + appId, true);
             }
             catch (Exception ex)
             {

@@ -60,7 +60,7 @@ namespace I4Framework
         private static readonly Dictionary<string, Serializable.Property<string, string>> stores = new Dictionary<string, Serializable.Property<string, string>>();
 
         private static string GlobalPermanentFile { get { return Prop.AppGlobalRootPath + "GlobalPermanentData.xml"; } }
-        private static string CommonPropertyFile { get { return Prop.AppUsersRootPath + "AppCommonProperty.xml"; } }
+        private static string CommonPropertyFile { get { return Prop.AppRootPath + "Users\\AppCommonProperty.xml"; } }
         private static string CommonDefaultPropertyFile { get { return Prop.AppRootPath + "AppCommonDefaultProperty.xml"; } }
         private static string AppPropertyFile { get { return Prop.AppUsersPath + "AppProperty.xml"; } }
         private static string AppDefaultPropertyFile { get { return Prop.AppPath + "AppProperty.xml"; } }

@@ -20,8 +20,8 @@ namespace I4Framework
             AppPath = string.IsNullOrEmpty(appPath) ? AppRootPath : (appPath.EndsWith(sep) ? appPath : appPath + sep);
             AppManagerPath = AppRootPath;
             AppGlobalRootPath = AppRootPath;
-            AppUsersRootPath = AppRootPath + "Users" + sep;
-            AppUsersPath = AppUsersRootPath + (AppID ?? "") + sep;
+            AppUsersRootPath = AppRootPath + "Users" + sep + (AppID ?? "") + sep;
+            AppUsersPath = AppUsersRootPath;
             AppDictionariesRPath = AppRootPath + "Dictionaries" + sep;
             AppDictionariesAPath = AppPath + "Dictionaries" + sep;
             AppCulturePath = AppDictionariesRPath + AppCulture + sep;
@@ -35,6 +35,7 @@ namespace I4Framework
         public static string AppPath;
         public static string AppManagerPath;
         public static string AppGlobalRootPath;
+        /// <summary>The running app's own folder under the users' folder (Users\&lt;AppID&gt;\); its parent holds the other apps' folders.</summary>
         public static string AppUsersRootPath;
         public static string AppUsersPath;
         public static string AppDictionariesAPath;
