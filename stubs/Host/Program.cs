@@ -40,9 +40,14 @@ namespace Host
             {
                 ApplySystemUpdate(Prop.AppRootPath);
                 string culture = Func.GetAppGlobalPermanentData("AppCulture", "");
+                // The language chosen in the launcher's language tab (003_LangChanger), stored as its app property
+                // P05 ("" for zh-CN), is the culture of this start, stored as AppCulture.
+                object chosen = Func.GetAppProperty("P05");
+                if (chosen != null)
+                    culture = chosen.ToString() == "" ? "zh-CN" : chosen.ToString();
                 if (culture != "")
                     Prop.AppCulture = culture;
-                else
+                if (Func.GetAppGlobalPermanentData("AppCulture", "") != Prop.AppCulture)
                     Func.SetAppGlobalPermanentData("AppCulture", Prop.AppCulture);
             }
             Prop.SetRoot(root, exeDir);
