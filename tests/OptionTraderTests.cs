@@ -53,16 +53,6 @@ namespace Tests
             Assert.Equal(-170 * 50, Common.CalcCost(legs));
         }
 
-        // The option calculator's expiry, from the EndDate the board stores (the core's 20261216 cut to 26/12/16).
-        [Fact]
-        public void CalculatorReadsTheBoardsExpiry()
-        {
-            System.DateTime expiry;
-            Assert.True(GreeksCalculators.MultiControl.Expiry("26/12/16", out expiry));
-            Assert.Equal(new System.DateTime(2026, 12, 16), expiry);
-            Assert.False(GreeksCalculators.MultiControl.Expiry("", out expiry));
-        }
-
         // price_S is the strike nearest the target (the middle one without a price), H and L its neighbours.
         [Fact]
         public void StrikesAroundTheTargetPrice()

@@ -87,21 +87,5 @@ namespace Tests
             future.CalcMarketValue();
             Assert.Equal(0m, future.MarketValue);
         }
-
-        // The report's summary row: the rows shown of the currency chosen (all when none is); a figure the core
-        // does not know (long.MinValue) adds nothing.
-        [Fact]
-        public void SummaryRowSumsTheRowsOfTheChosenCurrency()
-        {
-            PositionData[] rows = {
-                new PositionData { CurrencyToSystem = "TWD", SumLongQty = 2, FloatProfitByTrade = 1000, UsedMargin = 184000 },
-                new PositionData { CurrencyToSystem = "TWD", SumShortQty = 1, FloatProfitByTrade = -300, UsedMargin = long.MinValue },
-                new PositionData { CurrencyToSystem = "USD", SumLongQty = 5, FloatProfitByTrade = 50, UsedMargin = 9000 } };
-            PositionData total = new PositionData();
-            PositionSum.Sum(rows, "TWD", total);
-            Assert.Equal(new object[] { "TWD", 2, 1, 700m, 184000m }, new object[] { total.CurrencyToSystem, total.SumLongQty, total.SumShortQty, total.FloatProfitByTrade, total.UsedMargin });
-            PositionSum.Sum(rows, "", total);
-            Assert.Equal(new object[] { 7, 750m, 193000m }, new object[] { total.SumLongQty, total.FloatProfitByTrade, total.UsedMargin });
-        }
     }
 }

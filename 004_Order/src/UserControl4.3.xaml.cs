@@ -111,10 +111,22 @@ namespace Order
             };
         }
 
-        /// <summary>The summary row under the report: the sums of the rows shown (PositionSum).</summary>
+        /// <summary>
+        /// Common.SumPositionData: the quantities, profits, market value and margin of the rows shown, of the
+        /// currency chosen (all when none is).
+        /// </summary>
         private void PositionDataSumChange()
         {
-            PositionSum.Sum(view.Cast<PositionData>(), Common.MarginCurreccy, Common.SumPositionData);
+            List<PositionData> rows = view.Cast<PositionData>().Where(p => Common.MarginCurreccy == "" || p.CurrencyToSystem == Common.MarginCurreccy).ToList();
+            Func<Func<PositionData, decimal>, decimal> sum = figure => rows.Select(figure).Where(d => d != long.MinValue).Sum();
+            PositionData total = Common.SumPositionData;
+            total.CurrencyToSystem = Common.MarginCurreccy;
+            total.SumLongQty = rows.Sum(p => p.SumLongQty);
+            total.SumShortQty = rows.Sum(p => p.SumShortQty);
+            total.FloatProfitByDate = sum(p => p.FloatProfitByDate);
+            total.FloatProfitByTrade = sum(p => p.FloatProfitByTrade);
+            total.MarketValue = sum(p => p.MarketValue);
+            total.UsedMargin = sum(p => p.UsedMargin);
             myDataGrid_sum.Items.Refresh();
         }
 
@@ -210,26 +222,6 @@ namespace Order
                 filter_type = type;
                 btn_filter_ok_Click(sender, e);
             }
-        }
-    }
-
-    /// <summary>
-    /// The summary row (Common.SumPositionData): the quantities, profits, market value and margin of the rows
-    /// shown, of the currency chosen (Common.MarginCurreccy; all when none is).
-    /// </summary>
-    public static class PositionSum
-    {
-        public static void Sum(IEnumerable<PositionData> shown, string currency, PositionData total)
-        {
-            List<PositionData> rows = shown.Where(p => currency == "" || p.CurrencyToSystem == currency).ToList();
-            Func<Func<PositionData, decimal>, decimal> sum = figure => rows.Select(figure).Where(d => d != long.MinValue).Sum();
-            total.CurrencyToSystem = currency;
-            total.SumLongQty = rows.Sum(p => p.SumLongQty);
-            total.SumShortQty = rows.Sum(p => p.SumShortQty);
-            total.FloatProfitByDate = sum(p => p.FloatProfitByDate);
-            total.FloatProfitByTrade = sum(p => p.FloatProfitByTrade);
-            total.MarketValue = sum(p => p.MarketValue);
-            total.UsedMargin = sum(p => p.UsedMargin);
         }
     }
 }

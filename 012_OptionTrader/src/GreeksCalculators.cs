@@ -25,7 +25,7 @@ namespace GreeksCalculators
             calculator.combobox_sigma_type.SelectedIndex = 0;
             calculator.text_price.Text = Common.target_price_underlying.ToString();
             DateTime expiry;
-            if (Expiry(option.EndDate, out expiry))
+            if (DateTime.TryParseExact(option.EndDate, "yy/MM/dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out expiry))
                 calculator.datePicker.SelectedDate = expiry;
             calculator.int_leftday.Value = Common.left_day_option;
             calculator.decimal_sigma.Value = Sigma(option, 0);
@@ -59,12 +59,6 @@ namespace GreeksCalculators
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
             window.Show();
-        }
-
-        /// <summary>The expiry from an option's EndDate, which the board stores as yy/MM/dd.</summary>
-        public static bool Expiry(string endDate, out DateTime expiry)
-        {
-            return DateTime.TryParseExact(endDate, "yy/MM/dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out expiry);
         }
 
         /// <summary>The option's implied (0) or historical (1) volatility, percent.</summary>
