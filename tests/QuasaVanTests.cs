@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using QuasaVan;
 using TCQuoteWrapperAPILib;
@@ -163,6 +164,26 @@ namespace Tests
             // Bad JSON falls back to the default keys.
             Util.InstrumentInfo info = Util.GetInstrumentInfo(TX01, "{bad");
             Assert.Equal(new[] { "1", "200", "08:45~13:45;15:00~05:00" }, new[] { info.TickSize, info.PointValue, info.TradableTime });
+        }
+
+        // An option spread as 011 fills it (FillSpreadOrderSymbolSide) is checked leg by leg and filled on each leg's position.
+        [Fact]
+        public void SpreadOrderIsWorkedOnItsLegs()
+        {
+            TCTradeWrapperAPILib.CTCTradeAPIEx api = new TCTradeWrapperAPILib.CTCTradeAPIEx();
+            TradingCore.AccountData account = TradingCore.Core.FindAccount("SIM", "O000001");
+            Func<string, int> held = symbol => { lock (TradingCore.Core.Sync) return account.Positions.Where(p => p.Symbol == symbol && p.Side == 1).Sum(p => p.Quantity); };
+            Func<string, TCTradeWrapperAPILib.NOPFutOpt> spread = symbol => Util.FillSpreadOrderSymbolSide(new TCTradeWrapperAPILib.NOPFutOpt
+            {
+                Symbol = symbol, BrokerID = "SIM", Account = "O000001", Side = 1, OrderType = 2, OrderQty = 1, Price = (360 * F).ToString()
+            });
+            string call = TXO, put = "TC.O.TWF.TXO.202612.P.22500";
+            int calls = held(call), puts = held(put);
+
+            // The legs cost 182 + 178 = 360: a limit of 360 fills both.
+            Assert.Equal(1, api.NewOrder2(9, spread("TC.O2.TWF.TXO.202612.C.22500^TXO.202612.P.22500")));
+            Assert.Equal((calls + 1, puts + 1), (held(call), held(put)));
+            Assert.Equal(-2, api.NewOrder2(9, spread("TC.O2.TWF.TXO.202612.C.22500^TXO.202612.P.99999")));
         }
     }
 

@@ -34,6 +34,8 @@ namespace TradingCore
     {
         public string BrokerID, Account, AccountName, AccountType = "F", Currency = "TWD";
         public decimal Balance;
+        /// <summary>The account's attributes by name ("Level" ...), answered by ADIAccount.GetStringItem.</summary>
+        public Dictionary<string, string> Attributes = new Dictionary<string, string>();
         public List<PositionData> Positions = new List<PositionData>();
         public string Mask { get { return BrokerID + "-" + Account; } }
     }
@@ -51,8 +53,19 @@ namespace TradingCore
     {
         public string ReportID, OrderID, BrokerID, Account, Symbol, UserKey1, UserKey2, UserKey3, ExtCommands, GroupID;
         public int Side, OrderType, TimeInForce, PositionEffect, OrderQty, CumQty, LeavesQty, ExecType;
-        public long Price, StopPrice, AvgPrice;
+        public long Price, StopPrice, AvgPrice, TouchPrice = long.MinValue;
         public DateTime Time;
+        /// <summary>Group kind (3 OTO, 4 OTOCO) and the order whose fill this one waits for (the group's first order).</summary>
+        public int GroupType;
+        public string ParentID;
+        /// <summary>Prices given as "FILLED+nT" / "FILLED-nT": worked out from the parent's fill price.</summary>
+        public string PriceText, StopText, TouchText;
+        /// <summary>An iceberg (SlicedType not 0) shows and fills DiscloseQty at a time.</summary>
+        public int SlicedType, DiscloseQty;
+        /// <summary>The sides of a spread's legs (0: the order's side).</summary>
+        public int[] LegSides = new int[0];
+        /// <summary>A stop or touch order whose trigger the last price has crossed: it works as market or limit.</summary>
+        public bool Triggered;
     }
 
     public static class Core
@@ -142,11 +155,14 @@ namespace TradingCore
         }
 
         /// <summary>Execution types of the reports (see TCTradeWrapperAPILib.ExecType).</summary>
-        public const int New = 0, Trade = 3, Replaced = 4, Canceled = 5, Rejected = 8;
+        public const int New = 0, PartialFill = 2, Trade = 3, Replaced = 4, Canceled = 5, Rejected = 8;
 
         /// <summary>
-        /// Accepts an order: an unknown account or symbol, or a quantity under 1, is rejected. A market
-        /// order, or a limit order that meets the opposite side, fills at once; any other stays working.
+        /// Accepts an order: an unknown account or symbol (a spread "TC.O2.…^…": any of its legs), or a quantity
+        /// under 1, is rejected. An order of an OTO/OTOCO group after its first (same GroupID) waits for that
+        /// first order's fill. A market order, or a limit order that meets the opposite side, fills at once (an
+        /// iceberg its disclosed part at a time); a stop or touch order first waits for the last price to cross
+        /// its trigger. Each change is reported, and the orders a fill sets off are worked in turn.
         /// </summary>
         public static OrderRecord NewOrder(OrderRecord order)
         {
@@ -155,9 +171,9 @@ namespace TradingCore
                 order.ReportID = (nextReport++).ToString();
                 order.OrderID = "O" + order.ReportID;
                 order.Time = DateTime.Now;
-                InstrumentData instrument = Find(order.Symbol);
+                string[] legs = Legs(order.Symbol);
                 order.LeavesQty = order.OrderQty;
-                if (FindAccount(order.BrokerID, order.Account) == null || instrument == null || order.OrderQty < 1)
+                if (FindAccount(order.BrokerID, order.Account) == null || legs.Length == 0 || legs.Any(l => Find(l) == null) || order.OrderQty < 1)
                 {
                     order.ExecType = Rejected;
                     order.LeavesQty = 0;
@@ -165,53 +181,196 @@ namespace TradingCore
                 else
                 {
                     order.ExecType = New;
-                    long fill = FillPrice(order, instrument);
-                    if (fill != long.MinValue)
-                        Fill(order, fill);
+                    OrderRecord parent = order.ParentID == null && (order.GroupType == 3 || order.GroupType == 4) && !string.IsNullOrEmpty(order.GroupID)
+                        ? Orders.FirstOrDefault(o => o.GroupID == order.GroupID && o.ParentID == null && o.ExecType != Rejected) : null;
+                    if (parent != null)
+                        order.ParentID = parent.ReportID;
+                    parent = Orders.FirstOrDefault(o => o.ReportID == order.ParentID);
+                    if (parent != null && parent.CumQty > 0 && parent.LeavesQty == 0)
+                        PriceFromFill(order, parent);
+                    Step(order);
                 }
                 Orders.Add(order);
             }
-            Raise(order);
+            Work(order);
             return order;
         }
 
-        private static long FillPrice(OrderRecord order, InstrumentData instrument)
+        /// <summary>The legs of a symbol: itself, or a spread's ("TC.O2.X.A…^B…" gives TC.O.X.A… and TC.O.X.B…).</summary>
+        public static string[] Legs(string symbol)
         {
-            decimal? opposite = order.Side == 1 ? instrument.Quote.Ask ?? instrument.Quote.Last : instrument.Quote.Bid ?? instrument.Quote.Last;
-            if (!opposite.HasValue)
+            string[] parts = (symbol ?? "").Split('^');
+            if (parts.Length == 1)
+                return parts;
+            string[] first = parts[0].Split('.');
+            if (first.Length < 4)
+                return new string[0];
+            string prefix = first[0] + "." + first[1].TrimEnd('2') + "." + first[2] + ".";
+            return new[] { prefix + string.Join(".", first.Skip(3)) }.Concat(parts.Skip(1).Select(p => prefix + p)).ToArray();
+        }
+
+        /// <summary>Fills the next part of an order that can fill now (called under Sync); false when it can't.</summary>
+        private static bool Step(OrderRecord order)
+        {
+            if (order.LeavesQty <= 0 || order.ExecType == Rejected || order.ExecType == Canceled)
+                return false;
+            long fill = FillPrice(order);
+            if (fill == long.MinValue)
+                return false;
+            Fill(order, fill);
+            return true;
+        }
+
+        /// <summary>Reports the order and what its change set off, then works every order that can now fill, a part at a time.</summary>
+        private static void Work(OrderRecord first)
+        {
+            Raise(first);
+            while (true)
+            {
+                OrderRecord next;
+                lock (Sync)
+                    next = Orders.FirstOrDefault(Step);
+                if (next == null)
+                    return;
+                Raise(next);
+            }
+        }
+
+        /// <summary>Each leg of the order with the side it trades and the opposite side's price (else the last).</summary>
+        private static List<Tuple<string, int, decimal?>> LegPrices(OrderRecord order)
+        {
+            return Legs(order.Symbol).Select((leg, n) =>
+            {
+                int side = n < order.LegSides.Length && order.LegSides[n] != 0 ? order.LegSides[n] : order.Side;
+                QuoteValues quote = Find(leg).Quote;
+                return Tuple.Create(leg, side, side == 1 ? quote.Ask ?? quote.Last : quote.Bid ?? quote.Last);
+            }).ToList();
+        }
+
+        private static long FillPrice(OrderRecord order)
+        {
+            OrderRecord parent = order.ParentID == null ? null : Orders.FirstOrDefault(o => o.ReportID == order.ParentID);
+            if (parent != null && (parent.CumQty == 0 || parent.LeavesQty > 0))
                 return long.MinValue;
-            long price = ToLong(opposite);
-            if (order.OrderType == 1)
+            int type = order.OrderType;
+            if (type == 3 || type == 4 || type == 7 || type == 8)
+            {
+                // A buy stop and a sell touch fire when the last price rises to the trigger, the others when it falls to it.
+                long trigger = type <= 4 ? order.StopPrice : order.TouchPrice, last = ToLong(Find(Legs(order.Symbol)[0]).Quote.Last);
+                bool rising = (type <= 4) == (order.Side == 1);
+                if (!order.Triggered && (trigger == long.MinValue || last == long.MinValue || (rising ? last < trigger : last > trigger)))
+                    return long.MinValue;
+                order.Triggered = true;
+                type = type == 3 || type == 7 ? 1 : 2;
+            }
+            List<Tuple<string, int, decimal?>> legs = LegPrices(order);
+            if (legs.Any(l => !l.Item3.HasValue))
+                return long.MinValue;
+            // What the legs cost together (sells take in); a credit meets a limit it takes in at least.
+            decimal cost = legs.Sum(l => l.Item2 == 1 ? l.Item3.Value : -l.Item3.Value);
+            long price = ToLong(Math.Abs(cost));
+            if (type == 1)
                 return price;
-            if (order.OrderType == 2 && (order.Side == 1 ? order.Price >= price : order.Price <= price))
+            if (type == 2 && (cost >= 0 ? price <= order.Price : price >= order.Price))
                 return price;
             return long.MinValue;
         }
 
+        /// <summary>Fills the order's next part (all of it, or an iceberg's disclosed part) on each of its legs.</summary>
         private static void Fill(OrderRecord order, long price)
         {
-            order.CumQty = order.OrderQty;
-            order.LeavesQty = 0;
-            order.AvgPrice = price;
-            order.ExecType = Trade;
-            InstrumentData instrument = Find(order.Symbol);
-            instrument.Quote.Last = ToDecimal(price);
-            instrument.Quote.TradeQuantity = order.OrderQty;
-            instrument.Quote.TradeVolume += order.OrderQty;
-            changedQuotes.Add(order.Symbol);
+            int qty = order.SlicedType != 0 && order.DiscloseQty > 0 ? Math.Min(order.DiscloseQty, order.LeavesQty) : order.LeavesQty;
+            order.AvgPrice = order.CumQty == 0 ? price : ToLong((ToDecimal(order.AvgPrice) * order.CumQty + ToDecimal(price) * qty) / (order.CumQty + qty));
+            order.CumQty += qty;
+            order.LeavesQty -= qty;
+            order.ExecType = order.LeavesQty > 0 ? PartialFill : Trade;
             AccountData account = FindAccount(order.BrokerID, order.Account);
-            PositionData position = account.Positions.FirstOrDefault(p => p.Symbol == order.Symbol);
+            foreach (Tuple<string, int, decimal?> leg in LegPrices(order))
+            {
+                InstrumentData instrument = Find(leg.Item1);
+                instrument.Quote.Last = leg.Item3;
+                instrument.Quote.TradeQuantity = qty;
+                instrument.Quote.TradeVolume += qty;
+                changedQuotes.Add(leg.Item1);
+                Hold(account, leg.Item1, leg.Item2, qty, leg.Item3.Value);
+            }
+            // The group: a filled first order prices and frees the orders waiting for it; an OTOCO order's fill cancels the others.
+            foreach (OrderRecord other in Orders.Where(o => o.LeavesQty > 0 && o.ExecType != Rejected))
+                if (other.ParentID == order.ReportID && order.LeavesQty == 0)
+                {
+                    PriceFromFill(other, order);
+                    changed.Add(other);
+                }
+                else if (order.ParentID != null && order.GroupType == 4 && other.ParentID == order.ParentID && other != order)
+                {
+                    other.LeavesQty = 0;
+                    other.ExecType = Canceled;
+                    changed.Add(other);
+                }
+        }
+
+        /// <summary>Moves the account's position in the symbol by a fill.</summary>
+        private static void Hold(AccountData account, string symbol, int side, int qty, decimal price)
+        {
+            PositionData position = account.Positions.FirstOrDefault(p => p.Symbol == symbol);
             if (position == null)
-                account.Positions.Add(position = new PositionData { Symbol = order.Symbol, Side = order.Side });
-            int signed = (position.Side == 1 ? 1 : -1) * position.Quantity + (order.Side == 1 ? 1 : -1) * order.OrderQty;
-            if (signed != 0 && Math.Sign(signed) == (order.Side == 1 ? 1 : -1))
-                position.AvgPrice = position.Quantity == 0 || position.Side != order.Side ? ToDecimal(price)
-                    : (position.AvgPrice * position.Quantity + ToDecimal(price) * order.OrderQty) / (position.Quantity + order.OrderQty);
+                account.Positions.Add(position = new PositionData { Symbol = symbol, Side = side });
+            int signed = (position.Side == 1 ? 1 : -1) * position.Quantity + (side == 1 ? 1 : -1) * qty;
+            if (signed != 0 && Math.Sign(signed) == (side == 1 ? 1 : -1))
+                position.AvgPrice = position.Quantity == 0 || position.Side != side ? price
+                    : (position.AvgPrice * position.Quantity + price * qty) / (position.Quantity + qty);
             position.Side = signed >= 0 ? 1 : 2;
             position.Quantity = Math.Abs(signed);
         }
 
-        /// <summary>Cancels a working order; returns false for an unknown or finished one.</summary>
+        /// <summary>Works out the "FILLED±nT" prices of a group's order from its first order's fill price.</summary>
+        private static void PriceFromFill(OrderRecord order, OrderRecord parent)
+        {
+            decimal filled = ToDecimal(parent.AvgPrice);
+            if ((order.PriceText ?? "").StartsWith("FILLED"))
+                order.Price = Relative(order.Symbol, filled, order.PriceText, order.Side);
+            if ((order.StopText ?? "").StartsWith("FILLED"))
+                order.StopPrice = Relative(order.Symbol, filled, order.StopText, order.Side);
+            if ((order.TouchText ?? "").StartsWith("FILLED"))
+                order.TouchPrice = Relative(order.Symbol, filled, order.TouchText, order.Side);
+        }
+
+        /// <summary>
+        /// A price "BASE+nT" / "BASE-nT" (BASE given) moved by n ticks of the bands the instrument's tick size
+        /// ("2": "from:tick;from:tick…") sets for each price, one tick at a time as QuasaVan.Util.GetPriceByTick;
+        /// a base off the ticks (a mid) goes to the tick below for a buy, above for a sell.
+        /// </summary>
+        public static long Relative(string symbol, decimal basePrice, string text, int side)
+        {
+            decimal ticks = 0;
+            int sign = text.IndexOfAny(new[] { '+', '-' });
+            if (sign >= 0)
+                decimal.TryParse(text.Substring(sign).TrimEnd('T', 't'), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out ticks);
+            List<KeyValuePair<decimal, decimal>> bands = new List<KeyValuePair<decimal, decimal>>();
+            InstrumentData data = Find(symbol);
+            string tickText;
+            if (data != null && data.Info.TryGetValue("2", out tickText))
+                foreach (string band in tickText.Split(';'))
+                {
+                    string[] kv = band.Split(':');
+                    decimal from = 0, tick;
+                    if (decimal.TryParse(kv.Last(), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out tick)
+                        && (kv.Length == 1 || decimal.TryParse(kv[0], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out from)))
+                        bands.Add(new KeyValuePair<decimal, decimal>(from, tick));
+                }
+            if (bands.Count == 0 || bands.Any(b => b.Value <= 0))
+                return ToLong(basePrice);
+            // The step up from a price is its band's (a band starts at its own price); the step down the band below a start.
+            Func<decimal, bool, decimal> step = (p, up) => bands.Where(b => up ? b.Key <= p : b.Key < p).Select(b => b.Value).DefaultIfEmpty(bands[0].Value).Last();
+            decimal down = step(basePrice, false), price = Math.Floor(basePrice / down) * down;
+            if (price != basePrice && side != 1)
+                price += step(price, true);
+            for (int n = 0; n < (int)Math.Abs(ticks); n++)
+                price += ticks > 0 ? step(price, true) : -step(price, false);
+            return ToLong(price);
+        }
+
+        /// <summary>Cancels a working order (and the group orders waiting for it); returns false for an unknown or finished one.</summary>
         public static bool Cancel(string reportID)
         {
             OrderRecord order;
@@ -222,6 +381,13 @@ namespace TradingCore
                     return false;
                 order.LeavesQty = 0;
                 order.ExecType = Canceled;
+                if (order.CumQty == 0)
+                    foreach (OrderRecord child in Orders.Where(o => o.ParentID == reportID && o.LeavesQty > 0))
+                    {
+                        child.LeavesQty = 0;
+                        child.ExecType = Canceled;
+                        changed.Add(child);
+                    }
             }
             Raise(order);
             return true;
@@ -244,30 +410,34 @@ namespace TradingCore
                 if (price != long.MinValue && price != 0)
                     order.Price = price;
                 order.ExecType = Replaced;
-                long fill = FillPrice(order, Find(order.Symbol));
-                if (fill != long.MinValue)
-                    Fill(order, fill);
+                Step(order);
             }
-            Raise(order);
+            Work(order);
             return true;
         }
 
         private static readonly HashSet<string> changedQuotes = new HashSet<string>();
+        /// <summary>Other orders a change has moved (a group's), reported after it.</summary>
+        private static readonly List<OrderRecord> changed = new List<OrderRecord>();
 
         private static void Raise(OrderRecord order)
         {
-            Action<OrderRecord> handler = ExecutionReport;
-            if (handler != null)
-                handler(order);
-            string[] changed;
+            OrderRecord[] others;
+            string[] quotes;
             lock (Sync)
             {
-                changed = changedQuotes.ToArray();
+                others = changed.Where(o => o != order).Distinct().ToArray();
+                changed.Clear();
+                quotes = changedQuotes.ToArray();
                 changedQuotes.Clear();
             }
+            Action<OrderRecord> handler = ExecutionReport;
+            if (handler != null)
+                foreach (OrderRecord o in new[] { order }.Concat(others))
+                    handler(o);
             Action<string> quoteHandler = QuoteChanged;
             if (quoteHandler != null)
-                foreach (string symbol in changed)
+                foreach (string symbol in quotes)
                     quoteHandler(symbol);
         }
 

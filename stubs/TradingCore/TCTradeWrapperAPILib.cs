@@ -32,8 +32,13 @@ namespace TCTradeWrapperAPILib
                     return;
                 if (OnExecutionReport != null)
                     OnExecutionReport(order.ReportID);
-                if (OnAccountUpdate != null && order.ExecType == Core.Trade)
+                if (OnAccountUpdate != null && (order.ExecType == Core.Trade || order.ExecType == Core.PartialFill))
                     OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, order.BrokerID + "-" + order.Account, GetAccountDataCount((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, order.BrokerID + "-" + order.Account));
+            };
+            AccountDataChanged += (dataType, accountMask) =>
+            {
+                if (connected && OnAccountUpdate != null)
+                    OnAccountUpdate(dataType, accountMask, GetAccountDataCount(dataType, accountMask));
             };
         }
 
@@ -78,18 +83,13 @@ namespace TCTradeWrapperAPILib
             NOPOrder nop = order as NOPOrder;
             if (nop == null)
                 return -1;
-            int qty = nop.OrderQty;
-            OrderRecord record = new OrderRecord
-            {
-                BrokerID = nop.BrokerID, Account = nop.Account, Symbol = nop.Symbol, Side = nop.Side, OrderType = nop.OrderType,
-                TimeInForce = nop.TimeInForce, PositionEffect = nop.PositionEffect, OrderQty = qty, UserKey1 = nop.UserKey1,
-                UserKey2 = nop.UserKey2, UserKey3 = nop.UserKey3, ExtCommands = nop.ExtCommands, GroupID = nop.GroupID,
-                Price = PriceOf(nop.Symbol, nop.Price, nop.Side), StopPrice = PriceOf(nop.Symbol, nop.StopPrice, nop.Side)
-            };
-            return Core.NewOrder(record).ExecType == Core.Rejected ? -2 : 1;
+            return Core.NewOrder(Record(nop)).ExecType == Core.Rejected ? -2 : 1;
         }
 
-        /// <summary>A price as the order gives it: a scaled long, or "ASK|BID|LAST|MID+nT" relative to the quote.</summary>
+        /// <summary>
+        /// A price as the order gives it: a scaled long, or "ASK|BID|LAST|MID+nT" relative to the quote, by the
+        /// tick bands of the price (Core.Relative); "FILLED±nT" waits for the group's first fill (long.MinValue).
+        /// </summary>
         internal static long PriceOf(string symbol, string price, int side)
         {
             long value;
@@ -105,15 +105,7 @@ namespace TCTradeWrapperAPILib
             string field = sign < 0 ? upper : upper.Substring(0, sign);
             decimal? basePrice = field == "ASK" ? data.Quote.Ask : field == "BID" ? data.Quote.Bid : field == "LAST" ? data.Quote.Last
                 : field == "MID" && data.Quote.Bid.HasValue && data.Quote.Ask.HasValue ? (data.Quote.Bid + data.Quote.Ask) / 2 : null;
-            if (!basePrice.HasValue)
-                return long.MinValue;
-            decimal ticks = 0, tick;
-            if (sign >= 0)
-                decimal.TryParse(upper.Substring(sign).TrimEnd('T'), NumberStyles.Number, CultureInfo.InvariantCulture, out ticks);
-            string tickText;
-            if (!data.Info.TryGetValue("2", out tickText) || !decimal.TryParse(tickText.Split(';')[0].Split(':').Last(), NumberStyles.Number, CultureInfo.InvariantCulture, out tick))
-                tick = 0;
-            return Core.ToLong(basePrice + ticks * tick);
+            return basePrice.HasValue ? Core.Relative(symbol, basePrice.Value, upper, side) : long.MinValue;
         }
 
         public int CancelOrder(string reportID, string param)
@@ -297,6 +289,8 @@ namespace TCTradeWrapperAPILib
         public string Strategy { get; set; }
         public string ExtCommands { get; set; }
         public string GroupID { get; set; }
+        public int SlicedType { get; set; }
+        public int DiscloseQty { get; set; }
         public long TransactDate { get; set; }
         public int TransactTime { get; set; }
 
@@ -307,6 +301,7 @@ namespace TCTradeWrapperAPILib
             OrderQty = order.OrderQty; CumQty = order.CumQty; LeavesQty = order.LeavesQty; ExecType = order.ExecType;
             Price = order.Price; StopPrice = order.StopPrice; AvgPrice = order.CumQty > 0 ? order.AvgPrice : long.MinValue;
             UserKey1 = order.UserKey1; UserKey2 = order.UserKey2; UserKey3 = order.UserKey3; ExtCommands = order.ExtCommands; GroupID = order.GroupID;
+            SlicedType = order.SlicedType; DiscloseQty = order.DiscloseQty;
             TransactDate = long.Parse(order.Time.ToString("yyyyMMdd")); TransactTime = int.Parse(order.Time.ToString("HHmmssfff"));
         }
     }

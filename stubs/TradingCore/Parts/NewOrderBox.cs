@@ -24,10 +24,13 @@ namespace TCTradeWrapperAPILib
 
     public partial class ADIAccount
     {
-        /// <summary>An attribute of the account ("Level", "SubjoinType" ...); the core's accounts carry none, so "".</summary>
+        /// <summary>An attribute of the account ("Level", "SubjoinType" ...) from its Attributes in the core's data; "" when it has none.</summary>
         public string GetStringItem(string key)
         {
-            return "";
+            AccountData account = Core.FindAccount(BrokerID, Account);
+            string value;
+            lock (Core.Sync)
+                return account != null && account.Attributes.TryGetValue(key, out value) ? value : "";
         }
 
         /// <summary>Members of a group account; the core's accounts are single ones.</summary>

@@ -1,7 +1,8 @@
 // Part of the trading-core stand-in (not the core itself): the members 004_Order calls that the shared files
 // lack. Account data: positions with the figures the core can tell (cost, working and today's quantities),
 // margins (balance, total equity, realised profit), closed positions (replayed from the core's fills), lock
-// requests (general query COVER_LOCK, kind 21 = exercise status) and combination orders (general query OPTCOMB,
+// requests (general query COVER_LOCK, kind 21 = exercise status; COVER_QTY answers the locked shares as the
+// host message NewOrderBox_UpdateEnableCoverQty, which 011's ticket hears) and combination orders (general query OPTCOMB,
 // kind 22); the general query QueryHoldLimit writes the account's hold limits to a CSV file and answers its path
 // through OnCommandMsg(7, 1, "QueryHoldLimit,<file>"). Figures the core does not keep read long.MinValue.
 using System;
@@ -131,6 +132,9 @@ namespace TCTradeWrapperAPILib
             {
                 lock (Core.Sync)
                 {
+                    // Locking takes held shares not locked yet; unlocking ("0") takes locked ones.
+                    int locked = Locked(account, Get(p, "SYMBOL"));
+                    bool ok = volume > 0 && (Get(p, "ACTIONTYPE") == "1" ? Held(account, Get(p, "SYMBOL")) - locked >= volume : locked >= volume);
                     id = "L" + (locks.Count + 1);
                     locks.Add(new Dictionary<string, string>
                     {
@@ -138,10 +142,18 @@ namespace TCTradeWrapperAPILib
                         { "Account", account.Account }, { "AccountName", account.AccountName }, { "Symbol", Get(p, "SYMBOL") }, { "Volume", volume.ToString() },
                         { "OrderID", id }, { "ActionType", Get(p, "ACTIONTYPE") }, { "ExchangeID", Part(Get(p, "SYMBOL"), 2) },
                         { "ExchangeInstID", Part(Get(p, "SYMBOL"), 3) }, { "InsertDate", DateTime.UtcNow.ToString("yyyyMMdd") }, { "InsertTime", now },
-                        { "UpdateTime", now }, { "ExecResult", "0" }, { "StatusMsg", "OK" }, { "LockStatus", Get(p, "ACTIONTYPE") }
+                        { "UpdateTime", now }, { "ExecResult", ok ? "0" : "1" }, { "StatusMsg", ok ? "OK" : "Insufficient position" }, { "LockStatus", Get(p, "ACTIONTYPE") }
                     });
                 }
                 Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK, accountMask);
+            }
+            else if (queryName == "COVER_QTY")
+            {
+                // The symbol's locked shares (free for covered opening, the most to unlock), as 011's ticket hears it.
+                int locked;
+                lock (Core.Sync)
+                    locked = Locked(account, Get(p, "SYMBOL"));
+                ThreadPool.QueueUserWorkItem(_ => I4Framework.Func.SendMessage(null, I4Framework.Define.MessageType.SendSignal, locked, "NewOrderBox_UpdateEnableCoverQty"));
             }
             else if (queryName == "QueryHoldLimit")
             {
@@ -170,14 +182,31 @@ namespace TCTradeWrapperAPILib
                 }).ToList();
         }
 
-        private void Tell(int dataType, string accountMask)
+        /// <summary>Raised with the kind and account mask of account data that changed: every trade API tells its client.</summary>
+        private static event Action<int, string> AccountDataChanged;
+
+        /// <summary>Tells every connected trade API (in this process) that the kind of account data changed for the account.</summary>
+        private static void Tell(int dataType, string accountMask)
         {
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                int count = GetAccountDataCount(dataType, accountMask);
-                if (connected && OnAccountUpdate != null)
-                    OnAccountUpdate(dataType, accountMask, count);
+                Action<int, string> handler = AccountDataChanged;
+                if (handler != null)
+                    handler(dataType, accountMask);
             });
+        }
+
+        /// <summary>The account's long holding of the symbol.</summary>
+        private static int Held(AccountData account, string symbol)
+        {
+            return account.Positions.Where(h => h.Symbol == symbol && h.Side == 1).Sum(h => h.Quantity);
+        }
+
+        /// <summary>The account's shares of the symbol locked by its accepted lock requests less its unlocks.</summary>
+        private static int Locked(AccountData account, string symbol)
+        {
+            return locks.Where(l => l["BrokerID"] == account.BrokerID && l["Account"] == account.Account && l["Symbol"] == symbol && l["ExecResult"] == "0")
+                .Sum(l => int.Parse(l["Volume"]) * (l["ActionType"] == "1" ? 1 : -1));
         }
 
         /// <summary>The volume of the symbol on that side in the account's filled combination orders (of one code, or of all: none or "").</summary>

@@ -1,7 +1,8 @@
 // Part of the trading-core stand-in (not the core itself): the members the chart apps' order part
-// (019_TechOrder2) calls that the shared files lack. An order with protection places its entry and, once the
-// entry fills, its exit orders (a stop and a profit limit, one cancelling the other when it fills); an alert
-// order is held until the last price meets its condition, then placed.
+// (019_TechOrder2) calls that the shared files lack. An order with protection places its entry and its exit
+// orders as the core's OTO/OTOCO group (Core.NewOrder): the exits (a stop and a profit limit, one cancelling the
+// other when it fills) wait for the entry's fill; an alert order is held until the last price meets its
+// condition, then placed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,16 +12,11 @@ namespace TCTradeWrapperAPILib
 {
     public partial class CTCTradeAPIEx
     {
-        /// <summary>Exit prices waiting for their entry's fill, by the entry's report id.</summary>
-        private static readonly Dictionary<string, long[]> protections = new Dictionary<string, long[]>();
-        /// <summary>The other exit of each placed pair, by report id.</summary>
-        private static readonly Dictionary<string, string> ocoPairs = new Dictionary<string, string>();
         /// <summary>Held alert orders: the order, its condition (1 the price falls to, 2 rises to) and its price.</summary>
         private static readonly List<Tuple<NOPOrder, int, long>> alerts = new List<Tuple<NOPOrder, int, long>>();
 
         static CTCTradeAPIEx()
         {
-            Core.ExecutionReport += ProtectOnFill;
             Core.QuoteChanged += FireAlerts;
         }
 
@@ -37,10 +33,11 @@ namespace TCTradeWrapperAPILib
             OrderRecord entry = Core.NewOrder(Record(nop));
             if (entry.ExecType == Core.Rejected)
                 return -2;
-            lock (protections)
-                protections[entry.ReportID] = new[] { stopPrice, profitPrice };
-            if (entry.ExecType == Core.Trade)
-                ProtectOnFill(entry);
+            int side = entry.Side == 1 ? 2 : 1, groupType = stopPrice > 0 && profitPrice > 0 ? 4 : 3;
+            if (stopPrice > 0)
+                Core.NewOrder(Exit(entry, side, 3, long.MinValue, stopPrice, groupType));
+            if (profitPrice > 0)
+                Core.NewOrder(Exit(entry, side, 2, profitPrice, long.MinValue, groupType));
             return 1;
         }
 
@@ -66,53 +63,23 @@ namespace TCTradeWrapperAPILib
             {
                 BrokerID = nop.BrokerID, Account = nop.Account, Symbol = nop.Symbol, Side = nop.Side, OrderType = nop.OrderType,
                 TimeInForce = nop.TimeInForce, PositionEffect = nop.PositionEffect, OrderQty = nop.OrderQty, UserKey1 = nop.UserKey1,
-                UserKey2 = nop.UserKey2, UserKey3 = nop.UserKey3, ExtCommands = nop.ExtCommands, GroupID = nop.GroupID,
-                Price = PriceOf(nop.Symbol, nop.Price, nop.Side), StopPrice = PriceOf(nop.Symbol, nop.StopPrice, nop.Side)
+                UserKey2 = nop.UserKey2, UserKey3 = nop.UserKey3, ExtCommands = nop.ExtCommands, GroupID = nop.GroupID, GroupType = nop.GroupType,
+                Price = PriceOf(nop.Symbol, nop.Price, nop.Side), StopPrice = PriceOf(nop.Symbol, nop.StopPrice, nop.Side),
+                TouchPrice = PriceOf(nop.Symbol, nop.TouchPrice, nop.Side), PriceText = nop.Price, StopText = nop.StopPrice, TouchText = nop.TouchPrice,
+                SlicedType = nop.SlicedType, DiscloseQty = nop.DiscloseQty, LegSides = nop is NOPFutOpt ? new[] { ((NOPFutOpt)nop).Side1, ((NOPFutOpt)nop).Side2 } : new int[0]
             };
         }
 
-        /// <summary>A filled entry places its exits; a filled exit cancels the other one of its pair.</summary>
-        private static void ProtectOnFill(OrderRecord order)
+        /// <summary>An exit of the entry's group, waiting for the entry's fill.</summary>
+        private static OrderRecord Exit(OrderRecord entry, int side, int orderType, long price, long stopPrice, int groupType)
         {
-            if (order.ExecType != Core.Trade)
-                return;
-            long[] exits;
-            string other;
-            lock (protections)
-            {
-                if (protections.TryGetValue(order.ReportID, out exits))
-                    protections.Remove(order.ReportID);
-                if (ocoPairs.TryGetValue(order.ReportID, out other))
-                {
-                    ocoPairs.Remove(order.ReportID);
-                    ocoPairs.Remove(other);
-                }
-            }
-            if (other != null)
-                Core.Cancel(other);
-            if (exits == null)
-                return;
-            int side = order.Side == 1 ? 2 : 1;
-            OrderRecord stop = exits[0] > 0 ? Exit(order, side, 3, long.MinValue, exits[0]) : null;
-            OrderRecord profit = exits[1] > 0 ? Exit(order, side, 2, exits[1], long.MinValue) : null;
-            if (stop != null && profit != null && stop.LeavesQty > 0 && profit.LeavesQty > 0)
-                lock (protections)
-                {
-                    ocoPairs[stop.ReportID] = profit.ReportID;
-                    ocoPairs[profit.ReportID] = stop.ReportID;
-                }
-            else if (stop != null && profit != null)
-                Core.Cancel(stop.LeavesQty > 0 ? stop.ReportID : profit.ReportID);
-        }
-
-        private static OrderRecord Exit(OrderRecord entry, int side, int orderType, long price, long stopPrice)
-        {
-            return Core.NewOrder(new OrderRecord
+            return new OrderRecord
             {
                 BrokerID = entry.BrokerID, Account = entry.Account, Symbol = entry.Symbol, Side = side, OrderType = orderType,
-                TimeInForce = 1, PositionEffect = entry.PositionEffect, OrderQty = entry.CumQty, UserKey1 = entry.UserKey1,
-                UserKey2 = entry.UserKey2, UserKey3 = entry.UserKey3, ExtCommands = "", GroupID = entry.GroupID, Price = price, StopPrice = stopPrice
-            });
+                TimeInForce = 1, PositionEffect = entry.PositionEffect, OrderQty = entry.OrderQty, UserKey1 = entry.UserKey1,
+                UserKey2 = entry.UserKey2, UserKey3 = entry.UserKey3, ExtCommands = "", GroupID = entry.GroupID, Price = price, StopPrice = stopPrice,
+                ParentID = entry.ReportID, GroupType = groupType
+            };
         }
 
         /// <summary>Places the held alert orders of the symbol whose condition the last price now meets.</summary>
