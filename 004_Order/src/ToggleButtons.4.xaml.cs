@@ -75,6 +75,9 @@ namespace Order
                     case Defines.ACCOUNT_DATA_TYPE_MARGIN:
                         QueryMargin(dataType, accMask, itemCount);
                         break;
+                    case Defines.ACCOUNT_DATA_TYPE_POSITION:
+                        new v { ey = this, dataType = dataType, AccMask = accMask, itemCount = itemCount }.fd();
+                        break;
                     case Defines.ACCOUNT_DATA_TYPE_FUTURE_CLOSED:
                         new v { ey = this, dataType = dataType, AccMask = accMask, itemCount = itemCount }.fe();
                         break;
@@ -114,7 +117,7 @@ namespace Order
                 list_showLoading_position.Add(mask);
                 list_showLoading_closedPosition.Add(mask);
                 list_showLoading_margin.Add(mask);
-                foreach (int dataType in new[] { Defines.ACCOUNT_DATA_TYPE_REALTIME_POSITION, Defines.ACCOUNT_DATA_TYPE_FUTURE_CLOSED, Defines.ACCOUNT_DATA_TYPE_MARGIN,
+                foreach (int dataType in new[] { Defines.ACCOUNT_DATA_TYPE_REALTIME_POSITION, Defines.ACCOUNT_DATA_TYPE_POSITION, Defines.ACCOUNT_DATA_TYPE_FUTURE_CLOSED, Defines.ACCOUNT_DATA_TYPE_MARGIN,
                     (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK, (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER })
                     TradeAPI.QueryAccountData(dataType, account.BrokerID, account.Account);
             }

@@ -37,6 +37,9 @@ namespace TradingCore
         /// <summary>The account's attributes by name ("Level" ...), answered by ADIAccount.GetStringItem.</summary>
         public Dictionary<string, string> Attributes = new Dictionary<string, string>();
         public List<PositionData> Positions = new List<PositionData>();
+        /// <summary>The positions the data file gave (held before the day's fills, which closed positions replay from).</summary>
+        [JsonIgnore]
+        public List<PositionData> Opening = new List<PositionData>();
         public string Mask { get { return BrokerID + "-" + Account; } }
     }
 
@@ -46,6 +49,9 @@ namespace TradingCore
         public int Side = 1;
         public int Quantity;
         public decimal AvgPrice;
+        /// <summary>A combination position's code (account data 6); null for a plain one.</summary>
+        [JsonIgnore]
+        public string OptCombCode;
     }
 
     /// <summary>An order as the core keeps it; execution reports are built from it.</summary>
@@ -108,6 +114,8 @@ namespace TradingCore
             {
                 Instruments = data.Instruments.ToDictionary(i => i.Symbol);
                 Accounts = data.Accounts;
+                foreach (AccountData account in Accounts)
+                    account.Opening = account.Positions.Select(p => new PositionData { Symbol = p.Symbol, Side = p.Side, Quantity = p.Quantity, AvgPrice = p.AvgPrice }).ToList();
                 ExchangeRates = data.ExchangeRates;
                 Holidays = data.Holidays;
                 Orders = new List<OrderRecord>();

@@ -293,7 +293,7 @@ namespace TCQuoteWrapperAPILib
             int endDate;
             if (int.TryParse(data.ExpirationDate, out endDate))
                 quote.EndDate = endDate;
-            DateTime now = DateTime.Now;
+            DateTime now = DateTime.UtcNow;
             quote.TradeDate = int.Parse(now.ToString("yyyyMMdd"));
             quote.FilledTime = int.Parse(now.ToString("HHmmss"));
             lock (Core.Sync)

@@ -32,8 +32,10 @@ namespace TCTradeWrapperAPILib
                     return;
                 if (OnExecutionReport != null)
                     OnExecutionReport(order.ReportID);
+                // A fill moves the positions, the margin and the closed positions.
                 if (OnAccountUpdate != null && (order.ExecType == Core.Trade || order.ExecType == Core.PartialFill))
-                    OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, order.BrokerID + "-" + order.Account, GetAccountDataCount((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, order.BrokerID + "-" + order.Account));
+                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN, ClosedPositions })
+                        OnAccountUpdate(dataType, order.BrokerID + "-" + order.Account, GetAccountDataCount(dataType, order.BrokerID + "-" + order.Account));
             };
             AccountDataChanged += (dataType, accountMask) =>
             {
@@ -42,7 +44,10 @@ namespace TCTradeWrapperAPILib
             };
         }
 
-        /// <summary>Connects to the core (in this process). Returns 2 (connected); the accounts follow as OnAccountUpdate(1).</summary>
+        /// <summary>
+        /// Connects to the core (in this process). Returns 2 (connected); the accounts follow as OnAccountUpdate(1),
+        /// then what the core holds for each: its positions (7), combination positions (6) and margin (5).
+        /// </summary>
         public int Connect(string host, string systemName, string serviceKey, int connectType)
         {
             connected = true;
@@ -52,11 +57,15 @@ namespace TCTradeWrapperAPILib
                     OnCommandMsg(2, 1, "");
                 if (OnReportReset != null)
                     OnReportReset();
-                int count;
+                List<string> masks;
                 lock (Core.Sync)
-                    count = Core.Accounts.Count;
+                    masks = Core.Accounts.Select(a => a.Mask).ToList();
                 if (OnAccountUpdate != null)
-                    OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ALL_ACCOUNT, "", count);
+                    OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ALL_ACCOUNT, "", masks.Count);
+                foreach (string mask in masks)
+                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN })
+                        if (OnAccountUpdate != null)
+                            OnAccountUpdate(dataType, mask, GetAccountDataCount(dataType, mask));
             });
             return 2;
         }
@@ -189,7 +198,6 @@ namespace TCTradeWrapperAPILib
             IEnumerable<AccountData> accounts = Core.Accounts.Where(a => string.IsNullOrEmpty(accountMask) || a.Mask == accountMask);
             switch ((ACCOUNT_DATA_TYPE)dataType)
             {
-                case ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION:
                 case ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION:
                     return accounts.SelectMany(a => a.Positions.Where(p => p.Quantity != 0).Select(p => (object)new KeyValuePair<AccountData, PositionData>(a, p))).ToList();
                 default:
@@ -357,7 +365,7 @@ namespace TCTradeWrapperAPILib
         internal void Fill(AccountData account, PositionData position)
         {
             BrokerID = account.BrokerID; Account = account.Account; Symbol = position.Symbol; Side = position.Side;
-            Quantity = position.Quantity; AvgPrice = Core.ToLong(position.AvgPrice);
+            Quantity = position.Quantity; AvgPrice = Core.ToLong(position.AvgPrice); OptCombCode = position.OptCombCode ?? "";
         }
     }
 

@@ -49,10 +49,13 @@ namespace TCTradeWrapperAPILib
 
         /// <summary>
         /// Floating profit by trade ("FloatProfitByTrade", "Long…", "Short…"): (last - average) x quantity x
-        /// point value, scaled by 10^10; "" where the core has no last price or for other keys.
+        /// point value, scaled by 10^10; "" where the core has no last price or for other keys. A combination
+        /// position answers its code ("OptCombCode", "SpreadType").
         /// </summary>
         public string GetItemData(string key)
         {
+            if (key == "OptCombCode" || key == "SpreadType")
+                return OptCombCode ?? "";
             InstrumentData data = Core.Find(Symbol);
             decimal point;
             string pointText;

@@ -34,6 +34,8 @@ namespace TCTradeWrapperAPILib
         private static List<object> OrderItems(int dataType, IEnumerable<AccountData> accounts)
         {
             List<string> masks = accounts.Select(a => a.Mask).ToList();
+            if (dataType == (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION)
+                return accounts.SelectMany(a => CombinationPositions(a).Select(p => (object)new KeyValuePair<AccountData, TradingCore.PositionData>(a, p))).ToList();
             if (dataType == ClosedPositions)
                 return accounts.SelectMany(a => ClosedTrades(a)).Cast<object>().ToList();
             List<Dictionary<string, string>> records = dataType == (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK ? locks
@@ -62,8 +64,8 @@ namespace TCTradeWrapperAPILib
         private static List<ADIFutureClosedPosition> ClosedTrades(AccountData account)
         {
             List<ADIFutureClosedPosition> result = new List<ADIFutureClosedPosition>();
-            Dictionary<string, int> net = new Dictionary<string, int>();
-            Dictionary<string, long> average = new Dictionary<string, long>();
+            Dictionary<string, int> net = account.Opening.ToDictionary(p => p.Symbol, p => p.Side == 1 ? p.Quantity : -p.Quantity);
+            Dictionary<string, long> average = account.Opening.ToDictionary(p => p.Symbol, p => Core.ToLong(p.AvgPrice));
             foreach (OrderRecord order in Core.Orders.Where(o => o.BrokerID == account.BrokerID && o.Account == account.Account && o.CumQty > 0).OrderBy(o => o.Time))
             {
                 int held, sign = order.Side == 1 ? 1 : -1;
@@ -127,6 +129,7 @@ namespace TCTradeWrapperAPILib
                     });
                 }
                 Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER, accountMask);
+                Tell((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, accountMask);
             }
             else if (queryName == "COVER_LOCK")
             {
@@ -194,6 +197,29 @@ namespace TCTradeWrapperAPILib
                 if (handler != null)
                     handler(dataType, accountMask);
             });
+        }
+
+        /// <summary>
+        /// The account's combination positions (account data 6): the net volume of its filled combination orders per
+        /// code and legs, as the combined symbol ("TC.O2.X.A…^B…") with the code.
+        /// </summary>
+        private static List<TradingCore.PositionData> CombinationPositions(AccountData account)
+        {
+            return combinations.Where(c => c["BrokerID"] == account.BrokerID && c["Account"] == account.Account && c["ExecType"] == "3")
+                .GroupBy(c => c["OptCombCode"] + "|" + c["Symbol"] + "|" + c["Sides"])
+                .Select(g => new TradingCore.PositionData
+                {
+                    Symbol = Combined(g.First()["Symbol"].Split('^')), Side = 1, OptCombCode = g.First()["OptCombCode"],
+                    Quantity = g.Sum(c => int.Parse(c["FilledQuantity"]) * (c["CombSide"] == "1" ? 1 : -1))
+                }).Where(p => p.Quantity > 0).ToList();
+        }
+
+        /// <summary>The combined symbol of legs: the first's kind with "2", then each later leg from its security on.</summary>
+        private static string Combined(string[] legs)
+        {
+            string[] first = legs[0].Split('.');
+            return first.Length < 3 ? string.Join("^", legs) : first[0] + "." + first[1] + "2." + string.Join(".", first.Skip(2))
+                + string.Concat(legs.Skip(1).Select(l => "^" + string.Join(".", l.Split('.').Skip(3))));
         }
 
         /// <summary>The account's long holding of the symbol.</summary>
@@ -306,8 +332,10 @@ namespace TCTradeWrapperAPILib
         private IEnumerable<OrderRecord> Orders { get { return Core.Orders.Where(o => o.BrokerID == BrokerID && o.Account == Account && o.Symbol == Symbol); } }
 
         public string AccountName { get { AccountData a = AccountOf; return a == null ? "" : a.AccountName; } }
-        public string SymbolA { get { return ""; } }
-        public string SymbolB { get { return ""; } }
+        /// <summary>A combination position's legs ("" for a plain one).</summary>
+        public string SymbolA { get { string[] legs = Core.Legs(Symbol); return legs.Length > 1 ? legs[0] : ""; } }
+        public string SymbolB { get { string[] legs = Core.Legs(Symbol); return legs.Length > 1 ? legs[1] : ""; } }
+        public string OptCombCode { get; set; }
         public string Exchange { get { return SymbolParts.Part(Symbol, 2); } }
         public string CallPut { get { return SymbolParts.Part(Symbol, 5); } }
         public long StrikePrice { get { return SymbolParts.Strike(Symbol); } }

@@ -114,6 +114,9 @@ namespace TCQuoteWrapperAPILib
         /// parts of the symbols "TC.kind.exchange.security.month.callput.strike": "id,name|..." for the next
         /// part's values, or, where that part is the symbols' last (or five keys are given), the matching
         /// symbols as "symbol,name|...". An option's call/put part (C or P) is the level "CALL" or "PUT" (either case).
+        /// A stock's security is a level of its own (kind, exchange, security, then the symbol), so that stocks list
+        /// at the level the other kinds' symbols do. The root "FPS" is one tree of every kind (exchange, product,
+        /// month, call/put), the chart dialog's TechTradeClassify.
         /// </summary>
         public string GetSymbolClassifications(string key1, string key2, string key3, string key4, string key5)
         {
@@ -122,19 +125,25 @@ namespace TCQuoteWrapperAPILib
                 return named;
             string[] keys = new[] { key1, key2, key3, key4, key5 }.TakeWhile(k => !string.IsNullOrEmpty(k))
                 .Select((k, n) => n == 4 && (k.ToUpperInvariant() == "CALL" || k.ToUpperInvariant() == "PUT") ? k.Substring(0, 1).ToUpperInvariant() : k).ToArray();
-            int next = keys.Length + 1;
+            bool all = keys.Length > 0 && keys[0] == "FPS";
+            Func<InstrumentData, string[]> path = i =>
+            {
+                string[] parts = i.Symbol.Split('.');
+                return all ? new[] { "FPS" }.Concat(parts.Skip(2)).ToArray() : parts[1] == "S" ? parts.Skip(1).Concat(parts.Skip(3)).ToArray() : parts.Skip(1).ToArray();
+            };
+            int next = keys.Length;
             List<InstrumentData> matches;
             lock (Core.Sync)
                 matches = Core.Instruments.Values.Where(i =>
                 {
-                    string[] parts = i.Symbol.Split('.');
-                    return parts.Length > next && keys.Select((k, n) => parts[n + 1] == k).All(same => same);
+                    string[] parts = path(i);
+                    return parts.Length > next && keys.Select((k, n) => parts[n] == k).All(same => same);
                 }).OrderBy(i => i.Symbol, StringComparer.Ordinal).ToList();
-            if (keys.Length == 5 || matches.Any(i => i.Symbol.Split('.').Length == next + 1))
+            if (keys.Length == 5 || matches.Any(i => path(i).Length == next + 1))
                 return string.Join("|", matches.Select(i => i.Symbol + "," + i.Name));
-            return string.Join("|", matches.Select(i => i.Symbol.Split('.')[next]).Distinct()
-                .Select(id => next == 5 && (id == "C" || id == "P") ? (id == "C" ? "CALL,Call" : "PUT,Put")
-                    : id + "," + (keys.Length > 0 ? id : id == "S" ? "Stock" : id == "F" ? "Future" : id == "O" ? "Option" : id)));
+            return string.Join("|", matches.GroupBy(i => path(i)[next])
+                .Select(g => next == 4 && (g.Key == "C" || g.Key == "P") ? (g.Key == "C" ? "CALL,Call" : "PUT,Put")
+                    : g.Key + "," + (next == 2 && !all && keys[0] == "S" ? g.First().Name : keys.Length > 0 ? g.Key : g.Key == "S" ? "Stock" : g.Key == "F" ? "Future" : g.Key == "O" ? "Option" : g.Key)));
         }
 
         /// <summary>Subscribes a symbol's time and sales: sent at once, then after each of its trades.</summary>

@@ -404,8 +404,8 @@ namespace TCQuoteWrapperAPILib
 
         /// <summary>
         /// Bar lines of a symbol: day bars (minutes false) for the dates StartTime..EndTime (yyyyMMdd), or minute
-        /// bars for those dates; StartTime = EndTime = 2 asks for today's minute bars so far, another equal small
-        /// n for the last n days.
+        /// bars for those dates (as UTC dates and times); StartTime = EndTime = 2 asks for today's minute bars so
+        /// far (the last trading day's on a weekend or holiday), another equal small n for the last n days.
         /// </summary>
         internal static List<string> Bars(string symbol, bool minutes, int startTime, int endTime)
         {
@@ -414,8 +414,11 @@ namespace TCQuoteWrapperAPILib
             if (data == null)
                 return lines;
             int today = ToDate(DateTime.Now);
+            DateTime last = DateTime.Now.Date;
+            while (!IsTradingDay(last))
+                last = last.AddDays(-1);
             if (startTime == 2 && endTime == 2)
-                startTime = endTime = today;
+                startTime = endTime = ToDate(last);
             else if (startTime == endTime && startTime < 19000101)
             {
                 startTime = ToDate(DateTime.Now.AddDays(-startTime));
@@ -451,12 +454,15 @@ namespace TCQuoteWrapperAPILib
                 foreach (var bar in bars)
                 {
                     DateTime at = FromDate(day.Date).AddMinutes(bar.Item1 / 100 * 60 + bar.Item1 % 100);
+                    // Minute bars go as UTC date and time, as the charts read them (day bars keep their date).
+                    DateTime utc = minutes ? DateTime.SpecifyKind(at, DateTimeKind.Local).ToUniversalTime() : at;
+                    int date = minutes ? ToDate(utc) : day.Date, time = minutes ? utc.Hour * 10000 + utc.Minute * 100 : 0;
                     if (option == null)
                     {
                         long callVol = options.Where(o => o.Call).Sum(o => (long)(5 + 5 * Noise(o.Data.Symbol, day.Date, bar.Item1)));
                         long putVol = options.Where(o => !o.Call).Sum(o => (long)(5 + 5 * Noise(o.Data.Symbol, day.Date, bar.Item1)));
                         double forward = (double)bar.Item5;
-                        lines.Add(Line(day.Date, bar.Item1 * 100, bar.Item6, bar.Item2, bar.Item3, bar.Item4, bar.Item5, oi,
+                        lines.Add(Line(date, time, bar.Item6, bar.Item2, bar.Item3, bar.Item4, bar.Item5, oi,
                             new[] { vix, 0, 0, 0, 0, 0, vix, options.Count == 0 ? 0 : forward }, new[] { callOI, callVol, putOI, putVol }));
                         continue;
                     }
@@ -467,7 +473,7 @@ namespace TCQuoteWrapperAPILib
                     double[] l = Black(option.Call, (double)(option.Call ? bar.Item4 : bar.Item3), option.Strike, years, sigma);
                     double[] c = Black(option.Call, (double)bar.Item5, option.Strike, years, sigma);
                     decimal close = Round(data, (decimal)c[0]), open = Round(data, (decimal)o[0]);
-                    lines.Add(Line(day.Date, bar.Item1 * 100, Math.Max(1, bar.Item6 / 20), open, Math.Max(Round(data, (decimal)h[0]), Math.Max(open, close)),
+                    lines.Add(Line(date, time, Math.Max(1, bar.Item6 / 20), open, Math.Max(Round(data, (decimal)h[0]), Math.Max(open, close)),
                         Math.Min(Round(data, (decimal)l[0]), Math.Min(open, close)), close, oi,
                         new[] { sigma * 100, c[1], c[2], c[3], c[4], c[5], sigma * 100, (double)bar.Item5 }, new long[4]));
                 }
