@@ -1,7 +1,8 @@
 // Part of the trading-core stand-in (not the core itself): the members 004_Order calls that the shared files
 // lack. Account data: positions with the figures the core can tell (cost, working and today's quantities),
 // margins (balance, total equity, realised profit), closed positions (replayed from the core's fills), lock
-// requests (general query COVER_LOCK, kind 21 = exercise status) and combination orders (general query OPTCOMB,
+// requests (general query COVER_LOCK, kind 21 = exercise status; COVER_QTY answers the locked shares as the
+// host message NewOrderBox_UpdateEnableCoverQty, which 011's ticket hears) and combination orders (general query OPTCOMB,
 // kind 22); the general query QueryHoldLimit writes the account's hold limits to a CSV file and answers its path
 // through OnCommandMsg(7, 1, "QueryHoldLimit,<file>"). Figures the core does not keep read long.MinValue.
 using System;
@@ -33,6 +34,8 @@ namespace TCTradeWrapperAPILib
         private static List<object> OrderItems(int dataType, IEnumerable<AccountData> accounts)
         {
             List<string> masks = accounts.Select(a => a.Mask).ToList();
+            if (dataType == (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION)
+                return accounts.SelectMany(a => CombinationPositions(a).Select(p => (object)new KeyValuePair<AccountData, TradingCore.PositionData>(a, p))).ToList();
             if (dataType == ClosedPositions)
                 return accounts.SelectMany(a => ClosedTrades(a)).Cast<object>().ToList();
             List<Dictionary<string, string>> records = dataType == (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK ? locks
@@ -61,8 +64,8 @@ namespace TCTradeWrapperAPILib
         private static List<ADIFutureClosedPosition> ClosedTrades(AccountData account)
         {
             List<ADIFutureClosedPosition> result = new List<ADIFutureClosedPosition>();
-            Dictionary<string, int> net = new Dictionary<string, int>();
-            Dictionary<string, long> average = new Dictionary<string, long>();
+            Dictionary<string, int> net = account.Opening.ToDictionary(p => p.Symbol, p => p.Side == 1 ? p.Quantity : -p.Quantity);
+            Dictionary<string, long> average = account.Opening.ToDictionary(p => p.Symbol, p => Core.ToLong(p.AvgPrice));
             foreach (OrderRecord order in Core.Orders.Where(o => o.BrokerID == account.BrokerID && o.Account == account.Account && o.CumQty > 0).OrderBy(o => o.Time))
             {
                 int held, sign = order.Side == 1 ? 1 : -1;
@@ -126,11 +129,15 @@ namespace TCTradeWrapperAPILib
                     });
                 }
                 Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER, accountMask);
+                Tell((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, accountMask);
             }
             else if (queryName == "COVER_LOCK")
             {
                 lock (Core.Sync)
                 {
+                    // Locking takes held shares not locked yet; unlocking ("0") takes locked ones.
+                    int locked = Locked(account, Get(p, "SYMBOL"));
+                    bool ok = volume > 0 && (Get(p, "ACTIONTYPE") == "1" ? Held(account, Get(p, "SYMBOL")) - locked >= volume : locked >= volume);
                     id = "L" + (locks.Count + 1);
                     locks.Add(new Dictionary<string, string>
                     {
@@ -138,10 +145,18 @@ namespace TCTradeWrapperAPILib
                         { "Account", account.Account }, { "AccountName", account.AccountName }, { "Symbol", Get(p, "SYMBOL") }, { "Volume", volume.ToString() },
                         { "OrderID", id }, { "ActionType", Get(p, "ACTIONTYPE") }, { "ExchangeID", Part(Get(p, "SYMBOL"), 2) },
                         { "ExchangeInstID", Part(Get(p, "SYMBOL"), 3) }, { "InsertDate", DateTime.UtcNow.ToString("yyyyMMdd") }, { "InsertTime", now },
-                        { "UpdateTime", now }, { "ExecResult", "0" }, { "StatusMsg", "OK" }, { "LockStatus", Get(p, "ACTIONTYPE") }
+                        { "UpdateTime", now }, { "ExecResult", ok ? "0" : "1" }, { "StatusMsg", ok ? "OK" : "Insufficient position" }, { "LockStatus", Get(p, "ACTIONTYPE") }
                     });
                 }
                 Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK, accountMask);
+            }
+            else if (queryName == "COVER_QTY")
+            {
+                // The symbol's locked shares (free for covered opening, the most to unlock), as 011's ticket hears it.
+                int locked;
+                lock (Core.Sync)
+                    locked = Locked(account, Get(p, "SYMBOL"));
+                ThreadPool.QueueUserWorkItem(_ => I4Framework.Func.SendMessage(null, I4Framework.Define.MessageType.SendSignal, locked, "NewOrderBox_UpdateEnableCoverQty"));
             }
             else if (queryName == "QueryHoldLimit")
             {
@@ -170,14 +185,54 @@ namespace TCTradeWrapperAPILib
                 }).ToList();
         }
 
-        private void Tell(int dataType, string accountMask)
+        /// <summary>Raised with the kind and account mask of account data that changed: every trade API tells its client.</summary>
+        private static event Action<int, string> AccountDataChanged;
+
+        /// <summary>Tells every connected trade API (in this process) that the kind of account data changed for the account.</summary>
+        private static void Tell(int dataType, string accountMask)
         {
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                int count = GetAccountDataCount(dataType, accountMask);
-                if (connected && OnAccountUpdate != null)
-                    OnAccountUpdate(dataType, accountMask, count);
+                Action<int, string> handler = AccountDataChanged;
+                if (handler != null)
+                    handler(dataType, accountMask);
             });
+        }
+
+        /// <summary>
+        /// The account's combination positions (account data 6): the net volume of its filled combination orders per
+        /// code and legs, as the combined symbol ("TC.O2.X.A…^B…") with the code.
+        /// </summary>
+        private static List<TradingCore.PositionData> CombinationPositions(AccountData account)
+        {
+            return combinations.Where(c => c["BrokerID"] == account.BrokerID && c["Account"] == account.Account && c["ExecType"] == "3")
+                .GroupBy(c => c["OptCombCode"] + "|" + c["Symbol"] + "|" + c["Sides"])
+                .Select(g => new TradingCore.PositionData
+                {
+                    Symbol = Combined(g.First()["Symbol"].Split('^')), Side = 1, OptCombCode = g.First()["OptCombCode"],
+                    Quantity = g.Sum(c => int.Parse(c["FilledQuantity"]) * (c["CombSide"] == "1" ? 1 : -1))
+                }).Where(p => p.Quantity > 0).ToList();
+        }
+
+        /// <summary>The combined symbol of legs: the first's kind with "2", then each later leg from its security on.</summary>
+        private static string Combined(string[] legs)
+        {
+            string[] first = legs[0].Split('.');
+            return first.Length < 3 ? string.Join("^", legs) : first[0] + "." + first[1] + "2." + string.Join(".", first.Skip(2))
+                + string.Concat(legs.Skip(1).Select(l => "^" + string.Join(".", l.Split('.').Skip(3))));
+        }
+
+        /// <summary>The account's long holding of the symbol.</summary>
+        private static int Held(AccountData account, string symbol)
+        {
+            return account.Positions.Where(h => h.Symbol == symbol && h.Side == 1).Sum(h => h.Quantity);
+        }
+
+        /// <summary>The account's shares of the symbol locked by its accepted lock requests less its unlocks.</summary>
+        private static int Locked(AccountData account, string symbol)
+        {
+            return locks.Where(l => l["BrokerID"] == account.BrokerID && l["Account"] == account.Account && l["Symbol"] == symbol && l["ExecResult"] == "0")
+                .Sum(l => int.Parse(l["Volume"]) * (l["ActionType"] == "1" ? 1 : -1));
         }
 
         /// <summary>The volume of the symbol on that side in the account's filled combination orders (of one code, or of all: none or "").</summary>
@@ -277,8 +332,10 @@ namespace TCTradeWrapperAPILib
         private IEnumerable<OrderRecord> Orders { get { return Core.Orders.Where(o => o.BrokerID == BrokerID && o.Account == Account && o.Symbol == Symbol); } }
 
         public string AccountName { get { AccountData a = AccountOf; return a == null ? "" : a.AccountName; } }
-        public string SymbolA { get { return ""; } }
-        public string SymbolB { get { return ""; } }
+        /// <summary>A combination position's legs ("" for a plain one).</summary>
+        public string SymbolA { get { string[] legs = Core.Legs(Symbol); return legs.Length > 1 ? legs[0] : ""; } }
+        public string SymbolB { get { string[] legs = Core.Legs(Symbol); return legs.Length > 1 ? legs[1] : ""; } }
+        public string OptCombCode { get; set; }
         public string Exchange { get { return SymbolParts.Part(Symbol, 2); } }
         public string CallPut { get { return SymbolParts.Part(Symbol, 5); } }
         public long StrikePrice { get { return SymbolParts.Strike(Symbol); } }
