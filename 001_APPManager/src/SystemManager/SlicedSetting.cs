@@ -3,8 +3,8 @@ using System.Windows.Controls;
 namespace APPManager.SystemManager
 {
     /// <summary>
-    /// A settings page the launcher shows (MainContent.slicedSetting), whose settings no file holds:
-    /// an empty page; Reload has nothing to read.
+    /// A settings page the launcher shows (MainContent.slicedSetting): an empty page that edits no file (the
+    /// sliced and iceberg settings are the shipped SlicedSetting_default.ini / IcebergSetting_default.ini).
     /// </summary>
     public class SlicedSetting : UserControl
     {
