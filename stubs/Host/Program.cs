@@ -52,6 +52,8 @@ namespace Host
             }
             Prop.SetRoot(root, exeDir);
             Func.ReloadProperties();
+            // The running app's own users' folder (Users\<AppID>\), where its parts keep their files.
+            Directory.CreateDirectory(Func.LocalPath(Prop.AppUsersRootPath));
 
             Application application = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
             LoadDictionaries(Prop.AppDictionariesRPath);
