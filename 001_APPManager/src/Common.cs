@@ -331,7 +331,8 @@ namespace APPManager
                 foreach (string line in s.Value)
                     sb.AppendLine(line);
             }
-            File.WriteAllText(path, sb.ToString(), encoding == "" ? Encoding.Default : Encoding.GetEncoding(encoding));
+            // No byte-order mark: the apps read these files with GetPrivateProfileString, which misses a first section behind one.
+            File.WriteAllBytes(path, (encoding == "" ? Encoding.Default : Encoding.GetEncoding(encoding)).GetBytes(sb.ToString()));
         }
         #endregion
 
