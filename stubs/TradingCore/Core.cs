@@ -200,6 +200,8 @@ namespace TradingCore
                 }
                 Orders.Add(order);
             }
+            Log("ORDER", "New order " + order.ReportID + ": " + order.BrokerID + "-" + order.Account + " " + order.Symbol + " side " + order.Side + " type " + order.OrderType
+                + " qty " + order.OrderQty + " price " + order.Price + " stop " + order.StopPrice + (order.ParentID != null ? " after " + order.ParentID : ""));
             Work(order);
             return order;
         }
@@ -387,6 +389,7 @@ namespace TradingCore
                 order = Orders.FirstOrDefault(o => o.ReportID == reportID);
                 if (order == null || order.LeavesQty == 0)
                     return false;
+                Log("ORDER", "Cancel " + reportID);
                 order.LeavesQty = 0;
                 order.ExecType = Canceled;
                 if (order.CumQty == 0)
@@ -410,6 +413,7 @@ namespace TradingCore
                 order = Orders.FirstOrDefault(o => o.ReportID == reportID);
                 if (order == null || order.LeavesQty == 0)
                     return false;
+                Log("ORDER", "Replace " + reportID + " qty " + orderQty + " price " + price);
                 if (orderQty > 0)
                 {
                     order.OrderQty = order.CumQty + orderQty;
@@ -439,6 +443,8 @@ namespace TradingCore
                 quotes = changedQuotes.ToArray();
                 changedQuotes.Clear();
             }
+            foreach (OrderRecord o in new[] { order }.Concat(others))
+                Log("REPORT", "Report " + o.ReportID + " " + o.Symbol + " exec type " + o.ExecType + " cum " + o.CumQty + " leaves " + o.LeavesQty + " avg " + o.AvgPrice);
             Action<OrderRecord> handler = ExecutionReport;
             if (handler != null)
                 foreach (OrderRecord o in new[] { order }.Concat(others))
@@ -447,6 +453,31 @@ namespace TradingCore
             if (quoteHandler != null)
                 foreach (string symbol in quotes)
                     quoteHandler(symbol);
+        }
+
+        private static readonly object logLock = new object();
+
+        /// <summary>
+        /// Writes a line to the core's own log, TCoreRelease\Logs\TCoreLog_&lt;yyyyMMdd&gt;.txt under the program root,
+        /// in the fixed-width layout 007_LogViewer reads: the time (23 characters), the type (17), a space, the message.
+        /// </summary>
+        public static void Log(string type, string message)
+        {
+            DateTime now = DateTime.Now;
+            string line = now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + type.PadRight(16) + " " + (message ?? "").Replace("\r", " ").Replace("\n", " ");
+            try
+            {
+                lock (logLock)
+                {
+                    string path = I4Framework.Func.LocalPath(I4Framework.Prop.AppRootPath + "TCoreRelease\\Logs\\TCoreLog_" + now.ToString("yyyyMMdd") + ".txt");
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    using (FileStream fs = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                    using (StreamWriter writer = new StreamWriter(fs))
+                        writer.WriteLine(line);
+                }
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
         }
 
         /// <summary>Instruments whose symbol or name contains the keyword, as "symbol,name".</summary>

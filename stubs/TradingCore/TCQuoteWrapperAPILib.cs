@@ -61,6 +61,7 @@ namespace TCQuoteWrapperAPILib
         /// </summary>
         public int Connect(string host = ".", string systemName = "", string serviceKey = "", int connectType = 1)
         {
+            Core.Log("CONNECT", "Quote client connected (" + systemName + ")");
             lock (all)
                 if (!all.Contains(this))
                     all.Add(this);

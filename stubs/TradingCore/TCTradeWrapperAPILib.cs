@@ -51,6 +51,7 @@ namespace TCTradeWrapperAPILib
         public int Connect(string host, string systemName, string serviceKey, int connectType)
         {
             connected = true;
+            Core.Log("CONNECT", "Trade client connected (" + systemName + ")");
             Core.Post(() =>
             {
                 if (OnCommandMsg != null)

@@ -51,6 +51,7 @@ namespace TCMemberLoginAPILib
                     clients.Add(this);
                 services["TCSystemName"] = systemName ?? "";
             }
+            Core.Log("CONNECT", "Member client connected (" + systemName + ")");
             Raise(() => { if (OnCommandMsg != null) OnCommandMsg(4, 0, ""); });
             return 1;
         }
@@ -85,9 +86,13 @@ namespace TCMemberLoginAPILib
                 if (found == null)
                     return -1;
                 if ((string)found["PasswordMD5"] != passwordMD5)
+                {
+                    Core.Log("LOGIN", "Member " + memberID + " log-in refused: wrong password");
                     return -2;
+                }
                 member = found;
             }
+            Core.Log("LOGIN", "Member " + memberID + " logged in");
             return 1;
         }
 
@@ -712,11 +717,13 @@ namespace TCTradeAccountAPILib
                         remembered[investor.Mask] = password;
                         Save();
                     }
+                    Core.Log("LOGIN", "Trade account " + investor.Mask + " logged in");
                     if (!AskVerification(investor))
                         SetStatus(investor, 2);
                 }
                 else
                 {
+                    Core.Log("LOGIN", "Trade account " + investor.Mask + " log-in refused: wrong password");
                     SetStatus(investor, 0);
                     foreach (TradeAccountAPI api in Clients())
                         if (api.OnCommandMsg != null)
@@ -755,6 +762,7 @@ namespace TCTradeAccountAPILib
             lock (clients)
                 pendingCodes[mask] = code = codes.Next(0, 1000000).ToString("000000");
             I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.INFO, "TradingCore SMS", "to " + phone + ": the verification code of " + mask + " is " + code);
+            Core.Log("SMS", "to " + phone + ": the verification code of " + mask + " is " + code);
         }
 
         /// <summary>
