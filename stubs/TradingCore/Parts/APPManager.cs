@@ -85,7 +85,7 @@ namespace TCMemberLoginAPILib
                 JObject found = Members().FirstOrDefault(m => (string)m["ID"] == memberID);
                 if (found == null)
                     return -1;
-                if ((string)found["PasswordMD5"] != passwordMD5)
+                if (PasswordOf(found) != passwordMD5)
                 {
                     Core.Log("LOGIN", "Member " + memberID + " log-in refused: wrong password");
                     return -2;
@@ -286,6 +286,16 @@ namespace TCMemberLoginAPILib
         }
 
         /// <summary>The members of the core's data file (the global setting "TCoreDataFile", else TCoreData.json).</summary>
+        /// <summary>Members' changed passwords (Base64 MD5) by ID, kept in TCoreState.json.</summary>
+        private static readonly Dictionary<string, string> memberPasswords = CoreState.Get<Dictionary<string, string>>("MemberPasswords");
+
+        /// <summary>The member's password: the one changed last, else the data file's (call under the clients' lock).</summary>
+        private static string PasswordOf(JObject found)
+        {
+            string changed;
+            return memberPasswords.TryGetValue((string)found["ID"], out changed) ? changed : (string)found["PasswordMD5"];
+        }
+
         private static IEnumerable<JObject> Members()
         {
             JArray members = DataFile.Section("Members") as JArray;
@@ -527,6 +537,7 @@ namespace TCMemberLoginAPILib
         /// <summary>
         /// Changes the logged-in member's password (Base64 MD5, as at log-in). The result goes to every
         /// member client as topic PASSWORD_UPDATE "account,MEMBER,message,0" (or 1 for a wrong old password).
+        /// The new password is kept in TCoreState.json ("MemberPasswords"), which Login checks before the data file.
         /// Returns 0, or -3 when no member is logged in.
         /// </summary>
         public int ChangePassword(string account, string oldPasswordMD5, string newPasswordMD5)
@@ -536,9 +547,12 @@ namespace TCMemberLoginAPILib
             {
                 if (member == null)
                     return -3;
-                ok = (string)member["PasswordMD5"] == oldPasswordMD5;
+                ok = PasswordOf(member) == oldPasswordMD5;
                 if (ok)
-                    member["PasswordMD5"] = newPasswordMD5;
+                {
+                    memberPasswords[(string)member["ID"]] = newPasswordMD5;
+                    CoreState.Set("MemberPasswords", memberPasswords);
+                }
             }
             Publish("PASSWORD_UPDATE", 0, account + ",MEMBER," + (ok ? "The password was changed." : "The old password is wrong.") + "," + (ok ? "0" : "1"), "");
             return 0;
