@@ -94,6 +94,8 @@ namespace TradingCore
 
         static Core()
         {
+            // Every order's fill or rejection is an alert to its member's log-in clients, in whatever process they are.
+            ExecutionReport += TCMemberLoginAPILib.MemberLoginAPI.OrderAlert;
             string file = I4Framework.Func.GetAppGlobalPermanentData("TCoreDataFile", "");
             Load(file != "" ? file : Path.Combine(Path.GetDirectoryName(typeof(Core).Assembly.Location), "TCoreData.json"));
         }

@@ -34,6 +34,8 @@ namespace TCQuoteWrapperAPILib
         private readonly HashSet<string> subscribed = new HashSet<string>();
         private readonly HashSet<string> topics = new HashSet<string>();
         private static readonly List<TCQuoteAPIEx> all = new List<TCQuoteAPIEx>();
+        /// <summary>The quote clients of this process hear the topics of the core's bus (TopicBus) they subscribed.</summary>
+        private static readonly bool onBus = Listen();
 
         public event _ITCQuoteAPIExEvents_OnQuoteDataEventHandler OnQuoteData;
         public event _ITCQuoteAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
@@ -61,6 +63,7 @@ namespace TCQuoteWrapperAPILib
         /// </summary>
         public int Connect(string host = ".", string systemName = "", string serviceKey = "", int connectType = 1)
         {
+            TopicBus.Start();
             Core.Log("CONNECT", "Quote client connected (" + systemName + ")");
             lock (all)
                 if (!all.Contains(this))
@@ -177,21 +180,34 @@ namespace TCQuoteWrapperAPILib
                 topics.Add(topic);
         }
 
-        /// <summary>Publishes a topic to the quote clients of this process that subscribed it (OnSetTopic).</summary>
+        /// <summary>Publishes a topic on the core's bus: the clients of every process that hear it get it (OnSetTopic).</summary>
         public int TopicPublish(string strTopic, int lParam, string strParam, ref object pvParam)
         {
-            TCQuoteAPIEx[] targets;
-            lock (all)
-                targets = all.ToArray();
-            foreach (TCQuoteAPIEx api in targets)
-            {
-                bool wanted;
-                lock (api.topics)
-                    wanted = api.topics.Contains(strTopic);
-                if (wanted && api.OnSetTopic != null)
-                    api.OnSetTopic(strTopic, lParam, strParam, ref pvParam);
-            }
+            TopicBus.Publish(new TopicBus.Message { Topic = strTopic, LParam = lParam, Param = strParam, Value = pvParam == null ? null : pvParam.ToString() }, this);
             return 0;
+        }
+
+        /// <summary>Tells a topic of the bus to the quote clients of this process that subscribed it.</summary>
+        private static bool Listen()
+        {
+            TopicBus.Arrived += (message, sender) =>
+            {
+                if (message.Kind != "Topic")
+                    return;
+                TCQuoteAPIEx[] targets;
+                lock (all)
+                    targets = all.ToArray();
+                foreach (TCQuoteAPIEx api in targets)
+                {
+                    bool wanted;
+                    lock (api.topics)
+                        wanted = api.topics.Contains(message.Topic);
+                    object pv = message.Value;
+                    if (wanted && api.OnSetTopic != null)
+                        api.OnSetTopic(message.Topic, message.LParam, message.Param, ref pv);
+                }
+            };
+            return true;
         }
 
         public int TopicPublish(string strTopic, int lParam, string strParam, object pvParam)

@@ -29,7 +29,7 @@ namespace TCMemberLoginAPILib
 
         static MemberLoginAPI()
         {
-            Core.ExecutionReport += OrderAlert;
+            TopicBus.Arrived += Hear;
         }
 
         public event _ITCMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
@@ -51,6 +51,7 @@ namespace TCMemberLoginAPILib
                     clients.Add(this);
                 services["TCSystemName"] = systemName ?? "";
             }
+            TopicBus.Start();
             Core.Log("CONNECT", "Member client connected (" + systemName + ")");
             Raise(() => { if (OnCommandMsg != null) OnCommandMsg(4, 0, ""); });
             return 1;
@@ -183,21 +184,32 @@ namespace TCMemberLoginAPILib
             Publish("App_LockScreen", 0, "", "");
         }
 
-        /// <summary>Sends a topic to the other connected member clients (OnSetTopic), on a pool thread.</summary>
+        /// <summary>Sends a topic on the core's bus: the other member clients of every process hear it (OnSetTopic), on a pool thread.</summary>
         public int TopicPublish(string strTopic, int lParam, string strParam, ref object pvParam)
+        {
+            TopicBus.Publish(new TopicBus.Message { Topic = strTopic, LParam = lParam, Param = strParam, Value = pvParam == null ? null : pvParam.ToString() }, this);
+            return 0;
+        }
+
+        /// <summary>
+        /// A message of the bus for this process's member clients: a topic to each but its sender; a member's order
+        /// alert (OnCommandMsg(6, code, order)) to each when that member is the one logged in here.
+        /// </summary>
+        private static void Hear(TopicBus.Message message, object sender)
         {
             MemberLoginAPI[] targets;
             lock (clients)
-                targets = clients.Where(c => c != this).ToArray();
-            object value = pvParam;
+                targets = message.Kind == "Alert" ? (member != null && (string)member["ID"] == message.Member ? clients.ToArray() : new MemberLoginAPI[0])
+                    : clients.Where(c => c != sender).ToArray();
             foreach (MemberLoginAPI api in targets)
                 Raise(() =>
                 {
-                    object pv = value;
-                    if (api.OnSetTopic != null)
-                        api.OnSetTopic(strTopic, lParam, strParam, ref pv);
+                    object pv = message.Value;
+                    if (message.Kind == "Alert" && api.OnCommandMsg != null)
+                        api.OnCommandMsg(6, message.LParam, message.Param);
+                    else if (message.Kind != "Alert" && api.OnSetTopic != null)
+                        api.OnSetTopic(message.Topic, message.LParam, message.Param, ref pv);
                 });
-            return 0;
         }
 
         public int TopicPublish(string strTopic, int lParam, string strParam, object pvParam)
@@ -248,17 +260,20 @@ namespace TCMemberLoginAPILib
         /// The core's order alerts to the logged-in member's clients: OnCommandMsg(6, 1) for a fill, (6, 2) for a
         /// rejected order, with the order as JSON (prices scaled by 10^10).
         /// </summary>
-        private static void OrderAlert(OrderRecord order)
+        internal static void OrderAlert(OrderRecord order)
         {
             OrderAlert(order, order.ExecType == Core.Trade ? 1 : order.ExecType == Core.Rejected ? 2 : 0);
         }
 
-        /// <summary>An order alert of the code (1 fill, 2 rejected, 5 market order not filled in time); 0 sends none.</summary>
+        /// <summary>
+        /// An order alert of the code (1 fill, 2 rejected, 5 market order not filled in time; 0 sends none), on the
+        /// bus to the log-in clients of the order's member (UserKey1, else the member logged in here) in every process.
+        /// </summary>
         internal static void OrderAlert(OrderRecord order, int code)
         {
-            MemberLoginAPI[] all;
-            lock (clients)
-                all = member == null || code == 0 ? new MemberLoginAPI[0] : clients.ToArray();
+            string memberID = string.IsNullOrEmpty(order.UserKey1) ? LoginID : order.UserKey1;
+            if (code == 0 || memberID == "")
+                return;
             string json = new JObject
             {
                 ["BrokerName"] = order.BrokerID, ["Account"] = order.Account, ["Symbol"] = order.Symbol, ["Side"] = order.Side.ToString(),
@@ -266,26 +281,15 @@ namespace TCMemberLoginAPILib
                 ["ExecType"] = order.ExecType.ToString(), ["ExecTypeText"] = order.ExecType == Core.Rejected ? "Rejected" : "Trade",
                 ["OrderType"] = order.OrderType.ToString(), ["OrderID"] = order.OrderID
             }.ToString(Newtonsoft.Json.Formatting.None);
-            foreach (MemberLoginAPI api in all)
-                Raise(() => { if (api.OnCommandMsg != null) api.OnCommandMsg(6, code, json); });
+            TopicBus.Publish(new TopicBus.Message { Kind = "Alert", Member = memberID, LParam = code, Param = json }, null);
         }
 
-        /// <summary>Sends a topic from the core itself to every connected member client.</summary>
+        /// <summary>Sends a topic from the core itself on the bus: every member client (and quote client that subscribed it) hears it.</summary>
         internal static void Publish(string strTopic, int lParam, string strParam, object pvParam)
         {
-            MemberLoginAPI[] all;
-            lock (clients)
-                all = clients.ToArray();
-            foreach (MemberLoginAPI api in all)
-                Raise(() =>
-                {
-                    object pv = pvParam;
-                    if (api.OnSetTopic != null)
-                        api.OnSetTopic(strTopic, lParam, strParam, ref pv);
-                });
+            TopicBus.Publish(new TopicBus.Message { Topic = strTopic, LParam = lParam, Param = strParam, Value = pvParam == null ? null : pvParam.ToString() }, null);
         }
 
-        /// <summary>The members of the core's data file (the global setting "TCoreDataFile", else TCoreData.json).</summary>
         /// <summary>Members' changed passwords (Base64 MD5) by ID, kept in TCoreState.json.</summary>
         private static readonly Dictionary<string, string> memberPasswords = CoreState.Get<Dictionary<string, string>>("MemberPasswords");
 
@@ -296,6 +300,7 @@ namespace TCMemberLoginAPILib
             return memberPasswords.TryGetValue((string)found["ID"], out changed) ? changed : (string)found["PasswordMD5"];
         }
 
+        /// <summary>The members of the core's data file (the global setting "TCoreDataFile", else TCoreData.json).</summary>
         private static IEnumerable<JObject> Members()
         {
             JArray members = DataFile.Section("Members") as JArray;
