@@ -2,8 +2,8 @@
 // members the launcher (001_APPManager, with its settings and account windows: see the second half of this
 // file) and the chart (018_TechLine) call, not the core itself. The member API
 // keeps the core's member state in this process: connected clients, the logged-in member (checked against
-// "Members" of the core's data file), the general-service values, the topic bus between member clients, and
-// the permissions (it grants none). Asked for the
+// "Members" of the core's data file), the general-service values, and the permissions (it grants none); its
+// topics and order alerts go over the core's bus between the processes (TopicBus.cs). Asked for the
 // app-service-key list, it answers the member's list, which holds no key, so the launcher's service-key
 // check stays in force.
 using System;
