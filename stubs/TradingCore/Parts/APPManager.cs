@@ -321,15 +321,13 @@ namespace TCQuoteWrapperAPILib
         /// <summary>
         /// A general query. The two-step verification of a trade account's log-in ("VERTIFICATE" and
         /// "VERTIFICATE_DDA_CODE" with "ACCOUNT_MASK=...&amp;PASSWORD=code[&amp;EXPIRE=1]", "VERTIFICATE_DDA" and
-        /// "RESENDVERIFYCODE" to send a new code) goes to the trade-account service. Any other answer comes
-        /// back to the member clients as topic "GENERAL.QUERY.RETURN" (strParam the query name, pvParam the
-        /// answer): the core holds no data for them, so each is "ERROR:-1". Returns 0.
+        /// "RESENDVERIFYCODE" to send a new code) goes to the trade-account service. The other queries (an account's
+        /// option exercises, hold prompts and cover shortages at its log-in) find nothing the core holds, so nothing
+        /// comes back on "GENERAL.QUERY.RETURN" (whose answers the launcher shows as prompts). Returns 0.
         /// </summary>
         public int GeneralQuery(int count, string queryName, string param, int type, string userData)
         {
-            if (TCTradeAccountAPILib.TradeAccountAPI.Verify(queryName, param ?? "", userData ?? ""))
-                return 0;
-            TCMemberLoginAPILib.MemberLoginAPI.Publish("GENERAL.QUERY.RETURN", 0, queryName, "ERROR:-1");
+            TCTradeAccountAPILib.TradeAccountAPI.Verify(queryName, param ?? "", userData ?? "");
             return 0;
         }
     }
@@ -434,7 +432,8 @@ namespace TradingCore
 {
     /// <summary>
     /// What the core keeps for the member between runs (its server state): sections of TCoreState.json in
-    /// the users folder, read once and written on each change. Without a users folder nothing is kept.
+    /// the users folder (Users\ at the root, the same for every app's process), read once and written on each
+    /// change. Without a program root nothing is kept.
     /// </summary>
     internal static class CoreState
     {
@@ -443,7 +442,7 @@ namespace TradingCore
 
         private static string FilePath
         {
-            get { return string.IsNullOrEmpty(I4Framework.Prop.AppUsersRootPath) ? null : Path.Combine(I4Framework.Prop.AppUsersRootPath, "TCoreState.json"); }
+            get { return string.IsNullOrEmpty(I4Framework.Prop.AppRootPath) ? null : Path.Combine(I4Framework.Prop.AppRootPath, "Users", "TCoreState.json"); }
         }
 
         internal static T Get<T>(string name) where T : new()
