@@ -88,7 +88,8 @@ namespace NewOrderBox
         /// NewOrderBox_ChangeSymbol (a DataObject) loads its symbol unless the symbol is locked;
         /// NewOrderBox_ChangeAccount ("BrokerID-Account") selects that account unless the account is locked;
         /// NewOrderBox_OnAccountUpdate (the data type) reloads the accounts (1, 31) or the position (6, 7);
-        /// NewOrderBox_UpdateEnableCoverQty (a number) is the underlying's quantity free for covered opening.
+        /// NewOrderBox_UpdateEnableCoverQty (a number) is the underlying's quantity free for covered opening; while the
+        /// lock grid shows (DoCoverQty), the symbol's locked shares: the most to unlock, and the long held beyond them the most to lock.
         /// </summary>
         public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, object MsgData, object Group)
         {
@@ -144,6 +145,11 @@ namespace NewOrderBox
                         break;
                     case "NewOrderBox_UpdateEnableCoverQty":
                         int.TryParse(Convert.ToString(MsgData), out enable_cover_qty_underlying);
+                        if (LockGrid.Visibility == Visibility.Visible)
+                        {
+                            orderData.MAXUnLockVolumn = enable_cover_qty_underlying.ToString();
+                            orderData.MaxLockVolumn = (orderData.SumBuyQty - enable_cover_qty_underlying).ToString();
+                        }
                         break;
                 }
             }
