@@ -31,6 +31,8 @@ namespace TradingCore
         /// <summary>The open links: the joined processes when this one holds the bus, else the link to the holder.</summary>
         private static readonly Dictionary<TcpClient, StreamWriter> links = new Dictionary<TcpClient, StreamWriter>();
         private static bool holder, started;
+        /// <summary>What this process sent while it had no link to the holder yet (or between holders): sent once it joins.</summary>
+        private static readonly List<string> pending = new List<string>();
 
         /// <summary>Joins the bus (or takes it) once per process, when the port is set.</summary>
         public static void Start()
@@ -63,7 +65,10 @@ namespace TradingCore
                     TcpListener listener = new TcpListener(IPAddress.Loopback, port);
                     listener.Start();
                     lock (sync)
+                    {
                         holder = true;
+                        pending.Clear();
+                    }
                     while (true)
                     {
                         TcpClient joined = listener.AcceptTcpClient();
@@ -88,7 +93,12 @@ namespace TradingCore
         private static void Open(TcpClient client)
         {
             lock (sync)
+            {
                 links[client] = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                foreach (string line in pending)
+                    links[client].WriteLine(line);
+                pending.Clear();
+            }
         }
 
         /// <summary>Reads a link's messages until it closes: each is told here and, by the holder, sent on to the others.</summary>
@@ -118,11 +128,15 @@ namespace TradingCore
         private static void Send(string line, TcpClient from)
         {
             lock (sync)
+            {
+                if (started && !holder && links.Count == 0)
+                    pending.Add(line);
                 foreach (KeyValuePair<TcpClient, StreamWriter> link in new List<KeyValuePair<TcpClient, StreamWriter>>(links))
                     if (link.Key != from)
                         try { link.Value.WriteLine(line); }
                         catch (IOException) { links.Remove(link.Key); }
                         catch (ObjectDisposedException) { links.Remove(link.Key); }
+            }
         }
 
         private static void Tell(Message message, object sender)
