@@ -187,7 +187,7 @@ namespace TCQuoteWrapperAPILib
             return 0;
         }
 
-        /// <summary>Tells a topic of the bus to the quote clients of this process that subscribed it.</summary>
+        /// <summary>Tells a topic of the bus to the quote clients of this process that subscribed it, on a pool thread (as the member clients hear it).</summary>
         private static bool Listen()
         {
             TopicBus.Arrived += (message, sender) =>
@@ -202,9 +202,13 @@ namespace TCQuoteWrapperAPILib
                     bool wanted;
                     lock (api.topics)
                         wanted = api.topics.Contains(message.Topic);
-                    object pv = message.Value;
-                    if (wanted && api.OnSetTopic != null)
-                        api.OnSetTopic(message.Topic, message.LParam, message.Param, ref pv);
+                    if (wanted)
+                        Raise(() =>
+                        {
+                            object pv = message.Value;
+                            if (api.OnSetTopic != null)
+                                api.OnSetTopic(message.Topic, message.LParam, message.Param, ref pv);
+                        });
                 }
             };
             return true;
