@@ -17,7 +17,7 @@ namespace Q7_Quote
 {
    public partial class TechChart : UserControl
    {
-      TechApp.UserControl4 uc1 = null;
+      UserControl4 uc1 = null;
       public TechChart()
       {
          InitializeComponent();
@@ -33,7 +33,7 @@ namespace Q7_Quote
             // a single chart child.
             if (uc1 == null)
             {
-               uc1 = new TechApp.UserControl4("I4_ChangeSymbol");
+               uc1 = new UserControl4("I4_ChangeSymbol");
                uc1.Tag = "1";
                grid.Children.Add(uc1);
             }
