@@ -40,11 +40,11 @@ namespace Host
             {
                 ApplySystemUpdate(Prop.AppRootPath);
                 string culture = Func.GetAppGlobalPermanentData("AppCulture", "");
-                // The language chosen in the launcher's language tab (003_LangChanger), stored as its app property
-                // P05 ("" for zh-CN), is the culture of this start, stored as AppCulture.
+                // The language chosen in the launcher's language tab (003_LangChanger) or its settings' language row,
+                // stored as its app property P05 ("" for zh-CHS), is the culture of this start, stored as AppCulture.
                 object chosen = Func.GetAppProperty("P05");
                 if (chosen != null)
-                    culture = chosen.ToString() == "" ? "zh-CN" : chosen.ToString();
+                    culture = chosen.ToString() == "" ? "zh-CHS" : chosen.ToString();
                 if (culture != "")
                     Prop.AppCulture = culture;
                 if (Func.GetAppGlobalPermanentData("AppCulture", "") != Prop.AppCulture)

@@ -59,8 +59,8 @@ namespace APPManager.SystemManager
             int idle;
             intUpDown_idleMin.Value = int.TryParse(Func.GetAppCommonProperty("LockIdleTime", "10").ToString(), out idle) ? idle : 10;
             checkBox_tradeReconnect.IsChecked = Func.GetAppGlobalPermanentData("TradeErrorAutoReconnect", "0", false) == "1";
-            checkBox_chs.IsChecked = Prop.AppCulture == "zh-CN";
-            checkBox_cht.IsChecked = Prop.AppCulture == "zh-TW";
+            checkBox_chs.IsChecked = Prop.AppCulture == "zh-CHS";
+            checkBox_cht.IsChecked = Prop.AppCulture == "zh-CHT";
             checkBox_us.IsChecked = Prop.AppCulture == "en-US";
             OnFrameworkMessageEx(this, Define.MessageType.NOTIFY_UPDATE, null, "AppManager_ChangeCloseOption");
             SetHistoryDataPath();
@@ -170,11 +170,11 @@ namespace APPManager.SystemManager
             checkBox_black.IsChecked = checkBox == checkBox_black;
         }
 
-        /// <summary>The culture the host starts with (AppCulture).</summary>
+        /// <summary>The culture the host starts with next: P05, as the language tab (LangChanger) stores it ("" for zh-CHS).</summary>
         private void checkBox_language_Click(object sender, RoutedEventArgs e)
         {
             CheckBox checkBox = sender as CheckBox;
-            Func.SetAppGlobalPermanentData("AppCulture", checkBox.Tag.ToString());
+            Func.SetAppProperty("P05", checkBox.Tag.ToString() == "zh-CHS" ? "" : checkBox.Tag.ToString());
             checkBox_chs.IsChecked = checkBox == checkBox_chs;
             checkBox_cht.IsChecked = checkBox == checkBox_cht;
             checkBox_us.IsChecked = checkBox == checkBox_us;
