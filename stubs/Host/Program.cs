@@ -1,7 +1,7 @@
 // Stand-in for the host program (the framework's exe), not the host itself: it sets Prop from its folder,
 // its .config and its command line, applies a system update the launcher downloaded, loads the resource
 // dictionaries, creates the main window, and shows either the launcher (raising its three start stages) or,
-// when the launcher started it as an app, that app's component.
+// when the launcher started it as an app, that app's component, obeying the launcher's topics to its apps.
 using System;
 using System.Configuration;
 using System.IO;
@@ -170,6 +170,25 @@ namespace Host
             window.Title = Prop.AppID;
             window.main_frame.Content = content;
             window.Show();
+            HearLauncher(window);
+        }
+
+        /// <summary>
+        /// The launcher's topics to the framework of each app process, heard through a member client of the core:
+        /// App_CloseApp (all apps) and App_CloseApp_&lt;AppID&gt; close the main window, so the app's own closing code
+        /// runs before the launcher's kill; AppManager_Command 5 (its menu's lock) locks the process with 006's lock.
+        /// </summary>
+        private static void HearLauncher(MainWindow window)
+        {
+            TCMemberLoginAPILib.MemberLoginAPI member = new TCMemberLoginAPILib.MemberLoginAPI();
+            member.OnSetTopic += (string topic, int lParam, string param, ref object value) =>
+            {
+                if (topic == "App_CloseApp" || topic == "App_CloseApp_" + Prop.AppID)
+                    window.Dispatcher.BeginInvoke(new Action(window.Close));
+                else if (topic == "AppManager_Command" && lParam == 5)
+                    window.Dispatcher.BeginInvoke(new Action(window.Lock));
+            };
+            member.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Prop.CommandLineArguments.FirstOrDefault());
         }
     }
 }
