@@ -26,9 +26,9 @@ namespace Host
             Prop.FinalExeName = Path.GetFileName(Assembly.GetEntryAssembly().Location);
             Prop.SetRoot(root, exeDir);
 
-            // Started by the launcher (MainContent.ExecuteApp):
+            // Started by the launcher (MainContent.ExecuteApp), always with at least four arguments:
             // "<system> <appId>,<serviceKey>,<culture>,<login_id>,<isAPP>,<profile>[,<pwd_md5>] <uid> <layout|_> [param]"
-            if (args.Length >= 2 && args[1].Contains(","))
+            if (args.Length >= 4 && args[1].Contains(","))
             {
                 string[] app = args[1].Split(',');
                 Prop.AppID = app[0];
