@@ -1,7 +1,7 @@
 // Stand-in for the host program (the framework's exe), not the host itself: it sets Prop from its folder,
 // its .config and its command line, applies a system update the launcher downloaded, loads the resource
 // dictionaries, creates the main window, and shows either the launcher (raising its three start stages) or,
-// when the launcher started it as an app, that app's component.
+// when the launcher started it as an app, that app's component, obeying the launcher's topics to its apps.
 using System;
 using System.Configuration;
 using System.IO;
@@ -26,9 +26,9 @@ namespace Host
             Prop.FinalExeName = Path.GetFileName(Assembly.GetEntryAssembly().Location);
             Prop.SetRoot(root, exeDir);
 
-            // Started by the launcher (MainContent.ExecuteApp):
+            // Started by the launcher (MainContent.ExecuteApp), always with at least four arguments:
             // "<system> <appId>,<serviceKey>,<culture>,<login_id>,<isAPP>,<profile>[,<pwd_md5>] <uid> <layout|_> [param]"
-            if (args.Length >= 2 && args[1].Contains(","))
+            if (args.Length >= 4 && args[1].Contains(","))
             {
                 string[] app = args[1].Split(',');
                 Prop.AppID = app[0];
@@ -40,11 +40,11 @@ namespace Host
             {
                 ApplySystemUpdate(Prop.AppRootPath);
                 string culture = Func.GetAppGlobalPermanentData("AppCulture", "");
-                // The language chosen in the launcher's language tab (003_LangChanger), stored as its app property
-                // P05 ("" for zh-CN), is the culture of this start, stored as AppCulture.
+                // The language chosen in the launcher's language tab (003_LangChanger) or its settings' language row,
+                // stored as its app property P05 ("" for zh-CHS), is the culture of this start, stored as AppCulture.
                 object chosen = Func.GetAppProperty("P05");
                 if (chosen != null)
-                    culture = chosen.ToString() == "" ? "zh-CN" : chosen.ToString();
+                    culture = chosen.ToString() == "" ? "zh-CHS" : chosen.ToString();
                 if (culture != "")
                     Prop.AppCulture = culture;
                 if (Func.GetAppGlobalPermanentData("AppCulture", "") != Prop.AppCulture)
@@ -170,6 +170,25 @@ namespace Host
             window.Title = Prop.AppID;
             window.main_frame.Content = content;
             window.Show();
+            HearLauncher(window);
+        }
+
+        /// <summary>
+        /// The launcher's topics to the framework of each app process, heard through a member client of the core:
+        /// App_CloseApp (all apps) and App_CloseApp_&lt;AppID&gt; close the main window, so the app's own closing code
+        /// runs before the launcher's kill; AppManager_Command 5 (its menu's lock) locks the process with 006's lock.
+        /// </summary>
+        private static void HearLauncher(MainWindow window)
+        {
+            TCMemberLoginAPILib.MemberLoginAPI member = new TCMemberLoginAPILib.MemberLoginAPI();
+            member.OnSetTopic += (string topic, int lParam, string param, ref object value) =>
+            {
+                if (topic == "App_CloseApp" || topic == "App_CloseApp_" + Prop.AppID)
+                    window.Dispatcher.BeginInvoke(new Action(window.Close));
+                else if (topic == "AppManager_Command" && lParam == 5)
+                    window.Dispatcher.BeginInvoke(new Action(window.Lock));
+            };
+            member.Connect(Func.GetAppGlobalPermanentData("TCHostAddress", "."), Prop.CommandLineArguments.FirstOrDefault());
         }
     }
 }
