@@ -46,7 +46,8 @@ namespace TCTradeWrapperAPILib
 
         /// <summary>
         /// Connects to the core (in this process). Returns 2 (connected); the accounts follow as OnAccountUpdate(1),
-        /// then what the core holds for each: its positions (7), combination positions (6) and margin (5).
+        /// then what the core holds for each: its combination positions (6) before its positions (7), as 011's ticket
+        /// drops an account's list on a 6 with no items and keeps the combination rows on a 7, and margin (5).
         /// </summary>
         public int Connect(string host, string systemName, string serviceKey, int connectType)
         {
@@ -64,7 +65,7 @@ namespace TCTradeWrapperAPILib
                 if (OnAccountUpdate != null)
                     OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ALL_ACCOUNT, "", masks.Count);
                 foreach (string mask in masks)
-                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN })
+                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN })
                         if (OnAccountUpdate != null)
                             OnAccountUpdate(dataType, mask, GetAccountDataCount(dataType, mask));
             });

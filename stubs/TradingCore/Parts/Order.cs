@@ -128,8 +128,9 @@ namespace TCTradeWrapperAPILib
                         { "Symbol", string.Join("^", legs.Select(l => l.Key)) }, { "Sides", string.Join("^", legs.Select(l => l.Value)) }, { "SpreadType", code }
                     });
                 }
-                Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER, accountMask);
-                Tell((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, accountMask);
+                // The positions (7) after the combination positions (6): 011's ticket drops an account's list on a 6 with no items.
+                Tell(accountMask, (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION,
+                    (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION);
             }
             else if (queryName == "COVER_LOCK")
             {
@@ -148,7 +149,7 @@ namespace TCTradeWrapperAPILib
                         { "UpdateTime", now }, { "ExecResult", ok ? "0" : "1" }, { "StatusMsg", ok ? "OK" : "Insufficient position" }, { "LockStatus", Get(p, "ACTIONTYPE") }
                     });
                 }
-                Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK, accountMask);
+                Tell(accountMask, (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK);
             }
             else if (queryName == "COVER_QTY")
             {
@@ -188,14 +189,15 @@ namespace TCTradeWrapperAPILib
         /// <summary>Raised with the kind and account mask of account data that changed: every trade API tells its client.</summary>
         private static event Action<int, string> AccountDataChanged;
 
-        /// <summary>Tells every connected trade API (in this process) that the kind of account data changed for the account.</summary>
-        private static void Tell(int dataType, string accountMask)
+        /// <summary>Tells every connected trade API (in this process) that the kinds of account data changed for the account, in turn.</summary>
+        private static void Tell(string accountMask, params int[] dataTypes)
         {
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 Action<int, string> handler = AccountDataChanged;
                 if (handler != null)
-                    handler(dataType, accountMask);
+                    foreach (int dataType in dataTypes)
+                        handler(dataType, accountMask);
             });
         }
 
