@@ -18,6 +18,8 @@ namespace TCTradeWrapperAPILib
     public partial class CTCTradeAPIEx
     {
         private bool connected;
+        /// <summary>The account data kind the tickets (011, 002) read the margins on, answered as 5 is.</summary>
+        private const int Margins = 9;
 
         public event _ICTCTradeAPIExEvents_OnAccountUpdateEventHandler OnAccountUpdate;
         public event _ICTCTradeAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
@@ -32,9 +34,9 @@ namespace TCTradeWrapperAPILib
                     return;
                 if (OnExecutionReport != null)
                     OnExecutionReport(order.ReportID);
-                // A fill moves the positions, the margin and the closed positions.
+                // A fill moves the positions, the margins and the closed positions.
                 if (OnAccountUpdate != null && (order.ExecType == Core.Trade || order.ExecType == Core.PartialFill))
-                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN, ClosedPositions })
+                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN, Margins, ClosedPositions })
                         OnAccountUpdate(dataType, order.BrokerID + "-" + order.Account, GetAccountDataCount(dataType, order.BrokerID + "-" + order.Account));
             };
             AccountDataChanged += (dataType, accountMask) =>
@@ -47,7 +49,7 @@ namespace TCTradeWrapperAPILib
         /// <summary>
         /// Connects to the core (in this process). Returns 2 (connected); the accounts follow as OnAccountUpdate(1),
         /// then what the core holds for each: its combination positions (6) before its positions (7), as 011's ticket
-        /// drops an account's list on a 6 with no items and keeps the combination rows on a 7, and margin (5).
+        /// drops an account's list on a 6 with no items and keeps the combination rows on a 7, and margins (5, 9).
         /// </summary>
         public int Connect(string host, string systemName, string serviceKey, int connectType)
         {
@@ -65,7 +67,7 @@ namespace TCTradeWrapperAPILib
                 if (OnAccountUpdate != null)
                     OnAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ALL_ACCOUNT, "", masks.Count);
                 foreach (string mask in masks)
-                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN })
+                    foreach (int dataType in new[] { (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN, Margins })
                         if (OnAccountUpdate != null)
                             OnAccountUpdate(dataType, mask, GetAccountDataCount(dataType, mask));
             });
