@@ -221,12 +221,25 @@ namespace TradingCore
             return new[] { prefix + string.Join(".", first.Skip(3)) }.Concat(parts.Skip(1).Select(p => prefix + p)).ToArray();
         }
 
-        /// <summary>Fills the next part of an order that can fill now (called under Sync); false when it can't.</summary>
+        /// <summary>
+        /// Fills the next part of an order that can fill now (called under Sync); false when it can't. An IOC or FOK
+        /// order (time in force 2, 3) that can't fill at once is cancelled whole (a fill here takes the whole quantity
+        /// at the price, an iceberg's parts in turn), unless it is a stop or touch order not yet triggered or a group's
+        /// order waiting for its first order's fill; so is a group's order whose first order ended unfilled.
+        /// </summary>
         private static bool Step(OrderRecord order)
         {
             if (order.LeavesQty <= 0 || order.ExecType == Rejected || order.ExecType == Canceled)
                 return false;
             long fill = FillPrice(order);
+            OrderRecord parent = order.ParentID == null ? null : Orders.FirstOrDefault(o => o.ReportID == order.ParentID);
+            bool waiting = parent != null && parent.LeavesQty > 0 || new[] { 3, 4, 7, 8 }.Contains(order.OrderType) && !order.Triggered;
+            if (fill == long.MinValue && (parent != null && parent.LeavesQty == 0 && parent.CumQty == 0 || (order.TimeInForce == 2 || order.TimeInForce == 3) && !waiting))
+            {
+                order.LeavesQty = 0;
+                order.ExecType = Canceled;
+                return true;
+            }
             if (fill == long.MinValue)
                 return false;
             Fill(order, fill);
