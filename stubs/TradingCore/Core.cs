@@ -61,6 +61,8 @@ namespace TradingCore
         public int Side, OrderType, TimeInForce, PositionEffect, OrderQty, CumQty, LeavesQty, ExecType;
         public long Price, StopPrice, AvgPrice, TouchPrice = long.MinValue;
         public DateTime Time;
+        /// <summary>The place of its last fill among the core's fills (0: none), the order closed positions replay them in.</summary>
+        public long Filled;
         /// <summary>Group kind (3 OTO, 4 OTOCO) and the order whose fill this one waits for (the group's first order).</summary>
         public int GroupType;
         public string ParentID;
@@ -84,6 +86,7 @@ namespace TradingCore
         public static Dictionary<string, string> ExchangeRates = new Dictionary<string, string>();
         public static List<string> Holidays = new List<string>();
         private static int nextReport = 1;
+        private static long fills;
 
         /// <summary>Raised for each new or changed order, after the core's state is updated.</summary>
         public static event Action<OrderRecord> ExecutionReport;
@@ -309,6 +312,7 @@ namespace TradingCore
             order.CumQty += qty;
             order.LeavesQty -= qty;
             order.ExecType = order.LeavesQty > 0 ? PartialFill : Trade;
+            order.Filled = ++fills;
             AccountData account = FindAccount(order.BrokerID, order.Account);
             foreach (Tuple<string, int, decimal?> leg in LegPrices(order))
             {

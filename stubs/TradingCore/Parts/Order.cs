@@ -58,15 +58,15 @@ namespace TCTradeWrapperAPILib
         }
 
         /// <summary>
-        /// The account's closed positions: its fills replayed in time order; a fill against the held side closes
-        /// that much at the average open price.
+        /// The account's closed positions: its fills replayed in the order they filled; a fill against the held side
+        /// closes that much at the average open price.
         /// </summary>
         private static List<ADIFutureClosedPosition> ClosedTrades(AccountData account)
         {
             List<ADIFutureClosedPosition> result = new List<ADIFutureClosedPosition>();
             Dictionary<string, int> net = account.Opening.ToDictionary(p => p.Symbol, p => p.Side == 1 ? p.Quantity : -p.Quantity);
             Dictionary<string, long> average = account.Opening.ToDictionary(p => p.Symbol, p => Core.ToLong(p.AvgPrice));
-            foreach (OrderRecord order in Core.Orders.Where(o => o.BrokerID == account.BrokerID && o.Account == account.Account && o.CumQty > 0).OrderBy(o => o.Time))
+            foreach (OrderRecord order in Core.Orders.Where(o => o.BrokerID == account.BrokerID && o.Account == account.Account && o.CumQty > 0).OrderBy(o => o.Filled))
             {
                 int held, sign = order.Side == 1 ? 1 : -1;
                 net.TryGetValue(order.Symbol, out held);
