@@ -487,8 +487,9 @@ namespace TCQuoteWrapperAPILib
             InstrumentData data = Core.Find(symbol);
             if (data == null)
                 return null;
-            DateTime now = DateTime.Now;
-            qdOptionGreeks greeks = new qdOptionGreeks { Symbol = symbol, TradingDay = ToDate(now), TradingHours = now.Hour * 10000 + now.Minute * 100 + now.Second };
+            // The time as UTC date and time, as 018's chart reads it (as the quotes and minute bars carry theirs).
+            DateTime now = DateTime.Now, utc = now.ToUniversalTime();
+            qdOptionGreeks greeks = new qdOptionGreeks { Symbol = symbol, TradingDay = ToDate(utc), TradingHours = utc.Hour * 10000 + utc.Minute * 100 + utc.Second };
             string underlying = symbol.StartsWith("TC.O.") ? UnderlyingOf(symbol) : symbol;
             if (underlying == null)
                 return greeks;
