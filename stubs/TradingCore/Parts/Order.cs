@@ -422,8 +422,8 @@ namespace TCTradeWrapperAPILib
         public string UserName { get { return AccountName; } }
         public long BeginningBalance { get { return Money(a => a.Balance); } }
         public long EndingBalance { get { return BeginningBalance; } }
-        /// <summary>Balance plus the positions' open profit at the last prices.</summary>
-        public long TotalEquity { get { return Money(a => a.Balance + a.Positions.Sum(p => SymbolParts.OpenProfit(p))); } }
+        /// <summary>Balance plus the profit of the positions closed and the open positions' profit at the last prices.</summary>
+        public long TotalEquity { get { return Money(a => a.Balance + CTCTradeAPIEx.ClosedProfit(a) + a.Positions.Sum(p => SymbolParts.OpenProfit(p))); } }
         /// <summary>The profit of the positions closed (by the fills replayed).</summary>
         public long GrossPL { get { return Money(a => CTCTradeAPIEx.ClosedProfit(a)); } }
         public long TransactDate { get { return long.Parse(DateTime.Now.ToString("yyyyMMdd")); } }
