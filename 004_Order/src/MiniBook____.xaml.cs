@@ -584,7 +584,8 @@ namespace Order
                                 {
                                     foreach (PositionData pd in Common.positionDatas.ToList())
                                     {
-                                        if (pd.BrokerID + "-" + pd.Account == accMask && !li.Contains(pd.Symbol))
+                                        // The combination rows (list_all_position2) come with account data 6, not in this reply: they stay.
+                                        if (pd.BrokerID + "-" + pd.Account == accMask && !li.Contains(pd.Symbol) && !Common.list_all_position2.Contains(pd))
                                         {
                                             pd.Qty = 0;
                                             pd.SumLongQty = 0;

@@ -167,13 +167,13 @@ namespace Order
         }
 
         /// <summary>
-        /// A position row into the report's lists (realtime: Common.list_all_position and positionDatas, else the
-        /// second pair), in place of the account's row of that symbol.
+        /// A position row into the report's list (realtime: Common.list_all_position, else list_all_position2, the
+        /// combination rows) and the rows the report shows (positionDatas), in place of the account's row of that symbol.
         /// </summary>
         private void SendMessageToUC4(PositionData data, bool realtime)
         {
             List<PositionData> list = realtime ? Common.list_all_position : Common.list_all_position2;
-            System.Collections.ObjectModel.ObservableCollection<PositionData> rows = realtime ? Common.positionDatas : Common.positionDatas2;
+            System.Collections.ObjectModel.ObservableCollection<PositionData> rows = Common.positionDatas;
             Func<PositionData, bool> same = p => p.BrokerID == data.BrokerID && p.Account == data.Account && p.Symbol == data.Symbol;
             lock (list)
             {

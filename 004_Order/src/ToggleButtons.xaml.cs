@@ -606,6 +606,7 @@ namespace Order
                                 positionData3.TQty = 0;
                                 positionData3.YQty = 0;
                                 Common.list_all_position2.Remove(positionData3);
+                                this.ey.Dispatcher.BeginInvoke(new System.Action(() => Common.positionDatas.Remove(positionData3)));
                             }
                         }
                     }

@@ -111,13 +111,23 @@ namespace TCTradeWrapperAPILib
                 string code = Get(p, "OPTCOMB_CODE"), message;
                 lock (Core.Sync)
                 {
-                    // Building needs each leg held on its side beyond what is combined already; a split needs that much combined.
-                    bool ok = volume > 0 && legs.All(leg =>
+                    // A split takes from the combination it names (by its combined symbol or a leg, of its code if given) that
+                    // holds that much: that combination's legs, sides and code.
+                    Dictionary<string, string> from = build ? null : combinations.LastOrDefault(c => c["BrokerID"] + "-" + c["Account"] == accountMask
+                        && c["CombSide"] == "1" && c["ExecType"] == "3" && (code == "" || c["OptCombCode"] == code) && Core.Legs(Get(p, "SYMBOL")).All(c["Symbol"].Split('^').Contains)
+                        && combinations.Where(o => o["BrokerID"] + "-" + o["Account"] == accountMask && o["ExecType"] == "3" && o["OptCombCode"] + o["Symbol"] + o["Sides"] == c["OptCombCode"] + c["Symbol"] + c["Sides"])
+                            .Sum(o => int.Parse(o["FilledQuantity"]) * (o["CombSide"] == "1" ? 1 : -1)) >= volume);
+                    if (from != null)
                     {
-                        int combined = Combined(accountMask, leg.Key, leg.Value, code);
+                        legs = from["Symbol"].Split('^').Select((s, n) => new KeyValuePair<string, int>(s, int.Parse(from["Sides"].Split('^')[n]))).ToList();
+                        code = from["OptCombCode"];
+                    }
+                    // Building needs each leg held on its side beyond what is combined already.
+                    bool ok = volume > 0 && (build ? legs.All(leg =>
+                    {
                         TradingCore.PositionData held = account.Positions.FirstOrDefault(h => h.Symbol == leg.Key && h.Side == leg.Value);
-                        return build ? held != null && held.Quantity - Combined(accountMask, leg.Key, leg.Value, null) >= volume : combined >= volume;
-                    });
+                        return held != null && held.Quantity - Combined(accountMask, leg.Key, leg.Value, null) >= volume;
+                    }) : from != null);
                     message = ok ? "OK" : build ? "Insufficient position" : "Insufficient combined position";
                     id = "C" + (combinations.Count + 1);
                     combinations.Add(new Dictionary<string, string>
