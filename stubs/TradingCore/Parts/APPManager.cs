@@ -321,7 +321,7 @@ namespace TCQuoteWrapperAPILib
         /// <summary>
         /// A general query. The two-step verification of a trade account's log-in ("VERTIFICATE" and
         /// "VERTIFICATE_DDA_CODE" with "ACCOUNT_MASK=...&amp;PASSWORD=code[&amp;EXPIRE=1]", "VERTIFICATE_DDA" and
-        /// "RESENDVERIFYCODE" to send a new code) goes to the trade-account service. The other queries (an account's
+        /// "RESENDVERIFYCODE" to send the code) goes to the trade-account service. The other queries (an account's
         /// option exercises, hold prompts and cover shortages at its log-in) find nothing the core holds, so nothing
         /// comes back on "GENERAL.QUERY.RETURN" (whose answers the launcher shows as prompts). Returns 0.
         /// </summary>
@@ -758,18 +758,20 @@ namespace TCTradeAccountAPILib
 
         /// <summary>
         /// An account with a phone in the data file's "TradeAccountTwoStep" ("BrokerID-Account": phone), not
-        /// trusted from an earlier verification, stays logging in: a code is sent to the phone (the core's
-        /// SMS gateway writes it to the log) and the member clients hear topic VERTIFICATE_RHQ_CODE
-        /// ("BrokerID-Account;phone;7D;0"). True when a code was asked.
+        /// trusted from an earlier verification, stays logging in: its verification is registered and the member
+        /// clients hear topic VERTIFICATE_RHQ_CODE ("BrokerID-Account;phone;7D;0"), whose window asks for the code
+        /// as it opens (RESENDVERIFYCODE, or VERTIFICATE_DDA), which sends it. True when a code was asked.
         /// </summary>
         private static bool AskVerification(AccountData investor)
         {
             JObject phones = DataFile.Section("TradeAccountTwoStep") as JObject;
             string phone = phones == null ? null : (string)phones[investor.Mask];
             lock (clients)
+            {
                 if (string.IsNullOrEmpty(phone) || trusted.Contains(investor.Mask))
                     return false;
-            SendCode(investor.Mask, phone);
+                pendingCodes[investor.Mask] = null;
+            }
             TCMemberLoginAPILib.MemberLoginAPI.Publish("VERTIFICATE_RHQ_CODE", 0, investor.Mask + ";" + phone + ";7D;0", null);
             return true;
         }
