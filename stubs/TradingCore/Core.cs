@@ -61,6 +61,8 @@ namespace TradingCore
         public int Side, OrderType, TimeInForce, PositionEffect, OrderQty, CumQty, LeavesQty, ExecType;
         public long Price, StopPrice, AvgPrice, TouchPrice = long.MinValue;
         public DateTime Time;
+        /// <summary>The place of its last fill among the core's fills (0: none), the order closed positions replay them in.</summary>
+        public long Filled;
         /// <summary>Group kind (3 OTO, 4 OTOCO) and the order whose fill this one waits for (the group's first order).</summary>
         public int GroupType;
         public string ParentID;
@@ -84,6 +86,7 @@ namespace TradingCore
         public static Dictionary<string, string> ExchangeRates = new Dictionary<string, string>();
         public static List<string> Holidays = new List<string>();
         private static int nextReport = 1;
+        private static long fills;
 
         /// <summary>Raised for each new or changed order, after the core's state is updated.</summary>
         public static event Action<OrderRecord> ExecutionReport;
@@ -221,12 +224,25 @@ namespace TradingCore
             return new[] { prefix + string.Join(".", first.Skip(3)) }.Concat(parts.Skip(1).Select(p => prefix + p)).ToArray();
         }
 
-        /// <summary>Fills the next part of an order that can fill now (called under Sync); false when it can't.</summary>
+        /// <summary>
+        /// Fills the next part of an order that can fill now (called under Sync); false when it can't. An IOC or FOK
+        /// order (time in force 2, 3) that can't fill at once is cancelled whole (a fill here takes the whole quantity
+        /// at the price, an iceberg's parts in turn), unless it is a stop or touch order not yet triggered or a group's
+        /// order waiting for its first order's fill; so is a group's order whose first order ended unfilled.
+        /// </summary>
         private static bool Step(OrderRecord order)
         {
             if (order.LeavesQty <= 0 || order.ExecType == Rejected || order.ExecType == Canceled)
                 return false;
             long fill = FillPrice(order);
+            OrderRecord parent = order.ParentID == null ? null : Orders.FirstOrDefault(o => o.ReportID == order.ParentID);
+            bool waiting = parent != null && parent.LeavesQty > 0 || new[] { 3, 4, 7, 8 }.Contains(order.OrderType) && !order.Triggered;
+            if (fill == long.MinValue && (parent != null && parent.LeavesQty == 0 && parent.CumQty == 0 || (order.TimeInForce == 2 || order.TimeInForce == 3) && !waiting))
+            {
+                order.LeavesQty = 0;
+                order.ExecType = Canceled;
+                return true;
+            }
             if (fill == long.MinValue)
                 return false;
             Fill(order, fill);
@@ -296,6 +312,7 @@ namespace TradingCore
             order.CumQty += qty;
             order.LeavesQty -= qty;
             order.ExecType = order.LeavesQty > 0 ? PartialFill : Trade;
+            order.Filled = ++fills;
             AccountData account = FindAccount(order.BrokerID, order.Account);
             foreach (Tuple<string, int, decimal?> leg in LegPrices(order))
             {

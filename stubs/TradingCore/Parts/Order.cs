@@ -58,15 +58,15 @@ namespace TCTradeWrapperAPILib
         }
 
         /// <summary>
-        /// The account's closed positions: its fills replayed in time order; a fill against the held side closes
-        /// that much at the average open price.
+        /// The account's closed positions: its fills replayed in the order they filled; a fill against the held side
+        /// closes that much at the average open price.
         /// </summary>
         private static List<ADIFutureClosedPosition> ClosedTrades(AccountData account)
         {
             List<ADIFutureClosedPosition> result = new List<ADIFutureClosedPosition>();
             Dictionary<string, int> net = account.Opening.ToDictionary(p => p.Symbol, p => p.Side == 1 ? p.Quantity : -p.Quantity);
             Dictionary<string, long> average = account.Opening.ToDictionary(p => p.Symbol, p => Core.ToLong(p.AvgPrice));
-            foreach (OrderRecord order in Core.Orders.Where(o => o.BrokerID == account.BrokerID && o.Account == account.Account && o.CumQty > 0).OrderBy(o => o.Time))
+            foreach (OrderRecord order in Core.Orders.Where(o => o.BrokerID == account.BrokerID && o.Account == account.Account && o.CumQty > 0).OrderBy(o => o.Filled))
             {
                 int held, sign = order.Side == 1 ? 1 : -1;
                 net.TryGetValue(order.Symbol, out held);
@@ -111,13 +111,23 @@ namespace TCTradeWrapperAPILib
                 string code = Get(p, "OPTCOMB_CODE"), message;
                 lock (Core.Sync)
                 {
-                    // Building needs each leg held on its side beyond what is combined already; a split needs that much combined.
-                    bool ok = volume > 0 && legs.All(leg =>
+                    // A split takes from the combination it names (by its combined symbol or a leg, of its code if given) that
+                    // holds that much: that combination's legs, sides and code.
+                    Dictionary<string, string> from = build ? null : combinations.LastOrDefault(c => c["BrokerID"] + "-" + c["Account"] == accountMask
+                        && c["CombSide"] == "1" && c["ExecType"] == "3" && (code == "" || c["OptCombCode"] == code) && Core.Legs(Get(p, "SYMBOL")).All(c["Symbol"].Split('^').Contains)
+                        && combinations.Where(o => o["BrokerID"] + "-" + o["Account"] == accountMask && o["ExecType"] == "3" && o["OptCombCode"] + o["Symbol"] + o["Sides"] == c["OptCombCode"] + c["Symbol"] + c["Sides"])
+                            .Sum(o => int.Parse(o["FilledQuantity"]) * (o["CombSide"] == "1" ? 1 : -1)) >= volume);
+                    if (from != null)
                     {
-                        int combined = Combined(accountMask, leg.Key, leg.Value, code);
+                        legs = from["Symbol"].Split('^').Select((s, n) => new KeyValuePair<string, int>(s, int.Parse(from["Sides"].Split('^')[n]))).ToList();
+                        code = from["OptCombCode"];
+                    }
+                    // Building needs each leg held on its side beyond what is combined already.
+                    bool ok = volume > 0 && (build ? legs.All(leg =>
+                    {
                         TradingCore.PositionData held = account.Positions.FirstOrDefault(h => h.Symbol == leg.Key && h.Side == leg.Value);
-                        return build ? held != null && held.Quantity - Combined(accountMask, leg.Key, leg.Value, null) >= volume : combined >= volume;
-                    });
+                        return held != null && held.Quantity - Combined(accountMask, leg.Key, leg.Value, null) >= volume;
+                    }) : from != null);
                     message = ok ? "OK" : build ? "Insufficient position" : "Insufficient combined position";
                     id = "C" + (combinations.Count + 1);
                     combinations.Add(new Dictionary<string, string>
@@ -128,8 +138,9 @@ namespace TCTradeWrapperAPILib
                         { "Symbol", string.Join("^", legs.Select(l => l.Key)) }, { "Sides", string.Join("^", legs.Select(l => l.Value)) }, { "SpreadType", code }
                     });
                 }
-                Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER, accountMask);
-                Tell((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, accountMask);
+                // The positions (7) after the combination positions (6): 011's ticket drops an account's list on a 6 with no items.
+                Tell(accountMask, (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER, (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION,
+                    (int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_REALTIME_POSITION);
             }
             else if (queryName == "COVER_LOCK")
             {
@@ -148,7 +159,7 @@ namespace TCTradeWrapperAPILib
                         { "UpdateTime", now }, { "ExecResult", ok ? "0" : "1" }, { "StatusMsg", ok ? "OK" : "Insufficient position" }, { "LockStatus", Get(p, "ACTIONTYPE") }
                     });
                 }
-                Tell((int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK, accountMask);
+                Tell(accountMask, (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK);
             }
             else if (queryName == "COVER_QTY")
             {
@@ -188,14 +199,15 @@ namespace TCTradeWrapperAPILib
         /// <summary>Raised with the kind and account mask of account data that changed: every trade API tells its client.</summary>
         private static event Action<int, string> AccountDataChanged;
 
-        /// <summary>Tells every connected trade API (in this process) that the kind of account data changed for the account.</summary>
-        private static void Tell(int dataType, string accountMask)
+        /// <summary>Tells every connected trade API (in this process) that the kinds of account data changed for the account, in turn.</summary>
+        private static void Tell(string accountMask, params int[] dataTypes)
         {
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 Action<int, string> handler = AccountDataChanged;
                 if (handler != null)
-                    handler(dataType, accountMask);
+                    foreach (int dataType in dataTypes)
+                        handler(dataType, accountMask);
             });
         }
 
@@ -420,8 +432,8 @@ namespace TCTradeWrapperAPILib
         public string UserName { get { return AccountName; } }
         public long BeginningBalance { get { return Money(a => a.Balance); } }
         public long EndingBalance { get { return BeginningBalance; } }
-        /// <summary>Balance plus the positions' open profit at the last prices.</summary>
-        public long TotalEquity { get { return Money(a => a.Balance + a.Positions.Sum(p => SymbolParts.OpenProfit(p))); } }
+        /// <summary>Balance plus the profit of the positions closed and the open positions' profit at the last prices.</summary>
+        public long TotalEquity { get { return Money(a => a.Balance + CTCTradeAPIEx.ClosedProfit(a) + a.Positions.Sum(p => SymbolParts.OpenProfit(p))); } }
         /// <summary>The profit of the positions closed (by the fills replayed).</summary>
         public long GrossPL { get { return Money(a => CTCTradeAPIEx.ClosedProfit(a)); } }
         public long TransactDate { get { return long.Parse(DateTime.Now.ToString("yyyyMMdd")); } }
