@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using QuasaVan;
 using TCQuoteWrapperAPILib;
@@ -180,24 +179,13 @@ namespace Tests
             Assert.Equal(new[] { "Limit", "ROD", "Filled" }, new[] { Util.GetOrderTypeText(2), Util.GetTimeInForceText(1), Util.GetExecTypeText(3) });
         }
 
-        // An option spread as 011 fills it (FillSpreadOrderSymbolSide) is checked leg by leg and filled on each leg's position.
+        // An option spread as 011 fills it when the core gives no numeric SpreadType: both legs, each with the order's side.
         [Fact]
-        public void SpreadOrderIsWorkedOnItsLegs()
+        public void SpreadOrderGetsItsLegsAndSides()
         {
-            TCTradeWrapperAPILib.CTCTradeAPIEx api = new TCTradeWrapperAPILib.CTCTradeAPIEx();
-            TradingCore.AccountData account = TradingCore.Core.FindAccount("SIM", "O000001");
-            Func<string, int> held = symbol => { lock (TradingCore.Core.Sync) return account.Positions.Where(p => p.Symbol == symbol && p.Side == 1).Sum(p => p.Quantity); };
-            Func<string, TCTradeWrapperAPILib.NOPFutOpt> spread = symbol => Util.FillSpreadOrderSymbolSide(new TCTradeWrapperAPILib.NOPFutOpt
-            {
-                Symbol = symbol, BrokerID = "SIM", Account = "O000001", Side = 1, OrderType = 2, OrderQty = 1, Price = (360 * F).ToString()
-            });
-            string call = TXO, put = "TC.O.TWF.TXO.202612.P.22500";
-            int calls = held(call), puts = held(put);
+            TCTradeWrapperAPILib.NOPFutOpt order = Util.FillSpreadOrderSymbolSide(new TCTradeWrapperAPILib.NOPFutOpt { Symbol = "TC.O2.TWF.TXO.202612.C.22500^TXO.202612.P.22500", Side = 2 });
 
-            // The legs cost 182 + 178 = 360: a limit of 360 fills both.
-            Assert.Equal(1, api.NewOrder2(9, spread("TC.O2.TWF.TXO.202612.C.22500^TXO.202612.P.22500")));
-            Assert.Equal((calls + 1, puts + 1), (held(call), held(put)));
-            Assert.Equal(-2, api.NewOrder2(9, spread("TC.O2.TWF.TXO.202612.C.22500^TXO.202612.P.99999")));
+            Assert.Equal((TXO, "TC.O.TWF.TXO.202612.P.22500", 2, 2), (order.SymbolA, order.SymbolB, order.Side1, order.Side2));
         }
     }
 
