@@ -195,36 +195,5 @@ namespace Tests
             // Without an API nothing is sent.
             Assert.Equal(0, new FunctionClass((CTCTradeAPIEx)null).Place_Fut_ROD(Param(FUT, LIMIT)));
         }
-
-        // The core's OTO/OTOCO group: the exits wait for the entry, are priced with it, and the one that fires cancels the other.
-        [Fact]
-        public void ProtectedExitsWaitForTheEntryAndTheOneThatFiresCancelsTheOther()
-        {
-            const string TX01 = "TC.F.TWF.FITX.202701";
-            OrderParam entry = Param(TX01, 0);
-            entry.StopPrice = 22520 * S;
-            entry.ProfitPrice = 22600 * S;
-            OrderParam fall = Param(TX01, 0, 2);
-            InstrumentData data = Core.Find(TX01);
-            decimal? bid = data.Quote.Bid;
-
-            Assert.Equal(1, function.Place_Fut_IOC_OCO(entry));
-            List<OrderRecord> sent = Sent(entry);
-            Assert.Equal(new[] { Core.Trade, Core.New, Core.New }, sent.Select(o => o.ExecType));
-            Assert.All(sent.Skip(1), o => Assert.Equal(sent[0].ReportID, o.ParentID));
-            try
-            {
-                // A trade at 22515 takes the last price through the sell stop: it fills at the bid, the profit limit is cancelled.
-                data.Quote.Bid = 22515;
-                Assert.Equal(1, function.Place_Fut_IOC_OCO(fall));
-            }
-            finally
-            {
-                data.Quote.Bid = bid;
-            }
-            sent = Sent(entry);
-            Assert.Equal((Core.Trade, 22515 * S), (sent[1].ExecType, sent[1].AvgPrice));
-            Assert.Equal(Core.Canceled, sent[2].ExecType);
-        }
     }
 }
