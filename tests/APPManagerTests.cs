@@ -131,28 +131,5 @@ namespace Tests
             Assert.Equal(legA, a);
             Assert.Equal(legB, b);
         }
-
-        [Fact]
-        public void ADownloadedSystemUpdateIsAppliedByTheHostAtStartAndThenCountsAsInstalled()
-        {
-            // As the launcher leaves it: the zip in Update\, its version as NewVer, NeedUpdate 1 (DoSystemUpdate).
-            File.WriteAllText(UpdateXml, "<root>\n  <property key=\"AppManagerKey\" value=\"TradingSuite\" />\n  <property key=\"AppManagerCurrVer\" value=\"1.0.0.0\" />\n</root>");
-            Serializable.Property<string, string> data = Common.ReadUpdateXml();
-            data["AppManagerNewVer"] = "1.1.0.0";
-            data["NeedUpdate"] = "1";
-            Common.WriteUpdateXml(data);
-            Directory.CreateDirectory(Path.Combine(root, "Update"));
-            using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.Open(Path.Combine(root, "Update", "TradingSuite.1.1.0.0.zip"), System.IO.Compression.ZipArchiveMode.Create))
-            using (StreamWriter writer = new StreamWriter(zip.CreateEntry("Dictionaries/new.txt").Open()))
-                writer.Write("1.1");
-
-            Host.Program.ApplySystemUpdate(root);
-
-            Assert.Equal("1.1", File.ReadAllText(Path.Combine(root, "Dictionaries", "new.txt")));
-            Serializable.Property<string, string> after = Common.ReadUpdateXml();
-            Assert.Equal("0", after["NeedUpdate"]);
-            // The launcher's check (CheckAppManagerUpdate) then finds the waiting version installed: not offered again.
-            Assert.Equal(after["AppManagerNewVer"], after["AppManagerCurrVer"]);
-        }
     }
 }

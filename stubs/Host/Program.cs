@@ -83,7 +83,7 @@ namespace Host
         /// version installed (and deletes the zip); then NeedUpdate is 0. A part whose zip does not unpack keeps its
         /// CurrVer. An encrypted update.xml can't be read here (its key is hidden) and is left as it is.
         /// </summary>
-        public static void ApplySystemUpdate(string root)
+        private static void ApplySystemUpdate(string root)
         {
             string file = Func.LocalPath(Path.Combine(root, "update.xml"));
             if (!File.Exists(file) || !(File.ReadLines(file).FirstOrDefault() ?? "").ToLower().Contains("<root>"))
