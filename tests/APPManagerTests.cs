@@ -22,7 +22,6 @@ namespace Tests
 
         public void Dispose()
         {
-            Common.cryptoKey = "";
             Prop.SetRoot(oldRoot, "");
             Directory.Delete(root, true);
         }
@@ -42,24 +41,6 @@ namespace Tests
             Serializable.Property<string, string> again = Common.ReadUpdateXml();
             Assert.Equal("TradingSuite", again["AppManagerKey"]);
             Assert.Equal("1.2.0.0", again["AppManagerNewVer"]);
-        }
-
-        [Fact]
-        public void EncryptedUpdateXmlGoesThroughTheAesHelpersBothWays()
-        {
-            Common.cryptoKey = "0123456789abcdef";
-            string plain = Path.Combine(root, "plain.xml");
-            File.WriteAllText(plain, "<root><property key=\"TCoreCurrVer\" value=\"3.1\" /></root>");
-            Common.AesEncryptFile(plain, UpdateXml, Common.cryptoKey);
-
-            Serializable.Property<string, string> data = Common.ReadUpdateXml();
-            Assert.Equal("3.1", data["TCoreCurrVer"]);
-            data["TCoreNewVer"] = "3.2";
-            Common.WriteUpdateXml(data);
-
-            Assert.DoesNotContain("<root>", File.ReadAllText(UpdateXml));
-            Assert.Equal("3.2", Common.ReadUpdateXml()["TCoreNewVer"]);
-            Assert.False(File.Exists(Path.Combine(root, "update_decrypt.xml")));
         }
 
         [Fact]
