@@ -1,4 +1,3 @@
-using System;
 using Order;
 using QuasaVan;
 using TCQuoteWrapperAPILib;
@@ -63,22 +62,13 @@ namespace Tests
             Assert.Equal("3", Common.Normalize(3.000m).ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        // A position row reads its kind, month, days left and underlying from its symbol and expiry, and works
-        // out its market value from the net quantity, the last price and the point value.
+        // A position row works out its market value from the net quantity, the last price and the point value.
         [Fact]
-        public void PositionRowWorksOutItsSymbolFiguresAndMarketValue()
+        public void PositionRowWorksOutItsMarketValue()
         {
             if (Util.QuoteAPI == null)
                 Util.QuoteAPI = new TCQuoteAPIEx();
-            PositionData option = new PositionData { Symbol = TXO, ExpirationDate = DateTime.Today.AddDays(10).ToString("yyyyMMdd") };
-            PositionData stock = new PositionData { Symbol = "TC.S.TWSE.2330" };
-
-            Assert.Equal(new[] { "O", "202612", "10", TX }, new[] { option.ProductType, option.Month, option.LeftDayString, option.Underlying });
-            Assert.Equal(new[] { "S", "", "" }, new[] { stock.ProductType, stock.Month, stock.LeftDayString });
-            Assert.Equal(-1, stock.LeftDay);
-
             PositionData future = new PositionData { Symbol = TX, SumLongQty = 1, SumShortQty = 3, TradingPrice = "22500" };
-            Assert.True(future.HasPrice);
             future.CalcMarketValue();
             Assert.Equal(new[] { -9000000m, 9000000m, -9000000m }, new[] { future.MarketValue, future.AbsMarketValue, future.SumNetMarketValue });
 

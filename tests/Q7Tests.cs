@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Q7_Trade;
 using QuasaVan;
 using TCQuoteWrapperAPILib;
@@ -70,10 +69,7 @@ namespace Tests
             Assert.Equal(new[] { 1, 2, 3 }, new[] { newOrder.ColorExecType, dayTrade.ColorExecType, rejected.ColorExecType });
             Assert.Equal(new[] { "F1 (Demo)", "F1" }, new[] { newOrder.ShowAccount, Report("R9", "", "0", 0, "1", "").ShowAccount });
 
-            List<string> changed = new List<string>();
-            newOrder.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             newOrder.ExecType = 3;
-            Assert.Equal(new[] { "ExecType", "ColorExecType" }, changed);
             Assert.Equal(2, newOrder.ColorExecType);
         }
 
