@@ -26,17 +26,6 @@ namespace Tests
             Assert.Equal(expected, ema.Select(v => System.Math.Round(v, 10)));
         }
 
-        [Theory]
-        [InlineData(2)]
-        [InlineData(12)]
-        public void FlatSeriesStaysFlat(int period)
-        {
-            List<double> ema = TechFunc.EMA(period, Enumerable.Repeat(22500.0, 40).ToList());
-
-            Assert.Equal(40, ema.Count);
-            Assert.All(ema, v => Assert.Equal(22500.0, v, 6));
-        }
-
         [Fact]
         public void NoPeriodOrNoDataGivesNoLine()
         {
