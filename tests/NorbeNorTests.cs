@@ -1,4 +1,3 @@
-using NetMQ;
 using Newtonsoft.Json.Linq;
 using NorbeNor;
 using NorbeNorPeer;
@@ -62,9 +61,6 @@ namespace Tests
                     // The finalizer would Abort listener threads, which .NET 10 does not support.
                     GC.SuppressFinalize(Com);
                     Peer.Dispose();
-                    // A listener thread stays in its 20 s receive after Logout; ending NetMQ's context
-                    // ends it (the tests of this class run one at a time, and no other class uses NetMQ).
-                    NetMQConfig.Cleanup(false);
                 }
             }
         }

@@ -138,12 +138,13 @@ namespace NorbeNor
                 dictPriraDorSystem.Remove(SystemName);
                 dictSystemToAccount.Remove(SystemName);
 
-                // Disposing the subscriber and removing its entry ends SubClientThread. Its
-                // blocked receive throws, the exception is swallowed, and the loop exits on the
-                // ContainsKey check.
+                // Removing the subscriber's entry ends SubClientThread, which disposes the socket it
+                // receives on (a NetMQ socket disposed from another thread while one receives on it
+                // breaks NetMQ's I/O thread); one whose thread never started is disposed here.
                 if (dictSubscriber.ContainsKey(SystemName))
                 {
-                    dictSubscriber[SystemName].Dispose();
+                    if (!dictPriraDorSystemToSubThread.ContainsKey(SystemName))
+                        dictSubscriber[SystemName].Dispose();
                     dictSubscriber.Remove(SystemName);
                 }
 
@@ -666,8 +667,9 @@ namespace NorbeNor
             _logger.Info("SubClientThread Start. system=" + SystemName);
             while (true)
             {
-                // The loop ends once DelPriraDor has removed this system's subscriber.
-                if(!dictSubscriber.ContainsKey(SystemName))
+                // The loop ends once DelPriraDor has removed this system's subscriber (or a new
+                // Connect has replaced it).
+                if(!dictSubscriber.TryGetValue(SystemName, out SubscriberSocket current) || current != subscriber)
                 {
                     break;
                 }
@@ -772,6 +774,7 @@ namespace NorbeNor
                 }
             }
 
+            subscriber.Dispose();
             _logger.Info("SubClientThread End. system=" + SystemName);
         }
 
