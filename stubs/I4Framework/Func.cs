@@ -72,20 +72,31 @@ namespace I4Framework
             return Path.DirectorySeparatorChar == '\\' ? path : path.Replace('\\', Path.DirectorySeparatorChar);
         }
 
+        private static readonly Dictionary<string, DateTime> storeTimes = new Dictionary<string, DateTime>();
+
+        /// <summary>
+        /// The file's store, taken again when the file changed on disk since it was read (the launcher and each app
+        /// process share the files), so that a read sees and a write keeps what another process stored.
+        /// </summary>
         private static Serializable.Property<string, string> Store(string file)
         {
             file = LocalPath(file);
             lock (stores)
             {
                 Serializable.Property<string, string> store;
+                DateTime time = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue, read;
                 if (!stores.TryGetValue(file, out store))
+                    stores[file] = store = new Serializable.Property<string, string>();
+                else if (storeTimes.TryGetValue(file, out read) && read == time)
+                    return store;
+                lock (store)
                 {
-                    store = new Serializable.Property<string, string>();
+                    store.Clear();
                     if (File.Exists(file))
                         using (XmlReader reader = XmlReader.Create(file))
                             store.ReadXml(reader);
-                    stores[file] = store;
                 }
+                storeTimes[file] = time;
                 return store;
             }
         }
