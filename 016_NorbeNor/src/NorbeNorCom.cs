@@ -684,9 +684,9 @@ namespace NorbeNor
 
                     if (!bRecv)
                     {
-                        // If Logout already removed the system, the thread exits without raising
-                        // "-1".
-                        if (GetPriraDor(SystemName) != null)
+                        // Only while this subscriber is still the system's current one does the
+                        // timeout raise "-1" and drop the system; otherwise the thread just exits.
+                        if (dictSubscriber.TryGetValue(SystemName, out current) && current == subscriber)
                         {
                             //強迫UI Refresh
                             if (OnConnectionStatus != null)
@@ -701,6 +701,11 @@ namespace NorbeNor
                 catch (Exception)
                 {
 
+                }
+                // What arrives after Logout or a new Connect replaced this subscriber is not handled.
+                if (!dictSubscriber.TryGetValue(SystemName, out current) || current != subscriber)
+                {
+                    break;
                 }
                 _logger.Info(strData);
                 if (!string.IsNullOrEmpty(strData))
