@@ -352,11 +352,12 @@ namespace TCTradeWrapperAPILib
         public string CallPut { get { return SymbolParts.Part(Symbol, 5); } }
         public long StrikePrice { get { return SymbolParts.Strike(Symbol); } }
 
+        /// <summary>The currency of the symbol's instrument, for a combination that of its first leg.</summary>
         public string CurrencyToSystem
         {
             get
             {
-                InstrumentData data = Core.Find(Symbol);
+                InstrumentData data = Core.Find(Core.Legs(Symbol).FirstOrDefault());
                 string currency;
                 return data != null && data.Info.TryGetValue("Currency", out currency) ? currency : "";
             }
