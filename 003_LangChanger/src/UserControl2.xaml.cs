@@ -56,9 +56,9 @@ namespace LangChanger
         private void combobox_lang_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             string activeCultureId = (combobox_lang.SelectedItem as ComboBoxItem).Tag.ToString();
-            // "zh-CHS" is stored as an empty value, which the constructor treats as "select the
+            // "zh-CN" is stored as an empty value, which the constructor treats as "select the
             // first entry".
-            if (activeCultureId == "zh-CHS")
+            if (activeCultureId == "zh-CN")
                 activeCultureId = "";
             Func.SetAppProperty("P05", activeCultureId);
         }
