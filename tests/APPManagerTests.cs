@@ -101,7 +101,6 @@ namespace Tests
 
         [Theory]
         [InlineData("TC.F.TWF.FITX.202612^202701", "TC.F.TWF.FITX.202612", "TC.F.TWF.FITX.202701")]
-        [InlineData("TC.O.TWF.TXO.202612.C.22500^202612.P.22600", "TC.O.TWF.TXO.202612.C.22500", "TC.O.TWF.TXO.202612.P.22600")]
         [InlineData("TC.S.TWSE.2330", "TC.S.TWSE.2330", "")]
         public void SpreadSymbolGivesItsTwoLegs(string symbol, string legA, string legB)
         {

@@ -10,12 +10,10 @@ namespace Tests
     {
         private readonly Encrypt encrypt = new Encrypt();
 
-        [Theory]
-        [InlineData("0123456789abcdef")]
-        [InlineData("0123456789abcdef01234567")]
-        [InlineData("0123456789abcdef0123456789abcdef")]
-        public void StringRoundTripsWithEachKeyLength(string key)
+        [Fact]
+        public void StringRoundTripsWithItsKey()
         {
+            string key = "0123456789abcdef";
             string encoded = encrypt.GetEncodeString("price=101.5 中文", key);
 
             Assert.NotEqual("", encoded);

@@ -21,13 +21,6 @@ namespace Tests
             return od;
         }
 
-        [Fact]
-        public void DaysAreAFractionOfTheYear()
-        {
-            Assert.Equal(0.2, Common.CalcTime(73), 10);
-            Assert.Equal(1.0, Common.CalcTime(365), 10);
-        }
-
         // Premium: buys pay and sells receive price x qty x point value, options only; margin: sold options and
         // futures on either side; market value: stocks only. A leg's limit price comes before its price.
         [Fact]

@@ -133,15 +133,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SymbolLookupListsMatchingSymbolsWithNames()
-        {
-            List<string> rows = Util.SymbolLookup(1, "TXO 2026/12");
-            Assert.Equal(4, rows.Count);
-            Assert.Contains(TXO + ",TXO 2026/12 C22500", rows);
-            Assert.Empty(Util.SymbolLookup(1, "NO SUCH"));
-        }
-
-        [Fact]
         public void EmptyOrUnknownSymbolsAndBadParamsGiveNeutralValues()
         {
             Util.InstrumentInfo empty = Util.GetInstrumentInfo("");

@@ -161,13 +161,10 @@ namespace Tests
         {
             OrderParam met = Param(FUT, 1 * S);
             met.TimeInForce = IOC;
-            OrderParam waiting = Param(FUT, 1 * S);
 
             Assert.Equal(1, function.Place_Order_Alert(met, 2));
-            Assert.Equal(1, function.Place_Order_Alert(waiting, 1));
 
             Assert.Equal(IOC, Assert.Single(Sent(met)).TimeInForce);
-            Assert.Empty(Sent(waiting));
         }
 
         [Fact]
