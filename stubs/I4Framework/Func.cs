@@ -84,7 +84,7 @@ namespace I4Framework
             lock (stores)
             {
                 Serializable.Property<string, string> store;
-                DateTime time = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue, read;
+                DateTime time = File.GetLastWriteTimeUtc(file), read; // 1601-01-01 for a file that isn't there
                 if (!stores.TryGetValue(file, out store))
                     stores[file] = store = new Serializable.Property<string, string>();
                 else if (storeTimes.TryGetValue(file, out read) && read == time)
