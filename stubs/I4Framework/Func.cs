@@ -93,8 +93,10 @@ namespace I4Framework
                 {
                     store.Clear();
                     if (File.Exists(file))
-                        using (XmlReader reader = XmlReader.Create(file))
-                            store.ReadXml(reader);
+                        using (FileStream stream = Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            if (stream.Length > 0) // empty only while another process is making it
+                                using (XmlReader reader = XmlReader.Create(stream))
+                                    store.ReadXml(reader);
                 }
                 storeTimes[file] = time;
                 return store;
@@ -116,12 +118,31 @@ namespace I4Framework
             Serializable.Property<string, string> store = Store(file);
             lock (store)
             {
-                store[key] = value ?? "";
                 string path = LocalPath(file);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                using (XmlWriter writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true }))
-                    store.WriteXml(writer);
+                using (FileStream stream = Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+                {
+                    store.Clear();
+                    if (stream.Length > 0)
+                        using (XmlReader reader = XmlReader.Create(stream))
+                            store.ReadXml(reader);
+                    store[key] = value ?? "";
+                    stream.SetLength(0);
+                    using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Indent = true }))
+                        store.WriteXml(writer);
+                }
             }
+        }
+
+        /// <summary>
+        /// Opens a property file as a write (held alone, its contents taken again inside the hold) or a read (shared
+        /// with reads) needs it; while another process holds it, waits a moment and tries again.
+        /// </summary>
+        private static FileStream Open(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            for (int tries = 1; ; tries++)
+                try { return new FileStream(path, mode, access, share); }
+                catch (IOException e) when (e.GetType() == typeof(IOException) && tries < 500) { System.Threading.Thread.Sleep(10); }
         }
 
         /// <summary>Forgets the loaded stores, so that the next read takes the files again (after the paths change).</summary>
