@@ -94,9 +94,7 @@ namespace I4Framework
                     store.Clear();
                     if (File.Exists(file))
                         using (FileStream stream = Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
-                            if (stream.Length > 0) // empty only while another process is making it
-                                using (XmlReader reader = XmlReader.Create(stream))
-                                    store.ReadXml(reader);
+                            Load(store, stream);
                 }
                 storeTimes[file] = time;
                 return store;
@@ -123,15 +121,21 @@ namespace I4Framework
                 using (FileStream stream = Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
                 {
                     store.Clear();
-                    if (stream.Length > 0)
-                        using (XmlReader reader = XmlReader.Create(stream))
-                            store.ReadXml(reader);
+                    Load(store, stream);
                     store[key] = value ?? "";
                     stream.SetLength(0);
                     using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Indent = true }))
                         store.WriteXml(writer);
                 }
             }
+        }
+
+        /// <summary>Adds the keys of a property file to its store; a file is empty only while another process is making it.</summary>
+        private static void Load(Serializable.Property<string, string> store, Stream stream)
+        {
+            if (stream.Length > 0)
+                using (XmlReader reader = XmlReader.Create(stream))
+                    store.ReadXml(reader);
         }
 
         /// <summary>
