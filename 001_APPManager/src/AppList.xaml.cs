@@ -212,11 +212,11 @@ namespace APPManager
                     else
                     {
                         // Exit code 255 is not treated as a crash, but it still shows the alert
-                        // dialog. That dialog is modal and runs directly in this handler, not
-                        // through the dispatcher.
+                        // dialog. That dialog is modal and is posted to the dispatcher, because
+                        // windows must be created on the dispatcher thread.
                         if (process.ExitCode == 255)
                         {
-                            ShowCrashOrderAlertMessage();
+                            base.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(ShowCrashOrderAlertMessage));
                         }
                     }
                 }
@@ -689,9 +689,9 @@ namespace APPManager
                     string text3 = I4Framework.Prop.AppRootPath + "mctraderlib.zip";
                     if (System.IO.File.Exists(text2))
                     {
-                        // File.Copy does not overwrite here. A leftover zip from an interrupted
-                        // run makes it throw, and the whole unpack is then skipped.
-                        System.IO.File.Copy(text2, text3);
+                        // File.Copy overwrites here, so a leftover zip from an interrupted run
+                        // is replaced.
+                        System.IO.File.Copy(text2, text3, true);
                     }
                     if (System.IO.File.Exists(text3))
                     {
@@ -700,14 +700,15 @@ namespace APPManager
                             "[UnzipMC] upzip " + text3
                         });
                         text = I4Framework.Prop.AppRootPath + "7z\\7z.exe";
-                        // The zip is named relative to the working directory, not AppRootPath, so
-                        // extraction depends on the process working directory. "-y" answers every
+                        // The zip is named relative to the working directory, which is set to
+                        // AppRootPath. "-y" answers every
                         // prompt with yes, and "-p" passes the archive password.
                         Process process = new Process
                         {
                             StartInfo = 
                             {
                                 FileName = text,
+                                WorkingDirectory = I4Framework.Prop.AppRootPath,
                                 Arguments = string.Concat(new string[]
                                 {
                                     "x mctraderlib.zip -o\"",
@@ -750,7 +751,7 @@ namespace APPManager
                 string text2 = I4Framework.Prop.AppRootPath + "mctraderlib2.zip";
                 if (System.IO.File.Exists(text))
                 {
-                    System.IO.File.Copy(text, text2);
+                    System.IO.File.Copy(text, text2, true);
                 }
                 if (System.IO.File.Exists(text2))
                 {
@@ -764,6 +765,7 @@ namespace APPManager
                         StartInfo = 
                         {
                             FileName = text3,
+                            WorkingDirectory = I4Framework.Prop.AppRootPath,
                             Arguments = string.Concat(new string[]
                             {
                                 "x mctraderlib2.zip -o\"",
