@@ -24,6 +24,12 @@ namespace APPManager.Download
         private string name = "";
         public string version = "";
 
+        private static string VersionOrEmpty(Dictionary<string, string> versions, string key)
+        {
+            string value;
+            return versions.TryGetValue(key, out value) ? value : "";
+        }
+
         /// <summary>
         /// Returns a map from package id to server version. On any failure it returns an empty map,
         /// never null, so callers cannot tell "no packages" from "request failed".
@@ -184,9 +190,8 @@ namespace APPManager.Download
                                         string pdata_alias = "PermanentData";
                                         string files_alias = "Files";
 
-                                        // Without update.xml both local keys stay empty. No
-                                        // package then counts as local, and the lookups by local
-                                        // key further down throw.
+                                        // Without update.xml both local keys stay empty, and no
+                                        // package then counts as local.
                                         if (File.Exists(updatefile))
                                         {
                                             Property<string, string> xml = Common.ReadUpdateXml();
@@ -348,23 +353,21 @@ namespace APPManager.Download
                                             Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
                                         }
 
-                                        // These lookups need the server to have returned the
-                                        // AppManager, TCore, PermanentData and Files entries for
-                                        // the local keys. If any is missing, KeyNotFoundException
-                                        // makes the whole call return an empty map, even though
-                                        // the dictionaries above are already filled.
-                                        update_info = update_info.Replace("[AppManager]",     local_appm + " " + result[local_appm]);
-                                        update_info = update_info.Replace("[TCore]",          local_tcore + " " + result[local_tcore]);
-                                        update_info = update_info.Replace("[PermanentData]",  local_appm + ".PermanentData " + result[local_appm + ".PermanentData"]);
-                                        update_info = update_info.Replace("[Files]",          local_appm + ".Files " + result[local_appm + ".Files"]);
+                                        // An AppManager, TCore, PermanentData or Files entry the
+                                        // server did not return for the local keys gives an empty
+                                        // version in these titles.
+                                        update_info = update_info.Replace("[AppManager]",     local_appm + " " + VersionOrEmpty(result, local_appm));
+                                        update_info = update_info.Replace("[TCore]",          local_tcore + " " + VersionOrEmpty(result, local_tcore));
+                                        update_info = update_info.Replace("[PermanentData]",  local_appm + ".PermanentData " + VersionOrEmpty(result, local_appm + ".PermanentData"));
+                                        update_info = update_info.Replace("[Files]",          local_appm + ".Files " + VersionOrEmpty(result, local_appm + ".Files"));
 
-                                        ainfo = local_appm    + " " + result[local_appm];
-                                        tinfo = local_tcore   + " " + result[local_tcore];
+                                        ainfo = local_appm    + " " + VersionOrEmpty(result, local_appm);
+                                        tinfo = local_tcore   + " " + VersionOrEmpty(result, local_tcore);
                                         // PermanentData and Files titles are built from the
                                         // AppManager key, for example key "X" at version 1.2 gives
                                         // "X.PermanentData 1.2".
-                                        pinfo = local_appm    + ".PermanentData " + result[local_appm + ".PermanentData"];
-                                        finfo = local_appm    + ".Files " + result[local_appm + ".Files"];
+                                        pinfo = local_appm    + ".PermanentData " + VersionOrEmpty(result, local_appm + ".PermanentData");
+                                        finfo = local_appm    + ".Files " + VersionOrEmpty(result, local_appm + ".Files");
 
                                         // A title is set only when that package changed. Entries
                                         // from earlier checks stay in place and are not cleared
