@@ -76,8 +76,11 @@ namespace APPManager.Download
                 do_update2 = false;
                 do_update3 = false;
                 do_update4 = false;              
+                Action afterCheck = null;
                 Thread thread_update = new Thread(delegate()
                 {                    
+                    try
+                    {
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, "CheckTCoreUpdateSync start thread");
 
                     //讀進update.xml
@@ -297,7 +300,6 @@ namespace APPManager.Download
                         !results.ContainsKey(PermanentDataKey))
                     {
                         Func.SystemLogger(Define.LogStatus.DEBUG, this,"[CheckAvailableTC] update key not found");
-                        MainContent.flag_CheckUpdate_0 = true;
                         return ;
                     }
 
@@ -368,13 +370,26 @@ namespace APPManager.Download
                         do_update4 = MainContent.CompareVersion(FilesServerVer, FilesCurrVer);
                     }
 
-                    //通知主線程下載好了
-                    MainContent.flag_CheckUpdate_0 = true;
-                    
+                    }
+                    catch (Exception ex)
+                    {
+                        Func.SystemLogger(Define.LogStatus.ERROR, this,
+                            ex.Message + Environment.NewLine + ex.StackTrace);
+                    }
+                    finally
+                    {
+                        // The rest of the check runs on the UI thread once these results are
+                        // in, queued ahead of the update dialog that waits for the flag.
+                        Application.Current.Dispatcher.BeginInvoke(afterCheck);
+                        //通知主線程下載好了
+                        MainContent.flag_CheckUpdate_0 = true;
+                    }
                 });
                 thread_update.SetApartmentState(ApartmentState.MTA);
-                thread_update.Start();
-
+                afterCheck = delegate
+                {
+                try
+                {
                 if (do_update0)
                 {
                     // 判斷工具版本是否要執行更新
@@ -533,6 +548,15 @@ namespace APPManager.Download
                         }
                     }
                 }
+                }
+                catch (Exception e)
+                {
+                    Func.SystemLogger(Define.LogStatus.ERROR, this,
+                        e.Message + Environment.NewLine + e.StackTrace);
+                    MainContent.RestoreUpdateXml();
+                }
+                };
+                thread_update.Start();
             }
 
             catch (Exception e)
@@ -934,6 +958,10 @@ namespace APPManager.Download
             }
             catch (Exception e)
             {
+                if (Common._readerWriterLock_updateXml.IsWriterLockHeld)
+                {
+                    Common._readerWriterLock_updateXml.ReleaseWriterLock();
+                }
                 Func.SystemLogger(Define.LogStatus.ERROR, this, 
                     e.Message + Environment.NewLine + e.StackTrace);
             }
