@@ -177,6 +177,7 @@ namespace APPManager
         {
             try
             {
+                this.tvm2.Trees.Clear();
                 List<string> exist = new List<string>();
 
                 foreach (var key in APPManager.SystemManager.TradeAccount.hash_trade_account.Keys.Cast<string>().ToList())
@@ -520,12 +521,6 @@ namespace APPManager
                     _window.ShowDialog();
                     return;
                 }
-                // Runs only when the name differs from the one the window was opened with. The old
-                // section gets a null key and value before the new section is written.
-                if(this.group_name != key)
-                {
-                    Common.WriteString(this.group_name, null, null, iniPath);
-                }
 
 
                 
@@ -578,6 +573,14 @@ namespace APPManager
                         product_ini += item1.Id + ",,;";
                         productsymbol_ini += writeproductsymbol(param1, item1.Id) + ";";
                     }
+                }
+
+                // Runs only when the name differs from the one the window was opened with. The old
+                // section gets a null key and value before the new section is written, and only
+                // after both trees were walked.
+                if(this.group_name != key)
+                {
+                    Common.WriteString(this.group_name, null, null, iniPath);
                 }
 
                 //將資料寫入ini
