@@ -255,6 +255,8 @@ namespace APPManager
             }
             catch (Exception ex)
             {
+                if (Common._readerWriterLock_updateXml.IsWriterLockHeld)
+                    Common._readerWriterLock_updateXml.ReleaseWriterLock();
                 Func.SystemLogger(Define.LogStatus.ERROR, Application.Current, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
