@@ -47,7 +47,7 @@ using System.DirectoryServices.AccountManagement;
                 // start with.
                 object tcoreRootData = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\JALRELOR\" + TCSystemName, "TCore", "");
                 string tcoreDirPath = "";
-                if (tcoreRootData != null)
+                if (tcoreRootData != null && tcoreRootData.ToString() != "")
                 {
                     DirectoryInfo dinfo = new DirectoryInfo(tcoreRootData.ToString());
                     tcoreDirPath = dinfo.Parent.FullName;
@@ -93,7 +93,7 @@ using System.DirectoryServices.AccountManagement;
                             {
                                 // A TCore match needs both the process-name prefix and a path
                                 // under the directory taken from the registry, or under
-                                // AppRootPath when the key is missing.
+                                // AppRootPath when the key or its value is missing.
                                 if (item.Process.ProcessName.StartsWith(name) && item.Path != null && item.Path.StartsWith(tcoreDirPath))
                                 {
                                     return true;
@@ -384,7 +384,7 @@ using System.DirectoryServices.AccountManagement;
 
                     object tcoreRootData = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\JALRELOR\" + TCSystemName, "TCore", "");
                     string tcoreDirPath = "";
-                    if (tcoreRootData != null)
+                    if (tcoreRootData != null && tcoreRootData.ToString() != "")
                     {
                         DirectoryInfo dinfo = new DirectoryInfo(tcoreRootData.ToString());
                         tcoreDirPath = dinfo.Parent.FullName;
@@ -537,7 +537,7 @@ using System.DirectoryServices.AccountManagement;
 
                 object tcoreRootData = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\JALRELOR\" + TCSystemName, "TCore", "");
                 string tcoreDirPath = "";
-                if (tcoreRootData != null)
+                if (tcoreRootData != null && tcoreRootData.ToString() != "")
                 {
                     DirectoryInfo dinfo = new DirectoryInfo(tcoreRootData.ToString());
                     tcoreDirPath = dinfo.Parent.FullName;
