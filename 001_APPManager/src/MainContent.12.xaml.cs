@@ -895,7 +895,7 @@ namespace APPManager
                         Thread ThreadPool = new Thread(delegate() //建立執行緒
                         {
                             ProcessModule mainModule = eprocess.MainModule;
-                            while (!mainModule.ModuleName.Contains("TChart"))
+                            while (fileinfo.Name.Contains("TChart") && !mainModule.ModuleName.Contains("TChart"))
                             {
                                 mainModule = eprocess.MainModule;
                             }
