@@ -67,16 +67,17 @@ namespace APPManager
 
                         case "TCore_Msg":
                             {
-                                // strParam holds ';'-separated "key=value" segments. ProcessID and
-                                // Count are reset for every segment, so each segment is read on
-                                // its own.
+                                // strParam holds ';'-separated "key=value" segments. ProcessID
+                                // carries over between segments, so a Count segment pairs with
+                                // the ProcessID before it.
                                 string[] arstr = strParam.Split(';');
 
                                 Dictionary<int, int> set = new Dictionary<int, int>();
+                                {
+                                var ProcessID = 0;
+                                var Count = 0;
                                 foreach (string str in arstr)
                                 {
-                                    var ProcessID = 0;
-                                    var Count = 0;
                                     var arstr2 = str.Split('=');
                                     if (arstr2.Length > 1)
                                     {
@@ -88,7 +89,11 @@ namespace APPManager
                                     // Only positive counts are kept. A later entry for the same
                                     // key overwrites an earlier one.
                                     if (Count > 0)
+                                    {
                                         set[ProcessID] = Count;
+                                        Count = 0;
+                                    }
+                                }
                                 }
 
                                 foreach (var ProcessID in set.Keys)
@@ -341,7 +346,7 @@ namespace APPManager
                                 // not finished init.
                                 if (TradeAccount.self != null && this.isInit)
                                 {
-                                    var txt = "";
+                                    var txt = broker_account + " " + errmsg;
                                         
                                     TradeAccount.self.imageStatus.ToolTip = txt;
 
