@@ -60,11 +60,11 @@ namespace APPManager
                                 // ending the scan.
                                 if (item.Path != null)
                                 {
-                                    // This is a plain prefix match on the app's folder under
-                                    // AppFiles, so any id that merely starts with appId also
-                                    // matches. For example, appId "12" would also catch a process
+                                    // This is a prefix match on the app's folder under AppFiles,
+                                    // ending in a separator, so only processes inside that folder
+                                    // match. For example, appId "12" does not catch a process
                                     // under AppFiles\123.
-                                    if (item.Path.StartsWith((string)(I4Framework.Prop.AppRootPath + "AppFiles\\" + appId)))
+                                    if (item.Path.StartsWith((string)(I4Framework.Prop.AppRootPath + "AppFiles\\" + appId + (appId != "" ? "\\" : ""))))
                                     {
                                         procList.Add(item.Process);
                                     }
