@@ -684,12 +684,18 @@ namespace APPManager
                             {
                                 Func.SystemLogger(Define.LogStatus.Info, executeState.owner, new string[] { "............size error!! just restore position" });
                                 WINDOWPLACEMENT placement = default(WINDOWPLACEMENT);
-                                // SetWindowPlacement requires length to equal the structure's size
-                                // before the call.
+                                // GetWindowPlacement and SetWindowPlacement require length to equal
+                                // the structure's size before the call. The window keeps its
+                                // current size.
                                 placement.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
+                                GetWindowPlacement(hwnd, ref placement);
+                                int curWidth = placement.rcNormalPosition.Width - placement.rcNormalPosition.X;
+                                int curHeight = placement.rcNormalPosition.Height - placement.rcNormalPosition.Y;
                                 placement.showCmd = executeState.app.status;
                                 placement.rcNormalPosition.X = executeState.app.x;
                                 placement.rcNormalPosition.Y = executeState.app.y;
+                                placement.rcNormalPosition.Width = executeState.app.x + curWidth;
+                                placement.rcNormalPosition.Height = executeState.app.y + curHeight;
                                 bool ret = SetWindowPlacement(hwnd, ref placement);
                                 Func.SystemLogger(Define.LogStatus.Info, executeState.owner, new string[] { "............ret=" + ret.ToString() + " ProcessID=" + eprocess.Id.ToString() });
                             }
