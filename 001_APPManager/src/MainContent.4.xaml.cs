@@ -583,6 +583,8 @@ namespace APPManager
                     I4Framework.Func.SystemLogger(Define.LogStatus.INFO, this, new string[] { "[TCLogInOut] islogined=" + islogined.ToString() });
                     if (islogined)
                     {
+                        List<Window> hiddenWindows = new List<Window>();
+                        bool loggedOut = false;
                         try
                         {
                             // All windows except the main window are hidden before logout, so only
@@ -591,6 +593,10 @@ namespace APPManager
                             {
                                 if (w != Application.Current.MainWindow)
                                 {
+                                    if (w.IsVisible)
+                                    {
+                                        hiddenWindows.Add(w);
+                                    }
                                     w.Hide();
                                 }
                             }
@@ -646,6 +652,10 @@ namespace APPManager
                                 // killed.
                                 if (CheckMCRunning())
                                 {
+                                    foreach (Window hw in hiddenWindows)
+                                    {
+                                        try { hw.Show(); } catch { }
+                                    }
                                     return;
                                 }
 
@@ -683,6 +693,14 @@ namespace APPManager
                                     MainContent.KillProcess("TCore", closeTCoreByAppManager, true);
                                     w2.Close();
                                     AfterTCoreDisconnected();
+                                    loggedOut = true;
+                                }
+                            }
+                            if (!loggedOut)
+                            {
+                                foreach (Window hw in hiddenWindows)
+                                {
+                                    try { hw.Show(); } catch { }
                                 }
                             }
                         }
