@@ -406,7 +406,7 @@ namespace APPManager
                             String content = null;
                             if (resp.ContentEncoding == "gzip")
                             {
-                                using (StreamReader reader = new StreamReader(new GZipStream(stream, CompressionMode.Decompress), Encoding.GetEncoding(resp.CharacterSet)))
+                                using (StreamReader reader = new StreamReader(new GZipStream(stream, CompressionMode.Decompress), String.IsNullOrEmpty(resp.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(resp.CharacterSet)))
                                 {
                                     content = reader.ReadToEnd();
                                     reader.Close();
@@ -414,7 +414,7 @@ namespace APPManager
                             }
                             else
                             {
-                                using (StreamReader reader = new StreamReader(stream, Encoding.GetEncoding(resp.CharacterSet)))
+                                using (StreamReader reader = new StreamReader(stream, String.IsNullOrEmpty(resp.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(resp.CharacterSet)))
                                 {
                                     content = reader.ReadToEnd();
                                     reader.Close();
