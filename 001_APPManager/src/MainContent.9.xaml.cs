@@ -36,10 +36,10 @@ namespace APPManager
                 foreach (object o in menu_apps.Items.Cast<object>().ToArray())
                 {
                     var item = o as MenuItem;
-                    // Any MenuItem with a null Tag throws here, and the exception ends the whole
-                    // search in the catch block. Entries that are not MenuItems, such as
+                    // MenuItems with a null Tag, such as system entries, are skipped. Entries
+                    // that are not MenuItems, such as
                     // separators, are skipped by the null check.
-                    if (item != null && item.Tag.ToString() == appid)
+                    if (item != null && item.Tag != null && item.Tag.ToString() == appid)
                     {
                         menu_apps.Items.Remove(item);
                         return;
@@ -51,7 +51,7 @@ namespace APPManager
                     foreach (object o in menu_apps2.Items.Cast<object>().ToArray())
                     {
                         var item = o as MenuItem;
-                        if (item != null && item.Tag.ToString() == appid)
+                        if (item != null && item.Tag != null && item.Tag.ToString() == appid)
                         {
                             menu_apps2.Items.Remove(item);
                             return;
@@ -80,13 +80,13 @@ namespace APPManager
                 foreach (object o in menu_apps.Items.Cast<object>().ToArray())
                 {
                     var item = o as MenuItem;
-                    if (item != null && item.Tag.ToString() == appid)
+                    if (item != null && item.Tag != null && item.Tag.ToString() == appid)
                         return;
                 }
                 foreach (object o in menu_apps2.Items.Cast<object>().ToArray())
                 {
                     var item = o as MenuItem;
-                    if (item != null && item.Tag.ToString() == appid)
+                    if (item != null && item.Tag != null && item.Tag.ToString() == appid)
                         return;
                 }
                 var addItem = new MenuItem();
