@@ -45,7 +45,7 @@ namespace APPManager
                 MainWindowPostfix = Func.GetAppCommonProperty("MainWindowPostfix", "").ToString(); //20180514
                 Func.SystemLogger(Define.LogStatus.DEBUG, Application.Current, "[LoadProperties] NewAppManager=" + NewAppManager);
 
-                Func.GetAppGlobalPermanentData("LoginWindowKey", "");  //20180403
+                string LoginWindowKey = Func.GetAppGlobalPermanentData("LoginWindowKey", "");  //20180403
                 string regionAppManagerServer = "";
                 ///20161103
                 regionAppManagerServer = Func.GetAppGlobalPermanentData("RegionAppManagerServer", "").Trim();
@@ -114,7 +114,14 @@ namespace APPManager
                         ServerURL = list_ServerURL[0];
                     }
                 }
-                if (!ServerURL.StartsWith("http")) ServerURL = "https://" + ServerURL;
+                if (NewAppManager == "2" || NewAppManager == "1" || LoginWindowKey == "CTP" || MainWindowPostfix == "4")  //20190612
+                {
+                    if (!ServerURL.StartsWith("http")) ServerURL = "https://" + ServerURL;
+                }
+                else
+                {
+                    if (!ServerURL.StartsWith("http")) ServerURL = "http://" + ServerURL;
+                }
                 AppStore_URL = ServerURL;  
                 Func.SystemLogger(Define.LogStatus.DEBUG, Application.Current, "AppStore Server: " + AppStore_URL);
 
