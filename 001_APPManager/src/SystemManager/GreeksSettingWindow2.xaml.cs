@@ -370,7 +370,7 @@ namespace APPManager.SystemManager
 
                         // This entry serves as the fallback for months that have incomplete
                         // settings.
-                        dict_product_greeksParam[m_symbolType.ToString()] = greeksParam;
+                        Dispatcher.Invoke(new Action(() => dict_product_greeksParam[m_symbolType.ToString()] = greeksParam));
                     }
 
                     foreach (string key in dict_month_product.Keys)
@@ -397,7 +397,7 @@ namespace APPManager.SystemManager
                         // The object is stored before any fallback is applied. The fallback below
                         // changes this same instance, so Apply sends the inherited values for that
                         // product.
-                        dict_product_greeksParam[new_param3] = greeksParam;
+                        Dispatcher.Invoke(new Action(() => dict_product_greeksParam[new_param3] = greeksParam));
 
                         // A zero in any of the four choices counts as "not configured". All six
                         // values, including rate and auto flag, are then taken from the
@@ -467,6 +467,11 @@ namespace APPManager.SystemManager
                 catch (Exception ex)
                 {
                     Func.SystemLogger(Define.LogStatus.Success, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                    Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
+                    {
+                        stackPanel.IsEnabled = true;
+                        listBox.IsHitTestVisible = true;
+                    }));
                 }
             })).Start();
         }
