@@ -149,6 +149,7 @@ namespace APPManager.SystemManager
                     // reportID may still point to the deleted report.
                     if (Status == "0") //狀態=0表示為刪除報表
                     {
+                        lock (dict_reportData)
                         if (dict_reportData.ContainsKey(ReportID))
                         {
                             dict_reportData.Remove(ReportID);
@@ -158,7 +159,7 @@ namespace APPManager.SystemManager
 
                     // The last report wins. This cache is what SetExtendOrder compares edits
                     // against, so a stale entry would cause needless sends or suppress real ones.
-                    dict_reportData[ReportID] = report;
+                    lock (dict_reportData) dict_reportData[ReportID] = report;
 
                     if (BrokerID + "-" + Account == select_broker_acc && CloseSymbol == select_symbol)
                     {
@@ -205,20 +206,24 @@ namespace APPManager.SystemManager
         /// <summary>
         /// Timer callback that drains the save queue and turns each entry into a server call.
         /// Action 1 builds or updates the JSON order; any other action with a known report ID sends
-        /// just the ID. It runs on a timer thread while the handlers that fill the queue run on the
-        /// UI thread.
+        /// just the ID. The timer thread hands it to the UI thread, where the handlers that fill
+        /// the queue also run.
         /// </summary>
         private void SetExtendOrder(object statc)
         {
             try
             {
+                if (!Dispatcher.CheckAccess())
+                {
+                    Dispatcher.Invoke(new Action<object>(SetExtendOrder), statc);
+                    return;
+                }
                 if (saveTimer != null)
                 {
                     saveTimer.Dispose();
                     saveTimer = null;
                 }
-                // A return inside this loop abandons every entry still queued. Those entries stay
-                // in the queue without a timer until the next change starts one.
+                // An entry that cannot be sent is skipped, and the loop goes on with the rest.
                 while (saveQueue.Count > 0)
                 {
                     string ReportID = saveQueue.Dequeue();
@@ -230,8 +235,8 @@ namespace APPManager.SystemManager
                     string symbol = queueData._symbol;
                     string product_name = queueData._product_name;
 
-                    if (string.IsNullOrEmpty(broker_acc)) return;
-                    if (string.IsNullOrEmpty(symbol)) return;
+                    if (string.IsNullOrEmpty(broker_acc)) continue;
+                    if (string.IsNullOrEmpty(symbol)) continue;
                     string data = "";
                     if (nAction == 1) //新增修改
                     {
@@ -254,8 +259,8 @@ namespace APPManager.SystemManager
                                     SettlementDate += item.ToString();
                                 }
                                 // With no dates in the list there is nothing to schedule, so the
-                                // method stops and sends nothing.
-                                if (string.IsNullOrEmpty(SettlementDate)) return;
+                                // entry is skipped and nothing is sent.
+                                if (string.IsNullOrEmpty(SettlementDate)) continue;
                                 break;
                             case 2://每月第O周第O天
                                 SettlementDate = queueData._transferData.Week.ToString() + ":" + queueData._transferData.WeekDay.ToString();
@@ -273,7 +278,7 @@ namespace APPManager.SystemManager
                         // ID means a new product, which is always sent.
                         if (!string.IsNullOrEmpty(ReportID))
                         {
-                            report = dict_reportData[ReportID];
+                            lock (dict_reportData) report = dict_reportData[ReportID];
                             //比較資料是否有異動
                             string CalOpen = report["CalOpen"].ToString();
                             if (CalOpen != queueData._transferData.MonthPlus.ToString())
@@ -348,6 +353,7 @@ namespace APPManager.SystemManager
                     {
                         // The cached report is dropped at once for a delete. A later server report
                         // with Status 0 removes it again, which is harmless.
+                        lock (dict_reportData)
                         if (dict_reportData.ContainsKey(ReportID))
                             dict_reportData.Remove(ReportID);
                         data = ReportID;
@@ -620,8 +626,8 @@ namespace APPManager.SystemManager
                         listBox_product.SelectedIndex = -1;
                         listBox_product.Items.Clear();
                         // The lock only guards against other code that locks the same object.
-                        // TradeAPI_OnExtendReport and SetExtendOrder change this dictionary
-                        // without locking.
+                        // TradeAPI_OnExtendReport and SetExtendOrder also lock it when they
+                        // change this dictionary.
                         lock (dict_reportData)
                         {
                             foreach (string ReportID in dict_reportData.Keys)
