@@ -30,8 +30,8 @@ namespace APPManager.SystemManager
                 this.Icon = Prop.MainWindow.Icon;
             }
 
-            // page4 is reattached on every hide so it is back here if another host took it in the
-            // meantime.
+            // page4 is reattached on every hide, unless another host holds it then, so it is back
+            // here if it was taken out in the meantime.
             border.Child = MainContent.page4;
 
             if (MainContent.AppExtendedResources == "Dark")
@@ -49,7 +49,10 @@ namespace APPManager.SystemManager
         {
             Hide();
 
-            border.Child = MainContent.page4;
+            if (LogicalTreeHelper.GetParent(MainContent.page4) == null)
+            {
+                border.Child = MainContent.page4;
+            }
 
             // Cancelling the close keeps the window instance available to be shown again.
             e.Cancel = true;
@@ -74,7 +77,10 @@ namespace APPManager.SystemManager
         {
             Hide();
 
-            border.Child = MainContent.page4;
+            if (LogicalTreeHelper.GetParent(MainContent.page4) == null)
+            {
+                border.Child = MainContent.page4;
+            }
         }
 
         private void bdr_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
