@@ -853,7 +853,7 @@ namespace APPManager.SystemManager
                     Func.SystemLogger(LogStatus.LOG, this, "[SetToTCore] account=" + account + " product=" + product + " jobj_setting=" + jobj_setting.ToString(Newtonsoft.Json.Formatting.None, null));
 
                     // This returns from inside the loop while risk setting is disabled. The timer
-                    // is then never disposed, so later enqueues will not start a new one.
+                    // is still cleared on the way out, so a later enqueue starts a new one.
                     if (Func.GetAppGlobalPermanentData("EnableRiskSetting", "1", false) == "0")
                         return;
 
@@ -1104,6 +1104,14 @@ namespace APPManager.SystemManager
             catch (System.Exception ex)
             {
                 Func.SystemLogger(LogStatus.EXCEPTION, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+            finally
+            {
+                if (setToTCoreTimer != null)
+                {
+                    setToTCoreTimer.Dispose();
+                    setToTCoreTimer = null;
+                }
             }
         }
 
@@ -3199,7 +3207,8 @@ namespace APPManager.SystemManager
                                     {
                                         Newtonsoft.Json.Linq.JObject jobj_extend = Newtonsoft.Json.JsonConvert.DeserializeObject(item.Extend) as Newtonsoft.Json.Linq.JObject;
                                         jobj_setting[product]["TradeAlert_PlaceCount"] = jobj_extend["PlaceCount"].ToString();
-                                        jobj_setting[product]["TradeAlert_PlaceInterval"] = jobj_extend["PlaceInterval"].ToString();
+                                        if (jobj_extend["PlaceInterval"] != null)
+                                            jobj_setting[product]["TradeAlert_PlaceInterval"] = jobj_extend["PlaceInterval"].ToString();
                                         jobj_setting[product]["TradeAlert_PlaceCount_Enable"] = item.Status.ToString();
                                     }
                                     break;
@@ -3207,7 +3216,8 @@ namespace APPManager.SystemManager
                                     {
                                         Newtonsoft.Json.Linq.JObject jobj_extend = Newtonsoft.Json.JsonConvert.DeserializeObject(item.Extend) as Newtonsoft.Json.Linq.JObject;
                                         jobj_setting[product]["TradeAlert_CancelCount"] = jobj_extend["CancelCount"].ToString();
-                                        jobj_setting[product]["TradeAlert_CancelInterval"] = jobj_extend["CancelInterval"].ToString();
+                                        if (jobj_extend["CancelInterval"] != null)
+                                            jobj_setting[product]["TradeAlert_CancelInterval"] = jobj_extend["CancelInterval"].ToString();
                                         jobj_setting[product]["TradeAlert_CancelCount_Enable"] = item.Status.ToString();
                                     }
                                     break;
