@@ -616,6 +616,7 @@ namespace APPManager.SystemManager
                     if (errCode != 0)
                     {
                         Func.SystemLogger(Define.LogStatus.Debug, Application.Current, "[TradeAdvAPIConnect] errCode != 0");
+                        System.Threading.Thread.Sleep(1000);
                         TradeAdvAPIConnect();
                     }
                     else
