@@ -1526,8 +1526,9 @@ namespace APPManager.SystemManager
                     dict_brokerGroupAcc_status[group + "-" + InventorID] = Status;
                 }
 
-                // Any status other than 2 removes the key for each comma-separated part. For
-                // BrokerID "A,B" and InventorID "123", it clears "A-123" and "B-123".
+                // Any status other than 2 removes the key for each comma-separated part and for
+                // the full string. For BrokerID "A,B" and InventorID "123", it clears "A-123",
+                // "B-123" and "A,B-123".
                 if (Status != 2)
                 {
                     String[] tmp = BrokerID.Split(',');
@@ -1538,6 +1539,7 @@ namespace APPManager.SystemManager
                             dict_mainBrokerAcc_status.Remove(tmp[i] + "-" + InventorID);
                         }
                     }
+                    dict_mainBrokerAcc_status.Remove(BrokerID + "-" + InventorID);
                 }
                 else
                 {
