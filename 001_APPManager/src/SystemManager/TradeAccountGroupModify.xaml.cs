@@ -93,11 +93,13 @@ namespace APPManager.SystemManager
         {
             try
             {
-                // groupItem is read here before the null check below, so a null groupItem throws
-                // at this line and the catch only logs it. Because removal runs before
+                // The old group is removed only when groupItem is set. Because removal runs before
                 // AddGroupAccount, a failure between the two calls leaves the group removed.
-                MainContent.TradeAccountAPI.RemoveGroupAccount(groupItem.groupName);
-                Func.SystemLogger(Define.LogStatus.INFO, this, "TradeAccountAPI.RemoveGroupAccount GroupName=" + groupItem.groupName);
+                if (groupItem != null)
+                {
+                    MainContent.TradeAccountAPI.RemoveGroupAccount(groupItem.groupName);
+                    Func.SystemLogger(Define.LogStatus.INFO, this, "TradeAccountAPI.RemoveGroupAccount GroupName=" + groupItem.groupName);
+                }
                 // The name is taken from the text box as typed, with no trim and no check for
                 // empty or duplicate names.
                 string groupName = textBox_name.Text;
