@@ -118,8 +118,8 @@ namespace APPManager
             {
                 // Each product type is loaded in turn by pointing select_product_type at it first,
                 // because LoadSetting and LoadDefaultSetting read that field rather than take a
-                // parameter. LoadDefaultSetting queues its work on the dispatcher, so the queued
-                // delegate reads select_product_type when it runs, not when it is queued.
+                // parameter. LoadDefaultSetting queues its work on the dispatcher, and a queued
+                // delegate whose type is no longer selected when it runs does nothing.
                 select_product_type = "FUTURE";
                 //判斷之前是否有存擋過
                 if (dict_product_setting.ContainsKey(select_product_type))
@@ -408,15 +408,19 @@ namespace APPManager
 
         private void LoadDefaultSetting()
         {
-            // The body runs later through the dispatcher, at Normal priority. It reads
-            // select_product_type at that moment, so a caller that changes the field right after
-            // this call affects which defaults are shown.
+            // The body runs later through the dispatcher, at Normal priority. If
+            // select_product_type has changed to another type by then, the body does nothing.
+            string queued_product_type = select_product_type;
             this.Dispatcher.BeginInvoke(
                           System.Windows.Threading.DispatcherPriority.Normal,
                           (System.Threading.ThreadStart)delegate ()
                           {
                               try
                               {
+                                  if (queued_product_type != this.select_product_type)
+                                  {
+                                      return;
+                                  }
                                   // The change handlers are detached while values are set from
                                   // code; otherwise every assignment would call SaveSetting and
                                   // write the half-loaded state back to TradePreference.ini and
