@@ -402,11 +402,11 @@ namespace FastOrderBox
                                 {
                                     bSetScoll = false;
                                 }
-                                // For stocks the price list is built by these calls whenever
-                                // isFirstQuote is true, because this branch does not clear the
-                                // flag.
+                                // For stocks the price list is built by these calls only on the
+                                // first quote, because this branch clears the flag.
                                 if (isFirstQuote)
                                 {
+                                    isFirstQuote = false;
                                     if (isFirstSetPrice)
                                     {
                                         UpdateListPriceUnit(nCenterPrice, quote.Symbol);
