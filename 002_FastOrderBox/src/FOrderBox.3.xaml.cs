@@ -421,9 +421,17 @@ namespace FastOrderBox
                     // becomes 125000000000. An unparsable lower limit leaves lPrice at
                     // long.MinValue.
                     lPrice = decimal.TryParse(strLowerLimitPrice, out iLowPrice) ? (long)(iLowPrice * 10000000000) : long.MinValue;
+                    if (lPrice == long.MinValue)
+                    {
+                        iLowPrice = long.MinValue;
+                    }
                     if (decimal.TryParse(strUpperLimitPrice, out iUpPrice))
                     {
                         long l = (long)(iUpPrice * 10000000000);
+                    }
+                    else
+                    {
+                        iUpPrice = long.MinValue;
                     }
                 }
 
@@ -498,7 +506,7 @@ namespace FastOrderBox
                         Listdata[i].PriceLong = long.MinValue;
                     }
                 }
-                else if (currentPrice > iUpPrice)
+                else if (iUpPrice != long.MinValue && currentPrice > iUpPrice)
                 {
                     long lHighPrice = Util.ConvertToTrade(this.strSymbol, strUpperLimitPrice);
 
@@ -640,7 +648,7 @@ namespace FastOrderBox
         {
             try
             {
-                for (int i = 0; i < Listdata.Count - 1; i++)
+                for (int i = 0; i < Listdata.Count; i++)
                 {
                     // Blank rows from the price walk lose every alert field, so no mark is left
                     // over from an earlier price.
