@@ -167,9 +167,9 @@ namespace FastOrderBox
 
                                             // decimal.TryParse always assigns its out value, and a
                                             // failed parse leaves 0 rather than the sentinel. So
-                                            // CloseProfitByDate is read only when the TodayProfit
-                                            // text itself parsed to exactly Int64.MinValue.
-                                            if (todayProfit == Int64.MinValue)
+                                            // CloseProfitByDate is read when the TodayProfit text
+                                            // did not parse or parsed to exactly Int64.MinValue.
+                                            if (!bl_tp || todayProfit == Int64.MinValue)
                                             {
                                                 bl_tp = decimal.TryParse(newPosition.GetItemData("CloseProfitByDate"), out todayProfit);
                                             }
@@ -438,12 +438,12 @@ namespace FastOrderBox
                                                 bool bl_sfpbd = decimal.TryParse(newPosition.GetItemData("ShortFloatProfitByDate"), out shortFloatProfitByDate);
                                                 bool bl_tp = decimal.TryParse(newPosition.GetItemData("TodayProfit"), out todayProfit);
 
-                                                if (todayProfit == Int64.MinValue)
+                                                // As in case 7, CloseProfitByDate is read when the
+                                                // TodayProfit text did not parse or parsed to exactly
+                                                // Int64.MinValue, and the guard below decides on it.
+                                                if (!bl_tp || todayProfit == Int64.MinValue)
                                                 {
-                                                    // The result of this parse is not stored, so bl_tp
-                                                    // still reflects the TodayProfit parse. The guard
-                                                    // below decides on that earlier result.
-                                                    decimal.TryParse(newPosition.GetItemData("CloseProfitByDate"), out todayProfit);
+                                                    bl_tp = decimal.TryParse(newPosition.GetItemData("CloseProfitByDate"), out todayProfit);
                                                 }
 
                                                 PositionShow position = null;
