@@ -262,7 +262,7 @@ namespace FastOrderBox
 
                 if (Listdata != null)
                 {
-                    for (int i = 0; i < Listdata.Count - 1; i++)
+                    for (int i = 0; i < Listdata.Count; i++)
                     {
                         Listdata[i].PriceF = "";
                         Listdata[i].Price = "";
