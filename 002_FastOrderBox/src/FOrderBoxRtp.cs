@@ -228,6 +228,7 @@ namespace FastOrderBox
                     {
                         if (reportMapbyPrice.TryGetValue(key, out allPriceMap))
                         {
+                            changeVolumeReports.Clear();
                             if (allPriceMap.TryGetValue(changeVolumePrice, out reportMap))
                             {
                                 // Snapshots the values with ToList so that changes made to
@@ -252,9 +253,8 @@ namespace FastOrderBox
                                     }
                                 }
                             }
-                            // changeVolumeReports is declared outside the key loop and never
-                            // cleared, so with several group keys, reports gathered for earlier
-                            // keys are sent again on later passes.
+                            // changeVolumeReports is cleared at the start of each key pass, so
+                            // only the reports gathered for this key are sent here.
                             foreach (RPTExecutionReport report in changeVolumeReports)
                             {
                                 var m_logic = new NOPReplaceOrder();
@@ -293,7 +293,7 @@ namespace FastOrderBox
         }
         /// <summary>
         /// Cancels the working orders at the clicked price. A blank row, whose Tag is two spaces,
-        /// cancels every price for the first report key found, then stops. A side of 0 matches both
+        /// cancels every price for every report key found. A side of 0 matches both
         /// sides.
         /// </summary>
         private void MouseRightButtonDown_Report(object sender, MouseButtonEventArgs e, int side)
@@ -368,9 +368,9 @@ namespace FastOrderBox
                                     }
                                 }
                             }
-                            // The break leaves the key loop, so in a group only the first account
+                            // The loop goes on to the next key, so in a group every account
                             // that has reports has its orders cancelled on a blank-row click.
-                            break;
+                            continue;
                         }
                         else if (allPriceMap.TryGetValue(strPrice.ToString(), out reportMap))
                         {
