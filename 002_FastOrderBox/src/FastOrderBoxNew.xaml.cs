@@ -456,20 +456,20 @@ namespace FastOrderBox
                         reportMapbySymbol[strPriceMapKey] = map;
                     }
                     // On removal, the level to clear is worked out with the same price field the
-                    // insert used for this order type: StopPrice first, then the touch price, then
-                    // the limit price.
+                    // insert used: the limit price when set, with StopPrice or the touch price as
+                    // the fallback for those order types.
                     if (reportMapbyPrice.TryGetValue(strPriceMapKey, out map_P))
                     {
                         if (arg.OrderType == 3 || arg.OrderType == 4 || arg.OrderType == 5 || arg.OrderType == 6 || arg.OrderType == 12 ||
                             arg.OrderType == 13)
                         {
-                            if (arg.StopPrice != long.MinValue)
-                            {
-                                price = Util.ConvertToDisplay2(arg.Symbol, arg.StopPrice);
-                            }
-                            else if (arg.Price != long.MinValue)
+                            if (arg.Price != long.MinValue)
                             {
                                 price = Util.ConvertToDisplay2(arg.Symbol, arg.Price);
+                            }
+                            else if (arg.StopPrice != long.MinValue)
+                            {
+                                price = Util.ConvertToDisplay2(arg.Symbol, arg.StopPrice);
                             }
                         }
                         else if (arg.OrderType == 7 || arg.OrderType == 8)
@@ -809,9 +809,8 @@ namespace FastOrderBox
                             reportMapbySymbol[strPriceMapKey] = map;
                         }
 
-                        // This list matches the one in TradeAPI_OnExecutionReport except for
-                        // ExecType 16, which is not kept at a price level during a reset.
-                        if (arg.ExecType == 0 || arg.ExecType == 13 || arg.ExecType == 11 || arg.ExecType == 4 || arg.ExecType == 6 || arg.ExecType == 20 || arg.ExecType == 23)
+                        // This list matches the one in TradeAPI_OnExecutionReport.
+                        if (arg.ExecType == 0 || arg.ExecType == 13 || arg.ExecType == 11 || arg.ExecType == 4 || arg.ExecType == 6 || arg.ExecType == 16 || arg.ExecType == 20 || arg.ExecType == 23)
                         {
 
                             if (arg.Price != long.MinValue)
