@@ -777,11 +777,14 @@ namespace Order
                 saveFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 saveFileDialog.Title = Func.GetResource("TradeReport.k62", "Export CSV").ToString();
                 saveFileDialog.FileName = name + ".csv";
-                saveFileDialog.ShowDialog();
+                if (saveFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return;
+                }
 
                 String file_path = "";
-                // Cancelling the dialog leaves FileName at its preset value, which is not empty,
-                // so this return is reached only if the name was empty.
+                // A cancelled dialog has already returned above, so this return is reached only
+                // if the name was empty.
                 if (saveFileDialog.FileName != "")
                 {
                     file_path = saveFileDialog.FileName;
@@ -917,11 +920,12 @@ namespace Order
                                 stk.Price = "0";
                                 break;
                             }
-                        // The FAK and FOK limit codes also send price 0, just like their market
-                        // versions. The Price argument is ignored for 20 to 24.
+                        // The FAK and FOK limit codes convert the Price argument. The market
+                        // versions and QMKT send price 0.
                         case 21: //=FAK Limit
                             {
-                                stk.Price = "0";
+                                long ltmp = Util.ConvertToTrade(Symbol, Price);
+                                stk.Price = ltmp.ToString();
                                 break;
                             }
                         case 22://=FOK Market
@@ -931,7 +935,8 @@ namespace Order
                             }
                         case 23: //=FOK Limit
                             {
-                                stk.Price = "0";
+                                long ltmp = Util.ConvertToTrade(Symbol, Price);
+                                stk.Price = ltmp.ToString();
                                 break;
                             }
                         case 24: //= QMKT
@@ -1093,7 +1098,7 @@ namespace Order
                             fo.Price = ltmp.ToString();
                             break;
                         }
-                    // Here too, codes 20 to 24 always send price 0.
+                    // Here too, the FAK and FOK limit codes convert the price and the others send 0.
                     case 20: //=FAK Market
                         {
                             fo.Price = "0";
@@ -1101,7 +1106,8 @@ namespace Order
                         }
                     case 21: //=FAK Limit
                         {
-                            fo.Price = "0";
+                            long ltmp = Util.ConvertToTrade(Symbol, Price);
+                            fo.Price = ltmp.ToString();
                             break;
                         }
                     case 22://=FOK Market
@@ -1111,7 +1117,8 @@ namespace Order
                         }
                     case 23: //=FOK Limit
                         {
-                            fo.Price = "0";
+                            long ltmp = Util.ConvertToTrade(Symbol, Price);
+                            fo.Price = ltmp.ToString();
                             break;
                         }
                     case 24: //= QMKT
@@ -1284,9 +1291,13 @@ namespace Order
                     int year = seqNo / 100;
                     int month = seqNo % 100;
                     // This rounds the month up to the next quarter month: 5 becomes 6, 6 becomes
-                    // 9, and 12 becomes 15. Month 12 therefore yields a month number beyond 12
-                    // rather than rolling into the next year.
+                    // 9, and 12 becomes 3 of the next year.
                     month = (month / 3 + 1) * 3;
+                    if (month > 12)
+                    {
+                        month -= 12;
+                        year++;
+                    }
 
                     result = instrumentInfo.Underlying + "." + seqNo.ToString();
 
