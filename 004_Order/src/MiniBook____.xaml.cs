@@ -33,6 +33,8 @@ namespace Order
             {
                 #region Avoid COM Error
                 string accMask = null;
+                bool retried = false;
+            retryDequeue:
                 while (realTimePositionQueue.TryDequeue(out accMask))
                 {
                     if (accMask != null)
@@ -515,8 +517,8 @@ namespace Order
                                         if (ex.Message.Contains("COM") && ex.Message.Contains("CLSID") ||
                                             ex.Message.Contains("D5F1627F-0150-45C4-86EB-6FAAC952775C"))
                                         {
-                                            // The mask is put back on the queue so the recursive
-                                            // call below reads this account again. The Contains
+                                            // The mask is put back on the queue so the dequeue
+                                            // loop reads this account again. The Contains
                                             // check stops the same mask from being queued twice.
                                             if (!realTimePositionQueue.Contains(accMask))
                                                 realTimePositionQueue.Enqueue(accMask);
@@ -527,20 +529,24 @@ namespace Order
                                             Common.RegisterTCoreDLL(32);
                                             Common.RegisterTCoreDLL(64);
                                             Thread.Sleep(100);
-                                            // The retry is a recursive call on the same thread. If
-                                            // registration keeps failing, every failure adds
-                                            // another stack frame, and the queue never empties for
-                                            // that mask.
-                                            DequeuePosition(state);
+                                            // The dequeue loop is retried once per call, on the
+                                            // same thread without adding a stack frame. If the
+                                            // registration fails again, the mask stays queued for
+                                            // the next call.
+                                            if (!retried)
+                                            {
+                                                retried = true;
+                                                goto retryDequeue;
+                                            }
                                         }
                                         else
                                         {
                                             Func.SendMessage(this, MessageType.Global, 0, "OrderManager_ShowPositionCOMErrorMsg");
                                         }
                                         // The return ends the whole call, not only this account.
-                                        // Masks still queued behind this one are left for the
-                                        // recursive call on the COM path, or for the next time
-                                        // this method runs.
+                                        // On the COM path the dequeue loop is resumed once
+                                        // instead. Otherwise masks still queued behind this one
+                                        // are left for the next time this method runs.
                                         return;
                                     }
                                 }
