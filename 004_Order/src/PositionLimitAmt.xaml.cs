@@ -185,6 +185,8 @@ namespace Order
                     this.comboBox_account.SelectedIndex = 0;
                     ComboBoxItem cbi = this.comboBox_account.Items[0] as ComboBoxItem;
                     this.m_broker_acc = cbi.Tag.ToString();
+                    myDataGrid.ItemsSource = null;
+                    limitAmtDatas = new ObservableCollection<PositionLimitAmtData>();
                 }
                 else
                 {
