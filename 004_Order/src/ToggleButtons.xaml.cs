@@ -472,61 +472,60 @@ namespace Order
 
                                     if (positionData2.FrozenMargin != (decimal)(-9223372036854775808L))
                                     {
-                                        // The value written here is the UsedMargin-derived value,
-                                        // not FrozenMargin. FrozenMargin only decides whether the
-                                        // entry is written.
+                                        // The value written here is FrozenMargin itself, and only
+                                        // when FrozenMargin is real.
                                         Common.m_dict_FrozenMargin[positionData2.Account + positionData2.Symbol] =
-                                            value;
+                                            positionData2.FrozenMargin;
                                     }
 
                                     if (positionData2.Commission != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_Commission[positionData2.Account + positionData2.Symbol] =
-                                            value;
+                                            positionData2.Commission;
                                     }
 
                                     if (positionData2.OpenAmount != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_OpenAmount[positionData2.Account + positionData2.Symbol] =
-                                            value;
+                                            positionData2.OpenAmount;
                                     }
 
                                     if (positionData2.CloseAmount != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_CloseAmount[positionData2.Account + positionData2.Symbol] =
-                                            value;
+                                            positionData2.CloseAmount;
                                     }
 
                                     if (positionData2.CloseProfitByDate != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_CloseProfitByDate[
                                                                                positionData2.Account +
-                                                                               positionData2.Symbol] = value;
+                                                                               positionData2.Symbol] = positionData2.CloseProfitByDate;
                                     }
 
                                     if (positionData2.CloseProfitByTrade != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_CloseProfitByTrade[
                                                                                 positionData2.Account +
-                                                                                positionData2.Symbol] = value;
+                                                                                positionData2.Symbol] = positionData2.CloseProfitByTrade;
                                     }
 
                                     if (positionData2.PreMargin != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_PreMargin[positionData2.Account + positionData2.Symbol] =
-                                            value;
+                                            positionData2.PreMargin;
                                     }
 
                                     if (positionData2.FrozenCash != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_FrozenCash[positionData2.Account + positionData2.Symbol] =
-                                            value;
+                                            positionData2.FrozenCash;
                                     }
 
                                     if (positionData2.CashIn != (decimal)(-9223372036854775808L))
                                     {
                                         Common.m_dict_CashIn[positionData2.Account + positionData2.Symbol] =
-                                            value;
+                                            positionData2.CashIn;
                                     }
 
                                     // StrikeFrozen is already clamped to 0 when the row is built,
@@ -540,7 +539,7 @@ namespace Order
                                     {
                                         Common.m_dict_StrikeFrozenAmount[
                                                                                 positionData2.Account +
-                                                                                positionData2.Symbol] = value;
+                                                                                positionData2.Symbol] = positionData2.StrikeFrozenAmount;
                                     }
 
                                     Common
