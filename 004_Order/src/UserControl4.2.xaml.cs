@@ -98,7 +98,7 @@ namespace Order
             {
                 // The parent is read by reflection. Any failure returns null, so callers cannot
                 // tell a failed lookup from a group with no parent.
-                parent = (CollectionViewGroup)group.Items.GetType().GetProperty("Parent", BindingFlags.GetProperty).GetValue(group, null);
+                parent = (CollectionViewGroup)group.GetType().GetProperty("Parent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(group, null);
             }
             catch (Exception)
             {
