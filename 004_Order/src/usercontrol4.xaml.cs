@@ -174,8 +174,7 @@ namespace Order
                         {
                             temp.IsChecked = true;
                             string str = temp.Tag.ToString();
-                            // Only the product and account lists are filled here. For the currency
-                            // type, only the check marks change.
+                            // The list for the current filter type is filled here.
                             if (filter_type == "product")
                             {
                                 // The Contains check keeps each value once, even if some boxes
@@ -190,6 +189,13 @@ namespace Order
                                 if (!list_filter_brokerAcc.Contains(str))
                                 {
                                     list_filter_brokerAcc.Add(str);
+                                }
+                            }
+                            else if (filter_type == "currency")
+                            {
+                                if (!list_filter_currency.Contains(str))
+                                {
+                                    list_filter_currency.Add(str);
                                 }
                             }
                         }
@@ -208,6 +214,10 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Clear();
+                    }
+                    else if (filter_type == "currency")
+                    {
+                        list_filter_currency.Clear();
                     }
 
                     foreach (StackPanel child in this.stackPanel_product.Children)
