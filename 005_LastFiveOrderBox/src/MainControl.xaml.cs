@@ -1138,8 +1138,8 @@ namespace LastFiveOrderBox
         /// <summary>
         /// Returns |diff| prices, each one more tick away from price: upward for positive diff,
         /// downward for negative. A tick size of zero or below, or a failure during stepping,
-        /// returns a one-element list holding only price. If the tick size cannot be read at all,
-        /// the list comes back empty.
+        /// fills the remaining entries with price. If the tick size cannot be read at all, every
+        /// entry is price.
         /// </summary>
         private static List<string> GetTickPrice(int diff, String symbol, String price)
         {
@@ -1149,7 +1149,7 @@ namespace LastFiveOrderBox
                 decimal TickSize = decimal.Parse(Util.GetInstrumentInfo(symbol).TickSize);
                 if (TickSize == 0)
                 {
-                    nTickList.Add(price);
+                    while (nTickList.Count < Math.Abs(diff)) nTickList.Add(price);
                     return nTickList;
                 }
                 else if (TickSize > 0)
@@ -1180,13 +1180,13 @@ namespace LastFiveOrderBox
                     catch (Exception ex)
                     {
                         Func.SystemLogger(Define.LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
-                        nTickList.Add(price);
+                        while (nTickList.Count < Math.Abs(diff)) nTickList.Add(price);
                         return nTickList;
                     }
                 }
                 else
                 {
-                    nTickList.Add(price);
+                    while (nTickList.Count < Math.Abs(diff)) nTickList.Add(price);
                     return nTickList;
                 }
 
@@ -1195,6 +1195,7 @@ namespace LastFiveOrderBox
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
+            while (nTickList.Count < Math.Abs(diff)) nTickList.Add(price);
             return nTickList;
         }
         /// <summary>
