@@ -104,8 +104,9 @@ namespace LastFiveOrderBox
             newOrder.CallPut = obdata.CallPut;
 
             newOrder.Side = "2";
-            // The Value of intUpDown_qty is nullable. If the box is cleared, .Value throws and no
-            // order is built.
+            // The Value of intUpDown_qty is nullable. If the box is cleared, no order is built.
+            if (!intUpDown_qty.Value.HasValue)
+                return;
             newOrder.Qty = intUpDown_qty.Value.Value.ToString();
             // NewOrder depends on this layout: [0] the order, [1] EndDate, [2] order type, [3] the
             // code NewOrder assigns to TimeInForce, [4] the position-effect code.
@@ -161,6 +162,8 @@ namespace LastFiveOrderBox
             newOrder.CallPut = obdata.CallPut;
 
             newOrder.Side = "1";
+            if (!intUpDown_qty.Value.HasValue)
+                return;
             newOrder.Qty = intUpDown_qty.Value.Value.ToString();
             newOrderList.Add(newOrder);
             newOrderList.Add(obdata.EndDate);
