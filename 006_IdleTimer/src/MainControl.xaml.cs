@@ -81,6 +81,7 @@ namespace IdleTimer
 			{
 				Func.SystemLogger(Define.LogStatus.Debug, this, "Dispose 2");
 				idleTimer.Dispose();
+				idleTimer = null;
 				bool ret = false;
 
 				this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate()
@@ -145,7 +146,10 @@ namespace IdleTimer
 		{
 			timerStartTime = time;
 			Func.SetAppCommonProperty("IdleTime", timerStartTime.ToString());
-			idleTimer.Change(timerStartTime, 0);
+			if (idleTimer != null)
+			{
+				idleTimer.Change(timerStartTime, 0);
+			}
 		}
 
 		public void StartTimer()
@@ -168,7 +172,11 @@ namespace IdleTimer
 		public void StopTimer()
 		{
 			Func.SystemLogger(Define.LogStatus.Debug, this, "Dispose 3");
-			idleTimer.Dispose();
+			if (idleTimer != null)
+			{
+				idleTimer.Dispose();
+				idleTimer = null;
+			}
 
 			Func.SetAppCommonProperty("EnableIdleTimer", "0");
 		}
@@ -179,6 +187,7 @@ namespace IdleTimer
             if (idleTimer != null)
             {
                 idleTimer.Dispose();
+                idleTimer = null;
             }
 			
 			bool ret = false;
