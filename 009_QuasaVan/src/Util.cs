@@ -5693,6 +5693,10 @@ namespace QuasaVan
                                 maskid = tempstr[0] + "-" + tempstr2.Substring(0, 3) + new string('●', tempstr2.Length - 6) + tempstr2.Substring(tempstr2.Length - 3);
                         }
                     }
+                    else
+                    {
+                        maskid = MaskHeadTail(tempid);
+                    }
                 }
                 else if (isMask_ChinaMobile)
                 {
