@@ -117,9 +117,9 @@ namespace NewOrderBox
                     // re-read, while other entries in the same account list are kept.
                     case 6:
                         {
-                            // With no items, the entry is removed, but an empty list is still
-                            // stored under accMask further down.
-                            if (itemCount == 0)
+                            // With no items and no entries of the other type, the entry is removed,
+                            // but an empty list is still stored under accMask further down.
+                            if (itemCount == 0 && dict_position.ContainsKey(accMask) && dict_position[accMask].All(p => p.Symbol.Contains("^")))
                             {
                                 if (dict_position.ContainsKey(accMask))
                                 {
@@ -189,7 +189,7 @@ namespace NewOrderBox
                     // from type 6 stay. Every non-empty symbol read here is added.
                     case 7:
                         {
-                            if (itemCount == 0)
+                            if (itemCount == 0 && dict_position.ContainsKey(accMask) && dict_position[accMask].All(p => !p.Symbol.Contains("^")))
                             {
                                 if (dict_position.ContainsKey(accMask))
                                 {
