@@ -441,12 +441,11 @@ namespace NewOrderBox {
                         textBox_stopPrice.Text = orderData.TradingPrice;
                         textBox_limitPrice.Text = orderData.TradingPrice;
                     }
-                    // For code 4, the no-quote fallback is applied to textBox_price and
-                    // textBox_stopPrice. textBox_limitPrice keeps whatever was copied from the
-                    // book.
-                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
+                    // For code 4, the no-quote fallback is applied to textBox_limitPrice and
+                    // textBox_stopPrice.
+                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
                     {
-                        textBox_price.Text = orderData.ReferencePrice;
+                        textBox_limitPrice.Text = orderData.ReferencePrice;
                     }
                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                     {
@@ -528,9 +527,9 @@ namespace NewOrderBox {
                         textBox_stopPrice.Text = orderData.TradingPrice;
                         textBox_limitPrice.Text = orderData.TradingPrice;
                     }
-                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
+                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
                     {
-                        textBox_price.Text = orderData.ReferencePrice;
+                        textBox_limitPrice.Text = orderData.ReferencePrice;
                     }
                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                     {
@@ -605,10 +604,10 @@ namespace NewOrderBox {
                         textBox_stopPrice.Text = orderData.TradingPrice;
                         textBox_limitPrice.Text = orderData.TradingPrice;
                     }
-                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
+                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
                     {
 
-                        textBox_price.Text = orderData.ReferencePrice;
+                        textBox_limitPrice.Text = orderData.ReferencePrice;
                     }
                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
                     {
