@@ -830,8 +830,8 @@ namespace NewOrderBox
             }
             catch (Exception ex)
             {
-                // Any exception is only logged. The flag keeps whatever value it had, so a failure
-                // after line 32 can leave it true.
+                // Any exception is only logged, and the flag is cleared so the window stays open.
+                auto_close_order_window = false;
                 Func.SystemLogger(LogStatus.Error, this, new[] { ex.Message + Environment.NewLine + ex.StackTrace });
             }
         }
