@@ -294,6 +294,9 @@ namespace NewOrderBox
                     bid = orderData.Bid;
                     ask = orderData.Ask;
 
+                    textBox_contract.DropDownClosing += textBox_contract_DropDownClosing;
+                    textBox_contract.Populating += textBox_contract_Populating;
+
                     // Same normalization as the changed-symbol branch: 0 takes the spinner value,
                     // and a negative value takes its magnitude.
                     if (qty <= 0)
