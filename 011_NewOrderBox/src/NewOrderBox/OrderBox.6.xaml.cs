@@ -880,7 +880,7 @@ namespace NewOrderBox
                         Func.SystemLogger(LogStatus.Message, this,
                             "[New Order] error message = "
                             + errorMsg);
-                        DialogWindow dialog = new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = errorMsg }, checkBox = { Visibility = Visibility.Collapsed }, btn_no = { Visibility = Visibility.Collapsed } };
+                        DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = errorMsg }, checkBox = { Visibility = Visibility.Collapsed }, btn_no = { Visibility = Visibility.Collapsed } };
                         dialog.ShowDialog();
                         auto_close_order_window = false;
                     }
