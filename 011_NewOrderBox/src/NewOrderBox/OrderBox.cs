@@ -17,7 +17,7 @@ namespace NewOrderBox
         /// <summary>
         /// Picks the split-order setting for one account and symbol and applies it to the iceberg
         /// panel, the slice combo and the shown quantity. SlicedSetting.ini is searched in the
-        /// "brokerid-account" section when a section name contains that text, and otherwise in the
+        /// "brokerid-account" section when a section has exactly that name, and otherwise in the
         /// "ALL" section. Within the section, the exact symbol wins over the four-part wildcard,
         /// which wins over the instrument-type key. Any exception, including a null symbol failing
         /// at Split, is only logged.
@@ -59,10 +59,10 @@ namespace NewOrderBox
                         // straight to the "ALL" section.
                         if (brokerid_and_account != "" && brokerid_and_account != "-")
                         {
-                            // This is a substring match, so a section whose name only contains
-                            // "brokerid-account" also selects this branch. The keys are then read
-                            // from the section with exactly that name.
-                            if (strlist.Any(s => s.Contains(brokerid_and_account)))
+                            // Only a section named exactly "brokerid-account" selects this
+                            // branch. The keys are then read from the section with exactly that
+                            // name.
+                            if (strlist.Any(s => s == brokerid_and_account))
                             {
 
                                 string[] keylist = ReadKeys(brokerid_and_account, filepath);
