@@ -393,7 +393,8 @@ namespace NewOrderBox
                 {
                     this._Qty = 1;
                 }
-                // Only "QtyString" is raised here, not "Qty".
+                // Both "Qty" and "QtyString" are raised here.
+                this.Notify("Qty");
                 this.Notify("QtyString");
             }
         }
