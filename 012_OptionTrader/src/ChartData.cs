@@ -578,6 +578,9 @@ namespace OptionTrader
                 _VolShock = value;
                 Notify("VolShock");
                 Notify("VolShockString");
+                Notify("PercentString");
+                Notify("PriceString");
+                Notify("PriceString2");
             }
         }
         public string VolShockString
@@ -613,6 +616,8 @@ namespace OptionTrader
                 // Price is derived from this factor, so its binding is refreshed as well.
                 Notify("PriceFactor");
                 Notify("Price");
+                Notify("PriceString");
+                Notify("PriceString2");
             }
         }
 
