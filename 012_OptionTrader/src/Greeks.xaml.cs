@@ -461,9 +461,9 @@ namespace OptionTrader
                                     // a per-day theta. Math.Max keeps the shortened time above
                                     // zero when T is already under one minute.
                                     theta += (PLCommon.BSAmericanApproxOption2002(callorput, S, X, Math.Max(1.902587519025875e-06, T - 1.902587519025875e-06), r, PLCommon.b, _sigma) - no) * 1440 * position;
-                                    // Vega comes from the gamma accumulated so far, through vega =
+                                    // Vega comes from this leg's gamma, through vega =
                                     // gamma · S² · σ · T. No separate American vega is priced.
-                                    vega += gamma * T * Math.Pow(S, 2) * _sigma;
+                                    vega += (up - 2 * no + dn) / Math.Pow(dw, 2) * position * T * Math.Pow(S, 2) * _sigma;
                                 }
                             }
                         }
@@ -605,9 +605,9 @@ namespace OptionTrader
                                     // over one minute is scaled by 1440 to give a per-day theta.
                                     // Math.Max stops the time from going to zero or below.
                                     theta += (PLCommon.BSAmericanApproxOption2002(callorput, S, X, Math.Max(1.902587519025875e-06, T - 1.902587519025875e-06), r, PLCommon.b, _sigma) - no) * 1440 * position;
-                                    // Same as the volatility branch: vega is taken from the
-                                    // running gamma, not priced separately.
-                                    vega += gamma * T * Math.Pow(S, 2) * _sigma;
+                                    // Same as the volatility branch: vega is taken from this
+                                    // leg's gamma, not priced separately.
+                                    vega += (up - 2 * no + dn) / Math.Pow(dw, 2) * position * T * Math.Pow(S, 2) * _sigma;
                                 }
                             }
                         }
