@@ -80,6 +80,16 @@ namespace OptionTrader
                         }
                     }
                 }
+                else
+                {
+                    foreach (DataGridTextColumn temp in dataGrid_Call.Columns)
+                    {
+                        if (tolistExcludeColumn.Contains(dataGrid_Call.Columns.IndexOf(temp)))
+                        {
+                            temp.Visibility = Visibility.Collapsed;
+                        }
+                    }
+                }
                 if (ColumnVisiblePut != "")
                 {
                     string[] bo = ColumnVisiblePut.Split(',');
@@ -111,6 +121,16 @@ namespace OptionTrader
                             {
                                 temp.Visibility = tolist[index] == "0" ? Visibility.Collapsed : Visibility.Visible;
                             }
+                        }
+                    }
+                }
+                else
+                {
+                    foreach (DataGridTextColumn temp in dataGrid_Put.Columns)
+                    {
+                        if (tolistExcludeColumn.Contains(dataGrid_Put.Columns.Count - 1 - dataGrid_Put.Columns.IndexOf(temp)))
+                        {
+                            temp.Visibility = Visibility.Collapsed;
                         }
                     }
                 }
