@@ -22,11 +22,10 @@ namespace OptionTrader
         public Window parent_window;
         private ObservableCollection<OrderData> orderDatas = new ObservableCollection<OrderData>();
         /// <summary>
-        /// Shared by every instance of this control; the point, margin and market-value panels of
-        /// all open order boxes bind to this one object, so each box overwrites the figures the
-        /// others show.
+        /// This box's own point, margin and market-value figures, which its panels bind to; the
+        /// opener may fill them before the box is shown.
         /// </summary>
-        public static SOData sodata = new SOData();
+        public SOData sodata = new SOData();
 
         /// <summary>
         /// Keyed by OrderData.Group; filled only for the summary (non-detail) row of each group on

@@ -500,14 +500,14 @@ namespace OptionTrader
                             itemlist.Add(orderData2);
                         }
                     }
+                    // The summary figures are copied into the new order box's data before its legs are
+                    // added (their cost counts the margin) and the modal dialog opens.
+                    optionOrderBox.sodata.Equity = StrategyOrder.sodata.Equity;
+                    optionOrderBox.sodata.Point = StrategyOrder.sodata.Point;
+                    optionOrderBox.sodata.PointTitle = StrategyOrder.sodata.PointTitle;
+                    optionOrderBox.sodata.MarketValue = StrategyOrder.sodata.MarketValue;
+                    optionOrderBox.sodata.MarketValueTitle = StrategyOrder.sodata.MarketValueTitle;
                     Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)itemlist, (object)"OptionTrader_AddOrderData");
-                    // The summary figures are copied into the order box's static data before the
-                    // modal dialog opens, so the dialog shows them from the start.
-                    OptionOrderBox.sodata.Equity = StrategyOrder.sodata.Equity;
-                    OptionOrderBox.sodata.Point = StrategyOrder.sodata.Point;
-                    OptionOrderBox.sodata.PointTitle = StrategyOrder.sodata.PointTitle;
-                    OptionOrderBox.sodata.MarketValue = StrategyOrder.sodata.MarketValue;
-                    OptionOrderBox.sodata.MarketValueTitle = StrategyOrder.sodata.MarketValueTitle;
                     optionOrderBoxWindow.ShowDialog();
                 }
                 else
