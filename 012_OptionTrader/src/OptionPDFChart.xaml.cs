@@ -217,7 +217,7 @@ namespace OptionTrader
                             this.list_pathGeo.Add(mygeo);
                         }
 
-                        if (this.list_path.Count < i - 1)
+                        if (i - 1 < OptionPLChart.list_color.Count)
                         {
                             this.list_path[i - 1].Fill = OptionPLChart.list_color[i - 1];
                         }
@@ -377,7 +377,7 @@ namespace OptionTrader
                         mypath.Data = mygeo;
                         mygeo.Figures.Add(myfig);
                         myfig.IsClosed = true;
-                        mypath.Fill = Brushes.Gray;
+                        mypath.Fill = OptionPLChart.list_color[0];
 
                         this.list_path.Add(mypath);
                         this.list_pathFig.Add(myfig);
@@ -435,8 +435,8 @@ namespace OptionTrader
                     // positioned.
                     const double DEFAULT_POS_X = -100; // 文本块显示默认横坐标位置
 
-                    // Labels are only ever added and never removed, so surplus labels from an
-                    // earlier redraw with more break-evens keep their old text.
+                    // Labels are only ever added and never removed; surplus probability labels from
+                    // an earlier redraw with more break-evens are blanked below.
                     for (int i = 1; i <= Common.list_bep_price.Count; i++)
                     {
                         if (list_text_bep.Count < i)
@@ -468,7 +468,7 @@ namespace OptionTrader
                             this.list_text_prob.Add(myTextBlock);
                         }
 
-                        if (list_text_prob.Count < i - 1)
+                        if (i - 1 < OptionPLChart.list_color.Count)
                         {
                             list_text_prob[i - 1].Foreground = OptionPLChart.list_color[i - 1];
                         }
@@ -550,6 +550,11 @@ namespace OptionTrader
                             // measured text width.
                             list_text_prob[i].SetValue(Canvas.LeftProperty, (list_Pos[i - 1] + list_Pos[i]) / 2 - MeasureString(list_text_prob[i]) / 2);
                         }
+                    }
+
+                    for (int i = list_prob.Count; i < list_text_prob.Count; i++)
+                    {
+                        list_text_prob[i].Text = "";
                     }
 
                     // 避免文本块移出容器范围(align right)
