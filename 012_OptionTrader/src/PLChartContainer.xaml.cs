@@ -119,7 +119,10 @@ namespace OptionTrader
         {
             try
             {
-                StartTimer();
+                if (check_refresh.IsChecked == true)
+                {
+                    StartTimer();
+                }
             }
             catch (Exception ex)
             {
@@ -318,12 +321,12 @@ namespace OptionTrader
                                 if (data.Position != 0)
                                 {
                                     // Underlying rows count one delta per unit of position; Qty is
-                                    // added unsigned here.
+                                    // signed by side.
                                     d = int.Parse(data.PositionString);
                                 }
                                 if (data.Qty != 0)
                                 {
-                                    d2 = data.Qty;
+                                    d2 = data.Qty * (data.Side == (int)QuasaVan.Define.OBTraden_BuySell.Buy ? 1 : -1);
                                 }
                             }
                             else
