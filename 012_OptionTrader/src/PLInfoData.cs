@@ -148,12 +148,12 @@ namespace OptionTrader
 
         public void ClearData()
         {
-            _Price = 0;
-            _VolShock = 0;
-            _PLNow = 0;
-            _PLDate = 0;
-            _PLVolPlus = 0;
-            _PLVolMinus = 0;
+            Price = 0;
+            VolShock = 0;
+            PLNow = 0;
+            PLDate = 0;
+            PLVolPlus = 0;
+            PLVolMinus = 0;
         }
 
         protected void Notify(string propName)
