@@ -301,8 +301,9 @@ namespace OptionTrader
 
         /// <summary>
         /// Builds the default layout from "Strategys" on load, with the same row rules as
-        /// ChangeScenarioSelector. Loaded can fire again when the control is re-added to a tree,
-        /// and this handler starts from the current grid without clearing it.
+        /// ChangeScenarioSelector. Loaded can fire again when the control is re-added to a tree
+        /// (a tab switch); a layout already built, here or by ChangeScenarioSelector for the
+        /// market in use, is kept.
         /// </summary>
         void ScenarioSelector_Loaded(object sender, RoutedEventArgs e)
         {
@@ -310,6 +311,8 @@ namespace OptionTrader
             {
                 isFirstLoad = false;
                 string[] strategys = Func.GetAppCommonProperty("Strategys", "1:1,1:2,1:3").ToString().Split(',');
+                if (myGrid.RowDefinitions.Count > 0)
+                    return;
                 for (int i = 0; i < strategys.Length; i++)
                 {
                     RowDefinition row = new RowDefinition();
@@ -674,7 +677,7 @@ namespace OptionTrader
 
         /// <summary>
         /// Fills the algo popup. For a non-zero market type, the list comes from "ETFStrategys" and
-        /// is split by ';', not by ','.
+        /// is split by ',', as in the main panel; otherwise it is split by ';'.
         /// </summary>
         private void SetAlgoStrategy(Button btn)
         {
@@ -704,7 +707,7 @@ namespace OptionTrader
                     floatingTip.VerticalOffset = -155;
                 }
                 Func.SystemLogger(LogStatus.Trace, null, "AlgoStrategy = " + algoStrategy);
-                string[] s = algoStrategy.Split(';');
+                string[] s = algoStrategy.Split(ExchangeType != 0 ? ',' : ';');
                 foreach (string str in s)
                 {
                     string sub_id = str.Split(':')[1];
