@@ -392,7 +392,7 @@ namespace OptionTrader
                                 decimal.TryParse(orderData.Price, out dPrice);
                             }
 
-                            dTotal_ThroughCommission += (dPrice) * qty0 * Common.target_point_value;
+                            dTotal_ThroughCommission += (dPrice) * qty0 * Common.point_value;
                         }
                     }
 
