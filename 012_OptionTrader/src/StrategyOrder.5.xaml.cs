@@ -403,88 +403,88 @@ namespace OptionTrader
                     prd.DownPrice5 = dwplist[4];
 
 
-                    // Rows showing "-" or a negative price are collapsed. These are the shared
-                    // border_price_* elements, which the limit-price list also drives.
+                    // Rows showing "-" or a negative price are collapsed. These are the Border
+                    // rows of the stop-price list that hold the text_stopPrice_* elements.
                     if (prd.UpPrice1 == "-" || (decimal.Parse(prd.UpPrice1) < 0))
                     {
-                        border_price_u1.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_u1.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_u1.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_u1.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.UpPrice2 == "-" || (decimal.Parse(prd.UpPrice2) < 0))
                     {
-                        border_price_u2.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_u2.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_u2.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_u2.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.UpPrice3 == "-" || (decimal.Parse(prd.UpPrice3) < 0))
                     {
-                        border_price_u3.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_u3.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_u3.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_u3.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.UpPrice4 == "-" || (decimal.Parse(prd.UpPrice4) < 0))
                     {
-                        border_price_u4.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_u4.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_u4.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_u4.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.UpPrice5 == "-" || (decimal.Parse(prd.UpPrice5) < 0))
                     {
-                        border_price_u5.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_u5.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_u5.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_u5.Parent).Visibility = Visibility.Visible;
                     }
 
                     if (prd.DownPrice1 == "-" || (decimal.Parse(prd.DownPrice1) < 0))
                     {
-                        border_price_d1.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_d1.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_d1.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_d1.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.DownPrice2 == "-" || (decimal.Parse(prd.DownPrice2) < 0))
                     {
-                        border_price_d2.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_d2.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_d2.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_d2.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.DownPrice3 == "-" || (decimal.Parse(prd.DownPrice3) < 0))
                     {
-                        border_price_d3.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_d3.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_d3.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_d3.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.DownPrice4 == "-" || (decimal.Parse(prd.DownPrice4) < 0))
                     {
-                        border_price_d4.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_d4.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_d4.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_d4.Parent).Visibility = Visibility.Visible;
                     }
                     if (prd.DownPrice5 == "-" || (decimal.Parse(prd.DownPrice5) < 0))
                     {
-                        border_price_d5.Visibility = Visibility.Collapsed;
+                        ((Border)text_stopPrice_d5.Parent).Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        border_price_d5.Visibility = Visibility.Visible;
+                        ((Border)text_stopPrice_d5.Parent).Visibility = Visibility.Visible;
                     }
 
 
