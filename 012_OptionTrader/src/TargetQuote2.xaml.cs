@@ -475,10 +475,10 @@ namespace OptionTrader
                 {
                     TCQuoteWrapperAPILib.UsedefQuote quote = (TCQuoteWrapperAPILib.UsedefQuote)QuoteData;
                     // Index 1 holds the symbol. Only the user-defined quote for the current hot
-                    // symbol is applied.
+                    // month symbol is applied.
                     string symbol = quote.GetStringFromIndex(1);
 
-                    if (symbol == "UD.AEQ." + Common.target_symbol_hot)
+                    if (symbol == "UD.AEQ." + Common.target_symbol_hotMonth)
                     {
                         long ma5 = quote.GetValueFromIndex(20);
                         long ma10 = quote.GetValueFromIndex(21);
@@ -917,7 +917,7 @@ namespace OptionTrader
                             // The hot contract feeds the main target fields only for plain TC.F.
                             // underlyings. For TC.S. and TWF underlyings the same fields are fed
                             // from the future branch instead.
-                            if (quote.Symbol == Common.target_symbol_hot && Common.target_symbol_underlying.StartsWith("TC.F."))
+                            if (quote.Symbol == Common.target_symbol_hot && Common.target_symbol_underlying.StartsWith("TC.F.") && !Common.target_symbol_underlying.StartsWith("TC.F.TWF."))
                             {
                                 Common.target.Time = stime;
                                 Common.target.BestBuyPrice = quote.Bid == long.MinValue ? "" : QuasaVan.Util.ConvertToDisplay(quote.Symbol, quote.Bid);
@@ -954,9 +954,9 @@ namespace OptionTrader
                                 Common.target.YClosedPrice = quote.YClosedPrice == long.MinValue ? "" : QuasaVan.Util.ConvertToDisplay(quote.Symbol, quote.YClosedPrice);
                                 Common.target.OpeningPrice = quote.OpeningPrice == long.MinValue ? "" : QuasaVan.Util.ConvertToDisplay(quote.Symbol, quote.OpeningPrice);
 
-                                // The prefix test here is the opposite of the enclosing
-                                // condition's intent: a TC.F.TWF. underlying satisfies both, so
-                                // limits can be written from the hot contract.
+                                // This prefix test does not hold inside the enclosing
+                                // condition, so the limits are not written from the hot
+                                // contract.
                                 if (Common.target_symbol_underlying.StartsWith("TC.S.") || Common.target_symbol_underlying.StartsWith("TC.F.TWF."))
                                 {
                                     string sup = quote.UpperLimitPrice == long.MinValue ? "" : QuasaVan.Util.ConvertToDisplay(quote.Symbol, quote.UpperLimitPrice);
@@ -1339,6 +1339,11 @@ namespace OptionTrader
                             int year = month / 100;
                             int next_month = month % 100;
                             next_month = (next_month / 3 + 1) * 3;
+                            if (next_month > 12)
+                            {
+                                next_month -= 12;
+                                year++;
+                            }
                             symbol = ss[0] + "." + ss[1] + "." + ss[2] + "." + ss[3] + "." + year + next_month.ToString("D2");
 
                             Common.futureMonthShift = true;
