@@ -30,8 +30,8 @@ namespace OptionTrader
                         element.Measure(constraint);
                         // The surface grows to the furthest bottom and right edges of its
                         // children; a child at top 10 with height 30 needs 40.
-                        height = Math.Max(height, Canvas.GetTop(element) + element.DesiredSize.Height);
-                        width = Math.Max(width, Canvas.GetLeft(element) + element.DesiredSize.Width);
+                        height = Math.Max(height, (double.IsNaN(Canvas.GetTop(element)) ? 0 : Canvas.GetTop(element)) + element.DesiredSize.Height);
+                        width = Math.Max(width, (double.IsNaN(Canvas.GetLeft(element)) ? 0 : Canvas.GetLeft(element)) + element.DesiredSize.Width);
                     }
                 }
                 // This message is sent on every measure pass, after the size is known.
