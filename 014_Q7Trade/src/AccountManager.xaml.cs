@@ -416,8 +416,11 @@ namespace Q7_Trade
                         if (posData2.Account == strAccount && !holdSymbols.Contains(posData2.Symbol))
                         {
                             removeList.Add(posData2);
-                            m_subSymbolList.Remove(posData2.Symbol);
-                            DoUnSubSymbol(posData2.Symbol);
+                            if (strAccount == strSelectedAccount)
+                            {
+                                m_subSymbolList.Remove(posData2.Symbol);
+                                DoUnSubSymbol(posData2.Symbol);
+                            }
 
                             // The Future symbol is unsubscribed too, unless that same contract is
                             // still held.
@@ -641,7 +644,14 @@ namespace Q7_Trade
                 string condName = "";
                 // UserKey3 may hold JSON. Its "COND" value, when present, becomes the condition
                 // name. A value that is not a JSON object leaves it empty.
-                Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.JsonConvert.DeserializeObject(report.UserKey3) as Newtonsoft.Json.Linq.JObject;
+                Newtonsoft.Json.Linq.JObject json = null;
+                try
+                {
+                    json = Newtonsoft.Json.JsonConvert.DeserializeObject(report.UserKey3) as Newtonsoft.Json.Linq.JObject;
+                }
+                catch (Exception)
+                {
+                }
                 if (json != null)
                 {
                     if (json["COND"] != null)
@@ -656,23 +666,23 @@ namespace Q7_Trade
                 ReportData data = new ReportData(transactDate, transactTime, report.Account, report.ReportID.Split('-')[0], Util.GetProductShowName(report.Symbol), report.Side.ToString(), report.PositionEffect.ToString(), report.ExecType + ": " + Trade.GetExecTypeText(report.ExecType), report.OrderQty, report.CumQty, (report.StopPrice < 0 ? "" : Util.ConvertToDisplay(report.Symbol, report.StopPrice)), (report.Price < 0 ? "" : Util.ConvertToDisplay(report.Symbol, report.Price)), report.CumQty > 0 ? Util.ConvertToDisplay(report.Symbol, report.AvgPrice) : "", report.ExecType.ToString(), report.OrderResult, report.UserKey1, (Func.GetResource("KeyTrader.TradeReport.orderType" + report.OrderType, null)).ToString(), (Func.GetResource("KeyTrader.TradeReport.k53" + report.TimeInForce, report.TimeInForce.ToString())).ToString(), report.OrderID, condName, report.GetItemData("ItsOdSeq"), report.ExecType, report.LeavesQty, report.Symbol.Contains("TC.O.") ? report.StrikePrice < 0 ? "" : Util.ConvertToDisplay(report.Symbol, report.StrikePrice) : "", report.Symbol.Contains("TC.O.") ? report.CallPut : "", report.Symbol, dict_accountName.ContainsKey(report.Account) ? dict_accountName[report.Account] : "");
                 int idx = -1;
                 string orderPrice = "";
-                // The existing row is found on the calling thread by account and short report ID.
+                // The existing row is found on the UI thread by account and short report ID.
                 // Its order price is carried over so a later report without one keeps the earlier
                 // price.
-                foreach (ReportData rd in reportDataList)
-                {
-                    if (rd.Account == data.Account && rd.ReportID == data.ReportID)
-                    {
-                        orderPrice = rd.OrderPrice;
-                        idx = reportDataList.IndexOf(rd);
-                        break;
-                    }
-                }
-
                 this.Dispatcher.BeginInvoke(priority, new ThreadStart(() =>
                 {
                     try
                     {
+                        foreach (ReportData rd in reportDataList)
+                        {
+                            if (rd.Account == data.Account && rd.ReportID == data.ReportID)
+                            {
+                                orderPrice = rd.OrderPrice;
+                                idx = reportDataList.IndexOf(rd);
+                                break;
+                            }
+                        }
+
                         if (idx != -1)
                         {
                             if (orderPrice != "")
