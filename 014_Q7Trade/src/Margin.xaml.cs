@@ -403,8 +403,9 @@ namespace Q7_Trade
                     this.myDataGrid.FrozenColumnCount = Convert.ToInt16(frozenColunmCount);
                 }
 
-                string strVisibility = Func.GetAppCommonProperty("KeyTrader.Margin.ColumnVisible", "").ToString();
-                string strColumnIndex = Func.GetAppCommonProperty("KeyTrader.Margin.ColumnIndex", "").ToString();
+                string compType = this.Tag != null && this.Tag.ToString() != "" ? "." + this.Tag.ToString() : ""; //XAML과 Child XAML 구분을 위.
+                string strVisibility = Func.GetAppCommonProperty("KeyTrader.Margin.ColumnVisible" + compType, "").ToString();
+                string strColumnIndex = Func.GetAppCommonProperty("KeyTrader.Margin.ColumnIndex" + compType, "").ToString();
 
                 // 앱스레지에서 읽은 컬럼 수보다 현재 그리드에 있는 컬럼의 수가 큰 경우에는 조정해 줌.
                 if (strVisibility != "")
