@@ -107,7 +107,7 @@ namespace Q7_Trade
                 decimal risk = (margin / dynamic);
                 // The percent format multiplies by 100. Example: margin 306 / dynamic 1200 =
                 // 0.255, shown as "25.5%".
-                this.Risk = risk.ToString("##.##%");
+                this.Risk = risk.ToString("#0.##%");
             }
         }
         #endregion
