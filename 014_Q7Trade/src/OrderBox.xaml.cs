@@ -1270,8 +1270,8 @@ namespace Q7_Trade
                                 try
                                 {
                                     Text_StopPrice.Text = "";
-                                    GridStopPrice.IsEnabled = false;
-                                    GridStopPrice.Background = System.Windows.Media.Brushes.DarkGray;
+                                    GridStopPrice.IsEnabled = true;
+                                    GridStopPrice.Background = System.Windows.Media.Brushes.Transparent;
                                     Text_Price.Text = Func.GetResource("KeyTrader.OrderBox.c07", null).ToString();
                                     Text_Price.IsEnabled = false;
 
