@@ -633,14 +633,15 @@ namespace Q7_Trade
         }
 
         /// <summary>
-        /// The row comes from the grid selection rather than from the clicked button's DataContext.
+        /// The row comes from the clicked button's DataContext rather than from the grid selection.
         /// The dialog returns the chosen price_type and tick.
         /// </summary>
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                PositionData pdata = myDataGrid.SelectedItem as PositionData;
+                var fe = sender as FrameworkElement;
+                PositionData pdata = (fe != null ? fe.DataContext : null) as PositionData;
                 var win = new CloseAllPositionWindow(pdata);
                 win.Owner = Application.Current.MainWindow;
                 win.ShowDialog();
@@ -976,11 +977,11 @@ namespace Q7_Trade
                     myDataGrid.FrozenColumnCount = Convert.ToInt16(frozenvalue);
                 }
 
-                // The fallbacks for visibility and order are read from the Quote keys.
-                var defVisibles = Func.GetAppCommonProperty("KeyTrader.Quote.ColumnVisible", "").ToString();
+                // The fallbacks for visibility and order are read from the shared Position keys.
+                var defVisibles = Func.GetAppCommonProperty("KeyTrader.Position.ColumnVisible", "").ToString();
                 string visiblevalue = Func.GetAppCommonProperty("KeyTrader.Position.ColumnVisible" + tagPage, defVisibles).ToString();
 
-                var defIndex = Func.GetAppCommonProperty("KeyTrader.Quote.ColumnIndex", "").ToString();
+                var defIndex = Func.GetAppCommonProperty("KeyTrader.Position.ColumnIndex", "").ToString();
                 string indexvalue = Func.GetAppCommonProperty("KeyTrader.Position.ColumnIndex" + tagPage, defIndex).ToString();
 
                 if (visiblevalue != "")
