@@ -583,6 +583,7 @@ public class ReportData : INotifyPropertyChanged
             if (_LeavesQty == value)
                 return;
             _LeavesQty = value;
+            Notify("LeavesQty");
         }
     }
     public int ColorSide
