@@ -32,8 +32,8 @@ namespace NorbeNor
         private string _connectPort = "51938";//請求應答埠號
         private string _subscribePort = string.Empty;//接收回報埠號
         /// <summary>
-        /// Shared by every system on this instance. Each successful login overwrites it, and every
-        /// later request from any system sends the latest key.
+        /// Shared by every system on this instance. Each successful login overwrites it; requests
+        /// send the key stored for their own system in dictSessionKey.
         /// </summary>
         private string _sessionKey = string.Empty;
         private string _defaultXMLConfig = "NorbeNor.Resources.nlog.Nlog.config";
@@ -47,6 +47,7 @@ namespace NorbeNor
         private Dictionary<string, RequestSocket> dictPriraDorSystem = new Dictionary<string, RequestSocket>();//SystemName->RequestSocket
         private Dictionary<string, SubscriberSocket> dictSubscriber = new Dictionary<string, SubscriberSocket>();//SystemName->SubscriberSocket
         private Dictionary<string, Thread> dictPriraDorSystemToSubThread = new Dictionary<string, Thread>();//SystemName-> subThread
+        private Dictionary<string, string> dictSessionKey = new Dictionary<string, string>();//SystemName->SessionKey
 
         public delegate void OnGeneralQueryDelegate(string SystemName, string Result);
         public event OnReportResetDelegate OnReportReset;
@@ -152,11 +153,27 @@ namespace NorbeNor
                 {
                     dictPriraDorSystemToSubThread.Remove(SystemName);
                 }
+                dictSessionKey.Remove(SystemName);
 
                 return true;
             }
 
             return false;
+        }
+
+        private string GetSessionKey(string SystemName)
+        {
+            string key;
+            return dictSessionKey.TryGetValue(SystemName, out key) ? key : _sessionKey;
+        }
+
+        private string SendAndReceive(RequestSocket socket, OMQRequest request)
+        {
+            lock (socket)
+            {
+                socket.SendFrame(Utility.ToJson(request));
+                return socket.ReceiveFrameString();
+            }
         }
 
         #region API
@@ -233,9 +250,10 @@ namespace NorbeNor
                 if (strReply.Success == "OK")
                 {
                     // Session key and subscribe port must be stored before the queries below,
-                    // because those requests send _sessionKey.
+                    // because those requests send this system's stored key.
                     _subscribePort = strReply.SubPort;
                     _sessionKey = strReply.SessionKey;
+                    dictSessionKey[SystemName] = strReply.SessionKey;
                     // Accounts must load before reports are restored. API_OnReportReset raises
                     // only orders whose Account is already in this system's account map.
                     QueryAccount(SystemName);
@@ -255,6 +273,7 @@ namespace NorbeNor
                         SubClientThread(SystemName);
                     });
 
+                    subThread.IsBackground = true;
                     subThread.Start();
                     dictPriraDorSystemToSubThread.Add(SystemName, subThread);
 
@@ -263,6 +282,10 @@ namespace NorbeNor
                     {
                         OnConnectionStatus(SystemName, "1");
                     }
+                }
+                else
+                {
+                    DelPriraDor(SystemName);
                 }
                 #endregion
 
@@ -294,11 +317,10 @@ namespace NorbeNor
 
             OMQRequest oMQRequest = new OMQRequest();
             oMQRequest.Request = OMQRequestString.Logout;
-            oMQRequest.SessionKey = _sessionKey;
+            oMQRequest.SessionKey = GetSessionKey(SystemName);
             // These blocking calls have no timeout and sit outside any try. A gateway that never
             // answers blocks the caller.
-            priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-            priradorSys.ReceiveFrameString();
+            SendAndReceive(priradorSys, oMQRequest);
             DelPriraDor(SystemName);
 
             //強迫UI Refresh
@@ -324,11 +346,10 @@ namespace NorbeNor
 
                 OMQRequest oMQRequest = new OMQRequest();
                 oMQRequest.Request = OMQRequestString.ResotreReport;
-                oMQRequest.SessionKey = _sessionKey;
+                oMQRequest.SessionKey = GetSessionKey(SystemName);
                 // An empty index requests the full report set.
                 oMQRequest.QryIndex = string.Empty;
-                priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-                OMQReply s = Utility.FromJson<OMQReply>(priradorSys.ReceiveFrameString());
+                OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
                 _logger.Info(s.ToJson());
 
                 // Clients receive OnReportReset first, then each restored order with isReportReset
@@ -355,9 +376,8 @@ namespace NorbeNor
                 _logger.Info("():Start");
                 OMQRequest oMQRequest = new OMQRequest();
                 oMQRequest.Request = OMQRequestString.Accounts;
-                oMQRequest.SessionKey = _sessionKey;
-                priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-                OMQReply s = Utility.FromJson<OMQReply>(priradorSys.ReceiveFrameString());
+                oMQRequest.SessionKey = GetSessionKey(SystemName);
+                OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
                 _logger.Info(s.ToJson());
 
                 //只append同一system下的account data
@@ -404,7 +424,7 @@ namespace NorbeNor
                 _logger.Info("():Start");
                 OMQRequest oMQRequest = new OMQRequest();
                 oMQRequest.Request = OMQRequestString.Margins;
-                oMQRequest.SessionKey = _sessionKey;
+                oMQRequest.SessionKey = GetSessionKey(SystemName);
 
                 Dictionary<string, Account> dictAccount = null;
                 if (dictSystemToAccount.ContainsKey(SystemName))
@@ -421,8 +441,7 @@ namespace NorbeNor
                     {
                         Account account = pair.Value;
                         oMQRequest.AccountMask = account.AccountMask;
-                        priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-                        OMQReply s = Utility.FromJson<OMQReply>(priradorSys.ReceiveFrameString());
+                        OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
                         _logger.Info(s.ToJson());
 
                         foreach (var margin in s.Margins)
@@ -452,7 +471,7 @@ namespace NorbeNor
                 _logger.Info(" Start");
                 OMQRequest oMQRequest = new OMQRequest();
                 oMQRequest.Request = OMQRequestString.Positions;
-                oMQRequest.SessionKey = _sessionKey;
+                oMQRequest.SessionKey = GetSessionKey(SystemName);
 
                 Dictionary<string, Account> dictAccount = null;
                 if (dictSystemToAccount.ContainsKey(SystemName))
@@ -470,8 +489,7 @@ namespace NorbeNor
                         // is read.
                         oMQRequest.QryIndex = "0";
 
-                        priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-                        OMQReply s = Utility.FromJson<OMQReply>(priradorSys.ReceiveFrameString());
+                        OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
                         _logger.Info(s.ToJson());
 
                         foreach (Position position in s.Positions)
@@ -524,7 +542,7 @@ namespace NorbeNor
                 //組合成送單命令
                 OMQRequest oMQRequest = new OMQRequest();
                 oMQRequest.Request = OMQRequestString.NewOrder;
-                oMQRequest.SessionKey = _sessionKey;
+                oMQRequest.SessionKey = GetSessionKey(SystemName);
 
                 oMQRequest.Param.Account = GetOrderInfo(ref dictOrderInfo, "ACCOUNT");
                 oMQRequest.Param.Symbol = GetOrderInfo(ref dictOrderInfo, "SYMBOL");
@@ -555,8 +573,7 @@ namespace NorbeNor
 
                 _logger.Info(String.Format("Start: param:{0}", Utility.ToJson(oMQRequest.Param)));
 
-                priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-                OMQReply s = Utility.FromJson<OMQReply>(priradorSys.ReceiveFrameString());
+                OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
                 _logger.Info(s.Success);
 
                 int result = 0;
@@ -596,11 +613,10 @@ namespace NorbeNor
 
                 OMQRequest oMQRequest = new OMQRequest();
                 oMQRequest.Request = OMQRequestString.CancelOrder;
-                oMQRequest.SessionKey = _sessionKey;
+                oMQRequest.SessionKey = GetSessionKey(SystemName);
                 oMQRequest.Param.ReportID = reportID;
 
-                priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-                OMQReply s = Utility.FromJson<OMQReply>(priradorSys.ReceiveFrameString());
+                OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
 
                 _logger.Info("End");
             }
@@ -634,7 +650,7 @@ namespace NorbeNor
                 //組合成送單命令
                 OMQRequest oMQRequest = new OMQRequest();
                 oMQRequest.Request = OMQRequestString.ReplaceOrder;
-                oMQRequest.SessionKey = _sessionKey;
+                oMQRequest.SessionKey = GetSessionKey(SystemName);
 
                 oMQRequest.Param.ReportID = GetOrderInfo(ref dictOrderInfo, "REPORTID");
                 oMQRequest.Param.OrderQty = GetOrderInfo(ref dictOrderInfo, "ORDERQTY");
@@ -642,8 +658,7 @@ namespace NorbeNor
                 oMQRequest.Param.ReplaceExecType = GetOrderInfo(ref dictOrderInfo, "REPLACEEXECTYPE");
                 oMQRequest.Param.StopPrice = GetOrderInfo(ref dictOrderInfo, "STOPPRICE");
 
-                priradorSys.SendFrame(Utility.ToJson(oMQRequest));
-                OMQReply s = Utility.FromJson<OMQReply>(priradorSys.ReceiveFrameString());
+                OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
 
                 _logger.Info("ReplaceOrder End. " + s.ToString());
             }
@@ -764,11 +779,10 @@ namespace NorbeNor
                         {
                             OMQRequest oMQRequest = new OMQRequest();
                             oMQRequest.Request = "PONG";
-                            oMQRequest.SessionKey = _sessionKey;
-                            requestSocket.SendFrame(Utility.ToJson(oMQRequest));
+                            oMQRequest.SessionKey = GetSessionKey(SystemName);
                             // The reply must be read to keep the request socket's send/receive
                             // alternation. Its content is ignored.
-                            Utility.FromJson<OMQReply>(requestSocket.ReceiveFrameString());
+                            Utility.FromJson<OMQReply>(SendAndReceive(requestSocket, oMQRequest));
                         }
                         catch (Exception)
                         {
