@@ -119,7 +119,7 @@ namespace TechApp
         // callback function
         public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, Object MsgData, Object Group)
         {
-            if (Group as String == drawControl.TC_DrawType)
+            if (Group as String == drawControl.TC_DrawType && sender != this)
             {
                 foreach (ToggleButton btn in drawBtnList)
                 {
@@ -205,7 +205,7 @@ namespace TechApp
             drawControl.TC_DrawLineType = isel;
             btn.IsChecked = true;
             // Broadcasting on the draw-type channel also reaches this control, whose handler
-            // unchecks everything, including the button just checked.
+            // ignores messages it sent itself.
             Func.SendMessage(this, Define.MessageType.Command, isel, drawControl.TC_DrawType);
             // Each tool type's line class is created once, on first use, from its
             // "Assembly.Namespace.Type" path. The first segment is taken as the assembly name.
