@@ -263,16 +263,16 @@ namespace TechLine.Components
             double sm2 = 0.0;
 
             KData data = GetLastBarData(0);
-            // The leaving bar is read here even while Cnt < m_AR.Value; that index is then
-            // negative and the value is only used in the else branches below.
-            KData data_1 = GetBarData(Cnt - m_AR.Value);
+            // The leaving bar exists only once Cnt reaches m_AR.Value, and only the else branches
+            // below use it.
+            KData data_1 = Cnt >= m_AR.Value ? GetBarData(Cnt - m_AR.Value) : default(KData);
 
             // When isAdd is true a new bar has arrived, so a new point is appended and built on
             // the last stored sums.
             if (isAdd) //last bar
             {
-                sm1 = list_sm.Last().high;
-                sm2 = list_sm.Last().low;
+                sm1 = list_sm.Count > 0 ? list_sm.Last().high : 0.0;
+                sm2 = list_sm.Count > 0 ? list_sm.Last().low : 0.0;
 
                 if (Cnt < m_AR.Value)
                 {
