@@ -228,9 +228,9 @@ namespace TechLine.Components
       // bar falls inside the visible window, as a triangle 14 pixels tall and 14 wide whose tip
       // touches the line.
       var lastbar = TotalBarCount - avg_day.Value - 1;
-      if (lastbar >= ViewBarIndex && lastbar <= ViewBarIndex + ViewBarCount )
+      if (lastbar >= ViewBarIndex && lastbar < ViewBarIndex + ViewBarCount )
       {
-        var lastx = (TotalBarCount - avg_day.Value - ViewBarIndex) * BarWidth + BarWidth / 2;
+        var lastx = (lastbar - ViewBarIndex) * BarWidth + BarWidth / 2;
         // The tip's height comes from TC_scaleMin multiplied by 10000000000, the inverse of the
         // division applied to price averages in TC_SetRealTimeData, so the marker sits at the
         // bottom of the current scale.
