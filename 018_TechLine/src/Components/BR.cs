@@ -232,15 +232,18 @@ namespace TechLine.Components
             double high = 0;
             double low = 0;
             KData curBar = GetBarData(idxTotal);
-            KData prevBar = GetBarData(idxTotal - 1);
-            // These indices can be negative while the bar count is within the period; their bars
-            // are used only in the branch where idxTotal is greater than m_BR.
-            KData delBar = GetBarData(idxTotal - m_BR.Value);
-            KData delBarPrev = GetBarData(idxTotal - m_BR.Value - 1);
+            KData prevBar = idxTotal > 0 ? GetBarData(idxTotal - 1) : default(KData);
+            // These bars exist only once idxTotal is greater than m_BR, the only branch that uses
+            // them.
+            KData delBar = idxTotal > m_BR.Value ? GetBarData(idxTotal - m_BR.Value) : default(KData);
+            KData delBarPrev = idxTotal > m_BR.Value ? GetBarData(idxTotal - m_BR.Value - 1) : default(KData);
             if (isAdd)
             {
-                high = list_sm.Last().high;
-                low = list_sm.Last().low;
+                if (list_sm.Count > 0)
+                {
+                    high = list_sm.Last().high;
+                    low = list_sm.Last().low;
+                }
                 if (idxTotal <= m_BR.Value)
                 {
                     high = high + curBar.High - prevBar.Close;
@@ -262,7 +265,7 @@ namespace TechLine.Components
             {
                 // The totals restart from the second-to-last stored entry so that the last bar's
                 // own contribution is not counted twice; with one entry they start from 0.
-                if (list_k.Count > 0)
+                if (list_sm.Count > 0)
                 {
                     if (list_sm.Count > 1)
                     {
