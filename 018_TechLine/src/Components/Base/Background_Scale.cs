@@ -145,8 +145,8 @@ namespace TechLine.Components.Base
             // control.
             if (max == min)
             {
-                max += max / 4;
-                min -= min / 4;
+                max += Math.Abs(max) / 4;
+                min -= Math.Abs(min) / 4;
                 mainCtrl.TC_SetScaleMax(TC_row, max);
                 mainCtrl.TC_SetScaleMin(TC_row, min);
             }
