@@ -50,8 +50,9 @@ namespace TechLine.Components.Base
                 string[] ary = value.ToString().Trim(new char[] { '\u25B2', '\u25BC' }).Trim().Split(new char[] { ' ' });
                 if (ary.Length == 1)
                 {
-                    // Text with no slash leaves ar with one element, so ar[1] throws here.
+                    // Text with no slash leaves ar with one element, so it is rejected here.
                     string[] ar = ary[0].Split(new char[] { '/' });
+                    if (ar.Length < 2) return DependencyProperty.UnsetValue;
                     Int32.TryParse(ar[0], out c);
                     // If d stays 0, the division yields infinity or NaN rather than an exception,
                     // because these are double operations.
@@ -62,6 +63,7 @@ namespace TechLine.Components.Base
                 {
                     Int32.TryParse(ary[0], out b);
                     string[] ar = ary[1].Split(new char[] { '/' });
+                    if (ar.Length < 2) return DependencyProperty.UnsetValue;
                     Int32.TryParse(ar[0], out c);
                     Int32.TryParse(ar[1], out d);
                     return (b + (double)c / (double)d) * 10000000000;
@@ -344,13 +346,13 @@ namespace TechLine.Components.Base
                     }
                     if (TC_Container == 2)
                     {
-                        tItem.Width = Item_Canvas.ActualWidth - 5;
+                        if (Item_Canvas.ActualWidth > 5) tItem.Width = Item_Canvas.ActualWidth - 5;
                     }
                     else
                     {
-                        tItem.MaxWidth = Item_Canvas.ActualWidth - 2;
+                        if (Item_Canvas.ActualWidth > 2) tItem.MaxWidth = Item_Canvas.ActualWidth - 2;
                     }
-                    isIniTag = true;
+                    isIniTag = Item_Canvas.ActualWidth > (TC_Container == 2 ? 5 : 2);
                 }
                 if (param.ContainsKey("color"))
                 {
