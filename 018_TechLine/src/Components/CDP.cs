@@ -265,10 +265,10 @@ namespace TechLine.Components
             }
 
             // The view limits are compared against values scaled down by 1e10. This differs from
-            // CR, which compares unscaled values.
+            // CR, which compares unscaled values. Both limits are checked in the same call.
             if (TC_viewMax < dp.high / 1e10)
                 TC_viewMax = dp.high / 1e10;
-            else if (TC_viewMin > dp.low / 1e10)
+            if (TC_viewMin > dp.low / 1e10)
                 TC_viewMin = dp.low / 1e10;
         }
         public override void TC_RedrawLastBar()
