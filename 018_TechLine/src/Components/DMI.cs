@@ -327,7 +327,7 @@ namespace TechLine.Components
 
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
-            if (TotalBarCount < 1) return;
+            if (TotalBarCount < 2) return;
 
             //-- DM 구하기
 
@@ -365,9 +365,10 @@ namespace TechLine.Components
             else { if (tmp_tr2 < 0) if (tmp_tr2 * -1 > tmp_atr1) tmp_atr1 = tmp_tr2 * -1; }
 
             //-- TR구하기
-            tmp_pdi1 = (list_pos[list_pos.Count - 2] * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_pos1) / int.Parse(m_DMI.Value.ToString());
-            tmp_ndi1 = (list_neg[list_neg.Count - 2] * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_neg1) / int.Parse(m_DMI.Value.ToString());
-            tmp_adx2 = (list_tr[list_tr.Count - 2] * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_atr1) / int.Parse(m_DMI.Value.ToString());
+            int prevOffset = isAdd ? 1 : 2;
+            tmp_pdi1 = (list_pos[list_pos.Count - prevOffset] * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_pos1) / int.Parse(m_DMI.Value.ToString());
+            tmp_ndi1 = (list_neg[list_neg.Count - prevOffset] * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_neg1) / int.Parse(m_DMI.Value.ToString());
+            tmp_adx2 = (list_tr[list_tr.Count - prevOffset] * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_atr1) / int.Parse(m_DMI.Value.ToString());
 
             if (tmp_adx2 > 0)
             {
@@ -393,7 +394,7 @@ namespace TechLine.Components
 
             // list_k stores the average strength scaled by 100, so the previous value is divided
             // back to the 0..1 range before smoothing.
-            tmp_adx1 = (list_k[list_k.Count - 2] / 100 * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_t1) / int.Parse(m_DMI.Value.ToString());
+            tmp_adx1 = (list_k[list_k.Count - prevOffset] / 100 * (int.Parse(m_DMI.Value.ToString()) - 1) + tmp_t1) / int.Parse(m_DMI.Value.ToString());
 
             // isAdd appends a new bar; otherwise the last stored entry is overwritten in place,
             // which keeps the list lengths equal to the bar count.
