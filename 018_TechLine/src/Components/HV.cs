@@ -101,11 +101,12 @@ namespace TechLine.Components
         public override void TC_SetTechData(bool refreshData)
         {
             // Symbols containing "TC.O." are not computed. Only the title is updated, and list_k
-            // keeps whatever it held.
+            // is emptied.
             if (TC_mainCtrl.TC_Symbol.IndexOf("TC.O.") >= 0 || TotalBarCount < 1)
             {
                 TC_Period = "(" + m_HV.Value.ToString() + ")";
                 infoItem1.text_title.Text = "HV" + TC_Period;
+                list_k.Clear();
                 return;
             }
 
@@ -435,6 +436,8 @@ namespace TechLine.Components
                 // is checked against both.
                 if (idx < list_k.Count)
                     infoItem1.C0 = TransValueFormat(list_k[idx]);
+                else
+                    infoItem1.C0 = "";
             }
             else
                 clearInfo();
