@@ -331,9 +331,9 @@ namespace TechLine.Components {
                     alPathFigure.Segments.Add(new LineSegment(new Point(posX, valueal), true));
 
                     // The ts/ks average is computed only inside the ks branch. Its list_ts index
-                    // is pindex - TS - KS, which is below pindex - TS, so it stays in range
-                    // whenever the outer ts check held.
-                    if (pindex >= kpIndex) { //非延伸到未來的範圍都可以算          
+                    // is pindex - TS - KS, so it is read only once pindex also reaches
+                    // TS + KS.
+                    if (pindex >= kpIndex && pindex >= i_TS.Value + i_KS.Value) { //非延伸到未來的範圍都可以算          
                         valuenl = GetTechLineY((list_ks[pindex - kpIndex] + list_ts[pindex - i_TS.Value - i_KS.Value]) / 2, unitH);
                         if (nlPathFigure.Segments.Count == 0) {
                             nlPathFigure.StartPoint = new Point(posX, valuenl);
@@ -558,29 +558,29 @@ namespace TechLine.Components {
                     list_k[list_k.Count - 1] = _data.Close;
                 }
                 // The stored extremes are replaced only when the live bar breaks above the window
-                // high or below the window low. In that case both are set to this bar's own High
-                // and Low.
+                // high or below the window low. In that case each is widened to include this
+                // bar's own High and Low.
                 if (list_ts.Count > 0) {
                     if (_data.High > map_MaxList[i_TS.Value].Last()
                         || _data.Low < map_MinList[i_TS.Value].Last()) {
-                        map_MaxList[i_TS.Value][list_ts.Count-1] = _data.High;
-                        map_MinList[i_TS.Value][list_ts.Count-1] = _data.Low;
+                        map_MaxList[i_TS.Value][list_ts.Count-1] = Math.Max(map_MaxList[i_TS.Value].Last(), _data.High);
+                        map_MinList[i_TS.Value][list_ts.Count-1] = Math.Min(map_MinList[i_TS.Value].Last(), _data.Low);
                         list_ts[list_ts.Count - 1] = (map_MaxList[i_TS.Value].Last() + map_MinList[i_TS.Value].Last()) / 2;
                     }
                 }
                 if (list_ks.Count > 0) {
                     if (_data.High > map_MaxList[i_KS.Value].Last()
                         || _data.Low < map_MinList[i_KS.Value].Last()) {
-                        map_MaxList[i_KS.Value][list_ks.Count-1] = _data.High;
-                        map_MinList[i_KS.Value][list_ks.Count-1] = _data.Low;
+                        map_MaxList[i_KS.Value][list_ks.Count-1] = Math.Max(map_MaxList[i_KS.Value].Last(), _data.High);
+                        map_MinList[i_KS.Value][list_ks.Count-1] = Math.Min(map_MinList[i_KS.Value].Last(), _data.Low);
                         list_ks[list_ks.Count - 1] = (map_MaxList[i_KS.Value].Last() + map_MinList[i_KS.Value].Last()) / 2;
                     }
                 }
                 if (list_ssb.Count > 0) {
                     if (_data.High > map_MaxList[i_SSB.Value].Last()
                         || _data.Low < map_MinList[i_SSB.Value].Last()) {
-                        map_MaxList[i_SSB.Value][list_ssb.Count-1] = _data.High;
-                        map_MinList[i_SSB.Value][list_ssb.Count-1] = _data.Low;
+                        map_MaxList[i_SSB.Value][list_ssb.Count-1] = Math.Max(map_MaxList[i_SSB.Value].Last(), _data.High);
+                        map_MinList[i_SSB.Value][list_ssb.Count-1] = Math.Min(map_MinList[i_SSB.Value].Last(), _data.Low);
                         list_ssb[list_ssb.Count - 1] = (map_MaxList[i_SSB.Value].Last() + map_MinList[i_SSB.Value].Last()) / 2;
                     }
                 }
@@ -688,7 +688,7 @@ namespace TechLine.Components {
                 if (idx > i_KS.Value && idx - i_KS.Value < list_ks.Count) {
                     infoItem3.C0 = TransValueFormat(list_ks[idx - i_KS.Value]);
                     // The ts/ks average is read at the same offsets DrawData uses for it.
-                    if (idx - i_TS.Value < list_ts.Count && idx > kpIndex) {
+                    if (idx - i_TS.Value < list_ts.Count && idx > kpIndex && idx >= i_TS.Value + i_KS.Value) {
                         infoItem4.C0 = TransValueFormat((list_ts[idx - i_TS.Value - i_KS.Value] + list_ks[idx - kpIndex]) / 2);
                     }
                     else {
