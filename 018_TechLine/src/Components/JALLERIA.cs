@@ -728,7 +728,7 @@ namespace TechLine.Components
                 if (list_k.Count > 0)
                 {
                     K = (list_k[list_k.Count - 1] * (m_k.Value - 1) + RSV) / m_k.Value;
-                    D = (list_d[list_d.Count - 1] * (m_d.Value - 1) + list_k[list_k.Count - 1]) / m_d.Value;
+                    D = (list_d[list_d.Count - 1] * (m_d.Value - 1) + K) / m_d.Value;
                 }
                 list_k.Add(K);
                 list_d.Add(D);
@@ -741,7 +741,7 @@ namespace TechLine.Components
                 if (list_k.Count > 1)
                 {
                     K = (list_k[list_k.Count - 2] * (m_k.Value - 1) + RSV) / m_k.Value;
-                    D = (list_d[list_d.Count - 2] * (m_d.Value - 1) + list_k[list_k.Count - 2]) / m_d.Value;
+                    D = (list_d[list_d.Count - 2] * (m_d.Value - 1) + K) / m_d.Value;
                     list_k[list_k.Count - 1] = K;
                     list_d[list_d.Count - 1] = D;
                 }
@@ -784,7 +784,7 @@ namespace TechLine.Components
             }
 
             var k1 = GetBarData(i);
-            var kK = GetBarData(i - 1);
+            var kK = GetBarData(i > 0 ? i - 1 : i);
 
             // Uses the same two phases as the full recompute, so a live bar matches what a refresh
             // would produce at that index.
@@ -848,8 +848,8 @@ namespace TechLine.Components
 
             #endregion
 
-            if (list_r.Last() > TC_viewMax) TC_viewMax = list_r.Last();
-            if (list_r.Last() < TC_viewMin) TC_viewMin = list_r.Last();
+            if (list_r.Count > 0 && list_r.Last() > TC_viewMax) TC_viewMax = list_r.Last();
+            if (list_r.Count > 0 && list_r.Last() < TC_viewMin) TC_viewMin = list_r.Last();
             if (TC_viewMax < 80) TC_viewMax = 80;
             if (TC_viewMin > 20) TC_viewMin = 20;
 
