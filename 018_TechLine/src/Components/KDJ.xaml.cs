@@ -37,8 +37,8 @@ namespace TechLine.Components
 
         string m_name1 = "", m_name2 = "", m_name3 = "";
         public BaseProperty<int> m_rsv = new BaseProperty<int>(0);
-        public BaseProperty<int> m_k = new BaseProperty<int>(0);
-        public BaseProperty<int> m_d = new BaseProperty<int>(0);
+        public BaseProperty<int> m_k = new BaseProperty<int>(1);
+        public BaseProperty<int> m_d = new BaseProperty<int>(1);
         bool isShowJ = true;
 
         public KDJ()
