@@ -268,7 +268,7 @@ namespace TechLine.Components
                 this.m_ema2[last + 1] = ema2;
                 this.m_ema1[last + 1] = ema1;
 
-                double avg = list_avg2[last] + (list_avg1[last] - list_avg2[last]) * 2 / (1 + avg_day3.Value);
+                double avg = list_avg2[last] + (list_avg1[last + 1] - list_avg2[last]) * 2 / (1 + avg_day3.Value);
                 this.list_avg2[last + 1] = avg;
                 this.list_avg3[last + 1] = list_avg1.Last() - list_avg2.Last();
             }
@@ -375,10 +375,11 @@ namespace TechLine.Components
             int candleIdx = TotalBarCount - 1;
             if (candleIdx < 0) return;
 
-            // viewIndex is the last bar's position on screen. A negative value means the bar lies
-            // left of the view and there is nothing to move.
+            // viewIndex is the last bar's position on screen. A negative value, or one past the
+            // visible count, means the bar lies left or right of the view and there is nothing to
+            // move.
             int viewIndex = candleIdx - ViewBarIndex;
-            if (viewIndex < 0) return;
+            if (viewIndex < 0 || viewIndex >= m_count) return;
 
             double d = 0, f = 0;
             if (candleIdx < list_avg1.Count) d = list_avg1[candleIdx];
