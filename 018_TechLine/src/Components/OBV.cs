@@ -109,7 +109,7 @@ namespace TechLine.Components
 
                 // Bar 0 has no previous close, so its value is 0.
                 list_k.Add(0);
-                // The first bars hold only their own signed volume, not a total. A rise adds
+                // The first bars add their own signed volume to the previous entry. A rise adds
                 // volume and a fall subtracts it. With fewer bars than the period, the loop stops
                 // at the last bar.
                 for (int i = 1; i <= m_OBV.Value; i++)
@@ -119,7 +119,7 @@ namespace TechLine.Components
                         var tbarData = GetBarData(i);
                         var yesterday = GetBarData(i - 1);
 
-                        double value = 0;
+                        double value = list_k[i - 1];
                         if (tbarData.Close > yesterday.Close)
                         {
                             value = value + tbarData.Volume;
@@ -137,7 +137,7 @@ namespace TechLine.Components
                 // bar leaving the window.
                 for (int i = m_OBV.Value + 1; i < TotalBarCount; i++)
                 {
-                    double value = 0;
+                    double value = list_k[i - 1];
 
                     var todayData = GetBarData(i);
                     var yesterday = GetBarData(i - 1);
@@ -165,8 +165,7 @@ namespace TechLine.Components
                         value = value - todayData.Volume;
                     }
 
-                    // Only the two edge bars are combined here, so the value is not added to the
-                    // previous entry.
+                    // The two edge bars are combined with the previous entry.
                     list_k.Add(value);
                 }
             }
@@ -250,10 +249,11 @@ namespace TechLine.Components
 
             int index = TotalBarCount - 1;
 
-            double value = 0;
+            // Continues from the previous bar's entry, as the full calculation does.
+            double value = index > 0 && index <= list_k.Count ? list_k[index - 1] : 0;
 
             var tbarData = GetBarData(index);
-            // Bars inside the first period use only their own signed volume, as in the full
+            // Bars inside the first period add only their own signed volume, as in the full
             // calculation. With index 0 this reads bar -1.
             if (index <= m_OBV.Value)
             {
