@@ -440,10 +440,10 @@ namespace TechLine.Components
                         break;
                 }
 
-                // The appended value is the unconverted raw one; it stays that way unless the
-                // converted value below is positive.
+                // The appended value is 0; it stays that way unless the converted value below is
+                // positive.
                 if (isAdd)
-                    list_k.Add(vValue);
+                    list_k.Add(0);
 
                 if (m_iOptType == (int)OptTechType.OI)
                 {
