@@ -220,7 +220,7 @@ namespace TechLine.Components
 
                 // Each step removes the value that drops out of the window and adds the new one,
                 // so every average costs the same no matter the period.
-                while (i2 < TotalBarCount)
+                while (i2 < TotalBarCount && i2 < list_data.Count && this.m_CR.Value > 0)
                 {
                     vValue2 -= list_data[i2 - this.m_CR.Value];
                     vValue2 += list_data[i2];
@@ -328,7 +328,7 @@ namespace TechLine.Components
 
         /// <summary>
         /// Updates the newest bar live. Without positive ImpVol vValue stays at the sentinel, which
-        /// is appended on isAdd but never written over an existing value.
+        /// is appended as 0 on isAdd and never written over an existing value.
         /// </summary>
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
@@ -358,7 +358,7 @@ namespace TechLine.Components
             }
 
             if (isAdd)
-                this.list_data.Add(vValue);
+                this.list_data.Add(vValue != -9.223372036854776E+18 ? vValue : 0);
             else
             {
                 // An update replaces the last input only with a positive value, so zero or missing
