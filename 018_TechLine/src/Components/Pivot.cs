@@ -297,23 +297,25 @@ namespace TechLine.Components
         }
 
         /// <summary>
-        /// Uses the last bar's own typical price here, unlike the full rebuild, which uses the
-        /// previous bar's. isAdd appends a new set of levels. Otherwise the last set is
-        /// overwritten.
+        /// Uses the previous bar's typical price and range, like the full rebuild. isAdd appends a
+        /// new set of levels. Otherwise the last set is overwritten.
         /// </summary>
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
             if (TotalBarCount < 1) return;
 
-            TechLine.Controller.KData itemData = GetLastBarData(0);
-
-            double t = (itemData.High + itemData.Low + itemData.Close) / 3.0;
             DataPoint data = new DataPoint();
-            data.high = t + (itemData.High - itemData.Low);
-            data.open = t * 2 - itemData.Low;
-            data.close = t * 2 - itemData.High;
-            data.low = t - (itemData.High - itemData.Low);
-            data.volume = t;
+            if (TotalBarCount >= 2)
+            {
+                TechLine.Controller.KData itemData = GetBarData(TotalBarCount - 2);
+
+                double t = (itemData.High + itemData.Low + itemData.Close) / 3.0;
+                data.high = t + (itemData.High - itemData.Low);
+                data.open = t * 2 - itemData.Low;
+                data.close = t * 2 - itemData.High;
+                data.low = t - (itemData.High - itemData.Low);
+                data.volume = t;
+            }
 
             if (isAdd)
             {
@@ -331,12 +333,11 @@ namespace TechLine.Components
                 }
             }
 
-            // View bounds are compared against values divided by 1e+10. The method returns after
-            // raising the maximum, so the minimum is not checked in the same call.
+            // View bounds are compared against values divided by 1e+10. Both the maximum and the
+            // minimum are checked in the same call.
             if (TC_viewMax < data.high / 1e+10)
             {
                 TC_viewMax = data.high / 1e+10;
-                return;
             }
 
             if (TC_viewMin > data.low / 1e+10)
