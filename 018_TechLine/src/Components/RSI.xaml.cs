@@ -157,8 +157,8 @@ namespace TechLine.Components
                     }
 
                     double v;
-                    // With no losses, the ratio is undefined and the line shows a neutral 50
-                    // rather than dividing by zero.
+                    // With no losses, the ratio is undefined and the line shows 100 when there
+                    // were gains, or a neutral 50 otherwise, rather than dividing by zero.
                     if (dn > 0)
                     {
                         // Example: up=1 and dn=0.5 give 100-100/(1+2)=66.67. The result always
@@ -167,7 +167,7 @@ namespace TechLine.Components
                     }
                     else
                     {
-                        v = 50;
+                        v = up > 0 ? 100 : 50;
                     }
 
                     list_k.Add(v);
@@ -205,7 +205,7 @@ namespace TechLine.Components
                     }
                     else
                     {
-                        v = 50;
+                        v = up > 0 ? 100 : 50;
                     }
 
                     list_k.Add(v);
@@ -312,7 +312,7 @@ namespace TechLine.Components
             }
 
             TechLine.Controller.KData d1 = GetBarData(barCnt);
-            TechLine.Controller.KData d2 = GetBarData(barCnt - 1);
+            TechLine.Controller.KData d2 = GetBarData(barCnt > 0 ? barCnt - 1 : barCnt);
 
             // Bars still inside the warm-up use the running-mean formula, matching TC_SetTechData.
             if (barCnt < m_RSI.Value)
@@ -359,7 +359,7 @@ namespace TechLine.Components
             }
             else
             {
-                v = 50;
+                v = up > 0 ? 100 : 50;
             }
             
             // A tick on an existing bar overwrites the last entry in all three lists, keeping them
