@@ -21,6 +21,8 @@ namespace TechLine.Components
         /// calls, so live ticks continue the trend found by the full calculation.
         /// </summary>
         int position = 0;
+        // Trend state in effect before the last stored bar was computed.
+        int prevPosition = 0;
         bool isLastPrice = false;
 
         Base.InfoItem infoItem1 = new Base.InfoItem();
@@ -115,6 +117,8 @@ namespace TechLine.Components
             {
                 list_k.Clear();
                 list_hilo.Clear();
+                position = 0;
+                prevPosition = 0;
 
                 TechLine.Controller.KData d1 = GetBarData(0);
 
@@ -137,6 +141,7 @@ namespace TechLine.Components
                 for (int i = 1; i < TotalBarCount; i++)
                 {
                     TechLine.Controller.KData d2 = GetBarData(i);
+                    prevPosition = position;
 
                     // A new extreme in the trend direction raises acceleration. Example: after
                     // nine new extremes, 0.02+9*0.02=0.2, after which it stays at 0.2.
@@ -285,6 +290,8 @@ namespace TechLine.Components
             // restarts from the bar before it, which needs at least two entries.
             int idx = list_hilo.Count - 1;
             if (!isAdd) { idx -= 1; }
+            if (idx < 0) { return; }
+            if (isAdd) { prevPosition = position; } else { position = prevPosition; }
 
             double af = list_hilo[idx].low;
             double hilo = list_hilo[idx].high;
