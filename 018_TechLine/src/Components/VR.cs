@@ -282,7 +282,7 @@ namespace TechLine.Components
             // full recalculation would give.
             if (lastIndex <= this.m_VR.Value)
             {
-                for (int i = 0; i < TotalBarCount; i++)
+                for (int i = 1; i < TotalBarCount; i++)
                 {
                     KData current = this.GetBarData(i);
                     KData before = this.GetBarData(i - 1);
