@@ -214,7 +214,7 @@ namespace TechLine.Container
                             foreach (InfoItemContainer container2 in this.techList)
                             {
                                 string[] strArray3 = container2.Tag.ToString().Split(new char[] { ':' });
-                                string techClass = strArray3[2];
+                                string techClass = strArray3[(strArray3.Length > 2) ? 2 : 1];
                                 int num4 = techClass.IndexOf(".");
                                 if (num4 < 0)
                                 {
