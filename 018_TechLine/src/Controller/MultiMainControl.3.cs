@@ -459,6 +459,8 @@ namespace TechLine.Controller
             // m_quoteData is held for the whole rebuild. ReleaseMutex must stay on every path, or
             // the next WaitOne on it blocks.
             m_quoteData.WaitOne();
+            try
+            {
             if (KDataList != null && XDataList != null && XDataList2 != null)
             {
                 lock (KDataList)
@@ -622,7 +624,11 @@ namespace TechLine.Controller
                 }
                 SystemLogger(LogStatus.FunctionBegin, this, "CombineData:End");
             }
-			m_quoteData.ReleaseMutex();
+            }
+            finally
+            {
+                m_quoteData.ReleaseMutex();
+            }
 		}
 
         private void UpdateMuiltiData(bool isAddData)
