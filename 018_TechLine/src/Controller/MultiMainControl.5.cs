@@ -87,10 +87,10 @@ namespace TechLine.Controller
                                         // separator, unlike the "HH:MM" form used further down.
                                         int iLhour = Int32.Parse(SpecificTimes[j].Substring(0, 2)) * 10000 + Int32.Parse(SpecificTimes[j].Substring(2)) * 100;
                                         int iRhour = Int32.Parse(SpecificTimes[j + 1].Substring(0, 2)) * 10000 + Int32.Parse(SpecificTimes[j + 1].Substring(2)) * 100;
-                                        // An end time below its start and past 160000 counts as an
+                                        // An end time below a start past 160000 counts as an
                                         // overnight session. Both conditions must hold, so a range
-                                        // such as 2300-0100 (end 010000) does not set the flag.
-                                        if (iLhour > iRhour && iRhour > 160000)
+                                        // such as 2300-0100 (end 010000) sets the flag.
+                                        if (iLhour > iRhour && iLhour > 160000)
                                         {
                                             bDetectNextDay = true;
                                         }
@@ -109,7 +109,7 @@ namespace TechLine.Controller
                                             int iLhour = Int32.Parse(SpecificTimes[j].Substring(0, 2)) * 10000 + Int32.Parse(SpecificTimes[j].Substring(2)) * 100;
                                             int iRhour = Int32.Parse(SpecificTimes[j + 1].Substring(0, 2)) * 10000 + Int32.Parse(SpecificTimes[j + 1].Substring(2)) * 100;
                                             //兩個時段中有跨日
-                                            if (iLhour > iRhour && iRhour > 160000)
+                                            if (iLhour > iRhour && iLhour > 160000)
                                             {
                                                 // The crossing pair is split at midnight. The start
                                                 // keeps today's date and ends at "2400", and the
@@ -119,28 +119,12 @@ namespace TechLine.Controller
                                                 todayKList.Add("2400");
                                                 NextKList.Add("0000");
                                                 NextKList.Add(SpecificTimes[j + 1]);
-                                                int iTick = iRhour;
-                                                // An end of 240000 or more is folded back into
-                                                // 0-235959 so it is a valid time of day for the
-                                                // DateTime built below. For example, 250000 becomes
-                                                // 010000, and the day is added back just below.
-                                                if (iTick >= 240000)
-                                                {
-                                                    iTick = iTick - 240000;
-                                                }
-
-                                                // The date and time are treated as UTC and turned
-                                                // into local time, and the next-day key is taken
-                                                // from that result. A time-zone shift can therefore
-                                                // move the next-day key onto a different calendar
-                                                // date than a plain sDate + 1.
-                                                DateTime sTempdate = UtcToLocal(Int32.Parse(sDate), iTick);
-                                                //加1天                                                
-                                                if (iRhour >= 240000)
-                                                {
-                                                    sTempdate = sTempdate.AddDays(1);
-                                                }
-                                                sNextDay = string.Format("{0:yyyyMMdd}", sTempdate);
+                                                // The next-day key is the calendar day after sDate,
+                                                // the UTC date that the rows after midnight carry.
+                                                DateTime sTempdate;
+                                                DateTime.TryParseExact(sDate, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out sTempdate);
+                                                //加1天
+                                                sNextDay = string.Format("{0:yyyyMMdd}", sTempdate.AddDays(1));
                                                 // Only the first overnight pair is split. Any pairs
                                                 // after it are not added to either list.
                                                 break;
@@ -411,6 +395,7 @@ namespace TechLine.Controller
             {
                 DataTable GlobalTable = new DataTable("SETTING");
                 GlobalTable.Columns.Add("RowTitle", typeof(String));
+                GlobalTable.Rows.Add(GlobalTable.NewRow());
                 GlobalTable.DefaultView.AllowDelete = false;
                 GlobalTable.DefaultView.AllowEdit = false;
                 GlobalTable.DefaultView.AllowNew = false;
@@ -995,10 +980,12 @@ namespace TechLine.Controller
                             this.lineList.RemoveAt(i);
                         }
                     }
+                    int removedIndex = -1;
                     for (int j = 0; j < this.mylineList.Count; j++)
                     {
                         if (this.mylineList[j].drawPath.Equals(path))
                         {
+                            removedIndex = j;
                             this.mylineList.RemoveAt(j);
                         }
                     }
@@ -1006,9 +993,9 @@ namespace TechLine.Controller
                     {
                         if (this.drawList[k].Tech_Canvas.Children.Contains(path) && this.mapDrawLine.ContainsKey(this.drawList[k]))
                         {
-                            // The last stored index for the container is removed, not the one that
-                            // belongs to this path.
-                            this.mapDrawLine[this.drawList[k]].RemoveAt(this.mapDrawLine[this.drawList[k]].Count - 1);
+                            // The stored index for this path is removed, and later indexes are
+                            // shifted down.
+                            this.RemoveLineIndex(removedIndex);
                             this.drawList[k].Tech_Canvas.Children.Remove(path);
                             this.drawList.RemoveAt(k);
                         }
@@ -1027,10 +1014,12 @@ namespace TechLine.Controller
                         this.lineList.RemoveAt(i);
                     }
                 }
+                int removedIndex = -1;
                 for (int i = 0; i < this.mylineList.Count; i++)
                 {
                     if (this.mylineList[i].drawPath.Equals(this.remotepath))
                     {
+                        removedIndex = i;
                         this.mylineList.RemoveAt(i);
                     }
                 }
@@ -1038,13 +1027,32 @@ namespace TechLine.Controller
                 {
                     if (this.drawList[i].Tech_Canvas.Children.Contains(this.remotepath) && this.mapDrawLine.ContainsKey(this.drawList[i]))
                     {
-                        this.mapDrawLine[this.drawList[i]].RemoveAt(this.mapDrawLine[this.drawList[i]].Count - 1);
+                        this.RemoveLineIndex(removedIndex);
                         this.drawList[i].Tech_Canvas.Children.Remove(this.remotepath);
                         this.drawList.RemoveAt(i);
                     }
                 }
             }
             this.remotepath = null;
+        }
+
+        private void RemoveLineIndex(int index)
+        {
+            if (index < 0)
+            {
+                return;
+            }
+            foreach (var indexes in this.mapDrawLine.Values)
+            {
+                indexes.Remove(index);
+                for (int n = 0; n < indexes.Count; n++)
+                {
+                    if (indexes[n] > index)
+                    {
+                        indexes[n]--;
+                    }
+                }
+            }
         }
 
         public void Remove_drawline_Canvas(object sender, MouseButtonEventArgs e)
