@@ -59,6 +59,8 @@ namespace TechLine.Controller
 					List<int> listEnd = new List<int>();
 
 					long dynamicPage = 86400L;
+					//20180118 for check May data lose bug
+					long tvein = nLength > 0 ? (long)oriList.Last().todayVolume : 0;
 					while (ndx < Techanical.ItemCount)
 					{
 						// Stops loading once oriList holds more than 86400 bars.
@@ -77,9 +79,6 @@ namespace TechLine.Controller
 
 						if (!string.IsNullOrEmpty(tmpStr))
 						{
-							//20180118 for check May data lose bug
-							long tvein = 0;
-
 							string[] arrayString = tmpStr.Split(sep, System.StringSplitOptions.None);
 							DateTime sysDate = DateTime.UtcNow;
 							for (int arrayIdx = 0; arrayIdx < arrayString.Length; arrayIdx++)
