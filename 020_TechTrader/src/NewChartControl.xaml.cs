@@ -760,8 +760,8 @@ namespace TechTrader
             if (symbolList.SelectedIndex != -1)
             {
                 m_symbol = symbol_db.Rows[symbolList.SelectedIndex]["ID"].ToString();
-                // Value is nullable; an empty up-down box would throw here.
-                m_day_count_minK = txt_dayCnt.Value.Value;
+                // Value is nullable; an empty up-down box keeps the previous count.
+                m_day_count_minK = txt_dayCnt.Value ?? m_day_count_minK;
 
                 isOK = true;
                 Visibility = Visibility.Hidden;
