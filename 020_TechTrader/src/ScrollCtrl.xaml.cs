@@ -18,6 +18,7 @@ namespace TechTrader {
         public int m_views = 100,
                    m_shift = 0;
         private bool isChangeFromMessage = false;
+        private volatile Thread workerThread = null;
 
         #region scrollbar thumb style
 
@@ -55,6 +56,10 @@ namespace TechTrader {
         }
         
         public void setMainControl(object mainCtrl) {
+            if (workerThread != null) {
+                workerThread = null;
+                mainControl.TC_KeyRL.Add(0);
+            }
             mainControl = mainCtrl as MainControlInterface;
             drawControl = mainCtrl as DrawControlInterface;
             
@@ -80,12 +85,15 @@ namespace TechTrader {
             ThreadStart techShow = new ThreadStart(changeScrollView);
             Thread techshowThread = new Thread(techShow);
             techshowThread.IsBackground = true;
+            workerThread = techshowThread;
             techshowThread.Start();
             
         }
         
         public void TC_Clear()
         {
+            workerThread = null;
+            mainControl.TC_KeyRL.Add(0);
             Func.UnRegisterMessage(this, mainControl.TC_ChangeSlider);
             Func.UnRegisterMessage(this, mainControl.TC_ZoomIn);
             Func.UnRegisterMessage(this, mainControl.TC_StatusChange);
@@ -111,15 +119,21 @@ namespace TechTrader {
         private void changeScrollView()
         {
 
-            while (true)
+            MainControlInterface ctrl = mainControl;
+            while (workerThread == Thread.CurrentThread)
             {
                 int idx = 0;
                 // Drains the queue and keeps only the newest request, so a burst of mouse moves or
                 // key presses costs one redraw. Take blocks while the queue is empty.
                 do
                 {
-                    idx = mainControl.TC_KeyRL.Take();                    
-                } while (mainControl.TC_KeyRL.Count > 0);
+                    idx = ctrl.TC_KeyRL.Take();                    
+                } while (ctrl.TC_KeyRL.Count > 0);
+
+                if (workerThread != Thread.CurrentThread)
+                {
+                    break;
+                }
 
                 // The work runs on the UI thread, and Wait blocks this worker until it finishes,
                 // so actions never overlap; the 33 ms sleep then caps handling at about 30 per
