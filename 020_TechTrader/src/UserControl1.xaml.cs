@@ -207,7 +207,7 @@ namespace TechTrader
 
             if (strGroup == mainControl.TC_OrderMsg)
             {
-                if (!this.isHideOrder)
+                if (!this.isHideOrder && orderCtrl != null)
                 {
                     string EventRaw = MsgData.ToString();
                     if (EventRaw.StartsWith("AccountUpdate"))
@@ -1080,6 +1080,8 @@ namespace TechTrader
                         {
                             btn_close_Click(((TabItem)TechTab.Items[i]).Tag, null);
                         }
+                        this.m_timeType = "";
+                        this.m_time_interval = "";
                         using (System.IO.StreamReader reader = new System.IO.StreamReader(filePath))
                         {
                             // Lines are read by position in the order SaveChart_Click writes them.
