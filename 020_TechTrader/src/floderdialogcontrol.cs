@@ -88,14 +88,25 @@ namespace TechTrader
                 return;
             }
             // Typed text is used as given, so a name with separators or invalid characters makes
-            // the CreateDirectory call below throw.
+            // the CreateDirectory call below throw; the error is then shown and the dialog stays
+            // open.
             SelectedPath = fileDir + "\\" + txtFolderName.Text;
             // When new folders are not allowed, the path is returned without checking that it
             // exists.
             if (ShowNewFolder)
             {
                 if (!folderList.Contains(txtFolderName.Text) && !Directory.Exists(SelectedPath))
-                    Directory.CreateDirectory(SelectedPath);
+                {
+                    try
+                    {
+                        Directory.CreateDirectory(SelectedPath);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                        return;
+                    }
+                }
             }
     
             this.IsOk = true;
