@@ -115,11 +115,15 @@ namespace TimeTable
                             // the next older one. For example, ItemCount 50, b 10 and i 0 give
                             // item 39.
                             var idx = m_TimeAndSales.ItemCount - b - i - 1;
-                            // If the feed holds fewer trades than needed, no row is inserted for
-                            // this step. Before any feed data arrives, blank rows are inserted
-                            // instead.
+                            // If the feed holds fewer trades than needed, a blank row is added
+                            // at the bottom for this step: with fewer trades than rows, trade i
+                            // sits in row i, so the next trades land there. Before any feed data
+                            // arrives, blank rows are inserted instead.
                             if (idx < 0 || idx > m_TimeAndSales.ItemCount - 1)
+                            {
+                                timeTableData.Add(t1);
                                 continue;
+                            }
                             m_TimeAndSales.GetItem(m_TimeAndSales.ItemCount - b - i - 1, t);  //최신값 부터 하나씩 늘려줌
 
                             string temp;
