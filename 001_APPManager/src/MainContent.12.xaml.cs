@@ -283,7 +283,7 @@ namespace APPManager
                                 {
                                     try
                                     {
-                                        if (p.Path != null && p.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId))
+                                        if (p.Path != null && p.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId + "\\"))
                                         {
                                             processCount++;
                                         }

@@ -816,9 +816,9 @@ namespace APPManager
                                             try
                                             {
                                                 // A process is matched by a path prefix under
-                                                // AppRootPath\AppFiles\<folder>, so every executable
+                                                // AppRootPath\AppFiles\<folder>\, so every executable
                                                 // inside that install folder is closed.
-                                                if (m.Path != null && m.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + name))
+                                                if (m.Path != null && m.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + name + (name != "" ? "\\" : "")))
                                                 {
                                                     processesToKill.Add(m.Process);
                                                 }
@@ -871,7 +871,7 @@ namespace APPManager
                                         {
                                             try
                                             {
-                                                if (m.Path != null && m.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + name))
+                                                if (m.Path != null && m.Path.StartsWith(Prop.AppRootPath + "AppFiles\\" + name + "\\"))
                                                 {
                                                     processesToKill.Add(m.Process);
                                                 }
