@@ -842,7 +842,7 @@ namespace APPManager
                 }
                 var reg = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\JALRELOR\" + TCSystemName, "TCore", "");
                 string TCore_FullName = "";
-                if (reg != null)
+                if (reg != null && reg.ToString() != "")
                 {
                     // The registry value is the core's executable path. Parent of it as a
                     // DirectoryInfo is its folder, so C:\X\TCore.exe gives C:\X.
