@@ -161,13 +161,13 @@ namespace APPManager.Download
                                     // Encoding.GetEncoding throws if the server sends a charset
                                     // name .NET does not know. That ends up in the general catch
                                     // and gives an empty result.
-                                    StreamReader tmpReader = new StreamReader(new GZipStream(writer, CompressionMode.Decompress), Encoding.GetEncoding(response.CharacterSet));
+                                    StreamReader tmpReader = new StreamReader(new GZipStream(writer, CompressionMode.Decompress), String.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                     responseXml = tmpReader.ReadToEnd();
                                     tmpReader.Close();
                                 }
                                 else
                                 {
-                                    StreamReader tmpReader = new StreamReader(writer, Encoding.GetEncoding(response.CharacterSet));
+                                    StreamReader tmpReader = new StreamReader(writer, String.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                     responseXml = tmpReader.ReadToEnd();
                                     tmpReader.Close();
                                 }
