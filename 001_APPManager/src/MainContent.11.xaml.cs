@@ -687,11 +687,13 @@ using System.DirectoryServices.AccountManagement;
                         CloseSystem(skipCheck);
                         break;
                     case "loginout":
-                        // All windows except the main one are hidden before logging out.
-                        // needLoadDefaultLayout is set before TCLogInOut runs.
+                        // All windows except the main one are hidden before logging in. While
+                        // logged in, TCLogInOut hides them itself and shows them again if the
+                        // logout is not carried out. needLoadDefaultLayout is set before
+                        // TCLogInOut runs.
                         foreach (Window w in Application.Current.Windows)
                         {
-                            if (w != Application.Current.MainWindow)
+                            if (w != Application.Current.MainWindow && !islogined)
                             {
                                 w.Hide();
                             }

@@ -508,9 +508,11 @@ namespace APPManager
         {
             try
             {
+                // While logged in, TCLogInOut and CloseSystem hide these windows themselves, and
+                // TCLogInOut shows them again if the logout is not carried out.
                 foreach (Window myobj in Application.Current.Windows)
                 {
-                    if (myobj != Application.Current.MainWindow)
+                    if (myobj != Application.Current.MainWindow && !islogined)
                     {
                         myobj.Hide();
                     }
