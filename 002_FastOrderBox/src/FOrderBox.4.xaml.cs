@@ -562,16 +562,18 @@ namespace FastOrderBox
                 }
                 else
                 {
-                    // Decimal.TryParse leaves 0 in its out value when the text does not parse. The
-                    // crossed pairing is the same as in the fraction branch: lower holds the upper
-                    // limit and upper holds the lower limit.
-                    Decimal.TryParse(this.strUpperLimitPrice, out lower);
-                    Decimal.TryParse(this.strLowerLimitPrice, out upper);
+                    // A limit text that does not parse becomes long.MinValue, the no-limit marker.
+                    // The crossed pairing is the same as in the fraction branch: lower holds the
+                    // upper limit and upper holds the lower limit.
+                    if (!Decimal.TryParse(this.strUpperLimitPrice, out lower))
+                        lower = long.MinValue;
+                    if (!Decimal.TryParse(this.strLowerLimitPrice, out upper))
+                        upper = long.MinValue;
                     // Ladder prices are longs scaled by 10^10, so a limit of 123.5 becomes
                     // 1,235,000,000,000. currentCenterPrice undoes this scale so it can be
                     // compared with the decimal limits.
-                    uppers = (long)(lower * 10000000000);
-                    lowers = (long)(upper * 10000000000);
+                    uppers = lower == long.MinValue ? long.MinValue : (long)(lower * 10000000000);
+                    lowers = upper == long.MinValue ? long.MinValue : (long)(upper * 10000000000);
                 }
 
                 if (nGridDataCount % 2 == 0)
