@@ -518,7 +518,7 @@ namespace NewOrderBox
                 if (sections == null || !File.Exists(path))
                     return "";
                 string section = brokerid + "-" + account;
-                if (section == "-" || !sections.Any(s => s.Contains(section)))
+                if (section == "-" || !sections.Any(s => s == section))
                     section = "ALL";
                 string[] keys = ReadKeys(section, path);
                 if (keys == null)

@@ -59,10 +59,9 @@ namespace NewOrderBox
                         // concatenation never yields null.
                         if (brokerid_and_account != null && brokerid_and_account != "-")
                         {
-                            // The section test is also a substring test. A section whose name
-                            // contains "broker-account" routes here, and ReadKeys then uses the
-                            // exact name.
-                            if (SectionsList != null && SectionsList.Any(s => s.Contains(brokerid_and_account)))
+                            // Only a section named exactly "broker-account" routes here, and
+                            // ReadKeys then uses that name.
+                            if (SectionsList != null && SectionsList.Any(s => s == brokerid_and_account))
                             {
                                 string[] KeysList;
                                 KeysList = ReadKeys(brokerid_and_account, WorkingSetting);
@@ -407,7 +406,7 @@ namespace NewOrderBox
                     {
                         // An account whose section is found but holds no matching key returns ""
                         // here and does not try "ALL".
-                        if (SectionsList.Any(s => s.Contains(brokerid_and_account)))
+                        if (SectionsList.Any(s => s == brokerid_and_account))
                         {
                             KeysList = ReadKeys(brokerid_and_account, WorkingSetting);
                             if (KeysList != null)
