@@ -822,7 +822,7 @@ namespace NewOrderBox
                             "error message = " + err_msg
                                       });
 
-                        DialogWindow dialog = new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = err_msg }, checkBox = { Visibility = Visibility.Hidden }, btn_no = { Visibility = Visibility.Hidden } };
+                        DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = err_msg }, checkBox = { Visibility = Visibility.Hidden }, btn_no = { Visibility = Visibility.Hidden } };
                         dialog.ShowDialog();
                         auto_close_order_window = false;
                     }
