@@ -86,6 +86,7 @@ namespace IdleTimer
 				if (MainControl.idleTimer != null)
 				{
 					MainControl.idleTimer.Dispose();
+					MainControl.idleTimer = null;
 				}
 
 				MainControl.disableBorder.Visibility = Visibility.Hidden;
