@@ -1,3 +1,5 @@
+using NetMQ;
+using NetMQ.Sockets;
 using Newtonsoft.Json.Linq;
 using NorbeNor;
 using NorbeNorPeer;
@@ -200,5 +202,53 @@ namespace Tests
             Assert.Equal(new[] { "Status NorLogout 0" }, s.Events);
             Assert.Equal(-2, s.Com.SendOrder(s.Sys, "ACCOUNT=1000001,SYMBOL=ESZ6,ORDERQTY=1"));
         }
+
+        /// <summary>A gateway on a system's port that answers the log-in with the reply given and every other
+        /// request with no data, keeping the requests it got.</summary>
+        private sealed class Gateway : IDisposable
+        {
+            private readonly ResponseSocket socket = new ResponseSocket();
+            private readonly Thread thread;
+            private volatile bool stop;
+            private readonly List<JObject> requests = new List<JObject>();
+
+            public Gateway(string sys, string login)
+            {
+                socket.Bind("tcp://127.0.0.1:" + (50000 + (sys + "-Trade").Sum(c => c)));
+                thread = new Thread(() =>
+                {
+                    while (!stop)
+                    {
+                        if (!socket.TryReceiveFrameString(TimeSpan.FromMilliseconds(50), out string text)) continue;
+                        var request = JObject.Parse(text);
+                        lock (requests) requests.Add(request);
+                        socket.SendFrame((string)request["Request"] == OMQRequestString.Login ? login : "{\"Accounts\":[],\"Orders\":[]}");
+                    }
+                }) { IsBackground = true };
+                thread.Start();
+            }
+
+            public List<JObject> Requests { get { lock (requests) return requests.ToList(); } }
+
+            public void Dispose()
+            {
+                stop = true;
+                thread.Join();
+                socket.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ARefusedLogInIsTriedAgainOnTheNextConnect()
+        {
+            using var gateway = new Gateway("NorRefused", "{\"Success\":\"-1\"}");
+            var com = new NorbeNorCom();
+            GC.SuppressFinalize(com);
+
+            Assert.Equal(2, com.Connect("NorRefused"));
+            Assert.Equal(2, com.Connect("NorRefused"));
+            Assert.Equal(2, gateway.Requests.Count);
+        }
+
     }
 }
