@@ -250,5 +250,19 @@ namespace Tests
             Assert.Equal(2, gateway.Requests.Count);
         }
 
+        [Fact]
+        public void EachSystemSendsItsOwnSessionKey()
+        {
+            using var a = new Gateway("NorKeyA", "{\"Success\":\"OK\",\"SubPort\":\"1\",\"SessionKey\":\"KA\"}");
+            using var b = new Gateway("NorKeyB", "{\"Success\":\"OK\",\"SubPort\":\"1\",\"SessionKey\":\"KB\"}");
+            var com = new NorbeNorCom();
+            GC.SuppressFinalize(com);
+            Assert.Equal(2, com.Connect("NorKeyA"));
+            Assert.Equal(2, com.Connect("NorKeyB"));
+
+            com.DeleteOrder("NorKeyA", "R1");
+
+            Assert.Equal("KA", (string)a.Requests.Last()["SessionKey"]);
+        }
     }
 }
