@@ -540,9 +540,9 @@ namespace TechLine.Components
             //#1 計算　　
             int ridx = TotalBarCount - 1;
             TechLine.Controller.KData cB = GetBarData(ridx);
-            // When there are N bars or fewer, this index is zero or negative. The value is read
-            // only in the else branches, which run only when ridx >= N.
-            TechLine.Controller.KData pB = GetBarData(ridx - m_CR.Value);
+            // The bar N back exists only once ridx >= N, which is when the else branches that use
+            // it run.
+            TechLine.Controller.KData pB = ridx >= m_CR.Value ? GetBarData(ridx - m_CR.Value) : default(TechLine.Controller.KData);
 
             double cH = 0;
             double cL = 0;

@@ -154,9 +154,8 @@ namespace TechLine.Components
 
             var barData = GetBarData(index);
             var firstData = GetBarData(0);
-            // This bar is read even when index is less than the period. In that case the value is
-            // not used.
-            var lastdurData = GetBarData(index - m_MTM.Value);
+            // This bar exists, and is used, only once index reaches the period.
+            var lastdurData = index >= m_MTM.Value ? GetBarData(index - m_MTM.Value) : firstData;
 
             double value = 0.00;
 

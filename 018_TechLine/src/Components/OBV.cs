@@ -254,10 +254,10 @@ namespace TechLine.Components
 
             var tbarData = GetBarData(index);
             // Bars inside the first period add only their own signed volume, as in the full
-            // calculation. With index 0 this reads bar -1.
+            // calculation. Bar 0 has no bar before it and adds nothing.
             if (index <= m_OBV.Value)
             {
-                var yesterday = GetBarData(index - 1);
+                var yesterday = GetBarData(index > 0 ? index - 1 : index);
 
                 if (tbarData.Close > yesterday.Close)
                 {

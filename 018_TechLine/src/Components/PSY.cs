@@ -248,8 +248,8 @@ namespace TechLine.Components
 
             int lastIndex = TotalBarCount - 1;
             TechLine.Controller.KData lastData = GetBarData(lastIndex);
-            // Reading lastIndex - 1 needs at least two bars.
-            TechLine.Controller.KData lastBeforeData = GetBarData(lastIndex - 1);
+            // With one bar there is no bar before it, and bar 0 is compared with itself (no rise).
+            TechLine.Controller.KData lastBeforeData = GetBarData(lastIndex > 0 ? lastIndex - 1 : lastIndex);
 
             if (isAdd)
             {
