@@ -550,10 +550,10 @@ namespace TechLine.Components
 
             if (isAdd)
             {
-                // A new bar extends the sums stored for the previous last bar. This needs
-                // TC_SetTechData to have filled list_sm first.
-                cH = list_sm.Last().high;
-                cL = list_sm.Last().low;
+                // A new bar extends the sums stored for the previous last bar; with none stored
+                // they start from 0.
+                cH = list_sm.Count > 0 ? list_sm.Last().high : 0.0;
+                cL = list_sm.Count > 0 ? list_sm.Last().low : 0.0;
 
                 if (ridx < m_CR.Value)
                 {
