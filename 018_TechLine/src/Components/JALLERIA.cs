@@ -353,12 +353,12 @@ namespace TechLine.Components
                     }
                     double RSI;
 
-                    // With no losses in the average, RSI is shown as 50, not 100. This also avoids
-                    // dividing by a zero DOWN.
+                    // With no losses in the average, RSI is 100 when there were gains, or a neutral
+                    // 50 otherwise. This also avoids dividing by a zero DOWN.
                     if (DOWN > 0)
                         RSI = 100 - 100 / (1 + UP / DOWN);
                     else
-                        RSI = 50;
+                        RSI = UP > 0 ? 100 : 50;
                     list_r.Add(RSI);
                     list_up.Add(UP);
                     list_dn.Add(DOWN);
@@ -391,7 +391,7 @@ namespace TechLine.Components
                     if (DOWN > 0)
                         RSI = 100 - 100 / (1 + UP / DOWN);
                     else
-                        RSI = 50;
+                        RSI = UP > 0 ? 100 : 50;
                     list_r.Add(RSI);
                     list_up.Add(UP);
                     list_dn.Add(DOWN);
@@ -829,7 +829,7 @@ namespace TechLine.Components
             if (DOWN > 0)
                 RSI = 100 - 100 / (1 + UP / DOWN);
             else
-                RSI = 50;
+                RSI = UP > 0 ? 100 : 50;
             // An update with empty lists changes nothing. The list_r.Last() calls below then need
             // at least one entry.
             if (isAdd)
