@@ -482,8 +482,8 @@ namespace TechLine.Components {
         }
 
         /// <summary>
-        /// Only the last value of each series is compared. Also, only one of TC_viewMax or
-        /// TC_viewMin is widened per call.
+        /// Only the last value of each series is compared. Both TC_viewMax and TC_viewMin can be
+        /// widened in the same call.
         /// </summary>
         void setViewLimit() { //設定顯示元件的上下限
             if (list_k.Count > 0) {
@@ -520,7 +520,7 @@ namespace TechLine.Components {
                 if (TC_viewMax < (double)lMax / 10000000000) {
                     TC_viewMax = (double)lMax / 10000000000;
                 }
-                else if (TC_viewMin > (double)lMin / 10000000000) {
+                if (TC_viewMin > (double)lMin / 10000000000) {
                     TC_viewMin = (double)lMin / 10000000000;
                 }
             }
