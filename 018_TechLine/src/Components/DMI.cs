@@ -28,7 +28,7 @@ namespace TechLine.Components
         List<double> list_neg = new List<double>();
         List<double> list_tr = new List<double>();
 
-        public BaseProperty<int> m_DMI = new BaseProperty<int>(0);
+        public BaseProperty<int> m_DMI = new BaseProperty<int>(1);
 
         string m_name1 = "";
         string m_name2 = "";

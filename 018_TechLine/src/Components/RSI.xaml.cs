@@ -22,7 +22,7 @@ namespace TechLine.Components
         /// <summary>
         /// Period in bars. It sets when warm-up averaging ends and Wilder smoothing begins.
         /// </summary>
-        public Base.BaseProperty<int> m_RSI = new Base.BaseProperty<int>(0);   
+        public Base.BaseProperty<int> m_RSI = new Base.BaseProperty<int>(1);   
 
         /// <summary>
         /// list_up and list_dn hold each bar's smoothed gain and loss, so a live tick can resume
