@@ -58,10 +58,6 @@ namespace TechLine.Controller
                         continue;
                     }
 
-                    // The running volume restarts at zero for each page, while the day test below
-                    // compares against oriList. So a day that spans two pages starts counting
-                    // again from the first row of the second page.
-                    lTodayVolume = 0;
                     string[] QueryResult = sbReturnPack.Split(series,StringSplitOptions.None);
                     DateTime nKDataTime = DateTime.UtcNow;
 
