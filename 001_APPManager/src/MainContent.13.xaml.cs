@@ -350,11 +350,9 @@ namespace APPManager
                                                 continue;
                                             }
                                             // A process matches when its executable lives under
-                                            // AppFiles\<appid> in the app root. This is a prefix
-                                            // test, so an appid that is a prefix of another
-                                            // appid's folder name also matches. Only the first
+                                            // AppFiles\<appid>\ in the app root. Only the first
                                             // match is used.
-                                            if (item.Path.StartsWith(I4Framework.Prop.AppRootPath + @"AppFiles\" + appid))
+                                            if (item.Path.StartsWith(I4Framework.Prop.AppRootPath + @"AppFiles\" + appid + @"\"))
                                             {
                                                 int processID = item.Process.Id;
                                                 IntPtr hParent = new MyProcess2().FindWindowsHandle(processID);

@@ -206,7 +206,7 @@ namespace APPManager
                     {
                         foreach (String key in dict_force_update.Keys.ToList<String>())
                         {
-                            if (pp.MainModule.FileName.ToString().StartsWith(Prop.AppRootPath + "AppFiles\\" + key))
+                            if (pp.MainModule.FileName.ToString().StartsWith(Prop.AppRootPath + "AppFiles\\" + key + "\\"))
                             {
                                 dict_force_update.Remove(key);
                             }
@@ -229,7 +229,7 @@ namespace APPManager
                     {
                         foreach (String each in update_queue.ToList<String>())
                         {
-                            if (pp.MainModule.FileName.ToString().StartsWith(Prop.AppRootPath + "AppFiles\\" + each))
+                            if (pp.MainModule.FileName.ToString().StartsWith(Prop.AppRootPath + "AppFiles\\" + each + "\\"))
                             {
                                 update_queue.Remove(each);
                             }
