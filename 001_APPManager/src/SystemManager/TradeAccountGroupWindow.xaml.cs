@@ -35,12 +35,15 @@ namespace APPManager.SystemManager
 
         /// <summary>
         /// Closing is cancelled and the window is only hidden, so the same instance can be shown
-        /// again. page10 is re-attached to the border each time it is hidden.
+        /// again. page10 is re-attached to the border each time it is hidden, unless another host holds it.
         /// </summary>
         void TradeAccountGroupWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             this.Hide();
-            border.Child = MainContent.page10;
+            if (LogicalTreeHelper.GetParent(MainContent.page10) == null)
+            {
+                border.Child = MainContent.page10;
+            }
             e.Cancel = true;
         }
 
@@ -62,7 +65,10 @@ namespace APPManager.SystemManager
         void btn_close_Click(object sender, RoutedEventArgs e)
         {
             this.Hide();
-            border.Child = MainContent.page10;
+            if (LogicalTreeHelper.GetParent(MainContent.page10) == null)
+            {
+                border.Child = MainContent.page10;
+            }
         }
 
         void bdr_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
