@@ -19,6 +19,7 @@ namespace TechApp
         /// position and bar count.
         /// </summary>
         MultiMainControl mainControl = null;
+        private volatile System.Threading.Thread workerThread = null;
         List<MultiMainControl> mainCtrlList = new List<MultiMainControl>();
         /// <summary>
         /// m_views is the number of bars on screen and m_shift is the index of the first one shown.
@@ -62,6 +63,11 @@ namespace TechApp
 
         public void setMainControl(object mainCtrl)
         {
+            if (workerThread != null)
+            {
+                workerThread = null;
+                mainControl.TC_KeyRL.Add(0);
+            }
             mainControl = mainCtrl as MultiMainControl;
 
             int views = mainControl.TC_defaultViews;
@@ -92,10 +98,11 @@ namespace TechApp
             thumbNormal = scrollbar.Track.Thumb.Style;
             thumbDrag = I4Framework.Func.GetResource("styleTrackThumb", null) as Style;
             
-            // The background thread drains the key queue for as long as the application runs; it
-            // is never stopped, even after TC_Clear.
+            // The background thread drains the key queue until TC_Clear or the next
+            // setMainControl stops it.
             System.Threading.Thread thdCheckServerOnline = new System.Threading.Thread(new System.Threading.ThreadStart(changeScrollView));
             thdCheckServerOnline.IsBackground = true;
+            workerThread = thdCheckServerOnline;
             thdCheckServerOnline.Start();
                        
         }
@@ -107,6 +114,8 @@ namespace TechApp
 
         public void TC_Clear()
         {
+            workerThread = null;
+            mainControl.TC_KeyRL.Add(0);
             I4Framework.Func.UnRegisterMessage(this, mainControl.TC_ChangeSlider);
             I4Framework.Func.UnRegisterMessage(this, mainControl.TC_ZoomIn);
             I4Framework.Func.UnRegisterMessage(this, mainControl.TC_StatusChange);
@@ -309,17 +318,20 @@ namespace TechApp
 
         void changeScrollView()
         {
-            while (true)
+            MultiMainControl ctrl = mainControl;
+            while (workerThread == System.Threading.Thread.CurrentThread)
             {
                 int idx = 0;
                 // Only the newest queued key counts: earlier ones are taken and dropped until the
                 // queue is empty, and Take blocks while it is empty.
                 while (true)
                 {
-                    idx = mainControl.TC_KeyRL.Take();
-                    if (mainControl.TC_KeyRL.Count <= 0)
+                    idx = ctrl.TC_KeyRL.Take();
+                    if (ctrl.TC_KeyRL.Count <= 0)
                         break;
                 }
+                if (workerThread != System.Threading.Thread.CurrentThread)
+                    break;
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send,
                 new System.Threading.ThreadStart(delegate()
                 {
