@@ -258,7 +258,7 @@ namespace NewOrderBox
                         //左邊停損價格比較
                         if (x < m_ask)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k53", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k53", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
 
                             auto_close_order_window = false;
@@ -270,7 +270,7 @@ namespace NewOrderBox
                         //右邊停損價格比較
                         if (x > m_bid)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k54", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k54", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
                             auto_close_order_window = false;
                             return;
@@ -289,7 +289,7 @@ namespace NewOrderBox
                     {
                         if (x > m_ask)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k55", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k55", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
 
                             auto_close_order_window = false;
@@ -300,7 +300,7 @@ namespace NewOrderBox
                     {
                         if (x < m_bid)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (Window)this.Parent, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k56", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k56", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
 
                             auto_close_order_window = false;
@@ -322,7 +322,7 @@ namespace NewOrderBox
                         if (y < x)
                         {
                             DialogWindow dialog = new DialogWindow(false);
-                            dialog.Owner = (Window)this.Parent;
+                            dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
 
                             if (OrderType == 4)
                             {
@@ -345,7 +345,7 @@ namespace NewOrderBox
                         if (y > x)
                         {
                             DialogWindow dialog = new DialogWindow(false);
-                            dialog.Owner = (Window)this.Parent;
+                            dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
 
                             if (OrderType == 4)
                             {
