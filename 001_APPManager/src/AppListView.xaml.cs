@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace APPManager
 {
     /// <summary>
-    /// 應用程式商店頁 (AppList.xaml.cs 是 MainContent 的一部分)：
+    /// 應用程式商店頁 (MainContent.AppList.xaml.cs 是 MainContent 的一部分)：
     /// 新版 (MainWindowPostfix 4、NewAppManager 1/2) 以 wrapPanel 排列應用程式；
     /// 舊版以類別分組 (stackPanel1 已安裝、stackPanel2 未安裝)。
     /// </summary>
