@@ -245,7 +245,7 @@ namespace APPManager
         private string mc_zip_pwd = "";
         private string tick_download_file_path = "";
         private string AppServiceKeyList = "";
-        private string AccécssToken = null;
+        private string AccessToken = null;
         private object _nothing = null;
         private System.Media.SoundPlayer soundPlayer_orderok = null;
         private System.Media.SoundPlayer soundPlayer_orderfail = null;

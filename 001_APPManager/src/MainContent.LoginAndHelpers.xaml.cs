@@ -706,7 +706,7 @@ namespace APPManager
         }
 
         /// <summary>保證金中心的存取權杖 (會員 API 的 AccessToken)，沒有時為 null</summary>
-        private string GetAccéssToken()
+        private string GetAccessToken()
         {
             string token = memberAPI.GetGeneralService("AccessToken");
             return token == "" ? null : token;

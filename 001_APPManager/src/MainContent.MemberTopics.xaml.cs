@@ -481,21 +481,21 @@ namespace APPManager
                                         // SendToGetToken runs only on the fetch that gives a
                                         // token, while NetTradeLogin runs on every call that has a
                                         // token.
-                                        if (AccécssToken == null)
+                                        if (AccessToken == null)
                                         {
-                                            AccécssToken = GetAccéssToken();
+                                            AccessToken = GetAccessToken();
 
 
-                                            if (AccécssToken != null)
+                                            if (AccessToken != null)
                                             {
-                                                string postString = $@"{{""Username"": ""{login_id}"", ""AccessToken"": ""{AccécssToken}""}}";
+                                                string postString = $@"{{""Username"": ""{login_id}"", ""AccessToken"": ""{AccessToken}""}}";
 
                                                 httpBrowser_margin.SendToGetToken(postString);
                                             }
                                         }
-                                        if (AccécssToken != null)
+                                        if (AccessToken != null)
                                         {
-                                            string postString = $@"{{""Username"": ""{login_id}"", ""AccessToken"": ""{AccécssToken}""}}";
+                                            string postString = $@"{{""Username"": ""{login_id}"", ""AccessToken"": ""{AccessToken}""}}";
                                             httpBrowser_margin.NetTradeLogin(postString);
                                         }
                                     }
