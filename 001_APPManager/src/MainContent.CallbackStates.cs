@@ -92,7 +92,7 @@ namespace APPManager
             {
                 try
                 {
-                    DialogWindow dialog = new DialogWindow(78, true, "", broker_name + " " + messageState.LoginID, true);
+                    DialogWindow dialog = new DialogWindow(DialogWindow.MSG_CODE.TRADE_AUTO_RECONNECT, true, "", broker_name + " " + messageState.LoginID, true);
                     try
                     {
                         // An owner is set only while the main window is loaded and shown. A null
