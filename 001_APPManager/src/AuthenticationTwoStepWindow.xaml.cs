@@ -107,11 +107,11 @@ namespace APPManager
             // "B-A" gives broker "B" and acc "A". Without a '-', acc stays empty and the title is
             // left unchanged.
             string[] strArray1 = this.broker_acc.Split(new char[] { '-' });
-            if ((int)strArray1.Length != 0)
+            if (strArray1.Length != 0)
             {
                 this.broker = strArray1[0];
             }
-            if ((int)strArray1.Length > 1)
+            if (strArray1.Length > 1)
             {
                 this.acc = strArray1[1];
             }

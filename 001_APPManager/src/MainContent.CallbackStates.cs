@@ -416,7 +416,7 @@ namespace APPManager
                         // the taskbar entry is labelled.
                         dialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         dialog.ShowInTaskbar = true;
-                        dialog.Title = ((object)Func.GetResource("App.LoginWindowTitle", ((object)Func.GetResource("App.Name", "")).ToString())).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false).ToString();
+                        dialog.Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "").ToString()).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false).ToString();
                     }
                     dialog.ShowDialog();
                 }

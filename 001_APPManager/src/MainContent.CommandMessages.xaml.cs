@@ -36,7 +36,7 @@ namespace APPManager
                     string msg_text = (string)commandMsg_queue.Dequeue();
                     // This title is used for every tray message except MsgType 7, and for the
                     // raw-text fallback. It defaults to "TCore" when the setting is absent.
-                    string tcore_title = (string)I4Framework.Func.GetAppGlobalPermanentData("TCoreName", "TCore", false);
+                    string tcore_title = I4Framework.Func.GetAppGlobalPermanentData("TCoreName", "TCore", false);
                     object obj = Newtonsoft.Json.JsonConvert.DeserializeObject(msg_text);
                     // JSON that does not parse throws and reaches the outer catch. A result of
                     // null skips all decoding and shows the raw text under the fixed type 2 / code
@@ -144,7 +144,7 @@ namespace APPManager
                                     // never produces a tray message. "-1" ignores the event, "1"
                                     // reconnects at once, "0" asks the user, and any other value
                                     // does nothing.
-                                    string TradeErrorAutoReconnect = (string)I4Framework.Func.GetAppGlobalPermanentData("TradeErrorAutoReconnect", "0", false);
+                                    string TradeErrorAutoReconnect = I4Framework.Func.GetAppGlobalPermanentData("TradeErrorAutoReconnect", "0", false);
                                     if (TradeErrorAutoReconnect == "-1")
                                     {
                                         return;
@@ -825,7 +825,7 @@ namespace APPManager
                             {
                                 if (Msg_type == 4)
                                 {
-                                    string EnableBlackListProcess = (string)I4Framework.Func.GetAppGlobalPermanentData("EnableBlackListProcess", "0", false);
+                                    string EnableBlackListProcess = I4Framework.Func.GetAppGlobalPermanentData("EnableBlackListProcess", "0", false);
                                     I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.TRACE, this, "EnableBlackListProcess=" + EnableBlackListProcess);
                                     // Only "1" and "2" act. Every value, including the default
                                     // "0", returns without a tray message.

@@ -64,7 +64,7 @@ namespace APPManager
                                     // ending in a separator, so only processes inside that folder
                                     // match. For example, appId "12" does not catch a process
                                     // under AppFiles\123.
-                                    if (item.Path.StartsWith((string)(I4Framework.Prop.AppRootPath + "AppFiles\\" + appId + (appId != "" ? "\\" : ""))))
+                                    if (item.Path.StartsWith(I4Framework.Prop.AppRootPath + "AppFiles\\" + appId + (appId != "" ? "\\" : "")))
                                     {
                                         procList.Add(item.Process);
                                     }
