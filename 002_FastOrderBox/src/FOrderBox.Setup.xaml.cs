@@ -1,4 +1,4 @@
-// The part of FOrderBox that no file held: its state, the constructor, the quote and trade connections (Q, T),
+// The part of FOrderBox that no file held: its state, the constructor, the quote and trade connections (ConnectQuoteAPI, ConnectTradeAPI),
 // SetData, the row count (ChangeSize), the font setting, the position panel, the account list and selection,
 // the change mode on a price's working orders, the two order senders and the INI reader's P/Invokes.
 using System;
@@ -130,7 +130,7 @@ namespace FastOrderBox
         }
 
         /// <summary>Creates the quote API, hears its messages and quotes, and connects it.</summary>
-        private void Q()
+        private void ConnectQuoteAPI()
         {
             try
             {
@@ -147,7 +147,7 @@ namespace FastOrderBox
         }
 
         /// <summary>Creates the trade API, hears its accounts and reports, and connects it.</summary>
-        private void T()
+        private void ConnectTradeAPI()
         {
             try
             {

@@ -134,13 +134,13 @@ namespace FastOrderBox
         {
             try
             {
-                // With no quote service yet, Q() creates it. The symbol is then subscribed later,
+                // With no quote service yet, ConnectQuoteAPI() creates it. The symbol is then subscribed later,
                 // when the quote link reports that it is confirmed.
                 if (QuoteAPI == null)
                 {
                     new Thread(new ThreadStart(() =>
                     {
-                        Q();
+                        ConnectQuoteAPI();
                     })).Start();
                 }
                 else if (strSymbol != "")
@@ -158,7 +158,7 @@ namespace FastOrderBox
                 {
                     new Thread(new ThreadStart(() =>
                     {
-                        T();
+                        ConnectTradeAPI();
                     })).Start();
                 }
             }
