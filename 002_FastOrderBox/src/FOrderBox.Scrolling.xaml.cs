@@ -182,8 +182,8 @@ namespace FastOrderBox
                 long tradingPricelong = long.MinValue;
                 long upper = long.MinValue;
                 long lower = long.MinValue;
-                long upper2 = long.MinValue;
-                long lower2 = long.MinValue;
+                long tickBelowTrade = long.MinValue;
+                long tickAboveTrade = long.MinValue;
                 String strPrice = "";
                 int all = Listdata.Count();
 
@@ -230,10 +230,8 @@ namespace FastOrderBox
 
                 Dictionary<string, int> mapAccPriceQty = null;//mapSellQty mapBuyQty
 
-                // upper2 is one tick below the trade price and lower2 is one tick above it. Stop
-                // triggers are tested against these.
-                upper2 = GetDownPrice(this.strSymbol, this.tradingPrice, 1);
-                lower2 = GetUpPrice(this.strSymbol, this.tradingPrice, 1);
+                tickBelowTrade = GetDownPrice(this.strSymbol, this.tradingPrice, 1);
+                tickAboveTrade = GetUpPrice(this.strSymbol, this.tradingPrice, 1);
                 // bPriceDown and bPriceUp record whether the trade lies beyond the window edges
                 // computed above. The stop scan only reserves an edge row on the side where this
                 // is true.
@@ -267,13 +265,13 @@ namespace FastOrderBox
                             // is past the top edge, reserves an extra row at the top. This shrinks
                             // upperPrice by one tick and shifts the pinned block down through
                             // temp1.
-                            if (nPrice_Triggerlong > lower2 && bPriceUp == true)//停損點在上
+                            if (nPrice_Triggerlong > tickAboveTrade && bPriceUp == true)//停損點在上
                             {
                                 upperPrice = GetUpPrice(this.strSymbol, this.nCenterPrice, nTemp - 2);
                                 bOnOrder = true;
                             }
 
-                            if (nPrice_Triggerlong < upper2 && bPriceDown == true)//停損點在下
+                            if (nPrice_Triggerlong < tickBelowTrade && bPriceDown == true)//停損點在下
                             {
                                 lowerPrice = GetDownPrice(this.strSymbol, this.nCenterPrice, nGridDataCount - nTemp - 2);
                                 bUnderOrder = true;
@@ -289,12 +287,12 @@ namespace FastOrderBox
                             foreach (string price in mapAccPriceQty.Keys.ToList())
                             {
                                 long nPrice_Triggerlong = Util.ConvertToTrade(this.strSymbol, price);
-                                if (nPrice_Triggerlong > lower2 && bPriceUp == true)//停損點在上
+                                if (nPrice_Triggerlong > tickAboveTrade && bPriceUp == true)//停損點在上
                                 {
                                     upperPrice = GetUpPrice(this.strSymbol, this.nCenterPrice, nTemp - 2);
                                     bOnOrder = true;
                                 }
-                                if (nPrice_Triggerlong < upper2 && bPriceDown == true)//停損點在下
+                                if (nPrice_Triggerlong < tickBelowTrade && bPriceDown == true)//停損點在下
                                 {
                                     lowerPrice = GetDownPrice(this.strSymbol, this.nCenterPrice, nGridDataCount - nTemp - 2);
                                     bUnderOrder = true;
