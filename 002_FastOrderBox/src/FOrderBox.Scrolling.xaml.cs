@@ -539,8 +539,8 @@ namespace FastOrderBox
                 }
                 #endregion
 
-                decimal upper = -1;
-                decimal lower = 100000;
+                decimal lowerLimit = -1;
+                decimal upperLimit = 100000;
                 int nTemp = 0;
 
                 // get upper, lower
@@ -551,27 +551,23 @@ namespace FastOrderBox
                     uppers = Util.ConvertToTrade(this.strSymbol, this.strUpperLimitPrice);
                     lowers = Util.ConvertToTrade(this.strSymbol, this.strLowerLimitPrice);
                     // When either limit carries a "/" fraction, both limits go through
-                    // ConvertToTrade, and the upper limit lands in lower and the lower limit in
-                    // upper. The wheel branches below rely on this crossed pairing: scrolling down
-                    // requires the centre to be above upper, and scrolling up requires it to be
-                    // below lower.
-                    lower = (decimal)uppers / (decimal)10000000000;
-                    upper = (decimal)lowers / (decimal)10000000000;
+                    // ConvertToTrade. The wheel branches below compare the centre with these: scrolling
+                    // down requires it to be above lowerLimit, and scrolling up below upperLimit.
+                    upperLimit = (decimal)uppers / (decimal)10000000000;
+                    lowerLimit = (decimal)lowers / (decimal)10000000000;
                 }
                 else
                 {
                     // A limit text that does not parse becomes long.MinValue, the no-limit marker.
-                    // The crossed pairing is the same as in the fraction branch: lower holds the
-                    // upper limit and upper holds the lower limit.
-                    if (!Decimal.TryParse(this.strUpperLimitPrice, out lower))
-                        lower = long.MinValue;
-                    if (!Decimal.TryParse(this.strLowerLimitPrice, out upper))
-                        upper = long.MinValue;
+                    if (!Decimal.TryParse(this.strUpperLimitPrice, out upperLimit))
+                        upperLimit = long.MinValue;
+                    if (!Decimal.TryParse(this.strLowerLimitPrice, out lowerLimit))
+                        lowerLimit = long.MinValue;
                     // Ladder prices are longs scaled by 10^10, so a limit of 123.5 becomes
                     // 1,235,000,000,000. currentCenterPrice undoes this scale so it can be
                     // compared with the decimal limits.
-                    uppers = lower == long.MinValue ? long.MinValue : (long)(lower * 10000000000);
-                    lowers = upper == long.MinValue ? long.MinValue : (long)(upper * 10000000000);
+                    uppers = upperLimit == long.MinValue ? long.MinValue : (long)(upperLimit * 10000000000);
+                    lowers = lowerLimit == long.MinValue ? long.MinValue : (long)(lowerLimit * 10000000000);
                 }
 
                 if (nGridDataCount % 2 == 0)
@@ -593,7 +589,7 @@ namespace FastOrderBox
                 // 使用滑鼠中鍵滾輪
                 if (nCount < 0)
                 {
-                    if (currentCenterPrice > upper || upper == long.MinValue)
+                    if (currentCenterPrice > lowerLimit || lowerLimit == long.MinValue)
                     {
                         nCenterPrice = GetDownPrice(this.strSymbol, this.nCenterPrice, WheelScrollLine);
                         bool bHaveAskBid = true;
@@ -691,7 +687,7 @@ namespace FastOrderBox
                 // 往上
                 else if (nCount > 0)
                 {
-                    if (currentCenterPrice < lower || lower == long.MinValue)
+                    if (currentCenterPrice < upperLimit || upperLimit == long.MinValue)
                     {
                         nCenterPrice = GetUpPrice(this.strSymbol, this.nCenterPrice, WheelScrollLine);
                         bool bHaveAskBid = true;
