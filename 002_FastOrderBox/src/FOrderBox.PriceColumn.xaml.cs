@@ -401,7 +401,7 @@ namespace FastOrderBox
 
                 string sPrice = "";
 
-                int BritzedPrice;
+                int centerRow;
                 long lPrice;
 
                 // A limit price containing "/" is in fractional display form, so it cannot be
@@ -462,14 +462,14 @@ namespace FastOrderBox
                 //中心價目前為陣列中間位置.
                 if (nGridDataCount % 2 == 0)
                 {
-                    BritzedPrice = nGridDataCount / 2;
+                    centerRow = nGridDataCount / 2;
                 }
                 else
                 {
-                    BritzedPrice = (nGridDataCount + 1) / 2;
+                    centerRow = (nGridDataCount + 1) / 2;
                 }
 
-                BritzedPrice = BritzedPrice - 1;
+                centerRow = centerRow - 1;
 
                 GetBidAskMaxMinPrice();
 
@@ -484,10 +484,10 @@ namespace FastOrderBox
                 {
                     long lLowPrice = Util.ConvertToTrade(this.strSymbol, strLowerLimitPrice);
 
-                    Listdata[BritzedPrice].Price = strLowerLimitPrice;
-                    Listdata[BritzedPrice].PriceLong = lLowPrice;
+                    Listdata[centerRow].Price = strLowerLimitPrice;
+                    Listdata[centerRow].PriceLong = lLowPrice;
 
-                    for (int i = BritzedPrice - 1; i >= 0; )
+                    for (int i = centerRow - 1; i >= 0; )
                     {
                         lLowPrice = GetUpPrice(symbol, lLowPrice, 1);
                         // A tick rejected by CheckCompressLevel does not use up a row. The walk
@@ -500,7 +500,7 @@ namespace FastOrderBox
                         --i;
                     }
 
-                    for (int i = BritzedPrice + 1; i < nDataCount; ++i)
+                    for (int i = centerRow + 1; i < nDataCount; ++i)
                     {
                         Listdata[i].Price = "";
                         Listdata[i].PriceLong = long.MinValue;
@@ -510,15 +510,15 @@ namespace FastOrderBox
                 {
                     long lHighPrice = Util.ConvertToTrade(this.strSymbol, strUpperLimitPrice);
 
-                    Listdata[BritzedPrice].Price = strUpperLimitPrice;
-                    Listdata[BritzedPrice].PriceLong = lHighPrice;
-                    for (int i = BritzedPrice - 1; i >= 0; --i)
+                    Listdata[centerRow].Price = strUpperLimitPrice;
+                    Listdata[centerRow].PriceLong = lHighPrice;
+                    for (int i = centerRow - 1; i >= 0; --i)
                     {
                         Listdata[i].Price = "";
                         Listdata[i].PriceLong = long.MinValue;
                     }
 
-                    for (int i = BritzedPrice + 1; i < nDataCount; )
+                    for (int i = centerRow + 1; i < nDataCount; )
                     {
                         lHighPrice = GetDownPrice(symbol, lHighPrice, 1);
                         if (!CheckCompressLevel(lHighPrice))
@@ -533,16 +533,16 @@ namespace FastOrderBox
                 {
                     // Needs at least three grid rows. With one or two rows the centre index is 0,
                     // this branch does nothing, and the column keeps its earlier prices.
-                    if (BritzedPrice > 0)
+                    if (centerRow > 0)
                     {
                         int nRecursiveCount = 0;
 
                         // The centre row holds the exact centre price. The two walks below fill
                         // outward from it, upwards towards index 0 and downwards towards the end.
-                        Listdata[BritzedPrice].Price = Util.ConvertToDisplay2(symbol, price, true, d1);
-                        Listdata[BritzedPrice].PriceLong = price;
+                        Listdata[centerRow].Price = Util.ConvertToDisplay2(symbol, price, true, d1);
+                        Listdata[centerRow].PriceLong = price;
                         long p = price;
-                        for (int i = BritzedPrice - 1; i >= 0; )
+                        for (int i = centerRow - 1; i >= 0; )
                         {
                             nRecursiveCount++;
                             // Each direction stops after 1000 steps. Rejected ticks count as steps
@@ -586,7 +586,7 @@ namespace FastOrderBox
                         // the downward walk always starts from the centre.
                         price = centerPrice;
                         nRecursiveCount = 0;
-                        for (int i = BritzedPrice + 1; i <= nDataCount - 1; )
+                        for (int i = centerRow + 1; i <= nDataCount - 1; )
                         {
                             nRecursiveCount++;
                             if (nRecursiveCount > 1000)
