@@ -536,9 +536,9 @@ namespace FastOrderBox
                     foreach (string priceStr in dictBidCurrentTrades.Keys.ToList())
                     {
                         // Despite its name this holds the converted long price, not a string.
-                        long tradePriceStr = Util.ConvertToTrade(strSymbol, priceStr);
+                        long priceLong = Util.ConvertToTrade(strSymbol, priceStr);
 
-                        if ((tradePriceStr != tmpBestBid) && (tradePriceStr != tmpBestAsk))
+                        if ((priceLong != tmpBestBid) && (priceLong != tmpBestAsk))
                         {
                             // 刪除成交框
                             if (dictBidCurrentTrades.ContainsKey(priceStr))
@@ -551,9 +551,9 @@ namespace FastOrderBox
                 {
                     foreach (string priceStr in dictAskCurrentTrades.Keys.ToList())
                     {
-                        long tradePriceStr = Util.ConvertToTrade(strSymbol, priceStr);
+                        long priceLong = Util.ConvertToTrade(strSymbol, priceStr);
 
-                        if ((tradePriceStr != tmpBestBid) && (tradePriceStr != tmpBestAsk))
+                        if ((priceLong != tmpBestBid) && (priceLong != tmpBestAsk))
                         {
                             // 刪除成交框
                             if (dictAskCurrentTrades.ContainsKey(priceStr))
