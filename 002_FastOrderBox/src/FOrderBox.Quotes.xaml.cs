@@ -284,15 +284,15 @@ namespace FastOrderBox
                                 // dictionaries before this tick's trade is added, so code reading
                                 // both can tell which price changed on this tick.
                                 dictBidCurrentTrades_old.Clear();
-                                foreach (string asd in dictBidCurrentTrades.Keys)
+                                foreach (string price in dictBidCurrentTrades.Keys)
                                 {
-                                    dictBidCurrentTrades_old[asd] = dictBidCurrentTrades[asd];
+                                    dictBidCurrentTrades_old[price] = dictBidCurrentTrades[price];
                                 }
 
                                 dictAskCurrentTrades_old.Clear();
-                                foreach (string asd in dictAskCurrentTrades.Keys)
+                                foreach (string price in dictAskCurrentTrades.Keys)
                                 {
-                                    dictAskCurrentTrades_old[asd] = dictAskCurrentTrades[asd];
+                                    dictAskCurrentTrades_old[price] = dictAskCurrentTrades[price];
                                 }
                                 // Only one of bid_volume and ask_volume can be above zero per
                                 // tick, since the flag picks one side. With an unknown flag both
@@ -623,15 +623,15 @@ namespace FastOrderBox
                                 DateTime now = DateTime.Now;
                                 string str_tradingPrice = Util.ConvertToDisplay2(quote.Symbol, tradingPrice);
                                 dictBidCurrentTrades_old.Clear();
-                                foreach (string asd in dictBidCurrentTrades.Keys)
+                                foreach (string price in dictBidCurrentTrades.Keys)
                                 {
-                                    dictBidCurrentTrades_old[asd] = dictBidCurrentTrades[asd];
+                                    dictBidCurrentTrades_old[price] = dictBidCurrentTrades[price];
                                 }
 
                                 dictAskCurrentTrades_old.Clear();
-                                foreach (string asd in dictAskCurrentTrades.Keys)
+                                foreach (string price in dictAskCurrentTrades.Keys)
                                 {
-                                    dictAskCurrentTrades_old[asd] = dictAskCurrentTrades[asd];
+                                    dictAskCurrentTrades_old[price] = dictAskCurrentTrades[price];
                                 }
                                 if (bid_volume > 0)
                                 {
@@ -955,15 +955,15 @@ namespace FastOrderBox
                                 DateTime now = DateTime.Now;
                                 string str_tradingPrice = Util.ConvertToDisplay2(quote.Symbol, tradingPrice);
                                 dictBidCurrentTrades_old.Clear();
-                                foreach (string asd in dictBidCurrentTrades.Keys)
+                                foreach (string price in dictBidCurrentTrades.Keys)
                                 {
-                                    dictBidCurrentTrades_old[asd] = dictBidCurrentTrades[asd];
+                                    dictBidCurrentTrades_old[price] = dictBidCurrentTrades[price];
                                 }
 
                                 dictAskCurrentTrades_old.Clear();
-                                foreach (string asd in dictAskCurrentTrades.Keys)
+                                foreach (string price in dictAskCurrentTrades.Keys)
                                 {
-                                    dictAskCurrentTrades_old[asd] = dictAskCurrentTrades[asd];
+                                    dictAskCurrentTrades_old[price] = dictAskCurrentTrades[price];
                                 }
                                 if (bid_volume > 0)
                                 {
