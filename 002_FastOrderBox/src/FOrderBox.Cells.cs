@@ -15,6 +15,7 @@ using System.Collections.Concurrent;
 using QuasaVan;
 using TCTradeWrapperAPILib;
 using static I4Framework.Define;
+using QuasaVan.Define;
 
 
 namespace FastOrderBox
@@ -54,31 +55,31 @@ namespace FastOrderBox
                         {
                             if (bestBid == price)
                             {
-                                Listdata[i].Color_Bid = 12;
+                                Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.RED_BUTTON;
                             }
                             else
                             {
-                                Listdata[i].Color_Bid = 3;
+                                Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.NONE_BUTTON2;
                             }
                         }
                         else
                         {
-                            Listdata[i].Color_Bid = 3;
+                            Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.NONE_BUTTON2;
                         }
                         if (AskPrice.Contains(price))
                         {
                             if (bestAsk == price)
                             {
-                                Listdata[i].Color_Ask = 11;
+                                Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.GREEN_BUTTON;
                             }
                             else
                             {
-                                Listdata[i].Color_Ask = 1;
+                                Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.NONE_BUTTON;
                             }
                         }
                         else
                         {
-                            Listdata[i].Color_Ask = 1;
+                            Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.NONE_BUTTON;
                         }
                     }
                     else if (MarketHighlightType == "1")
@@ -95,15 +96,15 @@ namespace FastOrderBox
                             // the current bid book.
                             if (snap_shot_qty >= MarketHighlightFilter && BidPrice.Contains(Listdata[i].PriceLong))
                             {
-                                Listdata[i].Color_Bid = 12;
+                                Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.RED_BUTTON;
                             } else
                             {
-                                Listdata[i].Color_Bid = 3;
+                                Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.NONE_BUTTON2;
                             }
                         }
                         else
                         {
-                            Listdata[i].Color_Bid = 3;
+                            Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.NONE_BUTTON2;
                         }
                         if (Listdata[i].AskSnapShot.Trim() != "" && Listdata[i].Ask.Trim() != "")
                         {
@@ -111,16 +112,16 @@ namespace FastOrderBox
                             Int32.TryParse(Listdata[i].Ask, out snap_shot_qty);
                             if (snap_shot_qty >= MarketHighlightFilter && AskPrice.Contains(Listdata[i].PriceLong))
                             {
-                                Listdata[i].Color_Ask = 11;
+                                Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.GREEN_BUTTON;
                             }
                             else
                             {
-                                Listdata[i].Color_Ask = 1;
+                                Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.NONE_BUTTON;
                             }
                         }
                         else
                         {
-                            Listdata[i].Color_Ask = 1;
+                            Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.NONE_BUTTON;
                         }
                     }
                     else if (MarketHighlightType == "2")
@@ -128,19 +129,19 @@ namespace FastOrderBox
                         // Highlights every price in the book, whatever its size.
                         if (BidPrice.Contains(Listdata[i].PriceLong))
                         {
-                            Listdata[i].Color_Bid = 12;
+                            Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.RED_BUTTON;
                         }
                         else
                         {
-                            Listdata[i].Color_Bid = 3;
+                            Listdata[i].Color_Bid = (int)DGFQuoteDataColorType.NONE_BUTTON2;
                         }
                         if (AskPrice.Contains(Listdata[i].PriceLong))
                         {
-                            Listdata[i].Color_Ask = 11;
+                            Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.GREEN_BUTTON;
                         }
                         else
                         {
-                            Listdata[i].Color_Ask = 1;
+                            Listdata[i].Color_Ask = (int)DGFQuoteDataColorType.NONE_BUTTON;
                         }
                     }
                     // MarketNoteType "1" recolours the T-columns by whether the price is in the
@@ -606,29 +607,29 @@ namespace FastOrderBox
                         {
                             if (String.IsNullOrEmpty(Listdata[i].BuyL) && String.IsNullOrEmpty(Listdata[i].BuyS) && String.IsNullOrEmpty(Listdata[i].BuySL) && String.IsNullOrEmpty(Listdata[i].SellL) && String.IsNullOrEmpty(Listdata[i].SellS) && String.IsNullOrEmpty(Listdata[i].SellSL))
                             {
-                                Listdata[i].Color_OrderBack = 43;
+                                Listdata[i].Color_OrderBack = (int)DGFQuoteDataColorType.BACKGRUOND_Actual;
                             }
                             if (String.IsNullOrEmpty(Listdata[i].SellL) && String.IsNullOrEmpty(Listdata[i].SellS) && String.IsNullOrEmpty(Listdata[i].SellSL))
                             {
-                                Listdata[i].Color_OrderBackAsk = 43;
+                                Listdata[i].Color_OrderBackAsk = (int)DGFQuoteDataColorType.BACKGRUOND_Actual;
                             }
                             if (String.IsNullOrEmpty(Listdata[i].BuyL) && String.IsNullOrEmpty(Listdata[i].BuyS) && String.IsNullOrEmpty(Listdata[i].BuySL))
                             {
-                                Listdata[i].Color_OrderBackBid = 43;
+                                Listdata[i].Color_OrderBackBid = (int)DGFQuoteDataColorType.BACKGRUOND_Actual;
                             }
                         } else
                         {
                             if (String.IsNullOrEmpty(Listdata[i].BuyL) && String.IsNullOrEmpty(Listdata[i].BuyS) && String.IsNullOrEmpty(Listdata[i].BuySL) && String.IsNullOrEmpty(Listdata[i].SellL) && String.IsNullOrEmpty(Listdata[i].SellS) && String.IsNullOrEmpty(Listdata[i].SellSL))
                             {
-                                Listdata[i].Color_OrderBack = 42;
+                                Listdata[i].Color_OrderBack = (int)DGFQuoteDataColorType.BACKGRUOND;
                             }
                             if (String.IsNullOrEmpty(Listdata[i].SellL) && String.IsNullOrEmpty(Listdata[i].SellS) && String.IsNullOrEmpty(Listdata[i].SellSL))
                             {
-                                Listdata[i].Color_OrderBackAsk = 42;
+                                Listdata[i].Color_OrderBackAsk = (int)DGFQuoteDataColorType.BACKGRUOND;
                             }
                             if (String.IsNullOrEmpty(Listdata[i].BuyL) && String.IsNullOrEmpty(Listdata[i].BuyS) && String.IsNullOrEmpty(Listdata[i].BuySL))
                             {
-                                Listdata[i].Color_OrderBackBid = 42;
+                                Listdata[i].Color_OrderBackBid = (int)DGFQuoteDataColorType.BACKGRUOND;
                             }
 
                         }
