@@ -258,22 +258,22 @@ namespace FastOrderBox
                             // only the reports gathered for this key are sent here.
                             foreach (RPTExecutionReport report in changeVolumeReports)
                             {
-                                var m_logic = new NOPReplaceOrder();
-                                m_logic.ReplaceExecType = (int)TCTradeWrapperAPILib.E_REPLACE_EXEC_TYPE.ORDER_QTY_CHANGE;
-                                m_logic.ReportID = report.ReportID;
+                                var replaceOrder = new NOPReplaceOrder();
+                                replaceOrder.ReplaceExecType = (int)TCTradeWrapperAPILib.E_REPLACE_EXEC_TYPE.ORDER_QTY_CHANGE;
+                                replaceOrder.ReportID = report.ReportID;
                                 // long.MinValue marks a report with no stop price. A stop order
                                 // has its stop price moved, and any other order has its limit
                                 // price moved.
                                 if (report.StopPrice != long.MinValue)
                                 {
-                                    m_logic.StopPrice = QuasaVan.Util.ConvertToTrade(strSymbol, grid.Tag.ToString());
+                                    replaceOrder.StopPrice = QuasaVan.Util.ConvertToTrade(strSymbol, grid.Tag.ToString());
                                 }
                                 else
                                 {
-                                    m_logic.Price = QuasaVan.Util.ConvertToTrade(strSymbol, grid.Tag.ToString());
+                                    replaceOrder.Price = QuasaVan.Util.ConvertToTrade(strSymbol, grid.Tag.ToString());
                                 }
-                                TradeAPI.ReplaceOrder(m_logic);
-                                Func.SystemLogger(LogStatus.Information_, Application.Current, "[ReplaceOrder] ReportID=" + m_logic.ReportID + " ReplaceExecType=" + m_logic.ReplaceExecType + " OrderQty=" + m_logic.OrderQty+ " Price=" + m_logic.Price + " StopPrice=" + m_logic.StopPrice);
+                                TradeAPI.ReplaceOrder(replaceOrder);
+                                Func.SystemLogger(LogStatus.Information_, Application.Current, "[ReplaceOrder] ReportID=" + replaceOrder.ReportID + " ReplaceExecType=" + replaceOrder.ReplaceExecType + " OrderQty=" + replaceOrder.OrderQty+ " Price=" + replaceOrder.Price + " StopPrice=" + replaceOrder.StopPrice);
                             }
                         }
 
