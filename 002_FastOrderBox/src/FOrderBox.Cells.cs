@@ -309,7 +309,7 @@ namespace FastOrderBox
                 {
                     strPrice = grid.Tag.ToString();
                 }
-                Func.SystemLogger(LogStatus.Information_, this, "[MouseRightButtonDown_Report] Price = " + strPrice.ToString());
+                Func.SystemLogger(LogStatus.Information_, this, "[MouseRightButtonDown_Report] Price = " + strPrice);
                 List<string> reportkeys = new List<string>();
                 if (accountGroupDetail.ContainsKey(SelectedAccount.BrokerID + "-" + SelectedAccount.Account))
                 {//群組
@@ -333,7 +333,7 @@ namespace FastOrderBox
                 List<string> cancelReports = new List<string>();
                 foreach (string key in reportkeys)
                 {
-                    if (reportMapbyPrice.TryGetValue(key.ToString(), out allPriceMap))
+                    if (reportMapbyPrice.TryGetValue(key, out allPriceMap))
                     {
                         if (strPrice == "  ")
                         {
@@ -373,7 +373,7 @@ namespace FastOrderBox
                             // that has reports has its orders cancelled on a blank-row click.
                             continue;
                         }
-                        else if (allPriceMap.TryGetValue(strPrice.ToString(), out reportMap))
+                        else if (allPriceMap.TryGetValue(strPrice, out reportMap))
                         {
                             foreach (RPTExecutionReport report in reportMap.Values.ToList())
                             {
@@ -491,7 +491,7 @@ namespace FastOrderBox
                 }
                 
                 String strPrice = grid.Tag.ToString();
-                Func.SystemLogger(LogStatus.Information_, this, "[Grid_MouseLeftButtonUp_Report] strPrice = " + strPrice.ToString());
+                Func.SystemLogger(LogStatus.Information_, this, "[Grid_MouseLeftButtonUp_Report] strPrice = " + strPrice);
                 e.Handled = true;
             }
             catch (Exception ex)
