@@ -51,7 +51,7 @@ namespace Order
                                 int iCount = dict_position_accMask_itemCount[accMask];
                                 // Data type 7 selects position records in GetAccountData. The same
                                 // 7 is used as the prefix of the debug log line further down.
-                                int dataType = 7;
+                                int dataType = Defines.ACCOUNT_DATA_TYPE_REALTIME_POSITION;
                                 // strLog starts with the mask, and each record appends
                                 // "|Symbol,SumLongQty,SumShortQty,Quantity". It is logged only
                                 // when it differs from the last text logged for the mask, which
