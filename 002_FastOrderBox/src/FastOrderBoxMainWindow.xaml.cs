@@ -57,14 +57,14 @@ namespace FastOrderBox
             // after the resize.
             if (e.ClickCount == 2)
             {
-                int data1 = 350, data2 = 700;
+                int width = 350, height = 700;
                 int value;
                 if (int.TryParse(I4Framework.Func.GetAppCommonDefaultProperty("FastOrderBox_Width", "").ToString(), out value))
-                    data1 = value;
+                    width = value;
                 if (int.TryParse(I4Framework.Func.GetAppCommonDefaultProperty("FastOrderBox_Height", "").ToString(), out value))
-                    data2 = value;
-                this.Width = Convert.ToDouble(data1);
-                this.Height = Convert.ToDouble(data2);
+                    height = value;
+                this.Width = Convert.ToDouble(width);
+                this.Height = Convert.ToDouble(height);
             }
 
             this.DragMove();
