@@ -63,8 +63,8 @@ namespace FastOrderBox
                     width = value;
                 if (int.TryParse(I4Framework.Func.GetAppCommonDefaultProperty("FastOrderBox_Height", "").ToString(), out value))
                     height = value;
-                this.Width = Convert.ToDouble(width);
-                this.Height = Convert.ToDouble(height);
+                this.Width = width;
+                this.Height = height;
             }
 
             this.DragMove();
