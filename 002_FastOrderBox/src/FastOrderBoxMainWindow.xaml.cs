@@ -37,7 +37,6 @@ namespace FastOrderBox
                 bdr.Background = I4Framework.Func.GetResource("FastOrderTitleBackground", null) as Brush;
                 bdr.MouseLeftButtonDown += new MouseButtonEventHandler(bdr_MouseLeftButtonDown);
             }
-            Border bdr1 = this.GetTemplateChild("PART_Window") as Border;
             TextBlock tbk = this.GetTemplateChild("PART_Tbk") as TextBlock;
             if (tbk != null)
             {
