@@ -245,15 +245,15 @@ namespace FastOrderBox
                         // here, +delQty there.
                         if (rp.GetItemData("Synthetic") == "1")
                         {
-                            NOPReplaceOrder Result = new NOPReplaceOrder();
-                            Result.ReplaceExecType = 1;
-                            Result.ReportID = rp.ReportID;
-                            Result.OrderQty = -addQty;
-                            parent.TradeAPI.ReplaceOrder(Result);
+                            NOPReplaceOrder replaceOrder = new NOPReplaceOrder();
+                            replaceOrder.ReplaceExecType = 1;
+                            replaceOrder.ReportID = rp.ReportID;
+                            replaceOrder.OrderQty = -addQty;
+                            parent.TradeAPI.ReplaceOrder(replaceOrder);
 
                             Func.SystemLogger(Define.LogStatus.LOG, this, "[ReplaceOrder] "
-                                + "ReportID=" + Result.ReportID + " " + "ReplaceExecType=" + Result.ReplaceExecType + " " + "OrderQty=" + Result.OrderQty
-                                + " " + "Price=" + Result.Price + " " + "StopPrice=" + Result.StopPrice);
+                                + "ReportID=" + replaceOrder.ReportID + " " + "ReplaceExecType=" + replaceOrder.ReplaceExecType + " " + "OrderQty=" + replaceOrder.OrderQty
+                                + " " + "Price=" + replaceOrder.Price + " " + "StopPrice=" + replaceOrder.StopPrice);
                         }
                         else
                         {
@@ -358,15 +358,15 @@ namespace FastOrderBox
                         }
                         else
                         {
-                            NOPReplaceOrder Result = new NOPReplaceOrder();
-                            Result.ReplaceExecType = 1;
-                            Result.ReportID = rp.ReportID;
-                            Result.OrderQty = delQty;
-                            parent.TradeAPI.ReplaceOrder(Result);
+                            NOPReplaceOrder replaceOrder = new NOPReplaceOrder();
+                            replaceOrder.ReplaceExecType = 1;
+                            replaceOrder.ReportID = rp.ReportID;
+                            replaceOrder.OrderQty = delQty;
+                            parent.TradeAPI.ReplaceOrder(replaceOrder);
 
                             Func.SystemLogger(Define.LogStatus.LOG, this, "[ReplaceOrder] "
-                                + "ReportID=" + Result.ReportID + " " + "ReplaceExecType=" + Result.ReplaceExecType + " " + "OrderQty=" + Result.OrderQty
-                                + " " + "Price=" + Result.Price + " " + "StopPrice=" + Result.StopPrice);
+                                + "ReportID=" + replaceOrder.ReportID + " " + "ReplaceExecType=" + replaceOrder.ReplaceExecType + " " + "OrderQty=" + replaceOrder.OrderQty
+                                + " " + "Price=" + replaceOrder.Price + " " + "StopPrice=" + replaceOrder.StopPrice);
 
                             delQty = 0;
                         }
