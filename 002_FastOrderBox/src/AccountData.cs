@@ -1,4 +1,4 @@
-// The part's own account, position and margin records that no file held: AccountData (an account of the
+// The part's own account, position and margin records: AccountData (an account of the
 // account list, with the position and margin figures of the ladder's symbol that the view shows), PositionShow
 // (a position of an account, by symbol) and MarginData (an account's excess equity).
 using System.Collections.Generic;

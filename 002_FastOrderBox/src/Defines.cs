@@ -1,6 +1,6 @@
-// Colour codes of the ladder rows (QuoteData.Color_*), the part's own definitions that no file held.
-// DGFQuoteDataColorType and QuoteColor are the core definitions FOrderBox.5 imports as TCoreAPI.Define
-// (QuasaVan.Define) and FOrderBox.4 names as Define.QuoteColor; only this part uses them: 1/3 plain ask/bid,
+// Colour codes of the ladder rows (QuoteData.Color_*), the part's own definitions.
+// DGFQuoteDataColorType and QuoteColor are the core definitions FOrderBox.Book imports as TCoreAPI.Define
+// (QuasaVan.Define) and FOrderBox.Scrolling names as Define.QuoteColor; only this part uses them: 1/3 plain ask/bid,
 // 11/12 best ask/bid, 42/43 order background away from / at the last trade.
 namespace QuasaVan.Define
 {

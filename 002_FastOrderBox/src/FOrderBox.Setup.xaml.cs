@@ -1,5 +1,5 @@
-// The part of FOrderBox that no file held: its state, the constructor, the quote and trade connections (ConnectQuoteAPI, ConnectTradeAPI),
-// SetData, the row count (ChangeSize), the font setting, the position panel, the account list and selection,
+// FOrderBox's state, the constructor, the quote and trade connections (ConnectQuoteAPI, ConnectTradeAPI), SetData,
+// the row count (ChangeSize), the font setting, the position panel, the account list and selection,
 // the change mode on a price's working orders, the two order senders and the INI reader's P/Invokes.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The part's missing creator and keeper of the ladder windows: other parts open a ladder through ShowOrderBox;
+// The creator and keeper of the ladder windows: other parts open a ladder through ShowOrderBox;
 // the host, started as the app FastOrderBox, shows this control, which opens the ladder of the account and symbol
 // given as the app's parameter ("<BrokerID>-<Account>,<Symbol>", after the launcher's arguments).
 using System;

@@ -1,5 +1,5 @@
 // The ladder row (FOrderBox.Listdata): one price with its depth, trades, marks, own working orders and the
-// colour codes the view reads. The part's own view-model that no file held; each setter notifies only on a
+// colour codes the view reads. The part's own view-model; each setter notifies only on a
 // change, as OrderData's do.
 using System.Collections.Generic;
 using System.ComponentModel;
