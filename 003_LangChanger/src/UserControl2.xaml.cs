@@ -27,15 +27,15 @@ namespace LangChanger
             }
 
             // Each entry has the form "name:cultureId", e.g. "English:en-US" gives the label
-            // "English" and the tag "en-US". An entry without a colon fails at tmps[1].
+            // "English" and the tag "en-US". An entry without a colon fails at nameAndId[1].
             string[] culture_list = cultures.Split(',');
             var cur_culture_id = Func.GetAppProperty("P05", "").ToString();
             for (int i = 0; i < culture_list.Count<string>(); i++)
             {
-                string[] tmps = culture_list[i].Split(':');
+                string[] nameAndId = culture_list[i].Split(':');
                 ComboBoxItem item = new ComboBoxItem();
-                item.Content = tmps[0];
-                item.Tag = tmps[1];
+                item.Content = nameAndId[0];
+                item.Tag = nameAndId[1];
                 combobox_lang.Items.Add(item);
                 // With no stored culture the first entry stays selected; otherwise the entry whose
                 // id matches is selected.
@@ -43,7 +43,7 @@ namespace LangChanger
                 {
                     combobox_lang.SelectedIndex = 0;
                 }
-                else if (cur_culture_id == tmps[1])
+                else if (cur_culture_id == nameAndId[1])
                 {
                     combobox_lang.SelectedIndex = i;
                 }
