@@ -76,10 +76,10 @@ namespace Order
                         QueryMargin(dataType, accMask, itemCount);
                         break;
                     case Defines.ACCOUNT_DATA_TYPE_POSITION:
-                        new v { ey = this, dataType = dataType, AccMask = accMask, itemCount = itemCount }.fd();
+                        new AccountDataReply { owner = this, dataType = dataType, AccMask = accMask, itemCount = itemCount }.ReadPositions();
                         break;
                     case Defines.ACCOUNT_DATA_TYPE_FUTURE_CLOSED:
-                        new v { ey = this, dataType = dataType, AccMask = accMask, itemCount = itemCount }.fe();
+                        new AccountDataReply { owner = this, dataType = dataType, AccMask = accMask, itemCount = itemCount }.ReadClosedPositions();
                         break;
                     case (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_LOCK:
                     case (int)ADIAccountStatusDataType.ACCOUNT_DATA_TYPE_COMBINATION_ORDER:

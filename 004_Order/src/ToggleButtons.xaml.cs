@@ -4,18 +4,18 @@ namespace Order
                                          System.Windows.Markup.IComponentConnector
     {
         /// <summary>
-        /// Per-request state for one account-data reply. fd handles the open-position reply and fe
-        /// the closed-position reply. Both read rows one index at a time through
+        /// Per-request state for one account-data reply. ReadPositions handles the open-position reply and
+        /// ReadClosedPositions the closed-position reply. Both read rows one index at a time through
         /// TradeAPI.GetAccountData, using dataType, AccMask and itemCount.
         /// </summary>
-        private sealed class v
+        private sealed class AccountDataReply
         {
-            public ToggleButtons ey;
+            public ToggleButtons owner;
             public int dataType;
             public string AccMask;
             public int itemCount;
 
-            internal void fd()
+            internal void ReadPositions()
             {
                 try
                 {
@@ -32,7 +32,7 @@ namespace Order
 
                             if (num != 1)
                             {
-                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                               new string[]
                                                               {
                                                                   "GetAccountData ret=" + num.ToString() + " dataType=" +
@@ -107,7 +107,7 @@ namespace Order
                                         var itemData4 = adiposition.GetItemData("ShortSelfCloseVolume");
                                         global::System.Int32.TryParse(itemData3, out num4);
                                         global::System.Int32.TryParse(itemData4, out num5);
-                                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                                       new string[]
                                                                       {
                                                                           string
@@ -228,7 +228,7 @@ namespace Order
                                     global::System.Int32.TryParse(itemData9, out num8);
                                     var itemData10 = adiposition.GetItemData("HedgeFlag");
                                     var itemData11 = adiposition.GetItemData("HedgeFlag2");
-                                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                                   new string[]
                                                                   {
                                                                       "Symbol=" + adiposition.Symbol + " OptCombID=" +
@@ -559,28 +559,28 @@ namespace Order
                                         (decimal)positionData2.CombShortFrozen;
                                     // Hands the finished row to the position view. The false flag
                                     // is passed through unchanged.
-                                    this.ey.SendMessageToUC4(positionData2, false);
+                                    this.owner.SendMessageToUC4(positionData2, false);
                                 }
                             }
                         }
                         catch (global::System.Exception ex2)
                         {
-                            I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Exception, this.ey,
+                            I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Exception, this.owner,
                                                           new string[] { ex2.Message + "\r\n" + ex2.StackTrace });
                         }
                     }
 
                     // Logged only when the summary changes, so repeated identical queries do not
                     // flood the trace log.
-                    if (!this.ey.dict_q_position_log_string.ContainsKey(this.AccMask) ||
-                        this.ey.dict_q_position_log_string[this.AccMask] != text3)
+                    if (!this.owner.dict_q_position_log_string.ContainsKey(this.AccMask) ||
+                        this.owner.dict_q_position_log_string[this.AccMask] != text3)
                     {
-                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                       new string[]
                                                       {
                                                           6.ToString() + "strLog=" + text3
                                                       });
-                        this.ey.dict_q_position_log_string[this.AccMask] = text3;
+                        this.owner.dict_q_position_log_string[this.AccMask] = text3;
                     }
 
                     // Iterates over a snapshot so the removal below does not invalidate the
@@ -605,7 +605,7 @@ namespace Order
                                 positionData3.TQty = 0;
                                 positionData3.YQty = 0;
                                 Common.list_all_position2.Remove(positionData3);
-                                this.ey.Dispatcher.BeginInvoke(new System.Action(() => Common.positionDatas.Remove(positionData3)));
+                                this.owner.Dispatcher.BeginInvoke(new System.Action(() => Common.positionDatas.Remove(positionData3)));
                             }
                         }
                     }
@@ -613,9 +613,9 @@ namespace Order
                     // Refresh messages are sent only after the sweep, so screens see the final
                     // set. One refresh is sent without a group, then one for each non-empty group
                     // key.
-                    I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, "",
+                    I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, "",
                                                  "OrderManager_UpdatePosition");
-                    I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, null,
+                    I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, null,
                                                  "OrderManager_RefreshPositionData2");
 
                     using (
@@ -628,7 +628,7 @@ namespace Order
 
                             if (text6 != "")
                             {
-                                I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, text6,
+                                I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, text6,
                                                              "OrderManager_RefreshPositionData2");
                             }
                         }
@@ -637,7 +637,7 @@ namespace Order
                 catch (global::System.Exception ex)
                 {
                     I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Exception,
-                                                  this.ey,
+                                                  this.owner,
                                                   new string[] { ex.Message + "\r\n" + ex.StackTrace });
                 }
 
@@ -648,7 +648,7 @@ namespace Order
                     if (ToggleButtons.list_showLoading_position.Contains(this.AccMask))
                     {
                         ToggleButtons.list_showLoading_position.Remove(this.AccMask);
-                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                       new string[]
                                                       {
                                                           "list_showLoading_position remove acc=" + this.AccMask
@@ -657,7 +657,7 @@ namespace Order
 
                     if (ToggleButtons.list_showLoading_position.Count == 0)
                     {
-                        I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, null,
+                        I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, null,
                                                      "OrderManager_PositionReloadOK");
                         return;
                     }
@@ -666,12 +666,12 @@ namespace Order
                          ToggleButtons.list_showLoading_position.Contains(this.AccMask))
                 {
                     ToggleButtons.list_showLoading_position.Remove(this.AccMask);
-                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                   new string[]
                                                   {
                                                       "list_showLoading_position remove acc=" + this.AccMask
                                                   });
-                    I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, 5,
+                    I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, 5,
                                                  "OrderManager_ShowQueryPositionFailMsgWindow");
                 }
             }
@@ -680,11 +680,11 @@ namespace Order
             /// Rebuilds this account's closed-position records. Old records are deleted first, and
             /// two records are built per reply item: the opening leg and the closing leg.
             /// </summary>
-            internal void fe()
+            internal void ReadClosedPositions()
             {
                 try
                 {
-                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                   new string[]
                                                   {
                                                       ".............ACCOUNT_DATA_TYPE_FUTURE_CLOSED itemCount=" +
@@ -699,7 +699,7 @@ namespace Order
 
                     // The view is cleared before the list is rebuilt, then recreated at
                     // ContextIdle priority, after the refresh.
-                    I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, null,
+                    I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, null,
                                                  System.Windows.Threading.DispatcherPriority.Normal,
                                                  "OrderManager_ClosedPositionData_DeleteView");
 
@@ -731,7 +731,7 @@ namespace Order
                             else
                             {
                                 var adifutureClosedPosition = new TCTradeWrapperAPILib.ADIFutureClosedPosition();
-                                // The return code is not checked here, unlike fd. The fields are
+                                // The return code is not checked here, unlike ReadPositions. The fields are
                                 // read whatever the call returned.
                                 var num = ToggleButtons.TradeAPI.GetAccountData(this.dataType, i, this.AccMask,
                                                                                 adifutureClosedPosition);
@@ -764,7 +764,7 @@ namespace Order
                                 var exchange = adifutureClosedPosition.Exchange;
                                 var text2 = adifutureClosedPosition.CloseQuantity.ToString("N");
                                 var closeQuantity = adifutureClosedPosition.CloseQuantity;
-                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.ey,
+                                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Trace, this.owner,
                                                               new string[]
                                                               {
                                                                   "ACCOUNT_DATA_TYPE_FUTURE_CLOSED Account=" +
@@ -944,15 +944,15 @@ namespace Order
                         catch (global::System.Exception ex3)
                         {
                             I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Exception,
-                                                          this.ey,
+                                                          this.owner,
                                                           new string[] { ex3.Message + "\r\n" + ex3.StackTrace });
                         }
                     }
 
-                    this.ey.CreateClosedPositionSummary(this.AccMask);
-                    I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, null,
+                    this.owner.CreateClosedPositionSummary(this.AccMask);
+                    I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, null,
                                                  "OrderManager_RefreshClosedPositionData");
-                    I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, null,
+                    I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, null,
                                                  System.Windows.Threading.DispatcherPriority.ContextIdle,
                                                  "OrderManager_ClosedPositionData_CreateView");
 
@@ -967,7 +967,7 @@ namespace Order
 
                         if (ToggleButtons.list_showLoading_closedPosition.Count == 0)
                         {
-                            I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, null,
+                            I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, null,
                                                          "OrderManager_ClosedPositionReloadOK");
                         }
                     }
@@ -976,7 +976,7 @@ namespace Order
                         if (ToggleButtons.list_showLoading_closedPosition.Contains(this.AccMask))
                         {
                             ToggleButtons.list_showLoading_closedPosition.Remove(this.AccMask);
-                            I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, 12,
+                            I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, 12,
                                                          "OrderManager_ShowQueryClosedPositionFailMsgWindow");
                         }
                     }
@@ -984,7 +984,7 @@ namespace Order
                              ToggleButtons.list_showLoading_closedPosition.Contains(this.AccMask))
                     {
                         ToggleButtons.list_showLoading_closedPosition.Remove(this.AccMask);
-                        I4Framework.Func.SendMessage(this.ey, I4Framework.Define.MessageType.UI, 13 + "," +
+                        I4Framework.Func.SendMessage(this.owner, I4Framework.Define.MessageType.UI, 13 + "," +
                                                      this.AccMask,
                                                      "OrderManager_ShowQueryClosedPositionNotSupportMsgWindow");
                     }
@@ -992,7 +992,7 @@ namespace Order
                 catch (global::System.Exception ex)
                 {
                     I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Exception,
-                                                  this.ey,
+                                                  this.owner,
                                                   new string[] { ex.Message + "\r\n" + ex.StackTrace });
                 }
             }
