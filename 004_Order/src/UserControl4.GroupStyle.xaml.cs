@@ -27,7 +27,7 @@ namespace Order
     {
         #region CollectionView
 
-		private void cs()
+		private void RefreshView()
         {
             try
             {
