@@ -86,7 +86,7 @@ namespace Order
         public static ICollectionView view;
     }
 
-    public static class abc
+    public static class TreeHelper
     {
         /// <summary>The element's parent in the visual tree, else in the logical tree.</summary>
         public static DependencyObject GetParentObject(DependencyObject child)

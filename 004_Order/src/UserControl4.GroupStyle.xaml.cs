@@ -60,7 +60,7 @@ namespace Order
             Style style;
 
             CollectionViewGroup group = item as CollectionViewGroup;            
-            DependencyObject parent_container = abc.GetParentObject(container);
+            DependencyObject parent_container = TreeHelper.GetParentObject(container);
 
             // The header styles are looked up in this control's resources, so an instance is
             // created if none is set yet.
