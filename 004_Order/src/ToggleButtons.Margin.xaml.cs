@@ -54,23 +54,23 @@ namespace Order
                 // is zero or negative, as in the timeout case.
                 for (int i = 0; i < itemCount; i++)
                 {
-                    TCTradeWrapperAPILib.ADIMargin bracket = new TCTradeWrapperAPILib.ADIMargin();
+                    TCTradeWrapperAPILib.ADIMargin margin = new TCTradeWrapperAPILib.ADIMargin();
 
-                    TradeAPI.GetAccountData(dataType, i, AccMask, bracket);
+                    TradeAPI.GetAccountData(dataType, i, AccMask, margin);
 
                     // The summary gets one "|excess,dynamic" segment per record, for example
                     // "|100000000,250000000" for a single record. The figures stay unscaled.
-                    strLog += "|" + bracket.ExcessEquity.ToString() + "," + bracket.GetItemData("DynamicEquity");
-                    string bcToClient = bracket.CurrencyToClient;
-                    string bcToSystem = bracket.CurrencyToSystem;
+                    strLog += "|" + margin.ExcessEquity.ToString() + "," + margin.GetItemData("DynamicEquity");
+                    string bcToClient = margin.CurrencyToClient;
+                    string bcToSystem = margin.CurrencyToSystem;
                     // This is set when any record in the batch is in the base currency. It decides
                     // below whether new non-base entries are added to Common.marginData.
                     if (bcToClient == Common.BaseCurrencyString)
                         FindBaseCurrency = true;
                     // Records with an empty Account are dropped. They never get a cache entry and
                     // never raise an update message.
-                    if (bracket.Account != "")
-                        tempList.Add(bracket);
+                    if (margin.Account != "")
+                        tempList.Add(margin);
                 }
 
                 // The summary is written only when it differs, so an unchanged query leaves the
