@@ -112,13 +112,13 @@ namespace Order
                                     // When the dictionary has no entry, the list is searched on
                                     // the same five fields. That reuses an entry already in
                                     // Common.marginData instead of creating a duplicate.
-                                    foreach (var var in Common.marginData)
+                                    foreach (var existing in Common.marginData)
                                     {
-                                        if (var.BrokerID == data.BrokerID && var.Account == data.Account && var.CurrencyToClient == data.CurrencyToClient && var.CurrencyToSystem == data.CurrencyToSystem && var.OB == data.GetItemData("OB"))
+                                        if (existing.BrokerID == data.BrokerID && existing.Account == data.Account && existing.CurrencyToClient == data.CurrencyToClient && existing.CurrencyToSystem == data.CurrencyToSystem && existing.OB == data.GetItemData("OB"))
                                         {
                                             // An entry found here is used as it is and is not
                                             // written back into the dictionary.
-                                            info = var;
+                                            info = existing;
                                             break;
                                         }
                                     }
