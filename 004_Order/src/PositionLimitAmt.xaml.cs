@@ -95,10 +95,10 @@ namespace Order
                     Func.RegisterMessage(this, "OrderManager_QueryHoldLimit_Error");
 
                     // 查詢功能是否有開
-                    string bankPayment = Func.GetAppGlobalPermanentData("EnableQueryHoldLimit", "0", false);
+                    string enableQueryHoldLimit = Func.GetAppGlobalPermanentData("EnableQueryHoldLimit", "0", false);
                     // The hosting tab is made visible only when the query feature is switched on;
                     // otherwise its visibility is left unchanged.
-                    if (bankPayment == "1")
+                    if (enableQueryHoldLimit == "1")
                     {
                         if (this.Parent != null)
                         {
