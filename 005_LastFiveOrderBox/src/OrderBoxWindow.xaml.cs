@@ -25,7 +25,7 @@ namespace LastFiveOrderBox
         /// <summary>
         /// Null until the first ChangeSymbol call builds it.
         /// </summary>
-        UserControl4 uc1;
+        UserControl4 chart;
         public ObservableCollection<LastFiveData> datas = new ObservableCollection<LastFiveData>();
         public ObservableCollection<ProductInfoData> productInfoDatas = new ObservableCollection<ProductInfoData>();
         public string m_symbol = "";
@@ -199,7 +199,7 @@ namespace LastFiveOrderBox
 
         /// <summary>
         /// The order of steps matters. Unregistering and unsubscribing come first because
-        /// uc1.TC_Close throws when ChangeSymbol never ran, and the catch would skip anything
+        /// chart.TC_Close throws when ChangeSymbol never ran, and the catch would skip anything
         /// placed after it.
         /// </summary>
         private void OrderBoxWindow_Closing(object sender, CancelEventArgs e)
@@ -216,7 +216,7 @@ namespace LastFiveOrderBox
                     Quote.UnSubSymbol(MainControl.QuoteAPI, 1, m_symbol);
                     Quote.UnSubGreeks(MainControl.QuoteAPI, m_symbol, "");
                 }
-                uc1.TC_Close();
+                chart.TC_Close();
             }
             catch (Exception ex)
             {
@@ -326,7 +326,7 @@ namespace LastFiveOrderBox
         }
 
         /// <summary>
-        /// Side 0 keeps the current side. An empty symbol only ensures uc1 exists and leaves
+        /// Side 0 keeps the current side. An empty symbol only ensures chart exists and leaves
         /// subscriptions untouched.
         /// </summary>
         public void ChangeSymbol(String symbol, int side = 0)
@@ -336,16 +336,16 @@ namespace LastFiveOrderBox
                 if (side != 0)
                     m_side = side;
 
-                // uc1 is built once and placed in grid row 1 across both columns, the row the XAML
+                // chart is built once and placed in grid row 1 across both columns, the row the XAML
                 // leaves empty.
-                if (uc1 == null)
+                if (chart == null)
                 {
                     Border border = new Border();
                     border.BorderBrush = Brushes.Gray;
                     border.BorderThickness = new Thickness(1);
-                    uc1 = new UserControl4(m_group_name, 0);
-                    uc1.Tag = "1";
-                    border.Child = uc1;
+                    chart = new UserControl4(m_group_name, 0);
+                    chart.Tag = "1";
+                    border.Child = chart;
                     Grid.SetRow(border, 1);
                     Grid.SetColumn(border, 0);
                     Grid.SetColumnSpan(border, 2);
