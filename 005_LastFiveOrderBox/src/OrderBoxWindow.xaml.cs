@@ -574,7 +574,7 @@ namespace LastFiveOrderBox
             {
                 DataObject obj = list_obj[0] as DataObject;
                 string orderType = list_obj[2].ToString();
-                string subType = list_obj[3].ToString();
+                string timeInForce = list_obj[3].ToString();
 
                 // Returns silently, logging nothing, unless all three hold: the symbol starts with
                 // "TC.O." or "TC.F.", an account is selected, and that account is in accountMap.
@@ -608,7 +608,7 @@ namespace LastFiveOrderBox
 
                     s_order.Price = Util.ConvertToTrade(obj.Symbol, obj.Price).ToString();
                     s_order.Side = int.Parse(obj.Side);
-                    s_order.TimeInForce = int.Parse(subType);
+                    s_order.TimeInForce = int.Parse(timeInForce);
 
                     int ret = MainControl.TradeAPI.NewOrder2((int)Define.ProductKind.Stock, s_order);
 
@@ -644,7 +644,7 @@ namespace LastFiveOrderBox
                     // The price goes through ConvertToTrade. Market orders carry "0" here.
                     o_order.Price = Util.ConvertToTrade(obj.Symbol, obj.Price).ToString();
                     o_order.Side = int.Parse(obj.Side);
-                    o_order.TimeInForce = int.Parse(subType);
+                    o_order.TimeInForce = int.Parse(timeInForce);
 
                     // Position effect is read from the combo box at send time. An index outside 0
                     // to 2 leaves PositionEffect at its default.
