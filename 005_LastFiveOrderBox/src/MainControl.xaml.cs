@@ -554,13 +554,13 @@ namespace LastFiveOrderBox
                                     // prices. Type 0, used for the change-range row, colours only
                                     // above or below the reference.
                                     int TradingPriceColor = getColorType(1, QuoteDataFuture.TradingPrice, QuoteDataFuture.ReferencePrice, QuoteDataFuture.UpperLimitPrice, QuoteDataFuture.LowerLimitPrice);
-                                    int ChangeRange_Change = getColorType(0, QuoteDataFuture.TradingPrice, QuoteDataFuture.ReferencePrice, QuoteDataFuture.UpperLimitPrice, QuoteDataFuture.LowerLimitPrice);
+                                    int ChangeRangeColor = getColorType(0, QuoteDataFuture.TradingPrice, QuoteDataFuture.ReferencePrice, QuoteDataFuture.UpperLimitPrice, QuoteDataFuture.LowerLimitPrice);
                                     int OpeningPriceColor = getColorType(1, QuoteDataFuture.OpeningPrice, QuoteDataFuture.ReferencePrice, QuoteDataFuture.UpperLimitPrice, QuoteDataFuture.LowerLimitPrice);
                                     int HighPriceColor = getColorType(1, QuoteDataFuture.HighPrice, QuoteDataFuture.ReferencePrice, QuoteDataFuture.UpperLimitPrice, QuoteDataFuture.LowerLimitPrice);
                                     int LowPriceColor = getColorType(1, QuoteDataFuture.LowPrice, QuoteDataFuture.ReferencePrice, QuoteDataFuture.UpperLimitPrice, QuoteDataFuture.LowerLimitPrice);
                                     int YClosedPriceColor = getColorType(1, QuoteDataFuture.YClosedPrice, QuoteDataFuture.ReferencePrice, QuoteDataFuture.UpperLimitPrice, QuoteDataFuture.LowerLimitPrice);
                                     i.productInfoDatas[(int)Sorting.TradingPrice].Color = TradingPriceColor;
-                                    i.productInfoDatas[(int)Sorting.ChangeRange].Color = ChangeRange_Change;
+                                    i.productInfoDatas[(int)Sorting.ChangeRange].Color = ChangeRangeColor;
                                     i.productInfoDatas[(int)Sorting.OpeningPrice].Color = OpeningPriceColor;
                                     i.productInfoDatas[(int)Sorting.HighPrice].Color = HighPriceColor;
                                     i.productInfoDatas[(int)Sorting.LowPrice].Color = LowPriceColor;
@@ -771,13 +771,13 @@ namespace LastFiveOrderBox
                                     i.productInfoDatas[(int)Sorting.Volume_].Value = _YVol;
 
                                     int TradingPriceColor = getColorType(1, QuoteDataStock.TradingPrice, QuoteDataStock.ReferencePrice, QuoteDataStock.UpperLimitPrice, QuoteDataStock.LowerLimitPrice);
-                                    int ChangeRange_Change = getColorType(0, QuoteDataStock.TradingPrice, QuoteDataStock.ReferencePrice, QuoteDataStock.UpperLimitPrice, QuoteDataStock.LowerLimitPrice);
+                                    int ChangeRangeColor = getColorType(0, QuoteDataStock.TradingPrice, QuoteDataStock.ReferencePrice, QuoteDataStock.UpperLimitPrice, QuoteDataStock.LowerLimitPrice);
                                     int OpeningPriceColor = getColorType(1, QuoteDataStock.OpeningPrice, QuoteDataStock.ReferencePrice, QuoteDataStock.UpperLimitPrice, QuoteDataStock.LowerLimitPrice);
                                     int HighPriceColor = getColorType(1, QuoteDataStock.HighPrice, QuoteDataStock.ReferencePrice, QuoteDataStock.UpperLimitPrice, QuoteDataStock.LowerLimitPrice);
                                     int LowPriceColor = getColorType(1, QuoteDataStock.LowPrice, QuoteDataStock.ReferencePrice, QuoteDataStock.UpperLimitPrice, QuoteDataStock.LowerLimitPrice);
                                     int YClosedPriceColor = getColorType(1, QuoteDataStock.YClosedPrice, QuoteDataStock.ReferencePrice, QuoteDataStock.UpperLimitPrice, QuoteDataStock.LowerLimitPrice);
                                     i.productInfoDatas[(int)Sorting.TradingPrice].Color = TradingPriceColor;
-                                    i.productInfoDatas[(int)Sorting.ChangeRange].Color = ChangeRange_Change;
+                                    i.productInfoDatas[(int)Sorting.ChangeRange].Color = ChangeRangeColor;
                                     i.productInfoDatas[(int)Sorting.OpeningPrice].Color = OpeningPriceColor;
                                     i.productInfoDatas[(int)Sorting.HighPrice].Color = HighPriceColor;
                                     i.productInfoDatas[(int)Sorting.LowPrice].Color = LowPriceColor;
@@ -1014,13 +1014,13 @@ namespace LastFiveOrderBox
                                     // reference 100, upper 110 and lower 90: 105 gives 1, 95 gives
                                     // 2, 110 gives 3, 90 gives 4, and 100 gives 0.
                                     int TradingPriceColor = getColorType(1, QuoteDataOption.TradingPrice, QuoteDataOption.ReferencePrice, QuoteDataOption.UpperLimitPrice, QuoteDataOption.LowerLimitPrice);
-                                    int ChangeRange_Change = getColorType(0, QuoteDataOption.TradingPrice, QuoteDataOption.ReferencePrice, QuoteDataOption.UpperLimitPrice, QuoteDataOption.LowerLimitPrice);
+                                    int ChangeRangeColor = getColorType(0, QuoteDataOption.TradingPrice, QuoteDataOption.ReferencePrice, QuoteDataOption.UpperLimitPrice, QuoteDataOption.LowerLimitPrice);
                                     int OpeningPriceColor = getColorType(1, QuoteDataOption.OpeningPrice, QuoteDataOption.ReferencePrice, QuoteDataOption.UpperLimitPrice, QuoteDataOption.LowerLimitPrice);
                                     int HighPriceColor = getColorType(1, QuoteDataOption.HighPrice, QuoteDataOption.ReferencePrice, QuoteDataOption.UpperLimitPrice, QuoteDataOption.LowerLimitPrice);
                                     int LowPriceColor = getColorType(1, QuoteDataOption.LowPrice, QuoteDataOption.ReferencePrice, QuoteDataOption.UpperLimitPrice, QuoteDataOption.LowerLimitPrice);
                                     int YClosedPriceColor = getColorType(1, QuoteDataOption.YClosedPrice, QuoteDataOption.ReferencePrice, QuoteDataOption.UpperLimitPrice, QuoteDataOption.LowerLimitPrice);
                                     i.productInfoDatas[(int)Sorting.TradingPrice].Color = TradingPriceColor;
-                                    i.productInfoDatas[(int)Sorting.ChangeRange].Color = ChangeRange_Change;
+                                    i.productInfoDatas[(int)Sorting.ChangeRange].Color = ChangeRangeColor;
                                     i.productInfoDatas[(int)Sorting.OpeningPrice].Color = OpeningPriceColor;
                                     i.productInfoDatas[(int)Sorting.HighPrice].Color = HighPriceColor;
                                     i.productInfoDatas[(int)Sorting.LowPrice].Color = LowPriceColor;
