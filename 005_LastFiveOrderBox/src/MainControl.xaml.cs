@@ -218,11 +218,8 @@ namespace LastFiveOrderBox
                         // Rho falls back to "" because it is never parsed or coloured below. Any
                         // new use that parses it must handle the empty string.
                         String Rho = (OptionGreeks.Rho == Int64.MinValue) ? "" : string.Format("{0:F" + LastFiveOrderBox.MainControl.frac_Rho + "}", Math.Round((decimal)OptionGreeks.Rho / 10000000000, LastFiveOrderBox.MainControl.frac_Rho));
-                        // The value is cast to decimal before comparing with Int64.MinValue. The
-                        // comparison is exact in decimal, so a missing extrinsic value still gives
-                        // "".
-                        String ExtVal = ((decimal)OptionGreeks.ExtVal == Int64.MinValue) ? "" : Util.ConvertToDisplay(OptionGreeks.Symbol, OptionGreeks.ExtVal);
-                        String IntVal = ((decimal)OptionGreeks.IntVal == Int64.MinValue) ? "" : Util.ConvertToDisplay(OptionGreeks.Symbol, OptionGreeks.IntVal);
+                        String ExtVal = (OptionGreeks.ExtVal == Int64.MinValue) ? "" : Util.ConvertToDisplay(OptionGreeks.Symbol, OptionGreeks.ExtVal);
+                        String IntVal = (OptionGreeks.IntVal == Int64.MinValue) ? "" : Util.ConvertToDisplay(OptionGreeks.Symbol, OptionGreeks.IntVal);
                         // The theoretical value is scaled by 10^10 here and only rounded further
                         // down, once the instrument's tick precision is known. "" means missing
                         // and skips the rounding.
