@@ -223,7 +223,7 @@ namespace LastFiveOrderBox
                         // The theoretical value is scaled by 10^10 here and only rounded further
                         // down, once the instrument's tick precision is known. "" means missing
                         // and skips the rounding.
-                        String theo = (OptionGreeks.TheoVal == Int64.MinValue) ? "" : ((decimal)OptionGreeks.TheoVal / 10000000000).ToString();
+                        String theo = (OptionGreeks.TheoVal == Int64.MinValue) ? "" : ((decimal)OptionGreeks.TheoVal / Defines.PRICE_FACTOR).ToString();
                         if (theo != "")
                         {
                             Util.InstrumentInfo instrumentInfo = Util.GetInstrumentInfo(OptionGreeks.Symbol);
@@ -1160,7 +1160,7 @@ namespace LastFiveOrderBox
                             // tick of 0.05 becomes 500000000, and step 3 moves the price by
                             // 1500000000.
                             long tprice = Util.ConvertToTrade(symbol, price);
-                            long nTickSize = (long)(TickSize * 10000000000);
+                            long nTickSize = (long)(TickSize * Defines.PRICE_FACTOR);
                             if (diff > 0)
                             {
                                 tprice = tprice + i * nTickSize;
