@@ -20,7 +20,7 @@ namespace IdleTimer
 
         public static string password = "";
 		
-		private long timerStartTime;
+		private long idleTimeout;
 		private bool showingBlockWin = false;
 
 		public MainControl(string pwd, int time)
@@ -28,12 +28,12 @@ namespace IdleTimer
 			InitializeComponent();
 
 			password = pwd;
-			timerStartTime = time;
+			idleTimeout = time;
 
 			if(pwd != "")
 			{
 				Func.SetAppCommonProperty("IdlePwd", pwd);
-				Func.SetAppCommonProperty("IdleTime", timerStartTime.ToString());
+				Func.SetAppCommonProperty("IdleTime", idleTimeout.ToString());
 			}
 
 			Application.Current.MainWindow.MouseMove += MainWindow_MouseMove;
@@ -56,7 +56,7 @@ namespace IdleTimer
 
 			if (Func.GetAppCommonProperty("EnableIdleTimer", "0").ToString() == "1")
 			{
-				idleTimer = new Timer(new TimerCallback(this.ResetTimer), null, timerStartTime, 0);
+				idleTimer = new Timer(new TimerCallback(this.ResetTimer), null, idleTimeout, 0);
 			}
 		}
 
@@ -66,11 +66,11 @@ namespace IdleTimer
 			{
 				if(idleTimer == null)
 				{
-					idleTimer = new Timer(new TimerCallback(this.ResetTimer), null, timerStartTime, 0);
+					idleTimer = new Timer(new TimerCallback(this.ResetTimer), null, idleTimeout, 0);
 				}
 				else
 				{
-					idleTimer.Change(timerStartTime, 0);
+					idleTimer.Change(idleTimeout, 0);
 				}
 			}
 		}
@@ -121,7 +121,7 @@ namespace IdleTimer
 						}
 					});
 
-					idleTimer = new System.Threading.Timer(new TimerCallback(this.ResetTimer), null, timerStartTime, 0);
+					idleTimer = new System.Threading.Timer(new TimerCallback(this.ResetTimer), null, idleTimeout, 0);
 				}
 			}
 			catch (Exception ex)
@@ -144,11 +144,11 @@ namespace IdleTimer
 
 		public void SetIdleTime(int time)
 		{
-			timerStartTime = time;
-			Func.SetAppCommonProperty("IdleTime", timerStartTime.ToString());
+			idleTimeout = time;
+			Func.SetAppCommonProperty("IdleTime", idleTimeout.ToString());
 			if (idleTimer != null)
 			{
-				idleTimer.Change(timerStartTime, 0);
+				idleTimer.Change(idleTimeout, 0);
 			}
 		}
 
@@ -156,13 +156,13 @@ namespace IdleTimer
 		{
 			if(idleTimer == null)
 			{
-				idleTimer = new Timer(new TimerCallback(this.ResetTimer), null, timerStartTime, 0);
+				idleTimer = new Timer(new TimerCallback(this.ResetTimer), null, idleTimeout, 0);
 			}
 			else 
 			{
 				if (!showingBlockWin)
 				{
-					idleTimer.Change(timerStartTime, 0);
+					idleTimer.Change(idleTimeout, 0);
 				}
 			}
 
@@ -229,7 +229,7 @@ namespace IdleTimer
 					}
 				});
 
-				idleTimer = new System.Threading.Timer(new TimerCallback(this.ResetTimer), null, timerStartTime, 0);
+				idleTimer = new System.Threading.Timer(new TimerCallback(this.ResetTimer), null, idleTimeout, 0);
 			}
 			
 		}
@@ -245,13 +245,13 @@ namespace IdleTimer
 				win.ShowDialog();
 				if (win.DialogResult != null && win.DialogResult == true)
 				{
-					timerStartTime = long.Parse(Func.GetAppCommonProperty("IdleTime","").ToString());
+					idleTimeout = long.Parse(Func.GetAppCommonProperty("IdleTime","").ToString());
 
 					if (idleTimer != null)
 					{
 						idleTimer.Dispose();
 					}
-					idleTimer = new System.Threading.Timer(new TimerCallback(this.ResetTimer), null, timerStartTime, 0);
+					idleTimer = new System.Threading.Timer(new TimerCallback(this.ResetTimer), null, idleTimeout, 0);
 				}
 				Application.Current.MainWindow.MouseMove += MainWindow_MouseMove;
 			}
