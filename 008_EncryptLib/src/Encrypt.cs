@@ -101,20 +101,20 @@ namespace EncryptLib
 
         public string GetEncodeString(string Source, string CryptoKey) 
         {
-            MD5CryptoServiceProvider check = new MD5CryptoServiceProvider();
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] keyBytes = Encoding.UTF8.GetBytes(CryptoKey);
-            byte[] checkBytes = check.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
+            byte[] ivBytes = md5.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
 
-            return DoAesEncrypt(Source, keyBytes, checkBytes);
+            return DoAesEncrypt(Source, keyBytes, ivBytes);
         }
 
         public string GetDecodeString(string Source, string CryptoKey)
         {
-            MD5CryptoServiceProvider check = new MD5CryptoServiceProvider();
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] keyBytes = Encoding.UTF8.GetBytes(CryptoKey);
-            byte[] checkBytes = check.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
+            byte[] ivBytes = md5.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
 
-            return DoAesDecrypt(Source, keyBytes, checkBytes);
+            return DoAesDecrypt(Source, keyBytes, ivBytes);
         }
 
 
@@ -133,11 +133,11 @@ namespace EncryptLib
 
             AesCryptoServiceProvider ascsp = new AesCryptoServiceProvider();
 
-            MD5CryptoServiceProvider check = new MD5CryptoServiceProvider();
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] keyBytes = Encoding.UTF8.GetBytes(CryptoKey);
-            byte[] checkBytes = check.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
+            byte[] ivBytes = md5.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
             ascsp.Key = keyBytes;
-            ascsp.IV = checkBytes;
+            ascsp.IV = ivBytes;
            
             DateTime myDate = DateTime.Now;
             string sHead = myDate.ToString("yyyy/MM/dd/HH/mm/ss");
@@ -173,11 +173,11 @@ namespace EncryptLib
                 return;
             AesCryptoServiceProvider ascsp = new AesCryptoServiceProvider();
 
-            MD5CryptoServiceProvider check = new MD5CryptoServiceProvider();
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] keyBytes = Encoding.UTF8.GetBytes(CryptoKey);
-            byte[] checkBytes = check.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
+            byte[] ivBytes = md5.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
             ascsp.Key = keyBytes;
-            ascsp.IV = checkBytes;
+            ascsp.IV = ivBytes;
 
             using (FileStream fsRead = new FileStream(encryptFile, FileMode.Open, FileAccess.Read))
             {
@@ -212,11 +212,11 @@ namespace EncryptLib
                 return retval;
             AesCryptoServiceProvider ascsp = new AesCryptoServiceProvider();
 
-            MD5CryptoServiceProvider check = new MD5CryptoServiceProvider();
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] keyBytes = Encoding.UTF8.GetBytes(CryptoKey);
-            byte[] checkBytes = check.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
+            byte[] ivBytes = md5.ComputeHash(Encoding.UTF8.GetBytes("28854491"));
             ascsp.Key = keyBytes;
-            ascsp.IV = checkBytes;
+            ascsp.IV = ivBytes;
 
             try
             {
