@@ -940,36 +940,36 @@ namespace QuasaVan
                             {
                                 // Part 6 is the strike. A decimal strike is split by the '.'
                                 // separator into parts 6 and 7, so the two are joined back.
-                                string tempNumerator = symbolArray[6];
+                                string Strike = symbolArray[6];
                                 if (symbolArray.Length > 7)
                                 {
-                                    tempNumerator = symbolArray[6] + "." + symbolArray[7];
+                                    Strike = symbolArray[6] + "." + symbolArray[7];
                                 }
                                 string PorC = symbolArray[5];
-                                ret = symbolArray[3] + " " + symbolArray[4] + " " + PorC + tempNumerator;
+                                ret = symbolArray[3] + " " + symbolArray[4] + " " + PorC + Strike;
                             }
                             else//18.06
                             {
-                                string tempNumerator = symbolArray[6];
+                                string Strike = symbolArray[6];
                                 if (symbolArray.Length > 7)
                                 {
-                                    tempNumerator = symbolArray[6] + "." + symbolArray[7];
+                                    Strike = symbolArray[6] + "." + symbolArray[7];
                                 }
                                 string PorC = symbolArray[5];
                                 if (!string.IsNullOrEmpty(SetPRIADJ))
                                 {
                                     if (isSH)
                                     {
-                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + " " + PorC + tempNumerator + SetPRIADJ;
+                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + " " + PorC + Strike + SetPRIADJ;
                                     }
                                     else
                                     {
-                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + SetPRIADJ + " " + PorC + tempNumerator;
+                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + SetPRIADJ + " " + PorC + Strike;
                                     }
                                 }
                                 else
                                 {
-                                    ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + " " + PorC + tempNumerator;
+                                    ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + " " + PorC + Strike;
                                 }
                             }
                         }
@@ -1214,10 +1214,10 @@ namespace QuasaVan
                                 }
                             }
 
-                            string tempNumerator = symbolArray[6];
+                            string Strike = symbolArray[6];
                             if (symbolArray.Length > 7)
                             {
-                                tempNumerator = symbolArray[6] + "." + symbolArray[7];
+                                Strike = symbolArray[6] + "." + symbolArray[7];
                             }
 
                             string PorC = symbolArray[5];
@@ -1275,11 +1275,11 @@ namespace QuasaVan
                             {
                                 if(SingleExchangeProduct == "SSE" || SingleExchangeProduct == "SZSE")
                                 {
-                                    ret = symbolArray[3] + " " + symbolArray[4] + " " + tempNumerator + SetPRIADJ + " " + PorC;
+                                    ret = symbolArray[3] + " " + symbolArray[4] + " " + Strike + SetPRIADJ + " " + PorC;
                                 }
                                 else
                                 {
-                                    ret = symbolArray[3] + " " + symbolArray[4] + SetPRIADJ + " " + tempNumerator + " " + PorC;
+                                    ret = symbolArray[3] + " " + symbolArray[4] + SetPRIADJ + " " + Strike + " " + PorC;
                                 }
                             }
                             else if (symbolArray[4].StartsWith("20"))//2018.08
@@ -1288,22 +1288,22 @@ namespace QuasaVan
                                 {
                                     if (SingleExchangeProduct == "SSE" || SingleExchangeProduct == "SZSE")
                                     {
-                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + " " + tempNumerator + SetPRIADJ + " " + PorC;
+                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + " " + Strike + SetPRIADJ + " " + PorC;
                                     }
                                     else
                                     {
-                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + SetPRIADJ + " " + tempNumerator + " " + PorC;
+                                        ret = symbolArray[3] + " " + symbolArray[4].Substring(2, 4) + SetPRIADJ + " " + Strike + " " + PorC;
                                     }
                                 }
                                 else
                                 {
                                     if (SingleExchangeProduct == "SSE" || SingleExchangeProduct == "SZSE")
                                     {
-                                        ret = symbolArray[3] + " " + symbolArray[4] + " " + tempNumerator + SetPRIADJ + " " + PorC;
+                                        ret = symbolArray[3] + " " + symbolArray[4] + " " + Strike + SetPRIADJ + " " + PorC;
                                     }
                                     else
                                     {
-                                        ret = symbolArray[3] + " " + symbolArray[4] + SetPRIADJ + " " + tempNumerator + " " + PorC;
+                                        ret = symbolArray[3] + " " + symbolArray[4] + SetPRIADJ + " " + Strike + " " + PorC;
                                     }
                                 }
                             }
@@ -1311,11 +1311,11 @@ namespace QuasaVan
                             {
                                 if (SingleExchangeProduct == "SSE" || SingleExchangeProduct == "SZSE")
                                 {
-                                    ret = symbolArray[3] + " " + symbolArray[4] + " " + tempNumerator + SetPRIADJ + " " + PorC;
+                                    ret = symbolArray[3] + " " + symbolArray[4] + " " + Strike + SetPRIADJ + " " + PorC;
                                 }
                                 else
                                 {
-                                    ret = symbolArray[3] + " " + symbolArray[4] + SetPRIADJ + " " + tempNumerator + " " + PorC;
+                                    ret = symbolArray[3] + " " + symbolArray[4] + SetPRIADJ + " " + Strike + " " + PorC;
                                 }
                             }
                         }
