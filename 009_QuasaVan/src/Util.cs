@@ -3119,7 +3119,7 @@ namespace QuasaVan
                 string ret = "";
                 string Type;
                 bool searchkeyOK = false;
-                bool searchSearchOK = false;
+                bool typeOK = false;
                 bool exchangeOK = false;
                 bool CategoryOK = true;
 
@@ -3135,7 +3135,7 @@ namespace QuasaVan
                 {
                     stringBuilder.Clear();
                     searchkeyOK = false;
-                    searchSearchOK = false;
+                    typeOK = false;
                     exchangeOK = false;
                     CategoryOK = false;
 
@@ -3178,7 +3178,7 @@ namespace QuasaVan
                         {
                             if(searchtype == "All")
                             {
-                                searchSearchOK = true;
+                                typeOK = true;
                             }
                             else
                             {
@@ -3188,7 +3188,7 @@ namespace QuasaVan
                                     {
                                         if (typestr[j] == splitDataType[i])
                                         {
-                                            searchSearchOK = true;
+                                            typeOK = true;
                                             break;
                                         }
                                     }
@@ -3208,7 +3208,7 @@ namespace QuasaVan
                             }
                         }
 
-                        if (searchkeyOK && searchSearchOK && exchangeOK && CategoryOK)
+                        if (searchkeyOK && typeOK && exchangeOK && CategoryOK)
                         {
                             strS = strS.Append(reader[0].ToString());
                             strS = strS.Append(',');
