@@ -3142,8 +3142,8 @@ namespace QuasaVan
                     Type = reader[0].ToString();
                     if (matchType.ContainsKey(Type) == true)
                     {
-                        string[] Substring = matchType[Type];
-                        string[] typestr = Substring[0].Split('|');
+                        string[] typesAndCategories = matchType[Type];
+                        string[] typestr = typesAndCategories[0].Split('|');
                         if(searchsymbolkey != "")
                         {
                             if (searchsymbolkey == "*")
@@ -3163,7 +3163,7 @@ namespace QuasaVan
                         }
                         else
                         {
-                            string[] categoryc = Substring[1].Split('|');
+                            string[] categoryc = typesAndCategories[1].Split('|');
                             for (int i = 0; i < categoryc.Length; i++)
                             {
                                 if (category == categoryc[i])
@@ -3424,8 +3424,8 @@ namespace QuasaVan
                     string Type = reader[0].ToString();
                     if(matchType.ContainsKey(Type) == true)
                     {
-                        string[] Substring = matchType[Type];
-                        string[] typestr = Substring[0].Split('|');
+                        string[] typesAndCategories = matchType[Type];
+                        string[] typestr = typesAndCategories[0].Split('|');
                         foreach (var item in typestr)
                         {
                             if (item != searchtype && searchtype != "All")
