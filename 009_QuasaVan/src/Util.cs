@@ -1926,7 +1926,6 @@ namespace QuasaVan
                             {
                                 tempStr2 = Math.Round(decimal.Parse("0." + arryStr[1]) * itemDenominator, digit, MidpointRounding.AwayFromZero).Normalize().ToString();
                             }
-                            string tempDen = den;
 
                             // A value whose whole and fraction parts both come out 0 is shown as
                             // "-" rather than "0 0/den".
@@ -1938,7 +1937,7 @@ namespace QuasaVan
                             }
                             else
                             {
-                                string ret = tempStr1 + " " + tempStr2 + "/" + tempDen;
+                                string ret = tempStr1 + " " + tempStr2 + "/" + den;
                                 dict_symbol_price[symbol + "," + price] = ret;
                                 return ret;
                             }
@@ -2197,7 +2196,6 @@ namespace QuasaVan
                             {
                                 tempStr2 = Math.Round(decimal.Parse("0." + arryStr[1]) * itemDenominator, digit, MidpointRounding.AwayFromZero).Normalize().ToString();
                             }
-                            string tempDen = den;
 
                             // Compares as a number because with digit > 0 the fraction text can be
                             // "0.00".
@@ -2207,7 +2205,7 @@ namespace QuasaVan
                             }
                             else
                             {
-                                return tempStr1 + " " + tempStr2 + "/" + tempDen;
+                                return tempStr1 + " " + tempStr2 + "/" + den;
                             }
                         }
                         else
