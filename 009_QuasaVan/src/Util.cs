@@ -2905,7 +2905,7 @@ namespace QuasaVan
                     dialog.Width = 330;
                     dialog.txtBlock1.Text = (string)Func.GetResource("TCoreAPI.DialogWindow.k006", "不支援市价单，是否以五档市价送出？" );
                     dialog.btn_ok.Content = ((string)Func.GetResource("TCoreAPI.DialogWindow.k004", "Yes"));
-                    dialog.btn_no.Content = ((string)((string)Func.GetResource("TCoreAPI.DialogWindow.k005", "No")));
+                    dialog.btn_no.Content = ((string)Func.GetResource("TCoreAPI.DialogWindow.k005", "No"));
                     if (Param != "")
                     {
                         dialog.txtBlock1.Text = Param + " " + dialog.txtBlock1.Text;
