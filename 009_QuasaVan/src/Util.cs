@@ -1877,7 +1877,7 @@ namespace QuasaVan
                 // 16/32".
                 if (itemMultiplier != 1 || itemDenominator != 1)
                 {
-                    decimal tempPrice = (decimal)price / 10000000000 * itemMultiplier;
+                    decimal tempPrice = (decimal)price / Defines.PRICE_FACTOR * itemMultiplier;
                     if (itemDenominator == 1)
                     {
                         if (digit == -1)
@@ -1974,19 +1974,19 @@ namespace QuasaVan
                 {
                     if (digit == -1)
                     {
-                        string ret = (((decimal)price / 10000000000)).Normalize().ToString();
+                        string ret = (((decimal)price / Defines.PRICE_FACTOR)).Normalize().ToString();
                         dict_symbol_price[symbol + "," + price] = ret;
                         return ret;
                     }
                     else if (digit == 0)
                     {
-                        string ret = Math.Round(((decimal)price / 10000000000), digit, System.MidpointRounding.AwayFromZero).Normalize().ToString();
+                        string ret = Math.Round(((decimal)price / Defines.PRICE_FACTOR), digit, System.MidpointRounding.AwayFromZero).Normalize().ToString();
                         dict_symbol_price[symbol + "," + price] = ret;
                         return ret;
                     }
                     else
                     {
-                        string ret = Math.Round(((decimal)price / 10000000000), digit, System.MidpointRounding.AwayFromZero).Normalize().ToString();
+                        string ret = Math.Round(((decimal)price / Defines.PRICE_FACTOR), digit, System.MidpointRounding.AwayFromZero).Normalize().ToString();
                         dict_symbol_price[symbol + "," + price] = ret;
                         return ret;
                     }
@@ -2137,7 +2137,7 @@ namespace QuasaVan
 
                 if (itemMultiplier != 1 || itemDenominator != 1)
                 {
-                    decimal tempPrice = (decimal)price / 10000000000 * itemMultiplier;
+                    decimal tempPrice = (decimal)price / Defines.PRICE_FACTOR * itemMultiplier;
                     if (itemDenominator == 1)
                     {
                         if (showDigit)
@@ -2236,17 +2236,17 @@ namespace QuasaVan
                     {
                         if (digit == -1)
                         {
-                            string ret = (((decimal)price / 10000000000)).Normalize().ToString();
+                            string ret = (((decimal)price / Defines.PRICE_FACTOR)).Normalize().ToString();
                             return ret;
                         }
                         else if (digit == 0)
                         {
-                            string ret = Math.Round(((decimal)price / 10000000000), digit, MidpointRounding.AwayFromZero).Normalize().ToString();
+                            string ret = Math.Round(((decimal)price / Defines.PRICE_FACTOR), digit, MidpointRounding.AwayFromZero).Normalize().ToString();
                             return ret;
                         }
                         else
                         {
-                            string ret = Math.Round(((decimal)price / 10000000000), digit, MidpointRounding.AwayFromZero).Normalize().ToString("f" + digit);
+                            string ret = Math.Round(((decimal)price / Defines.PRICE_FACTOR), digit, MidpointRounding.AwayFromZero).Normalize().ToString("f" + digit);
                             return ret;
                         }
                     }
@@ -2254,17 +2254,17 @@ namespace QuasaVan
                     {
                         if (digit == -1)
                         {
-                            string ret = (((decimal)price / 10000000000)).Normalize().ToString();
+                            string ret = (((decimal)price / Defines.PRICE_FACTOR)).Normalize().ToString();
                             return ret;
                         }
                         else if (digit == 0)
                         {
-                            string ret = (((decimal)price / 10000000000)).Normalize().ToString();
+                            string ret = (((decimal)price / Defines.PRICE_FACTOR)).Normalize().ToString();
                             return ret;
                         }
                         else
                         {
-                            string ret = Math.Round(((decimal)price / 10000000000), digit, MidpointRounding.AwayFromZero).Normalize().ToString();
+                            string ret = Math.Round(((decimal)price / Defines.PRICE_FACTOR), digit, MidpointRounding.AwayFromZero).Normalize().ToString();
                             return ret;
                         }
                     }
@@ -2312,7 +2312,7 @@ namespace QuasaVan
                             string tempPrice3 = tempArry2[1];
                             // The whole part is taken as positive so the fraction is added in the
                             // same direction. The sign is put back below from the leading '-'.
-                            decimal value = (Math.Abs(decimal.Parse(tempPrice1)) + decimal.Parse(tempPrice2) / decimal.Parse(tempPrice3)) * 10000000000 / tempNum;
+                            decimal value = (Math.Abs(decimal.Parse(tempPrice1)) + decimal.Parse(tempPrice2) / decimal.Parse(tempPrice3)) * Defines.PRICE_FACTOR / tempNum;
                             // The cast to long truncates any remainder below one scaled unit.
                             long value2 = (long)value;
                             if (price.StartsWith("-") && value2 > 0)
@@ -2323,7 +2323,7 @@ namespace QuasaVan
                         }
                         else
                         {
-                            long t = (long)(decimal.Parse(price) * 10000000000 / tempNum);
+                            long t = (long)(decimal.Parse(price) * Defines.PRICE_FACTOR / tempNum);
                             return t;
                         }
                     }
@@ -2332,7 +2332,7 @@ namespace QuasaVan
                 decimal tempOut = 0;
                 if (decimal.TryParse(price, out tempOut))
                 {
-                    long ret = (long)(tempOut * 10000000000);
+                    long ret = (long)(tempOut * Defines.PRICE_FACTOR);
                     return ret;
                 }
             }
@@ -3623,7 +3623,7 @@ namespace QuasaVan
                 strCenter = (Bid + Ask) / 2;//中心價
 
                 decimal TickSize = 0;
-                string tempTickSize = GetPriceTickSize2(Symbol, (decimal)Bid / 10000000000)[1].ToString();
+                string tempTickSize = GetPriceTickSize2(Symbol, (decimal)Bid / Defines.PRICE_FACTOR)[1].ToString();
                 if (decimal.TryParse(tempTickSize, out TickSize))
                 {
                     decimal.TryParse(tempTickSize, out TickSize);
@@ -3634,7 +3634,7 @@ namespace QuasaVan
                 }
 
                 long ticksize = 0;
-                ticksize = (long)(TickSize * 10000000000);
+                ticksize = (long)(TickSize * Defines.PRICE_FACTOR);
 
                 int NowSeries = (int)(strCenter / ticksize);//檔數 sp 第幾檔
                 int BidSeries = (int)(Bid / ticksize);
@@ -3651,11 +3651,11 @@ namespace QuasaVan
                 do
                 {
                     count++;
-                    decimal tempPrice1 = (decimal)Bid / 10000000000;//價格
+                    decimal tempPrice1 = (decimal)Bid / Defines.PRICE_FACTOR;//價格
                     decimal tempValue1 = Util.GetPriceByTick(Symbol, tempPrice1, PriceSeries);
                     decimal tempValue2 = Util.GetPriceByTick(Symbol, tempPrice1, PriceSeries + 1);
-                    cPrice = (long)(tempValue1 * 10000000000);
-                    cPrice2 = (long)(tempValue2 * 10000000000);
+                    cPrice = (long)(tempValue1 * Defines.PRICE_FACTOR);
+                    cPrice2 = (long)(tempValue2 * Defines.PRICE_FACTOR);
 
                     if (cPrice == strCenter)
                     {
