@@ -3488,7 +3488,7 @@ namespace QuasaVan
                     return "-";
                 }
 
-                decimal strCenter = (PriceBid + PriceAsk) / 2;
+                decimal center = (PriceBid + PriceAsk) / 2;
 
                 decimal TickSize = 0;
                 InstrumentInfo info = GetInstrumentInfo(Symbol);
@@ -3510,7 +3510,7 @@ namespace QuasaVan
                 }
 
                 // Number of whole ticks from the bid to the mid, used as the first offset to try.
-                int NowSeries = (int)(strCenter / TickSize);
+                int NowSeries = (int)(center / TickSize);
                 int BidSeries = (int)(PriceBid / TickSize);
                 decimal cPrice = 0;
                 decimal cPrice2 = 0;
@@ -3523,17 +3523,17 @@ namespace QuasaVan
                     count++;
                     cPrice = Util.GetPriceByTick(Symbol, PriceBid, PriceSeries);
                     cPrice2 = Util.GetPriceByTick(Symbol, PriceBid, PriceSeries + 1);
-                    if (cPrice == strCenter)
+                    if (cPrice == center)
                     {
-                        strValue = strCenter.ToString();
+                        strValue = center.ToString();
                         break;
                     }
-                    else if (cPrice2 == strCenter)
+                    else if (cPrice2 == center)
                     {
-                        strValue = strCenter.ToString();
+                        strValue = center.ToString();
                         break;
                     }
-                    else if (cPrice > strCenter)//TickSize = 0.0002 cPrice = 158.2292
+                    else if (cPrice > center)//TickSize = 0.0002 cPrice = 158.2292
                     {
                         decimal distance = Math.Abs(PriceBid - TPrice);
                         decimal cdistance = Math.Abs(cPrice - TPrice);
@@ -3554,7 +3554,7 @@ namespace QuasaVan
                         }
 
                     }
-                    else if (cPrice2 < strCenter)
+                    else if (cPrice2 < center)
                     {
                         decimal distance = Math.Abs(PriceAsk - TPrice);
                         decimal cdistance = Math.Abs(cPrice2 - TPrice);
@@ -3574,7 +3574,7 @@ namespace QuasaVan
                             break;
                         }
                     }
-                    else if (cPrice < strCenter && cPrice2 > strCenter)
+                    else if (cPrice < center && cPrice2 > center)
                     {
                         decimal distance1 = Math.Abs(cPrice - TPrice);
                         decimal distance2 = Math.Abs(cPrice2 - TPrice);
@@ -3616,11 +3616,11 @@ namespace QuasaVan
             {
                 return long.MinValue;
             }
-            long strCenter = 0;
+            long center = 0;
             try
             {
                 // Integer halving truncates toward zero, e.g. 3 + 4 gives 3.
-                strCenter = (Bid + Ask) / 2;//中心價
+                center = (Bid + Ask) / 2;//中心價
 
                 decimal TickSize = 0;
                 string tempTickSize = GetPriceTickSize2(Symbol, (decimal)Bid / Defines.PRICE_FACTOR)[1].ToString();
@@ -3636,7 +3636,7 @@ namespace QuasaVan
                 long ticksize = 0;
                 ticksize = (long)(TickSize * Defines.PRICE_FACTOR);
 
-                int NowSeries = (int)(strCenter / ticksize);//檔數 sp 第幾檔
+                int NowSeries = (int)(center / ticksize);//檔數 sp 第幾檔
                 int BidSeries = (int)(Bid / ticksize);
 
 
@@ -3657,15 +3657,15 @@ namespace QuasaVan
                     cPrice = (long)(tempValue1 * Defines.PRICE_FACTOR);
                     cPrice2 = (long)(tempValue2 * Defines.PRICE_FACTOR);
 
-                    if (cPrice == strCenter)
+                    if (cPrice == center)
                     {
-                        return strCenter;
+                        return center;
                     }
-                    else if (cPrice2 == strCenter)
+                    else if (cPrice2 == center)
                     {
-                        return strCenter;
+                        return center;
                     }
-                    else if (cPrice > strCenter)//TickSize = 0.0002 cPrice = 158.2292
+                    else if (cPrice > center)//TickSize = 0.0002 cPrice = 158.2292
                     {
                         long distance = Math.Abs(Bid - TradingPrice);
                         long cdistance = Math.Abs(cPrice - TradingPrice);
@@ -3678,7 +3678,7 @@ namespace QuasaVan
                             return Bid;
                         }
                     }
-                    else if (cPrice2 < strCenter)
+                    else if (cPrice2 < center)
                     {
                         long distance = Math.Abs(Ask - TradingPrice);
                         long cdistance = Math.Abs(cPrice2 - TradingPrice);
@@ -3691,7 +3691,7 @@ namespace QuasaVan
                             return Ask;
                         }
                     }
-                    else if (cPrice < strCenter && cPrice2 > strCenter)
+                    else if (cPrice < center && cPrice2 > center)
                     {
                         long distance1 = Math.Abs(cPrice - TradingPrice);
                         long distance2 = Math.Abs(cPrice2 - TradingPrice);
@@ -3712,7 +3712,7 @@ namespace QuasaVan
             {
                 Func.SystemLogger(I4Framework.Define.LogStatus.Error, null, e.Message + Environment.NewLine + e.StackTrace);
             }
-            return strCenter;
+            return center;
         }
 
         /// <summary>
