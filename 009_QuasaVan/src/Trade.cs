@@ -180,9 +180,9 @@ namespace QuasaVan
                 // The counter is static and only used to number log lines. It is incremented
                 // without a lock.
                 count++;
-                string SessionTime = Func.GetAppGlobalPermanentData("SessionType", "").ToString();
+                string SessionTypeValue = Func.GetAppGlobalPermanentData("SessionType", "").ToString();
                 string TCSystemName = Func.GetAppGlobalPermanentData("TCSystemName", "").ToString();
-                if (SessionTime == "SIM")
+                if (SessionTypeValue == "SIM")
                 {
                     TCSystemName += "_SIM";
                 }
@@ -221,9 +221,9 @@ namespace QuasaVan
                     return Defines.CONNECT_RETURN_FAIL;
                 }
                 Trace.WriteLine("TCoreAPI Trade Connect2 Start");
-                string SessionTime = Func.GetAppGlobalPermanentData("SessionType", "").ToString();
+                string SessionTypeValue = Func.GetAppGlobalPermanentData("SessionType", "").ToString();
                 string TCSystemName = Func.GetAppGlobalPermanentData("TCSystemName", "").ToString();
-                if (SessionTime == "SIM")
+                if (SessionTypeValue == "SIM")
                 {
                     TCSystemName += "_SIM";
                 }
