@@ -100,24 +100,24 @@ namespace NewOrderBox
             _Product = Util.GetProductShowName(_Symbol);
             // dataobj starts out referring to this same instance. The setter can later point it at
             // any object.
-            _dataobj = (object)this;
+            _dataobj = this;
         }
 
         public string MaxLockVolumn
         {
             get
             {
-                return (string)this._MaxLockVolumn;
+                return this._MaxLockVolumn;
             }
             set
             {
-                // The string casts do nothing. == on strings compares content, so assigning an
-                // equal string returns without notifying.
-                if ((string)this._MaxLockVolumn == (string)value)
+                // == on strings compares content, so assigning an equal string returns without
+                // notifying.
+                if (this._MaxLockVolumn == value)
                 {
                     return;
                 }
-                this._MaxLockVolumn = (string)value;
+                this._MaxLockVolumn = value;
                 this.Notify("MaxLockVolumn");
             }
         }
@@ -126,15 +126,15 @@ namespace NewOrderBox
         {
             get
             {
-                return (string)this._MAXUnLockVolumn;
+                return this._MAXUnLockVolumn;
             }
             set
             {
-                if ((string)this._MAXUnLockVolumn == (string)value)
+                if (this._MAXUnLockVolumn == value)
                 {
                     return;
                 }
-                this._MAXUnLockVolumn = (string)value;
+                this._MAXUnLockVolumn = value;
                 this.Notify("MAXUnLockVolumn");
             }
         }
@@ -143,15 +143,15 @@ namespace NewOrderBox
         {
             get
             {
-                return (string)this._Volumn;
+                return this._Volumn;
             }
             set
             {
-                if ((string)this._Volumn == (string)value)
+                if (this._Volumn == value)
                 {
                     return;
                 }
-                this._Volumn = (string)value;
+                this._Volumn = value;
                 this.Notify("Volumn");
             }
         }
@@ -160,15 +160,15 @@ namespace NewOrderBox
         {
             get
             {
-                return (string)this._BrokerID;
+                return this._BrokerID;
             }
             set
             {
-                if ((string)this._BrokerID == (string)value)
+                if (this._BrokerID == value)
                 {
                     return;
                 }
-                this._BrokerID = (string)value;
+                this._BrokerID = value;
                 this.Notify("BrokerID");
             }
         }
@@ -186,11 +186,11 @@ namespace NewOrderBox
             }
             set
             {
-                if (_Account == (string)value)
+                if (_Account == value)
                 {
                     return;
                 }
-                this._Account = (string)value;
+                this._Account = value;
                 this.Notify("ShowAccount");
             }
         }
@@ -199,15 +199,15 @@ namespace NewOrderBox
         {
             get
             {
-                return (string)this._Symbol;
+                return this._Symbol;
             }
             set
             {
-                if ((string)this._Symbol == (string)value)
+                if (this._Symbol == value)
                 {
                     return;
                 }
-                this._Symbol = (string)value;
+                this._Symbol = value;
                 this.Notify("Symbol");
                 // Product is recomputed after the Symbol notice. Because the Product setter has no
                 // equality check, every real symbol change also raises "Product".
@@ -219,15 +219,15 @@ namespace NewOrderBox
         {
             get
             {
-                return (string)this._AccountName;
+                return this._AccountName;
             }
             set
             {
-                if ((string)this._AccountName == (string)value)
+                if (this._AccountName == value)
                 {
                     return;
                 }
-                this._AccountName = (string)value;
+                this._AccountName = value;
                 // Like Account, this notifies only "ShowAccount".
                 this.Notify("ShowAccount");
             }
@@ -259,7 +259,7 @@ namespace NewOrderBox
         {
             get
             {
-                return (string)(this.Account + (this.AccountName == "" ? "" : " (" + this.AccountName + ")"));
+                return this.Account + (this.AccountName == "" ? "" : " (" + this.AccountName + ")");
             }
             set
             {
@@ -407,7 +407,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._AvgPrice == (string)value)
+                if (this._AvgPrice == value)
                 {
                     return;
                 }
@@ -424,7 +424,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._BuyAvgPrice == (string)value)
+                if (this._BuyAvgPrice == value)
                 {
                     return;
                 }
@@ -441,7 +441,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._SellAvgPrice == (string)value)
+                if (this._SellAvgPrice == value)
                 {
                     return;
                 }
@@ -459,7 +459,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._IV == (string)value)
+                if (this._IV == value)
                 {
                     return;
                 }
@@ -476,7 +476,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._Delta == (string)value)
+                if (this._Delta == value)
                 {
                     return;
                 }
@@ -493,7 +493,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._Gamma == (string)value)
+                if (this._Gamma == value)
                 {
                     return;
                 }
@@ -528,7 +528,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._TradingPrice == (string)value)
+                if (this._TradingPrice == value)
                 {
                     return;
                 }
@@ -545,7 +545,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._UpperLimitPrice == (string)value)
+                if (this._UpperLimitPrice == value)
                 {
                     return;
                 }
@@ -562,7 +562,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._LowerLimitPrice == (string)value)
+                if (this._LowerLimitPrice == value)
                 {
                     return;
                 }
@@ -579,7 +579,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._Bid == (string)value)
+                if (this._Bid == value)
                 {
                     return;
                 }
@@ -596,7 +596,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._Ask == (string)value)
+                if (this._Ask == value)
                 {
                     return;
                 }
@@ -613,7 +613,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._ReferencePrice == (string)value)
+                if (this._ReferencePrice == value)
                 {
                     return;
                 }
@@ -664,7 +664,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._HighPrice == (string)value)
+                if (this._HighPrice == value)
                 {
                     return;
                 }
@@ -681,7 +681,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._LowPrice == (string)value)
+                if (this._LowPrice == value)
                 {
                     return;
                 }
@@ -698,7 +698,7 @@ namespace NewOrderBox
             }
             set
             {
-                if ((string)this._OpeningPrice == (string)value)
+                if (this._OpeningPrice == value)
                 {
                     return;
                 }
