@@ -464,8 +464,7 @@ namespace NewOrderBox {
             switch (OrderType)
             {
                 case "2":
-                    // This is a direct cast, so price must hold a string or null here.
-                    if ((string)price == "0")
+                    if (price == "0")
                     {
                         if (m_side == 2)
                         {

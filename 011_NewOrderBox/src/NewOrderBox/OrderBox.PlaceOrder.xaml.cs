@@ -530,9 +530,9 @@ namespace NewOrderBox
             decimal.TryParse(this.textBox_price.Text, out dPrice);
 
             int qty = this.intUpDown_qty.Value.Value;
-            decimal dPrice2 = (decimal)Util.ConvertToTrade(this.m_symbol, this.textBox_price.Text);
-            decimal upLimitPrice = (decimal)Util.ConvertToTrade(this.m_symbol, this.orderData.UpperLimitPrice);
-            decimal lowLimitPrice = (decimal)Util.ConvertToTrade(this.m_symbol, this.orderData.LowerLimitPrice);
+            decimal dPrice2 = Util.ConvertToTrade(this.m_symbol, this.textBox_price.Text);
+            decimal upLimitPrice = Util.ConvertToTrade(this.m_symbol, this.orderData.UpperLimitPrice);
+            decimal lowLimitPrice = Util.ConvertToTrade(this.m_symbol, this.orderData.LowerLimitPrice);
             Func.SystemLogger(Define.LogStatus.MESSAGE, this, "[btn_ok_Click] qty=" + qty + " dPrice=" + dPrice2 + " upperlimitprice=" + upLimitPrice + " lowerlimitprice=" + lowLimitPrice);
 
             try
