@@ -294,7 +294,7 @@ namespace NewOrderBox
                                 // long.MinValue passes through unchanged as a marker; other values
                                 // are divided by 1,000,000 with truncation. 2,500,000,000 gives
                                 // 2500, and -1,500,000 gives -1.
-                                newdata.ExcessEquityQuery = (excessEquity == long.MinValue ? long.MinValue : excessEquity / 1000000);
+                                newdata.ExcessEquityQuery = (excessEquity == long.MinValue ? long.MinValue : excessEquity / QuasaVan.Defines.MARGIN_FACTOR);
                                 // CurrencyToSystem wins over CurrencyToClient; if both are empty,
                                 // the previous value is kept.
                                 if (raw_curency != "")

@@ -397,7 +397,7 @@ namespace NewOrderBox
                             // The decimal tick size is scaled by 10^10 to integer units. For
                             // example, 0.01 becomes 100000000, and a buy at +2 ticks adds
                             // 200000000 to the price.
-                            long tickSizeNum = (long)(tickSize * 10000000000);
+                            long tickSizeNum = (long)(tickSize * Defines.PRICE_FACTOR);
 
                             // Buys move the price up by the tick count and sells move it down. Any
                             // other side value leaves the tick unchanged.

@@ -92,13 +92,13 @@ namespace NewOrderBox
                     {
                         // This scales back by 10^10 to the long form passed to ConvertToDisplay,
                         // so 10.05 becomes 100500000000.
-                        long convert_price_long = (long)(mid * 10000000000);
+                        long convert_price_long = (long)(mid * Defines.PRICE_FACTOR);
                         result = Util.ConvertToDisplay(Symbol, convert_price_long);
                         break;
                     }
                     else if (pwb_a == mid)
                     {
-                        long convert_price_long = (long)(mid * 10000000000);
+                        long convert_price_long = (long)(mid * Defines.PRICE_FACTOR);
                         result = Util.ConvertToDisplay(Symbol, convert_price_long);
                         break;
                     }
@@ -109,19 +109,19 @@ namespace NewOrderBox
                         BwB = Math.Abs(pwb - trade);
                         if (TmB > BwB)
                         {
-                            long convert_price_long = (long)(pwb * 10000000000);
+                            long convert_price_long = (long)(pwb * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
                         else if (TmB < BwB)
                         {
-                            long convert_price_long = (long)(bid * 10000000000);
+                            long convert_price_long = (long)(bid * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
                         else
                         {
-                            long convert_price_long = (long)(bid * 10000000000);
+                            long convert_price_long = (long)(bid * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
@@ -133,19 +133,19 @@ namespace NewOrderBox
                         AwB = Math.Abs(pwb_a - trade);
                         if (TmA > AwB)
                         {
-                            long convert_price_long = (long)(pwb_a * 10000000000);
+                            long convert_price_long = (long)(pwb_a * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
                         else if (TmA < AwB)
                         {
-                            long convert_price_long = (long)(bid * 10000000000);
+                            long convert_price_long = (long)(bid * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
                         else
                         {
-                            long convert_price_long = (long)(bid * 10000000000);
+                            long convert_price_long = (long)(bid * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
@@ -157,19 +157,19 @@ namespace NewOrderBox
                         ATwB = Math.Abs(pwb_a - trade);
                         if (BwT > ATwB)
                         {
-                            long convert_price_long = (long)(pwb_a * 10000000000);
+                            long convert_price_long = (long)(pwb_a * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
                         else if (BwT < ATwB)
                         {
-                            long convert_price_long = (long)(pwb * 10000000000);
+                            long convert_price_long = (long)(pwb * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }
                         else
                         {
-                            long convert_price_long = (long)(pwb * 10000000000);
+                            long convert_price_long = (long)(pwb * Defines.PRICE_FACTOR);
                             result = Util.ConvertToDisplay(Symbol, convert_price_long);
                             break;
                         }

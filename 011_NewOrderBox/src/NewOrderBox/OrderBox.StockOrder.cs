@@ -526,7 +526,7 @@ namespace NewOrderBox
                                 // uses the same scale; for example a tick of 0.01 gives 100000000.
                                 // If the tick size does not parse, it is 0 and the offset does
                                 // nothing.
-                                long l_tickSize = (long)(d_ticksize * 10000000000);
+                                long l_tickSize = (long)(d_ticksize * Defines.PRICE_FACTOR);
 
                                 if (side == 1)
                                 {
