@@ -236,11 +236,11 @@ namespace NewOrderBox
         private void QuoteAPI_OnQuoteData(int SymbolType, int DataType, object QuoteData)
         {
             TCQuoteWrapperAPILib.QuoteData quote = QuoteData as TCQuoteWrapperAPILib.QuoteData;
-            if (DataType == 1 && quote != null)
+            if (DataType == Defines.DATA_TYPE_REALTIME && quote != null)
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => UpdateQuote(quote)));
             }
-            else if (DataType == 6 && QuoteData is TCQuoteWrapperAPILib.OptionGreeks greeks)
+            else if (DataType == Defines.DATA_OPTION_GREEKS && QuoteData is TCQuoteWrapperAPILib.OptionGreeks greeks)
             {
                 // The delta the notices show (ShowGreek, the out-of-the-money notice): scaled by 10^10 and in
                 // percent, as 005's box reads it.
