@@ -239,11 +239,11 @@ namespace NewOrderBox
                     // These types carry a text price such as "MID+0T", so the order is sent as
                     // type 2. The switch below still keys on the parameter OrderType, so their
                     // price-string cases run.
-                    case 15:
-                    case 499:
-                    case 599:
-                    case 699:
-                        order.OrderType = 2;
+                    case (int)NOP_OrderType.MarketToLimit:
+                    case (int)NOP_OrderType.MarketAtHitPrice:
+                    case (int)NOP_OrderType.MarketAtJoinPrice:
+                    case (int)NOP_OrderType.MarketAtLastPrice:
+                        order.OrderType = (int)NOP_OrderType.Limit;
                         break;
                 }
 
@@ -324,7 +324,7 @@ namespace NewOrderBox
                             DialogWindow dialog = new DialogWindow(false);
                             dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
 
-                            if (OrderType == 4)
+                            if (OrderType == (int)NOP_OrderType.StopLimit)
                             {
                                 dialog.txtBlock1.Text = Func.GetResource("NewOrderBox.k57", "").ToString().Replace("\\n", "\r\n");
                             }
@@ -347,7 +347,7 @@ namespace NewOrderBox
                             DialogWindow dialog = new DialogWindow(false);
                             dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
 
-                            if (OrderType == 4)
+                            if (OrderType == (int)NOP_OrderType.StopLimit)
                             {
                                 dialog.txtBlock1.Text = Func.GetResource("NewOrderBox.k58", "").ToString().Replace("\\n", "\r\n");
                             }
@@ -422,7 +422,7 @@ namespace NewOrderBox
                         long stopPrice33 = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
                         order.StopPrice = stopPrice33.ToString();
                         order.Price = "0"; //限價
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
                         break;
 
@@ -432,7 +432,7 @@ namespace NewOrderBox
                         order.StopPrice = stopPrice44.ToString();
                         long price44 = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
                         order.Price = price44.ToString();
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         
                         break;
 
@@ -442,7 +442,7 @@ namespace NewOrderBox
                         long stopPrice3 = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
                         order.StopPrice = stopPrice3.ToString();
                         order.Price = "0";
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
 
                     case 400:   //停損限價MIT
@@ -452,21 +452,21 @@ namespace NewOrderBox
                         order.StopPrice = stopPrice4.ToString();
                         long limitPrice4 = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
                         order.Price = limitPrice4.ToString();
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
 		
                     case 5://停損市價
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
 
                     case 6://停損限價
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
 
                     case 7://觸價
                         long stopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
                         order.TouchPrice = stopPrice.ToString();
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
                         // A buy touch uses condition 4 and any other side uses 2. The take-profit
                         // child below follows the same mapping for its own side.
@@ -487,7 +487,7 @@ namespace NewOrderBox
 
                         long limitPrice8 = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
                         order.Price = limitPrice8.ToString();
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
                         if (side == 1)
                         {
@@ -501,11 +501,11 @@ namespace NewOrderBox
                         break;
 
                     case 12:
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
 
                     case 13:
-                        order.TouchField = 1;
+                        order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
 
                     case 15:
@@ -829,7 +829,7 @@ namespace NewOrderBox
                             order.Price = stopPirce_stopProfit;
                             order.StopPrice = "";
                             order.TouchPrice = stopPirce_stopProfit;
-                            order.TouchField = 1;
+                            order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
                             if (order.Side == 2)
                             {
