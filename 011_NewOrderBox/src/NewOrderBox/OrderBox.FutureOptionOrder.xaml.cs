@@ -419,8 +419,7 @@ namespace NewOrderBox
                         // Types 3 and 4 go out with Synthetic 0. Types 300 and 400 are sent as 3
                         // and 4 with Synthetic 1.
                         order.Synthetic = 0;
-                        long stopPrice33 = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        order.StopPrice = stopPrice33.ToString();
+                        order.StopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
                         order.Price = "0"; //限價
                         order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
@@ -428,10 +427,8 @@ namespace NewOrderBox
 
                     case 4:	//停損(止損限價)MIT限價
                         order.Synthetic = 0;
-                        long stopPrice44 = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        order.StopPrice = stopPrice44.ToString();
-                        long price44 = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
-                        order.Price = price44.ToString();
+                        order.StopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
+                        order.Price = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text).ToString();
                         order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         
                         break;
@@ -439,8 +436,7 @@ namespace NewOrderBox
                     case 300:   //停損市價MIT
                         order.OrderType = 3;
                         order.Synthetic = 1;
-                        long stopPrice3 = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        order.StopPrice = stopPrice3.ToString();
+                        order.StopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
                         order.Price = "0";
                         order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
@@ -448,10 +444,8 @@ namespace NewOrderBox
                     case 400:   //停損限價MIT
                         order.OrderType = 4;
                         order.Synthetic = 1;
-                        long stopPrice4 = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        order.StopPrice = stopPrice4.ToString();
-                        long limitPrice4 = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
-                        order.Price = limitPrice4.ToString();
+                        order.StopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
+                        order.Price = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text).ToString();
                         order.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
 		
@@ -464,8 +458,7 @@ namespace NewOrderBox
                         break;
 
                     case 7://觸價
-                        long stopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        order.TouchPrice = stopPrice.ToString();
+                        order.TouchPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
                         order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
                         // A buy touch uses condition 4 and any other side uses 2. The take-profit
@@ -482,11 +475,9 @@ namespace NewOrderBox
                         break;
 
                     case 8://觸價限價
-                        long touchPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        order.TouchPrice = touchPrice.ToString();
+                        order.TouchPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
 
-                        long limitPrice8 = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
-                        order.Price = limitPrice8.ToString();
+                        order.Price = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text).ToString();
                         order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
                         if (side == 1)
