@@ -547,17 +547,14 @@ namespace NewOrderBox
                         break;
                     case (int)NOP_OrderType.StopMarket: //StopMarket
                         newOrd.Synthetic = 0;
-                        long l_stopPrice3 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        newOrd.StopPrice = l_stopPrice3.ToString();
+                        newOrd.StopPrice = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
                         newOrd.Price = "0";
                         newOrd.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
                     case (int)NOP_OrderType.StopLimit: //StopLimit
                         newOrd.Synthetic = 0;
-                        long l_stopPrice4 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        newOrd.StopPrice = l_stopPrice4.ToString();
-                        long l_price22 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
-                        newOrd.Price = l_price22.ToString();
+                        newOrd.StopPrice = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
+                        newOrd.Price = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text).ToString();
                         newOrd.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
                     case 300: //MIT
@@ -565,18 +562,15 @@ namespace NewOrderBox
                         // Synthetic = 1, so the touch is handled by the synthetic engine.
                         newOrd.OrderType = 3;
                         newOrd.Synthetic = 1;
-                        long l_stopPrice13 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        newOrd.StopPrice = l_stopPrice13.ToString();
+                        newOrd.StopPrice = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
                         newOrd.Price = "0";
                         newOrd.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
                     case 400: //LIT
                         newOrd.OrderType = 4;
                         newOrd.Synthetic = 1;
-                        long l_stopPrice14 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        newOrd.StopPrice = l_stopPrice14.ToString();
-                        long l_price23 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
-                        newOrd.Price = l_price23.ToString();
+                        newOrd.StopPrice = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
+                        newOrd.Price = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text).ToString();
                         newOrd.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
                     case (int)NOP_OrderType.TouchToMarket: //TouchToMarket
@@ -586,16 +580,13 @@ namespace NewOrderBox
                         newOrd.TouchField = (int)NOP_TouchField.LastSalePrice;
                         break;
                     case (int)NOP_OrderType.TouchToQuote: //TouchToQuote
-                        long l_stopPrice7 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        newOrd.TouchPrice = l_stopPrice7.ToString();
+                        newOrd.TouchPrice = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
                         newOrd.TouchField = (int)NOP_TouchField.LastSalePrice;
                         newOrd.TouchCondition = (int)NOP_TouchCondition.Less;
                         break;
                     case (int)NOP_OrderType.QuoteStopLimit: //QuoteStopLimit
-                        long l_stopPrice8 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                        newOrd.TouchPrice = l_stopPrice8.ToString();
-                        long l_price8 = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
-                        newOrd.Price = l_price8.ToString();
+                        newOrd.TouchPrice = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text).ToString();
+                        newOrd.Price = QuasaVan.Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text).ToString();
                         newOrd.TouchField = (int)NOP_TouchField.LastSalePrice;
                         newOrd.TouchCondition = (int)NOP_TouchCondition.Greater;
                         break;
