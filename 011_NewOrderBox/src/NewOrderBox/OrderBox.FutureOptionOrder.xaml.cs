@@ -160,7 +160,7 @@ namespace NewOrderBox
 
                         // The value stays -1 when either PointValue is missing, unparsable or not
                         // positive, and then no prompt is shown.
-                        int covertQty = -1;
+                        int coverQty = -1;
                         if (tmp_pointval > 0 && tmp_pointvalUndylying > 0)
                         {
                             // The ratio is truncated to an int. For example, an option PointValue
@@ -168,12 +168,12 @@ namespace NewOrderBox
                             // lot, and qty 3 gives 30000, which is compared with
                             // enable_cover_qty_underlying. A ratio below 1 truncates to 0 and
                             // skips the prompt.
-                            covertQty = (int)(tmp_pointval / tmp_pointvalUndylying);
+                            coverQty = (int)(tmp_pointval / tmp_pointvalUndylying);
                         }
                         //商品的PointVal跟標的不同，需要做轉換
-                        if (covertQty > 0)
+                        if (coverQty > 0)
                         {
-                            covertQty = covertQty * qty;
+                            coverQty = coverQty * qty;
                         }
 
                         Func.SystemLogger(LogStatus.Message, this, "[NewOrderFutureOption] " + order.Symbol + " PointValue=" + pointval
@@ -181,7 +181,7 @@ namespace NewOrderBox
                             );
 
                         //下單數量不能大於可解鎖數量
-                        if (covertQty > 0 && covertQty > enable_cover_qty_underlying)
+                        if (coverQty > 0 && coverQty > enable_cover_qty_underlying)
                         {
                             //詢問解鎖
                             DialogWindow dialog = new DialogWindow(false);
@@ -250,13 +250,13 @@ namespace NewOrderBox
                 //停損類型條件檢查
                 if (m_ask > 0 && m_bid > 0 && new int[] { 3, 4, 5, 6, 12, 13, 300, 400 }.Contains(OrderType))
                 {
-                    long x = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
+                    long stopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
 
                     // A buy stop below the ask is rejected. A sell stop above the bid is rejected.
                     if (order.Side == 1)
                     {
                         //左邊停損價格比較
-                        if (x < m_ask)
+                        if (stopPrice < m_ask)
                         {
                             DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k53", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
@@ -268,7 +268,7 @@ namespace NewOrderBox
                     else if (order.Side == 2)
                     {
                         //右邊停損價格比較
-                        if (x > m_bid)
+                        if (stopPrice > m_bid)
                         {
                             DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k54", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
@@ -283,11 +283,11 @@ namespace NewOrderBox
                 {
                     // The touch rules are the reverse of the stop rules: a buy touch above the ask
                     // and a sell touch below the bid are rejected.
-                    long x = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
+                    long touchPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
 
                     if (order.Side == 1)
                     {
-                        if (x > m_ask)
+                        if (touchPrice > m_ask)
                         {
                             DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k55", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
@@ -298,7 +298,7 @@ namespace NewOrderBox
                     }
                     else if (order.Side == 2)
                     {
-                        if (x < m_bid)
+                        if (touchPrice < m_bid)
                         {
                             DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k56", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
@@ -314,12 +314,12 @@ namespace NewOrderBox
                 {
                     // A buy limit below its stop, or a sell limit above it, is rejected. Type 4
                     // uses its own messages; every other type uses k59 and k60.
-                    long x = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
-                    long y = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
+                    long stopPrice = Util.ConvertToTrade(orderData.Symbol, textBox_stopPrice.Text);
+                    long limitPrice = Util.ConvertToTrade(orderData.Symbol, textBox_limitPrice.Text);
 
                     if (order.Side == 1)
                     {
-                        if (y < x)
+                        if (limitPrice < stopPrice)
                         {
                             DialogWindow dialog = new DialogWindow(false);
                             dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
@@ -342,7 +342,7 @@ namespace NewOrderBox
                     }
                     else if (order.Side == 2)
                     {
-                        if (y > x)
+                        if (limitPrice > stopPrice)
                         {
                             DialogWindow dialog = new DialogWindow(false);
                             dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
@@ -536,23 +536,23 @@ namespace NewOrderBox
                         }
 
                         //原本與tick相反 BID-0+1 ASK-0-1
-                        string ticktype = "";
+                        string hitQuote = "";
                         if(side == 1)
                         {
-                            ticktype = "ASK";
+                            hitQuote = "ASK";
                         }
                         else if (side == 2)
                         {
-                            ticktype = "BID";
+                            hitQuote = "BID";
                         }
 
                         if(tick >= 0)
                         {
-                            order.Price = (ticktype + "+" + tick.ToString() + "T");
+                            order.Price = (hitQuote + "+" + tick.ToString() + "T");
                         }
                         else
                         {
-                            order.Price = (ticktype + tick.ToString() + "T");
+                            order.Price = (hitQuote + tick.ToString() + "T");
                         }                        
                         break;
                     
@@ -570,25 +570,25 @@ namespace NewOrderBox
                         }
                         
                         //原本與tick相反 ASK-0-1 BID-0+1
-                        string ticktypeB = "";
+                        string joinQuote = "";
                         // This mirrors 499 with the book sides swapped: buys price off BID and
                         // sells off ASK.
                         if (side == 1)
                         {
-                            ticktypeB = "BID";
+                            joinQuote = "BID";
                         }
                         else if (side == 2)
                         {
-                            ticktypeB = "ASK";
+                            joinQuote = "ASK";
                         }
 
                         if (tick >= 0)
                         {
-                            order.Price = (ticktypeB + "+" + tick.ToString() + "T");
+                            order.Price = (joinQuote + "+" + tick.ToString() + "T");
                         }
                         else
                         {
-                            order.Price = (ticktypeB + tick.ToString() + "T");
+                            order.Price = (joinQuote + tick.ToString() + "T");
                         }
                         break;
 
@@ -606,15 +606,15 @@ namespace NewOrderBox
                         }
                         // The same signed-tick rule applies against the last price. For example, a
                         // sell with tick 1 gives "LAST-1T".
-                        string ticktypeC = "LAST";
+                        string lastQuote = "LAST";
 
                         if (tick >= 0)
                         {
-                            order.Price = (ticktypeC + "+" + tick.ToString() + "T");
+                            order.Price = (lastQuote + "+" + tick.ToString() + "T");
                         }
                         else
                         {
-                            order.Price = (ticktypeC + tick.ToString() + "T");
+                            order.Price = (lastQuote + tick.ToString() + "T");
                         }
                         break;
                 }
@@ -742,24 +742,24 @@ namespace NewOrderBox
                             order.Synthetic = 1;
                             order.OrderType = 3;
                             order.TimeInForce = 1;
-                            string stopPirce_stopLoss = "";
+                            string stopLossPrice = "";
 
                             if (side == 1)
                             {
                                 order.Side = 2;                                
-                                stopPirce_stopLoss = ("FILLED-" + stopLoss + "T");
+                                stopLossPrice = ("FILLED-" + stopLoss + "T");
                             }
                             else
                             {
                                 order.Side = 1;                                
-                                stopPirce_stopLoss = ("FILLED+" + stopLoss + "T");
+                                stopLossPrice = ("FILLED+" + stopLoss + "T");
                             }
 
                             // These clear the parent's prices so no limit or touch value carries
                             // into the child. TouchField and TouchCondition are left as the parent
                             // had them.
                             order.Price = "";
-                            order.StopPrice = stopPirce_stopLoss;
+                            order.StopPrice = stopLossPrice;
                             order.TouchPrice = "";
                             // Both children use PositionEffect 4, whatever the parent used.
                             order.PositionEffect = 4;
@@ -804,22 +804,22 @@ namespace NewOrderBox
                             order.Synthetic = 1;
                             order.OrderType = 8;
                             order.TimeInForce = 1;
-                            string stopPirce_stopProfit = "";
+                            string stopProfitPrice = "";
 
                             if (side == 1)
                             {
                                 order.Side = 2;
-                                stopPirce_stopProfit = ("FILLED+" + stopProfit + "T");
+                                stopProfitPrice = ("FILLED+" + stopProfit + "T");
                             }
                             else
                             {
                                 order.Side = 1;
-                                stopPirce_stopProfit = ("FILLED-" + stopProfit + "T");
+                                stopProfitPrice = ("FILLED-" + stopProfit + "T");
                             }
 
-                            order.Price = stopPirce_stopProfit;
+                            order.Price = stopProfitPrice;
                             order.StopPrice = "";
-                            order.TouchPrice = stopPirce_stopProfit;
+                            order.TouchPrice = stopProfitPrice;
                             order.TouchField = (int)NOP_TouchField.LastSalePrice;
 
                             if (order.Side == 2)
