@@ -655,24 +655,24 @@ namespace NewOrderBox
                         // A buy hits the ask and a sale hits the bid; the sign flip makes a
                         // positive tick more aggressive on both sides. For example a sale with
                         // tick 1 gives "BID-1T".
-                        string ask_str = "";
+                        string hit_str = "";
                         if (side == 1)
                         {
-                            ask_str = "ASK";
+                            hit_str = "ASK";
                         }
                         else if (side == 2)
                         {
-                            ask_str = "BID";
+                            hit_str = "BID";
                         }
 
                         if (tick >= 0)
                         {
-                            newOrd.Price = ask_str + "+" + tick.ToString() + "T";
+                            newOrd.Price = hit_str + "+" + tick.ToString() + "T";
                         }
                         else
                         {
                             // A negative tick already carries its "-" sign, so no "+" is added.
-                            newOrd.Price = ask_str + "" + tick.ToString() + "T";
+                            newOrd.Price = hit_str + "" + tick.ToString() + "T";
                         }
 
                         break;
@@ -709,23 +709,23 @@ namespace NewOrderBox
 
                         // Join is the reverse of hit: a buy joins the bid and a sale joins the
                         // ask.
-                        string bid_str = "";
+                        string join_str = "";
                         if (side == 1)
                         {
-                            bid_str = "BID";
+                            join_str = "BID";
                         }
                         else if (side == 2)
                         {
-                            bid_str = "ASK";
+                            join_str = "ASK";
                         }
 
                         if (tick >= 0)
                         {
-                            newOrd.Price = bid_str + "+" + tick.ToString() + "T";
+                            newOrd.Price = join_str + "+" + tick.ToString() + "T";
                         }
                         else
                         {
-                            newOrd.Price = bid_str + "" + tick.ToString() + "T";
+                            newOrd.Price = join_str + "" + tick.ToString() + "T";
                         }
 
                         break;
