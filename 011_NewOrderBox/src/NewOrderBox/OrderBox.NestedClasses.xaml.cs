@@ -4,9 +4,9 @@ namespace NewOrderBox
 {
 	public partial class OrderBox : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
 	{
-		private sealed partial class u
+		private sealed partial class PriceAdjustInfoShower
 		{
-			public OrderBox gh;
+			public OrderBox owner;
 
 			public string symbol;
 
@@ -19,15 +19,15 @@ namespace NewOrderBox
 			{
 				if (QuasaVan.Util.GetInstrumentInfo(symbol).SetPRIADJ != "")
 				{
-					gh.text_weight.Text = QuasaVan.Util.GetInstrumentInfo(symbol).PointValue;
-					gh.grid_msg2.Visibility = System.Windows.Visibility.Visible;
-					gh.stackPanel_msg3.Visibility = System.Windows.Visibility.Visible;
+					owner.text_weight.Text = QuasaVan.Util.GetInstrumentInfo(symbol).PointValue;
+					owner.grid_msg2.Visibility = System.Windows.Visibility.Visible;
+					owner.stackPanel_msg3.Visibility = System.Windows.Visibility.Visible;
 				}
 				else
 				{
-					gh.text_weight.Text = QuasaVan.Util.GetInstrumentInfo(symbol).PointValue;
-					gh.grid_msg2.Visibility = System.Windows.Visibility.Collapsed;
-					gh.stackPanel_msg3.Visibility = System.Windows.Visibility.Collapsed;
+					owner.text_weight.Text = QuasaVan.Util.GetInstrumentInfo(symbol).PointValue;
+					owner.grid_msg2.Visibility = System.Windows.Visibility.Collapsed;
+					owner.stackPanel_msg3.Visibility = System.Windows.Visibility.Collapsed;
 				}
 			}
 		}
