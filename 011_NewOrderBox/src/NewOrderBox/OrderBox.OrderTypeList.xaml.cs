@@ -138,15 +138,15 @@ namespace NewOrderBox {
                                 tempQuote.ToolTip = quoteToolTip;
                             }
 
-                            ComboBoxItem tempMarket = null;
+                            ComboBoxItem tempOwnSide = null;
                             if (!dict_orderTypeMatrix.Keys.Contains("JOIN")) {
-                                tempMarket = new ComboBoxItem();
-                                tempMarket.Content = Func.GetResource("NewOrderBox.k74", "本方价").ToString();
-                                tempMarket.Tag = "599";
-                                var marketToolTip = new System.Windows.Controls.ToolTip();
-                                marketToolTip.Style = Func.GetResource("NewOrderBoxToolTip", null) as Style;
-                                marketToolTip.Content = Func.GetResource("NewOrderBox.k62", "send to exchange").ToString();
-                                tempMarket.ToolTip = marketToolTip;
+                                tempOwnSide = new ComboBoxItem();
+                                tempOwnSide.Content = Func.GetResource("NewOrderBox.k74", "本方价").ToString();
+                                tempOwnSide.Tag = "599";
+                                var ownSideToolTip = new System.Windows.Controls.ToolTip();
+                                ownSideToolTip.Style = Func.GetResource("NewOrderBoxToolTip", null) as Style;
+                                ownSideToolTip.Content = Func.GetResource("NewOrderBox.k62", "send to exchange").ToString();
+                                tempOwnSide.ToolTip = ownSideToolTip;
                             }
                             ComboBoxItem tempLst = new ComboBoxItem();
                             tempLst.Content = Func.GetResource("NewOrderBox.k75", "最新价").ToString();
@@ -177,9 +177,9 @@ namespace NewOrderBox {
                                 {
                                     combobox_OrderType.Items.Add(tempQuote);
                                 }
-                                if (tempMarket != null)
+                                if (tempOwnSide != null)
                                 {
-                                    combobox_OrderType.Items.Add(tempMarket);
+                                    combobox_OrderType.Items.Add(tempOwnSide);
                                 }
                             }
                             if (!m_symbol.Contains("TC.F2."))
@@ -201,13 +201,13 @@ namespace NewOrderBox {
                     quoteToolTip.Content = Func.GetResource("NewOrderBox.k62", "send to exchange").ToString();
                     tempQuote.ToolTip = quoteToolTip;
 
-                    ComboBoxItem tempMarket = new ComboBoxItem();
-                    tempMarket.Content = Func.GetResource("NewOrderBox.k74", "本方价").ToString();
-                    tempMarket.Tag = "599";
-                    var marketToolTip = new System.Windows.Controls.ToolTip();
-                    marketToolTip.Style = Func.GetResource("NewOrderBoxToolTip", null) as Style;
-                    marketToolTip.Content = Func.GetResource("NewOrderBox.k62", "send to exchange").ToString();
-                    tempMarket.ToolTip = marketToolTip;
+                    ComboBoxItem tempOwnSide = new ComboBoxItem();
+                    tempOwnSide.Content = Func.GetResource("NewOrderBox.k74", "本方价").ToString();
+                    tempOwnSide.Tag = "599";
+                    var ownSideToolTip = new System.Windows.Controls.ToolTip();
+                    ownSideToolTip.Style = Func.GetResource("NewOrderBoxToolTip", null) as Style;
+                    ownSideToolTip.Content = Func.GetResource("NewOrderBox.k62", "send to exchange").ToString();
+                    tempOwnSide.ToolTip = ownSideToolTip;
                     
                     ComboBoxItem tempLst = new ComboBoxItem();
                     tempLst.Content = Func.GetResource("NewOrderBox.k75", "最新价").ToString();
@@ -230,7 +230,7 @@ namespace NewOrderBox {
                     {
                         combobox_OrderType.Items.Add(scalpStrategy);
                         combobox_OrderType.Items.Add(tempQuote);
-                        combobox_OrderType.Items.Add(tempMarket);
+                        combobox_OrderType.Items.Add(tempOwnSide);
                     }
                     if (!m_symbol.Contains("TC.F2."))
                     {
