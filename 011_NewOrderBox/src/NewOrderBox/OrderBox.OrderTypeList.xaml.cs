@@ -283,19 +283,19 @@ namespace NewOrderBox {
                             orderTypeKey = "699";
                             break;
                     }
-                    bool styleSetted = false;
+                    bool itemSelected = false;
                     // Every item added above has a non-null Tag, so the ToString call here does
                     // not meet a null. The loop runs over a copied list.
                     foreach (ComboBoxItem item in combobox_OrderType.Items.Cast<ComboBoxItem>().ToList()) {
                         if (item.Tag.ToString() == orderTypeKey) {
                             combobox_OrderType.SelectedItem = item;
-                            styleSetted = true;
+                            itemSelected = true;
                             break;
                         }
                     }
                     // If the default tag was suppressed for this symbol, for example 599 under
                     // "TC.F2.", the first item is selected instead.
-                    if (!styleSetted) {
+                    if (!itemSelected) {
                         combobox_OrderType.SelectedIndex = 0;
                     }
                 }
