@@ -111,14 +111,14 @@ namespace NewOrderBox
         {
             try
             {
-                int result = 0;
-                int num2 = 0;
-                int.TryParse(this.textBox_volume.Text, out result);
-                int.TryParse(this.textBox_MaxLockvolume.Text, out num2);
+                int volume = 0;
+                int maxVolume = 0;
+                int.TryParse(this.textBox_volume.Text, out volume);
+                int.TryParse(this.textBox_MaxLockvolume.Text, out maxVolume);
                 // A volume of zero or less is always refused. The maximum is enforced only when
                 // its box parses as an integer, so an empty or non-numeric maximum means no upper
                 // limit.
-                if ((result <= 0) || (int.TryParse(this.textBox_MaxLockvolume.Text, out num2) && (result > num2)))
+                if ((volume <= 0) || (int.TryParse(this.textBox_MaxLockvolume.Text, out maxVolume) && (volume > maxVolume)))
                 {
                     new DialogWindow(false) { 
                         Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow,
@@ -130,7 +130,7 @@ namespace NewOrderBox
                 else
                 {
                     // "1" is sent as the lock action. The unlock button sends "0".
-                    this.DoCoverLock("1", result);
+                    this.DoCoverLock("1", volume);
                 }
             }
             catch (Exception exception)
@@ -144,13 +144,13 @@ namespace NewOrderBox
         {
             try
             {
-                int result = 0;
-                int num2 = 0;
-                int.TryParse(this.textBox_volume.Text, out result);
-                int.TryParse(this.textBox_MaxUnLockvolume.Text, out num2);
+                int volume = 0;
+                int maxVolume = 0;
+                int.TryParse(this.textBox_volume.Text, out volume);
+                int.TryParse(this.textBox_MaxUnLockvolume.Text, out maxVolume);
                 // Same rule as locking: volume must be positive and may not exceed the maximum
                 // only when the maximum box parses.
-                if ((result <= 0) || (int.TryParse(this.textBox_MaxUnLockvolume.Text, out num2) && (result > num2)))
+                if ((volume <= 0) || (int.TryParse(this.textBox_MaxUnLockvolume.Text, out maxVolume) && (volume > maxVolume)))
                 {
                     new DialogWindow(false) { 
                         Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow,
@@ -161,7 +161,7 @@ namespace NewOrderBox
                 }
                 else
                 {
-                    this.DoCoverLock("0", result);
+                    this.DoCoverLock("0", volume);
                 }
             }
             catch (Exception exception)
@@ -232,9 +232,9 @@ namespace NewOrderBox
                     // The account mask has the form "BrokerID-Account".
                     string masks = this.orderData.BrokerID + "-" + this.orderData.Account;
                     string param = "SYMBOL=" + this.orderData.Symbol + "&VOLUME=" + Volumn + "&ACTIONTYPE=" + ActionType;
-                    string str3 = "COVER_LOCK";
-                    MutilControl.TradeAPI.GeneralQuery(1, str3, param, 1, masks);
-                    Func.SystemLogger(LogStatus.HINT, this, new string[] { "[DoCoverLock] GeneralQuery queryName=" + str3 + " param=" + param + " accMask=" + masks });
+                    string queryName = "COVER_LOCK";
+                    MutilControl.TradeAPI.GeneralQuery(1, queryName, param, 1, masks);
+                    Func.SystemLogger(LogStatus.HINT, this, new string[] { "[DoCoverLock] GeneralQuery queryName=" + queryName + " param=" + param + " accMask=" + masks });
                     // After the request is sent, subscriptions are dropped and the host window
                     // closes. Focus goes back to the main window only if that window is visible.
                     OrderBoxWindow parent = this.Parent as OrderBoxWindow;
@@ -298,9 +298,9 @@ namespace NewOrderBox
                     }
                     string masks = this.orderData.BrokerID + "-" + this.orderData.Account;
                     string param = "SYMBOL=" + this.orderData.Symbol;
-                    string str3 = "COVER_QTY";
-                    MutilControl.TradeAPI.GeneralQuery(0, str3, param, 1, masks);
-                    Func.SystemLogger(LogStatus.HINT, this, new string[] { "[DoCoverQty] GeneralQuery queryName=" + str3 + " param=" + param + " accMask=" + masks });
+                    string queryName = "COVER_QTY";
+                    MutilControl.TradeAPI.GeneralQuery(0, queryName, param, 1, masks);
+                    Func.SystemLogger(LogStatus.HINT, this, new string[] { "[DoCoverQty] GeneralQuery queryName=" + queryName + " param=" + param + " accMask=" + masks });
                 }
             }
             catch (Exception exception)
@@ -742,17 +742,17 @@ namespace NewOrderBox
         {
             try
             {
-                string str = (sender as Border).Tag.ToString();
-                string str2 = (this.combobox_OrderType.SelectedItem as ComboBoxItem).Tag.ToString();
+                string clickedPrice = (sender as Border).Tag.ToString();
+                string orderTypeTag = (this.combobox_OrderType.SelectedItem as ComboBoxItem).Tag.ToString();
                 // Order types 3, 4, 300, 400, 7 and 8 take the clicked price as a stop price. All
                 // others put it in the plain price box.
-                if ((str2 == "3") || (((str2 == "4") || (str2 == "300")) || ((str2 == "400") || (str2 == "7") || (str2 == "8"))))
+                if ((orderTypeTag == "3") || (((orderTypeTag == "4") || (orderTypeTag == "300")) || ((orderTypeTag == "400") || (orderTypeTag == "7") || (orderTypeTag == "8"))))
                 {
-                    this.textBox_stopPrice.Text = str;
+                    this.textBox_stopPrice.Text = clickedPrice;
                 }
                 else
                 {
-                    this.textBox_price.Text = str;
+                    this.textBox_price.Text = clickedPrice;
                 }
             }
             catch (Exception exception)
