@@ -166,13 +166,13 @@ namespace NewOrderBox
 
                         if (dict_orderTypeMatrix.ContainsKey("STOP"))
                         {
-                            List<string> limit_list = dict_orderTypeMatrix["STOP"];
-                            if (limit_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
+                            List<string> stop_list = dict_orderTypeMatrix["STOP"];
+                            if (stop_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
                         }
 
                         
@@ -404,13 +404,13 @@ namespace NewOrderBox
                     case "300": // Synthetic STOP Order
                         if (dict_orderTypeMatrix_synthetic.ContainsKey("STOP"))
                         {
-                            List<string> limit_list = dict_orderTypeMatrix_synthetic["STOP"];
-                            if (limit_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
+                            List<string> stop_list = dict_orderTypeMatrix_synthetic["STOP"];
+                            if (stop_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
+                            if (stop_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
                         }
 
 
@@ -553,13 +553,13 @@ namespace NewOrderBox
 
                         if (dict_orderTypeMatrix.ContainsKey("MIT"))
                         {
-                            List<string> limit_list = dict_orderTypeMatrix["MIT"];
-                            if (limit_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
+                            List<string> mit_list = dict_orderTypeMatrix["MIT"];
+                            if (mit_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
+                            if (mit_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
+                            if (mit_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
+                            if (mit_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
+                            if (mit_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
+                            if (mit_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
                         }
 
                         
@@ -587,13 +587,13 @@ namespace NewOrderBox
 
                         if (dict_orderTypeMatrix.ContainsKey("LIT"))
                         {
-                            List<string> limit_list = dict_orderTypeMatrix["LIT"];
-                            if (limit_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
-                            if (limit_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
+                            List<string> lit_list = dict_orderTypeMatrix["LIT"];
+                            if (lit_list.Contains("ROD")) orderData.RODVisibility = Visibility.Visible; else orderData.RODVisibility = Visibility.Collapsed;
+                            if (lit_list.Contains("IOC")) orderData.IOCVisibility = Visibility.Visible; else orderData.IOCVisibility = Visibility.Collapsed;
+                            if (lit_list.Contains("FOK")) orderData.FOKVisibility = Visibility.Visible; else orderData.FOKVisibility = Visibility.Collapsed;
+                            if (lit_list.Contains("OPG")) orderData.OPGVisibility = Visibility.Visible; else orderData.OPGVisibility = Visibility.Collapsed;
+                            if (lit_list.Contains("GTC")) orderData.GTCVisibility = Visibility.Visible; else orderData.GTCVisibility = Visibility.Collapsed;
+                            if (lit_list.Contains("GTD")) orderData.GTDVisibility = Visibility.Visible; else orderData.GTDVisibility = Visibility.Collapsed;
                         }
 
                         
