@@ -519,7 +519,6 @@ namespace NewOrderBox
                 // items are hidden, not removed.
                 if (MutilControl.dic_BrokerIDAccount2ADIAccount.Keys.ToList().Count == 0)
                 {
-                    //fix Null account comboboxitem dropdown error
                     orderData.Account = "";
                     orderData.BrokerID = "";
                     orderData.AccountName = "";
