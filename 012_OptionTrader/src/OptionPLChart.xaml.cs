@@ -604,7 +604,7 @@ namespace OptionTrader
             }
             catch (Exception exc)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (NewOrderBox.OrderBox)null, exc.Message + Environment.NewLine + exc.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, null, exc.Message + Environment.NewLine + exc.StackTrace);
             }
             pl += pl_premium;
             return pl;

@@ -106,7 +106,7 @@ namespace OptionTrader
 					{
 						if (AccountSelector.accountMap.ContainsKey(istr))
 						{
-							QuoteAPI.TopicPublish("TRADE.USEDMARGIN", 1, param + AccountSelector.accountMap[istr].BrokerID + ":" + AccountSelector.accountMap[istr].LoginID + ":" + AccountSelector.accountMap[istr].Account, (object)null);
+							QuoteAPI.TopicPublish("TRADE.USEDMARGIN", 1, param + AccountSelector.accountMap[istr].BrokerID + ":" + AccountSelector.accountMap[istr].LoginID + ":" + AccountSelector.accountMap[istr].Account, null);
 							bool_publish = true;
 							Func.SystemLogger(Define.LogStatus.MSG, this, "TopicPublish TRADE.USEDMARGIN " + param + AccountSelector.accountMap[istr].BrokerID + ":" + AccountSelector.accountMap[istr].LoginID + ":" + AccountSelector.accountMap[istr].Account);
 						}
@@ -124,7 +124,7 @@ namespace OptionTrader
 						param = param + Common.m_trade_account.BrokerID + ":" + Common.m_trade_account.LoginID + ":" + Common.m_trade_account.Account;
 					else
 						param = param + "EMPTY";
-					QuoteAPI.TopicPublish("TRADE.USEDMARGIN", 1, param, (object)null);
+					QuoteAPI.TopicPublish("TRADE.USEDMARGIN", 1, param, null);
 					Func.SystemLogger(Define.LogStatus.MSG, this, "TopicPublish TRADE.USEDMARGIN " + param);
 				}
 			}

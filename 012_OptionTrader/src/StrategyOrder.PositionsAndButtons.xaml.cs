@@ -277,13 +277,13 @@ namespace OptionTrader
             }
             if (pd.SumLongQty > 0)
             {
-                string parameter = pd.StrikePrice + "," + pd.CallPut + "," + (object)1;
-                Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)parameter, (object)"OptionTrader_DeleteOrder");
+                string parameter = pd.StrikePrice + "," + pd.CallPut + "," + 1;
+                Func.SendMessage(this, Define.MessageType.WindowEnvent, parameter, "OptionTrader_DeleteOrder");
             }
             if (pd.SumShortQty <= 0)
                 return;
-            string parameter1 = pd.StrikePrice + "," + pd.CallPut + "," + (object)2;
-            Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)parameter1, (object)"OptionTrader_DeleteOrder");
+            string parameter1 = pd.StrikePrice + "," + pd.CallPut + "," + 2;
+            Func.SendMessage(this, Define.MessageType.WindowEnvent, parameter1, "OptionTrader_DeleteOrder");
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace OptionTrader
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (object)null, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -346,8 +346,8 @@ namespace OptionTrader
                         // recompute.
                         PricePLList.oldparam = string.Empty;
                         UnSubCustomGreeks(orderData.Symbol);
-                        string parameter = orderData.GetStrikePrice() + "," + orderData.CallPut + "," + (object)orderData.Side;
-                        Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)parameter, (object)"OptionTrader_DeleteOrder");
+                        string parameter = orderData.GetStrikePrice() + "," + orderData.CallPut + "," + orderData.Side;
+                        Func.SendMessage(this, Define.MessageType.WindowEnvent, parameter, "OptionTrader_DeleteOrder");
                         if (orderData.Position != 0)
                         {
                             lock (Order.Common.positionDatas)
@@ -384,8 +384,8 @@ namespace OptionTrader
                                 UnSubSymbol(orderData1);
                                 PricePLList.oldparam = string.Empty;
                                 UnSubCustomGreeks(orderData1.Symbol);
-                                string parameter = orderData1.GetStrikePrice() + "," + orderData1.CallPut + "," + (object)orderData1.Side;
-                                Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)parameter, (object)"OptionTrader_DeleteOrder");
+                                string parameter = orderData1.GetStrikePrice() + "," + orderData1.CallPut + "," + orderData1.Side;
+                                Func.SendMessage(this, Define.MessageType.WindowEnvent, parameter, "OptionTrader_DeleteOrder");
                                 if (orderData1.Position != 0)
                                 {
                                     lock (Order.Common.positionDatas)
@@ -405,7 +405,7 @@ namespace OptionTrader
                             }
                         }
                         Common.orderDatas.CollectionChanged += new NotifyCollectionChangedEventHandler(orderDatas_CollectionChanged);
-                        orderDatas_CollectionChanged((object)null, (NotifyCollectionChangedEventArgs)null);
+                        orderDatas_CollectionChanged(null, null);
                     }
                 }
                 // Position profit and loss is rebuilt from scratch for the rows that remain. Only
@@ -431,7 +431,7 @@ namespace OptionTrader
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -465,7 +465,7 @@ namespace OptionTrader
                     optionOrderBoxWindow.Icon = Application.Current.MainWindow.Icon;
                     OptionOrderBox optionOrderBox = new OptionOrderBox(0);
                     optionOrderBox.parent_window = optionOrderBoxWindow;
-                    optionOrderBoxWindow.Content = (object)optionOrderBox;
+                    optionOrderBoxWindow.Content = optionOrderBox;
                     optionOrderBoxWindow.Owner = Application.Current.MainWindow;
                     List<OrderData> itemlist = new List<OrderData>();
                     foreach (OrderData orderData1 in Common.orderDatas.Cast<OrderData>().ToList<OrderData>())
@@ -480,7 +480,7 @@ namespace OptionTrader
                             OrderData orderData2 = new OrderData(orderData1.Symbol, orderData1.Name, orderData1.SecurityName, orderData1.Side, orderData1.Price, orderData1.AvgPrice, Decimal.Zero, strikePriceSetPriadj, orderData1.CallPut, orderData1.EndDate, orderData1.IV, orderData1.BIV, orderData1.SIV, orderData1.Delta, orderData1.Gamma, orderData1.Theta, orderData1.Vega, orderData1.Bid, orderData1.Ask, orderData1.TradingPrice, orderData1.BidVolume, orderData1.AskVolume, orderData1.Position, orderData1.ReferencePrice, orderData1.IsDetail, orderData1.StrategyNo, orderData1.HV20, orderData1.PIV, 0);
                             orderData2.Mid = orderData1.Mid;
                             orderData2.IsOrderBox = true;
-                            orderData2.dataobj = (object)orderData2;
+                            orderData2.dataobj = orderData2;
                             orderData2.OrderType = orderData1.OrderType;
                             orderData2.OrderType2 = orderData1.OrderType2;
                             orderData2.OrderTypeIndex = orderData1.OrderTypeIndex;
@@ -507,7 +507,7 @@ namespace OptionTrader
                     optionOrderBox.sodata.PointTitle = StrategyOrder.sodata.PointTitle;
                     optionOrderBox.sodata.MarketValue = StrategyOrder.sodata.MarketValue;
                     optionOrderBox.sodata.MarketValueTitle = StrategyOrder.sodata.MarketValueTitle;
-                    Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)itemlist, (object)"OptionTrader_AddOrderData");
+                    Func.SendMessage(this, Define.MessageType.WindowEnvent, itemlist, "OptionTrader_AddOrderData");
                     optionOrderBoxWindow.ShowDialog();
                 }
                 else
@@ -521,13 +521,13 @@ namespace OptionTrader
               Visibility = Visibility.Collapsed
             },
                         txtBlock1 = {
-              Text = Func.GetResource("OptionTrader.k1408", (object)"Please select order qty.").ToString()
+              Text = Func.GetResource("OptionTrader.k1408", "Please select order qty.").ToString()
             }
                     }.ShowDialog();
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -544,15 +544,15 @@ namespace OptionTrader
                 // The handler is detached so that removing each row does not trigger a refresh per
                 // row. It is reattached after the cleanup, and the totals are then refreshed once.
                 Common.orderDatas.CollectionChanged -= new NotifyCollectionChangedEventHandler(orderDatas_CollectionChanged);
-                Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)"", (object)"OptionTrader_DisableSelectScenario");
+                Func.SendMessage(this, Define.MessageType.WindowEnvent, "", "OptionTrader_DisableSelectScenario");
                 foreach (OrderData orderData in Common.orderDatas.Cast<OrderData>().ToList<OrderData>())
                 {
                     orderData.IsAnalysis = false;
                     UnSubSymbol(orderData);
                     PricePLList.oldparam = string.Empty;
                     UnSubCustomGreeks(orderData.Symbol);
-                    string parameter = orderData.GetStrikePrice() + "," + orderData.CallPut + "," + (object)orderData.Side;
-                    Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)parameter, (object)"OptionTrader_DeleteOrder");
+                    string parameter = orderData.GetStrikePrice() + "," + orderData.CallPut + "," + orderData.Side;
+                    Func.SendMessage(this, Define.MessageType.WindowEnvent, parameter, "OptionTrader_DeleteOrder");
                 }
                 lock (Common.orderDatas)
                     Common.orderDatas.Clear();
@@ -560,8 +560,8 @@ namespace OptionTrader
                 Common.scenarioSelect = "";
                 StrategyOrder.scenarioSelect = Common.scenarioSelect;
                 ChangeScenarioType();
-                Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)"", (object)"OptionTrader_DeleteAllOrder");
-                Func.SendMessage((object)this, Define.MessageType.WindowEnvent, (object)"", (object)"OptionTrader_DisableBuySell");
+                Func.SendMessage(this, Define.MessageType.WindowEnvent, "", "OptionTrader_DeleteAllOrder");
+                Func.SendMessage(this, Define.MessageType.WindowEnvent, "", "OptionTrader_DisableBuySell");
                 try
                 {
                     // The inner try keeps a failure in the position reset from skipping the
@@ -581,7 +581,7 @@ namespace OptionTrader
                 }
                 catch (Exception ex)
                 {
-                    Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                    Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
                 }
                 Common.orderDatas.CollectionChanged += new NotifyCollectionChangedEventHandler(orderDatas_CollectionChanged);
                 UpdatePointAndMargin();
@@ -596,13 +596,13 @@ namespace OptionTrader
                     }
                     catch (Exception ex)
                     {
-                        Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                        Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
                     }
                 })).Start();
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -644,7 +644,7 @@ namespace OptionTrader
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -667,14 +667,14 @@ namespace OptionTrader
                         }.Contains<string>(Common.scenarioSelect) && orderData.Symbol.StartsWith("TC.O."))
                         {
                             string pointValue = Util.GetInstrumentInfo(orderData.Symbol).PointValue;
-                            Func.SystemLogger(Define.LogStatus.Info, (object)null, " 203 Symbol=" + orderData.Symbol + " PointValue=" + pointValue);
+                            Func.SystemLogger(Define.LogStatus.Info, null, " 203 Symbol=" + orderData.Symbol + " PointValue=" + pointValue);
                             Decimal result = new Decimal();
                             Decimal.TryParse(pointValue, out result);
                             // Rounds the point value up to the next multiple of 100 when it is not
                             // already one. Example: 1050 gives 1100, while 2000 stays 2000. An
                             // unparsable value leaves zero, which already divides evenly.
                             if (result % new Decimal(100) != Decimal.Zero)
-                                result = (Decimal)(((Decimal)((long)result / 100L) + Decimal.One) * new Decimal(100));
+                                result = ((long)result / 100L + Decimal.One) * new Decimal(100);
                             // The first leg of the linked list takes this rounded value as its
                             // quantity. It only happens for option symbols under the four scenario
                             // numbers listed above.
@@ -695,7 +695,7 @@ namespace OptionTrader
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -738,14 +738,14 @@ namespace OptionTrader
                   "10",
                   "8"
                 };
-                if (((IEnumerable<string>)strArray1).Contains<string>(orderData.StrategyNo))
+                if (strArray1.Contains<string>(orderData.StrategyNo))
                 {
                     for (int index = 6; index <= 11; ++index)
                         (comboBox.Items[index] as ComboBoxItem).Visibility = Visibility.Collapsed;
                 }
                 else
                 {
-                    if (!((IEnumerable<string>)strArray2).Contains<string>(orderData.StrategyNo))
+                    if (!strArray2.Contains<string>(orderData.StrategyNo))
                         return;
                     for (int index = 0; index <= 5; ++index)
                         (comboBox.Items[index] as ComboBoxItem).Visibility = Visibility.Collapsed;
@@ -753,7 +753,7 @@ namespace OptionTrader
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(Define.LogStatus.Error, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
     }

@@ -131,12 +131,12 @@ namespace OptionTrader
                             {
                                 QuasaVan.DataObject param = new QuasaVan.DataObject();
                                 param.Symbol = symbol;
-                                I4Framework.Func.SendMessage((object)this, Define.MessageType.Quote, param, "I4_AddSymbol");
+                                I4Framework.Func.SendMessage(this, Define.MessageType.Quote, param, "I4_AddSymbol");
                             }
                             // The flash app is launched even with an empty symbol. Only the
                             // AddSymbol message is skipped.
                             string start = @"A00026?" + symbol;
-                            I4Framework.Func.SendMessage((object)Application.Current, Define.MessageType.Quote, start, "I4_ExecApp");
+                            I4Framework.Func.SendMessage(Application.Current, Define.MessageType.Quote, start, "I4_ExecApp");
                             break;
                     }
                 }
