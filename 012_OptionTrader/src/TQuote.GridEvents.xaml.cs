@@ -393,7 +393,7 @@ namespace OptionTrader
             {
                 if (QuoteAPI == null)
                 {
-                    new Thread(co).Start();
+                    new Thread(ConnectQuoteAPI).Start();
 
                     // Tag picks the price-column layout. Any other Tag value, or no Tag, keeps the
                     // XAML layout.

@@ -16,7 +16,7 @@ namespace OptionTrader
     {
         #region 報價連線
         /// <summary>Creates the board's quote API, attaches its handlers and connects it (the thread TQuote_Loaded starts).</summary>
-        void co()
+        void ConnectQuoteAPI()
         {
             try
             {

@@ -335,7 +335,7 @@ namespace OptionTrader
                 // is still null.
                 if (this.QuoteAPI == null)
                 {
-                    Thread tthread = new Thread(new ThreadStart(this.ch));
+                    Thread tthread = new Thread(new ThreadStart(this.ConnectQuoteAPI));
                     tthread.Start();
                 }
                 // A Tag of "0" turns off the order box on bid/ask clicks.
@@ -351,7 +351,7 @@ namespace OptionTrader
         }
         
         /// <summary>Creates the header's quote API, attaches its handlers and connects it (the thread TargetQuote_Loaded starts).</summary>
-        private void ch()
+        private void ConnectQuoteAPI()
         {
             try
             {
