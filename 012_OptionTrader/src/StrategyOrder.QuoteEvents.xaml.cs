@@ -402,7 +402,7 @@ namespace OptionTrader
 
                             lock (Common.orderDatas)
                             {
-                                String target = Func.GetAppCommonProperty("StrategyAnalysis", "0").ToString();
+                                String strategyAnalysis = Func.GetAppCommonProperty("StrategyAnalysis", "0").ToString();
                                 foreach (OrderData orderData in Common.orderDatas.ToList())
                                 {
                                     if (orderData.Symbol == optionGreeks.Symbol)
@@ -410,7 +410,7 @@ namespace OptionTrader
                                         Boolean check = false;
                                         // With StrategyAnalysis set to "1", only Entry legs take
                                         // Greeks from the feed. Other legs keep their values.
-                                        if (target == "1")
+                                        if (strategyAnalysis == "1")
                                         {
                                             if (orderData.OrderType == (int)OrderTradeType.Entry)
                                             {
