@@ -545,7 +545,6 @@ namespace OptionTrader
                         string upper = quoteData.UpperLimitPrice == long.MinValue ? "" : Util.ConvertToDisplay(quoteData.Symbol, quoteData.UpperLimitPrice);
                         string lower = quoteData.LowerLimitPrice == long.MinValue ? "" : Util.ConvertToDisplay(quoteData.Symbol, quoteData.LowerLimitPrice);
 
-                        String target = Func.GetAppCommonProperty("StrategyAnalysis", "0").ToString();
                         lock (Common.orderDatas)
                         {
                             foreach (OrderData orderData in Common.orderDatas)
