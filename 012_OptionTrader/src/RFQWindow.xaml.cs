@@ -22,22 +22,22 @@ namespace OptionTrader
             // window.
             Owner = Application.Current.MainWindow;
 
-            string exch = "";
+            string PRIADJ_string = "";
             string[] sp = symbol.Split('.');
             if (Common.SetPRIADJ.Count > 0)
             {
                 foreach (string setpriadj in Common.SetPRIADJ)
                 {
-                    // The first suffix in SetPRIADJ order that matches wins; with no match, exch
+                    // The first suffix in SetPRIADJ order that matches wins; with no match, PRIADJ_string
                     // stays empty for the name lookup.
                     if (sp[3].EndsWith(setpriadj))
                     {
-                        exch = setpriadj;
+                        PRIADJ_string = setpriadj;
                         break;
                     }
                 }
             }
-            text_product.Text = QuasaVan.Util.GetProductShowNameWithSetPRIADJ(symbol, exch);
+            text_product.Text = QuasaVan.Util.GetProductShowNameWithSetPRIADJ(symbol, PRIADJ_string);
 
             btn_ok.Click += btn_ok_Click;
         }
