@@ -1030,30 +1030,30 @@ namespace OptionTrader
                                 Gamma2 = d0.ToString();
                             }
 
-                            string cat = "";
-                            Common.strike_strikePrice_map.TryGetValue(od2.StrikePrice, out cat);
-                            string irt = "";
+                            string strike_price_display = "";
+                            Common.strike_strikePrice_map.TryGetValue(od2.StrikePrice, out strike_price_display);
+                            string PRIADJ_string = "";
                             // The fourth dot-separated part of the symbol is checked against the
                             // SetPRIADJ suffixes. The first match is passed to build the display
                             // name, and no match passes an empty string.
-                            string[] ato = od2.Symbol.Split('.');
+                            string[] symbol_parts = od2.Symbol.Split('.');
                             foreach (String it in Common.SetPRIADJ)
                             {
-                                if (ato[3].EndsWith(it))
+                                if (symbol_parts[3].EndsWith(it))
                                 {
-                                    irt = it;
+                                    PRIADJ_string = it;
                                     break;
                                 }
                             }
                             OrderData od = new OrderData(
                                     od2.Symbol,
-                                    Util.GetProductShowNameWithSetPRIADJ(od2.Symbol, irt),
+                                    Util.GetProductShowNameWithSetPRIADJ(od2.Symbol, PRIADJ_string),
                                     od2.SecurityName,
                                     m_side,
                                     od2.TradingPrice,
                                     "",
                                     od2.StrikePrice,
-                                    cat,
+                                    strike_price_display,
                                     od2.CallPut,
                                     od2.EndDate,
                                     od2.IV,
