@@ -116,22 +116,22 @@ namespace OptionTrader
                             Common.strike_strikePrice_map.TryGetValue(strikeprice, out strikeprice2); 
 
                             //当前商品
-                            string prodrue = "";
+                            string PRIADJ_string = "";
                             // The symbol is expected to have at least four dot-separated parts;
                             // the fourth is matched against SetPRIADJ suffixes, and the first
                             // match selects the product used for the display name.
-                            var symbol = dataObj.Symbol.Split('.');
+                            var symbol_parts = dataObj.Symbol.Split('.');
                             foreach (var item in Common.SetPRIADJ)
                             {
-                                if (symbol[3].EndsWith(item))
+                                if (symbol_parts[3].EndsWith(item))
                                 {
-                                    prodrue = item;
+                                    PRIADJ_string = item;
                                     break;
                                 }
                             }
 
                             OrderData orderData = new OrderData(dataObj.Symbol,
-                                                   QuasaVan.Util.GetProductShowNameWithSetPRIADJ(dataObj.Symbol, prodrue),
+                                                   QuasaVan.Util.GetProductShowNameWithSetPRIADJ(dataObj.Symbol, PRIADJ_string),
                                                   dataObj.SecurityName,
                                                   int.Parse(dataObj.Side),
                                                   dataObj.Price,
