@@ -208,11 +208,11 @@ namespace OptionTrader
                             PricePLList.oldparam = string.Empty;  //刪除一筆單By帳號重算PL的參數 
                             UnSubCustomGreeks(data.Symbol);
                         }
-                        List<object> askDatas = MsgData as List<object>;
-                        if (askDatas != null)
+                        List<object> deleteData = MsgData as List<object>;
+                        if (deleteData != null)
                         {
-                            OptionData data = askDatas[0] as OptionData;
-                            int side = int.Parse(askDatas[1].ToString());
+                            OptionData data = deleteData[0] as OptionData;
+                            int side = int.Parse(deleteData[1].ToString());
 
                             if (data != null)
                             {
