@@ -25,11 +25,11 @@ namespace Q7Trader
 		}
 		//-----------------------------------------------------------------
 
-		public ColumnData(string name, bool call, bool enable)
+		public ColumnData(string name, bool check, bool enable)
 		{
 			// Fields are set directly, so constructing an instance raises no change notifications.
 			_Name = name;
-			_Check = call;
+			_Check = check;
 			_Enable = enable;
 		}
 
