@@ -12,14 +12,13 @@ namespace Q7Trader
         {
             try
             {
-                // Top margin is the bound value minus 10, e.g. 50 gives Thickness(40, -10, 0, 0).
-                // The Thickness constructor takes left, top, right, bottom, so the "top" value
-                // actually becomes the left edge.
-                double top = ((double)values[0]) - 10;
-                int left = -10;
-                int bottom = 0;
+                // Left margin is the bound value minus 10, top -10, e.g. 50 gives
+                // Thickness(40, -10, 0, 0) (left, top, right, bottom).
+                double left = ((double)values[0]) - 10;
+                int top = -10;
                 int right = 0;
-                return new Thickness(top, left, bottom, right);
+                int bottom = 0;
+                return new Thickness(left, top, right, bottom);
             }
             catch (Exception exp)
             {
