@@ -91,13 +91,13 @@ namespace Q7_Trade
         {
             try
             {
-                foreach (string accMask in accountMap.Keys)
+                foreach (string accountKey in accountMap.Keys)
                 {
                     // An empty account string queries margin for every known account. Otherwise
                     // only the matching account is queried.
-                    if (strAccount == "" || strAccount == accMask)
+                    if (strAccount == "" || strAccount == accountKey)
                     {
-                        ADIAccount account = accountMap[accMask];
+                        ADIAccount account = accountMap[accountKey];
                         TradeAPI.QueryAccountData((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_FUTURE_MARGIN, account.BrokerID, account.Account);
                     }
                 }
@@ -199,9 +199,9 @@ namespace Q7_Trade
                         try
                         {
                             accountDataList.Clear();
-                            foreach (string accMask in accountMap.Keys)
+                            foreach (string accountKey in accountMap.Keys)
                             {
-                                ADIAccount account = accountMap[accMask];
+                                ADIAccount account = accountMap[accountKey];
                                 if (account.Status == (int)ADIAccountStatus.ADI_ENABLE)
                                 {
                                     AccountData data = new AccountData(account.Account, account.AccountName, account.BrokerID);
@@ -270,7 +270,7 @@ namespace Q7_Trade
                                 Int64 beginningBalance = margin.GetMarginValue("BeginningBalance");
                                 Int64 preCredit = margin.GetMarginValue("PreCredit");
                                 Int64 preMortgage = margin.GetMarginValue("PreMortgage");
-                                Int64 mortgate = margin.GetMarginValue("Mortgage");
+                                Int64 mortgage = margin.GetMarginValue("Mortgage");
                                 Int64 deposit = margin.GetMarginValue("Deposit");
                                 Int64 withdraw = margin.GetMarginValue("Withdraw");
                                 Int64 endingBalance = margin.GetMarginValue("EndingBalance");
@@ -286,7 +286,7 @@ namespace Q7_Trade
                                 Int64 excessEquity = margin.GetMarginValue("ExcessEquity");
                                 Int64 reserveBalance = margin.GetMarginValue("ReserveBalance");
                                 Int64 drawQuota = margin.GetMarginValue("WithdrawQuota");
-                                Int64 usedMargin = margin.GetMarginValue("PreMargin");
+                                Int64 preMargin = margin.GetMarginValue("PreMargin");
 
                                 // Margin values arrive scaled by 1000000, and long.MinValue marks
                                 // a missing field, which is shown as blank. For example,
@@ -295,7 +295,7 @@ namespace Q7_Trade
                                 myData.BeginningBalance = beginningBalance != long.MinValue ? (beginningBalance / 1000000m).ToString("N") : "";
                                 myData.PreCredit = preCredit != long.MinValue ? (preCredit / 1000000m).ToString("N") : "";
                                 myData.PreMortgage = preMortgage != long.MinValue ? (preMortgage / 1000000m).ToString("N") : "";
-                                myData.Mortgage = mortgate != long.MinValue ? (mortgate / 1000000m).ToString("N") : "";
+                                myData.Mortgage = mortgage != long.MinValue ? (mortgage / 1000000m).ToString("N") : "";
                                 myData.Deposit = deposit != long.MinValue ? (deposit / 1000000m).ToString("N") : "";
                                 myData.Withdraw = withdraw != long.MinValue ? (withdraw / 1000000m).ToString("N") : "";
                                 myData.EndingBalance = endingBalance != long.MinValue ? (endingBalance / 1000000m).ToString("N") : "";
@@ -310,7 +310,7 @@ namespace Q7_Trade
                                 myData.ExcessEquity = excessEquity != long.MinValue ? (excessEquity / 1000000m).ToString("N") : "";
                                 myData.ReserveBalance = reserveBalance != long.MinValue ? (reserveBalance / 1000000m).ToString("N") : "";
                                 myData.WithdrawQuota = drawQuota != long.MinValue ? (drawQuota / 1000000m).ToString("N") : "";
-                                myData.PreMargin = usedMargin != long.MinValue ? (usedMargin / 1000000m).ToString("N") : "";
+                                myData.PreMargin = preMargin != long.MinValue ? (preMargin / 1000000m).ToString("N") : "";
                             }
                         }
                     }
