@@ -113,7 +113,6 @@ namespace Q7_Trade
             try
             {
                 string selAccount = comboAccount.SelectedValue as string;
-                var selectedItemTrade = comboAccount.SelectedItem as AccountData;
 
                 if (selAccount != null && accountMap.ContainsKey(selAccount))
                 {
@@ -584,7 +583,6 @@ namespace Q7_Trade
                 for (int i = 0; i < reports.Count; i++)
                 {
                     string reportID = reports.GetReportID(i);
-                    string orderID = reportID.Split('-')[0];
                     var report = new RPTExecutionReport();
                     int ret = TradeAPI.GetReportData((int)REPORT_TYPE.REPORT_TYPE_EXECUTION_REPORT, reportID, report);
                     if (ret == 1)
@@ -873,8 +871,7 @@ namespace Q7_Trade
                         pl = qty * ((decimal)avgPrice - price) / 10000000000.0m;
                     }
 
-                    string strExchangeRate = "";
-                    string ret = QuoteAPI.GetCurrencyExchangeRate(data.Currency + "/" + strExchangeRate);
+                    string ret = QuoteAPI.GetCurrencyExchangeRate(data.Currency + "/");
                     if (ret != "" && decimal.Parse(ret) > 0)
                     {
                         decimal temp = 0;
