@@ -291,25 +291,25 @@ namespace Q7_Trade
                                 // a missing field, which is shown as blank. For example,
                                 // 1234500000 becomes 1234.5 and is shown with group separators,
                                 // such as 1,234.50 in common cultures.
-                                myData.BeginningBalance = beginningBalance != long.MinValue ? (beginningBalance / 1000000m).ToString("N") : "";
-                                myData.PreCredit = preCredit != long.MinValue ? (preCredit / 1000000m).ToString("N") : "";
-                                myData.PreMortgage = preMortgage != long.MinValue ? (preMortgage / 1000000m).ToString("N") : "";
-                                myData.Mortgage = mortgage != long.MinValue ? (mortgage / 1000000m).ToString("N") : "";
-                                myData.Deposit = deposit != long.MinValue ? (deposit / 1000000m).ToString("N") : "";
-                                myData.Withdraw = withdraw != long.MinValue ? (withdraw / 1000000m).ToString("N") : "";
-                                myData.EndingBalance = endingBalance != long.MinValue ? (endingBalance / 1000000m).ToString("N") : "";
-                                myData.GrossPL = grossPL != long.MinValue ? (grossPL / 1000000m).ToString("N") : "";
-                                myData.GrossOptionPL = grossOptionPL != long.MinValue ? (grossOptionPL / 1000000m).ToString("N") : "";
-                                myData.Commission = commission != long.MinValue ? (commission / 1000000m).ToString("N") : "";
-                                myData.CurrMargin = currMargin != long.MinValue ? (currMargin / 1000000m).ToString("N") : "";
-                                myData.FrozenMargin = frozenMargin != long.MinValue ? (frozenMargin / 1000000m).ToString("N") : "";
-                                myData.FrozenCommission = frozenCommission != long.MinValue ? (frozenCommission / 1000000m).ToString("N") : "";
-                                myData.FrozenCash = frozenCash != long.MinValue ? (frozenCash / 1000000m).ToString("N") : "";
-                                myData.Credit = credit != long.MinValue ? (credit / 1000000m).ToString("N") : "";
-                                myData.ExcessEquity = excessEquity != long.MinValue ? (excessEquity / 1000000m).ToString("N") : "";
-                                myData.ReserveBalance = reserveBalance != long.MinValue ? (reserveBalance / 1000000m).ToString("N") : "";
-                                myData.WithdrawQuota = drawQuota != long.MinValue ? (drawQuota / 1000000m).ToString("N") : "";
-                                myData.PreMargin = preMargin != long.MinValue ? (preMargin / 1000000m).ToString("N") : "";
+                                myData.BeginningBalance = beginningBalance != long.MinValue ? (beginningBalance / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.PreCredit = preCredit != long.MinValue ? (preCredit / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.PreMortgage = preMortgage != long.MinValue ? (preMortgage / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.Mortgage = mortgage != long.MinValue ? (mortgage / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.Deposit = deposit != long.MinValue ? (deposit / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.Withdraw = withdraw != long.MinValue ? (withdraw / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.EndingBalance = endingBalance != long.MinValue ? (endingBalance / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.GrossPL = grossPL != long.MinValue ? (grossPL / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.GrossOptionPL = grossOptionPL != long.MinValue ? (grossOptionPL / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.Commission = commission != long.MinValue ? (commission / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.CurrMargin = currMargin != long.MinValue ? (currMargin / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.FrozenMargin = frozenMargin != long.MinValue ? (frozenMargin / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.FrozenCommission = frozenCommission != long.MinValue ? (frozenCommission / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.FrozenCash = frozenCash != long.MinValue ? (frozenCash / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.Credit = credit != long.MinValue ? (credit / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.ExcessEquity = excessEquity != long.MinValue ? (excessEquity / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.ReserveBalance = reserveBalance != long.MinValue ? (reserveBalance / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.WithdrawQuota = drawQuota != long.MinValue ? (drawQuota / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
+                                myData.PreMargin = preMargin != long.MinValue ? (preMargin / (decimal)Defines.MARGIN_FACTOR).ToString("N") : "";
                             }
                         }
                     }
@@ -375,13 +375,13 @@ namespace Q7_Trade
                                     pos.AvgPrice != Int64.MinValue ? QuasaVan.Util.ConvertToDisplay(symbol, pos.AvgPrice) : "",
                                     pos.BuyAvgPrice != Int64.MinValue ? QuasaVan.Util.ConvertToDisplay(symbol, pos.BuyAvgPrice) : "",
                                     pos.SellAvgPrice != Int64.MinValue ? QuasaVan.Util.ConvertToDisplay(symbol, pos.SellAvgPrice) : "",
-                                    pos.UnrealizedPL != Int64.MinValue ? pos.UnrealizedPL / 10000000000 : Int64.MinValue,
+                                    pos.UnrealizedPL != Int64.MinValue ? pos.UnrealizedPL / Defines.PRICE_FACTOR : Int64.MinValue,
                                     pos.BrokerID,
                                     pos.Symbol,
                                     pos.CurrencyToSystem,
                                     pos.AccountName,
-                                    pos.UsedMargin != Int64.MinValue ? (pos.UsedMargin / 1000000).ToString("N") : "",
-                                    commission != Int64.MinValue ? ((decimal)commission / 1000000).ToString("N") : "",
+                                    pos.UsedMargin != Int64.MinValue ? (pos.UsedMargin / Defines.MARGIN_FACTOR).ToString("N") : "",
+                                    commission != Int64.MinValue ? ((decimal)commission / Defines.MARGIN_FACTOR).ToString("N") : "",
                                     pos.StrikePrice != Int64.MinValue ? QuasaVan.Util.ConvertToDisplay(symbol, pos.StrikePrice) : "",
                                     pos.CallPut,
                                     pos.SettlementPrice != Int64.MinValue ? QuasaVan.Util.ConvertToDisplay(symbol, pos.SettlementPrice) : "",
@@ -862,13 +862,13 @@ namespace Q7_Trade
                         // difference into plain units. For example, qty 2, price 105000000000 and
                         // avg 100000000000 give 2 * 5000000000 / 10000000000 = 1. A point value of
                         // 200 later makes that 200.
-                        pl = qty * ((decimal)price - avgPrice) / 10000000000.0m;
+                        pl = qty * ((decimal)price - avgPrice) / Defines.PRICE_FACTOR;
                     }
                     else
                     {
                         // For sell positions the sign is reversed, so a falling price gives a
                         // positive PL.
-                        pl = qty * ((decimal)avgPrice - price) / 10000000000.0m;
+                        pl = qty * ((decimal)avgPrice - price) / Defines.PRICE_FACTOR;
                     }
 
                     string ret = QuoteAPI.GetCurrencyExchangeRate(data.Currency + "/");

@@ -552,7 +552,7 @@ namespace Q7_Trade
                 mData.UpperLimitPrice = upper == long.MinValue ? "" : Util.ConvertToDisplay(symbol, upper);
                 mData.LowerLimitPrice = lower == long.MinValue ? "" : Util.ConvertToDisplay(symbol, lower);
                 if (last != long.MinValue)
-                    m_priceInterval = Util.GetPriceTickSize(symbol, last / 10000000000m);
+                    m_priceInterval = Util.GetPriceTickSize(symbol, last / (decimal)Defines.PRICE_FACTOR);
             }
             catch (Exception ex)
             {
@@ -979,7 +979,7 @@ namespace Q7_Trade
                     long newPrice = Util.ConvertToTrade(orderData.Symbol, textBox.Text);
                     // The tick is scaled by 1e10 into trade units. For example a 0.5 tick becomes
                     // 5,000,000,000, added once per step.
-                    long adjustedInterval = (long)(m_priceInterval * 10000000000m);
+                    long adjustedInterval = (long)(m_priceInterval * Defines.PRICE_FACTOR);
 
                     newPrice += diff * adjustedInterval;
 

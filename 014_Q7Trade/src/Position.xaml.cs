@@ -346,7 +346,7 @@ namespace Q7_Trade
                     // The tick size is put on the same integer scale as the trade price by
                     // multiplying by 10^10. For example, a tick size of 0.01 gives 100000000, and
                     // tick = 3 shifts the price by 300000000.
-                    long ilongTickSize = (long)(ticksize * 10000000000);
+                    long ilongTickSize = (long)(ticksize * Defines.PRICE_FACTOR);
                     if (side == 1) // bid - ticks
                     {
                         lastPrice -= (tick * ilongTickSize);
@@ -442,7 +442,7 @@ namespace Q7_Trade
                     NOP.TimeInForce = 1;
                     decimal ticksize = decimal.Parse(Util.GetInstrumentInfo(pdata.Symbol).TickSize);
                     long lastPrice = Util.ConvertToTrade(pdata.Symbol, pdata.TradingPrice);
-                    long ilongTickSize = (long)(ticksize * 10000000000);
+                    long ilongTickSize = (long)(ticksize * Defines.PRICE_FACTOR);
                     if (side == 1) // bid - ticks
                     {
                         // The same tick scaling by 10^10 applies here as in CloseStockPosition.
@@ -541,7 +541,7 @@ namespace Q7_Trade
                     NOP.TimeInForce = 1;
                     decimal ticksize = decimal.Parse(Util.GetInstrumentInfo(pdata.Symbol).TickSize);
                     long lastPrice = Util.ConvertToTrade(pdata.Symbol, pdata.TradingPrice);
-                    long ilongTickSize = (long)(ticksize * 10000000000);
+                    long ilongTickSize = (long)(ticksize * Defines.PRICE_FACTOR);
                     if (side == 1) // bid - ticks
                     {
                         // The same tick scaling by 10^10 applies here as in CloseStockPosition.
