@@ -163,22 +163,22 @@ namespace Q7_Trade
         /// </summary>
         private void SetComboBoxOneTabStop()
         {
-            ToggleButton tButtonPositionEffect = Common.FindVisualChild<ToggleButton>(ComboPositionEffect);
-            if (tButtonPositionEffect != null)
+            ToggleButton toggleButton = Common.FindVisualChild<ToggleButton>(ComboPositionEffect);
+            if (toggleButton != null)
             {
-                tButtonPositionEffect.IsTabStop = false;
+                toggleButton.IsTabStop = false;
             }
 
-            tButtonPositionEffect = Common.FindVisualChild<ToggleButton>(ComboOrderType);
-            if (tButtonPositionEffect != null)
+            toggleButton = Common.FindVisualChild<ToggleButton>(ComboOrderType);
+            if (toggleButton != null)
             {
-                tButtonPositionEffect.IsTabStop = false;
+                toggleButton.IsTabStop = false;
             }
 
-            tButtonPositionEffect = Common.FindVisualChild<ToggleButton>(ComboTimeInForce);
-            if (tButtonPositionEffect != null)
+            toggleButton = Common.FindVisualChild<ToggleButton>(ComboTimeInForce);
+            if (toggleButton != null)
             {
-                tButtonPositionEffect.IsTabStop = false;
+                toggleButton.IsTabStop = false;
             }
         }
 
