@@ -708,25 +708,25 @@ namespace Q7_Trade
                         {
                             // Util.ConvertToTrade changes the displayed text into the API's
                             // integer price; CalcTickPrice uses the same scale.
-                            long ProtobufPrice = Util.ConvertToTrade(orderData.Symbol, this.Text_Price.Text);
-                            Order.Price = ProtobufPrice.ToString();
+                            long tradePrice = Util.ConvertToTrade(orderData.Symbol, this.Text_Price.Text);
+                            Order.Price = tradePrice.ToString();
                         }
                         break;
                     case 3: //Stop
                         {
-                            long ProtobufStopPrice = Util.ConvertToTrade(orderData.Symbol, this.Text_StopPrice.Text);
+                            long tradeStopPrice = Util.ConvertToTrade(orderData.Symbol, this.Text_StopPrice.Text);
 
-                            Order.StopPrice = ProtobufStopPrice.ToString();
+                            Order.StopPrice = tradeStopPrice.ToString();
                             Order.Price = 0.ToString();
                         }
                         break;
                     case 4: //StopLimit
                         {
-                            long ProtobufStopPrice = Util.ConvertToTrade(orderData.Symbol, this.Text_StopPrice.Text);
-                            long ProtobufPrice = Util.ConvertToTrade(orderData.Symbol, this.Text_Price.Text);
+                            long tradeStopPrice = Util.ConvertToTrade(orderData.Symbol, this.Text_StopPrice.Text);
+                            long tradePrice = Util.ConvertToTrade(orderData.Symbol, this.Text_Price.Text);
 
-                            Order.StopPrice = ProtobufStopPrice.ToString();
-                            Order.Price = ProtobufPrice.ToString();
+                            Order.StopPrice = tradeStopPrice.ToString();
+                            Order.Price = tradePrice.ToString();
                         }
                         break;
                 }
