@@ -999,8 +999,6 @@ namespace Q7_Trade
                 return;
 
             SymbolLookupData symbol = Text_Contract.SelectedItem as SymbolLookupData;
-            string symbolID = symbol.ID;
-            string symbolName = symbol.Name;
 
             if (symbol.ID != null && symbol.ID != "")
             {
