@@ -303,14 +303,13 @@ namespace Q7_Trade
         private void CloseStockPosition(PositionData pdata, int qty, int side, int price_type, int tick)
         {
             string accCode = pdata.Account;
-            string strBackOff = pdata.Product;
             string strCompID = pdata.BrokerID;
 
             var NOP = new TCTradeWrapperAPILib.NOPStock();
             NOP.Symbol = pdata.Symbol;
             NOP.BrokerID = strCompID;
             NOP.Account = accCode;
-            NOP.OrderQty = Convert.ToInt32(qty);
+            NOP.OrderQty = qty;
             NOP.Strategy = Func.GetAppProperty("CancelPositionStrategy", "").ToString();
             NOP.UserKey1 = Member.MemberID;
             NOP.UserKey2 = NOP.UserKey2 = Func.GetResource("App.Name").ToString();
@@ -406,14 +405,13 @@ namespace Q7_Trade
         private void CloseFuturePosition(PositionData pdata, int qty, int side, int price_type, int tick)
         {
             string accCode = pdata.Account;
-            string strBackOff = pdata.Product;
             string strCompID = pdata.BrokerID;
 
             var NOP = new TCTradeWrapperAPILib.NOPFuture();
             NOP.Symbol = pdata.Symbol;
             NOP.BrokerID = strCompID;
             NOP.Account = accCode;
-            NOP.OrderQty = Convert.ToInt32(qty);
+            NOP.OrderQty = qty;
             NOP.Strategy = Func.GetAppProperty("CancelPositionStrategy", "").ToString();
             NOP.UserKey1 = Member.MemberID;
             NOP.UserKey2 = NOP.UserKey2 = Func.GetResource("App.Name").ToString();
@@ -505,14 +503,13 @@ namespace Q7_Trade
         private void CloseOptionPosition(PositionData pdata, int qty, int side, int price_type, int tick)
         {
             string accCode = pdata.Account;
-            string strBackOff = pdata.Product;
             string strCompID = pdata.BrokerID;
 
             var NOP = new TCTradeWrapperAPILib.NOPOption();
             NOP.Symbol = pdata.Symbol;
             NOP.BrokerID = strCompID;
             NOP.Account = accCode;
-            NOP.OrderQty = Convert.ToInt32(qty);
+            NOP.OrderQty = qty;
             NOP.Strategy = Func.GetAppProperty("CancelPositionStrategy", "").ToString();
             NOP.UserKey1 = Member.MemberID;
             NOP.UserKey2 = NOP.UserKey2 = Func.GetResource("App.Name").ToString();
