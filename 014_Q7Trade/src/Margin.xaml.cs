@@ -394,13 +394,13 @@ namespace Q7_Trade
             try
             {
                 //1. 고정 컬럼 셋팅
-                string frozenColunmCount = Func.GetAppCommonProperty("KeyTrader.Margin.FrozenColumn", "").ToString();
+                string frozenColumnCount = Func.GetAppCommonProperty("KeyTrader.Margin.FrozenColumn", "").ToString();
 
-                if (frozenColunmCount != "")
+                if (frozenColumnCount != "")
                 {
                     // A non-numeric stored value throws here, and the visibility and order
                     // restores below are then skipped.
-                    this.myDataGrid.FrozenColumnCount = Convert.ToInt16(frozenColunmCount);
+                    this.myDataGrid.FrozenColumnCount = Convert.ToInt16(frozenColumnCount);
                 }
 
                 string compType = this.Tag != null && this.Tag.ToString() != "" ? "." + this.Tag.ToString() : ""; //XAML과 Child XAML 구분을 위.
