@@ -237,8 +237,8 @@ namespace Q7_Trade
                 view.Filter = new Predicate<object>(
                     item =>
                     {
-                        ReportData reporData = item as ReportData;
-                        if (reporData != null)
+                        ReportData reportData = item as ReportData;
+                        if (reportData != null)
                         {
                             bool isTrue = false;
 
@@ -254,14 +254,14 @@ namespace Q7_Trade
                                 // Pending means a live order with quantity still open (LeavesQty >
                                 // 0). Filled uses the same states but needs CumQty > 0, so a
                                 // partial fill shows in both lists.
-                                if (reporData.ExecType == (int)ExecType.New ||
-                                    reporData.ExecType == (int)ExecType.PendingNew ||
-                                    reporData.ExecType == (int)ExecType.Trade ||
-                                    reporData.ExecType == (int)ExecType.PartialFill ||
-                                    reporData.ExecType == (int)ExecType.PendingCancel ||
-                                    reporData.ExecType == (int)ExecType.PendingReplace)
+                                if (reportData.ExecType == (int)ExecType.New ||
+                                    reportData.ExecType == (int)ExecType.PendingNew ||
+                                    reportData.ExecType == (int)ExecType.Trade ||
+                                    reportData.ExecType == (int)ExecType.PartialFill ||
+                                    reportData.ExecType == (int)ExecType.PendingCancel ||
+                                    reportData.ExecType == (int)ExecType.PendingReplace)
                                 {
-                                    if (reporData.LeavesQty > 0)
+                                    if (reportData.LeavesQty > 0)
                                     {
                                         isTrue = true;
                                     }
@@ -271,14 +271,14 @@ namespace Q7_Trade
                             // 成交
                             if (listType == "2")
                             {
-                                if (reporData.ExecType == (int)ExecType.New ||
-                                    reporData.ExecType == (int)ExecType.PendingNew ||
-                                    reporData.ExecType == (int)ExecType.Trade ||
-                                    reporData.ExecType == (int)ExecType.PartialFill ||
-                                    reporData.ExecType == (int)ExecType.PendingCancel ||
-                                    reporData.ExecType == (int)ExecType.PendingReplace)
+                                if (reportData.ExecType == (int)ExecType.New ||
+                                    reportData.ExecType == (int)ExecType.PendingNew ||
+                                    reportData.ExecType == (int)ExecType.Trade ||
+                                    reportData.ExecType == (int)ExecType.PartialFill ||
+                                    reportData.ExecType == (int)ExecType.PendingCancel ||
+                                    reportData.ExecType == (int)ExecType.PendingReplace)
                                 {
-                                    if (reporData.CumQty > 0)
+                                    if (reportData.CumQty > 0)
                                     {
                                         isTrue = true;
                                     }
@@ -288,14 +288,14 @@ namespace Q7_Trade
                             // 失敗
                             if (listType == "3")
                             {
-                                if (reporData.ExecType == (int)ExecType.Rejected || reporData.ExecType == (int)ExecType.Expired || reporData.ExecType == (int)ExecType.PendingReject)
+                                if (reportData.ExecType == (int)ExecType.Rejected || reportData.ExecType == (int)ExecType.Expired || reportData.ExecType == (int)ExecType.PendingReject)
                                 {
                                     isTrue = true;
                                 }
                             }
 
                             // 僅顯示目前選取的帳號
-                            if (reporData.Account != AccountManager.strSelectedAccount)
+                            if (reportData.Account != AccountManager.strSelectedAccount)
                             {
                                 isTrue = false;
                             }
@@ -469,8 +469,8 @@ namespace Q7_Trade
 
         private void myDataGrid_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            DataGrid data = sender as DataGrid;
-            if (data != null)
+            DataGrid grid = sender as DataGrid;
+            if (grid != null)
             {
                 // Item 0 toggles between freeze and release, so its caption follows the current
                 // frozen state each time the menu opens.
