@@ -27,7 +27,7 @@ public class ReportData : INotifyPropertyChanged
             do
             {
                 newHandler = prevHandler;
-                PropertyChangedEventHandler newToAdd = (PropertyChangedEventHandler)Delegate.Combine((Delegate)newHandler, value);
+                PropertyChangedEventHandler newToAdd = (PropertyChangedEventHandler)Delegate.Combine(newHandler, value);
                 prevHandler = Interlocked.CompareExchange(ref bd, newToAdd, newHandler);
             }
             while (prevHandler != newHandler);
@@ -40,7 +40,7 @@ public class ReportData : INotifyPropertyChanged
             {
                 newHandler = prevHandler;
                 // Same retry loop as add, so a concurrent add or remove is never lost.
-                PropertyChangedEventHandler newToRemove = (PropertyChangedEventHandler)Delegate.Remove((Delegate)newHandler, value);
+                PropertyChangedEventHandler newToRemove = (PropertyChangedEventHandler)Delegate.Remove(newHandler, value);
                 prevHandler = Interlocked.CompareExchange(ref bd, newToRemove, newHandler);
             }
             while (prevHandler != newHandler);
