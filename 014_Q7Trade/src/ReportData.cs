@@ -13,7 +13,7 @@ public class ReportData : INotifyPropertyChanged
     /// Backing delegate for PropertyChanged; the add and remove accessors change it only through
     /// compare-exchange.
     /// </summary>
-    private PropertyChangedEventHandler bd; //實作PropertyChangedEventHandler事件
+    private PropertyChangedEventHandler propertyChanged; //實作PropertyChangedEventHandler事件
 
     #region PropertyChanged Event
     public event PropertyChangedEventHandler PropertyChanged
@@ -21,27 +21,27 @@ public class ReportData : INotifyPropertyChanged
         add
         {
             // Lock-free subscribe: build the combined delegate from a snapshot and swap it in only
-            // if bd still equals that snapshot, otherwise retry with the newer value.
-            PropertyChangedEventHandler prevHandler = bd;
+            // if propertyChanged still equals that snapshot, otherwise retry with the newer value.
+            PropertyChangedEventHandler prevHandler = propertyChanged;
             PropertyChangedEventHandler newHandler;
             do
             {
                 newHandler = prevHandler;
                 PropertyChangedEventHandler newToAdd = (PropertyChangedEventHandler)Delegate.Combine(newHandler, value);
-                prevHandler = Interlocked.CompareExchange(ref bd, newToAdd, newHandler);
+                prevHandler = Interlocked.CompareExchange(ref propertyChanged, newToAdd, newHandler);
             }
             while (prevHandler != newHandler);
         }
         remove
         {
-            PropertyChangedEventHandler prevHandler = bd;
+            PropertyChangedEventHandler prevHandler = propertyChanged;
             PropertyChangedEventHandler newHandler;
             do
             {
                 newHandler = prevHandler;
                 // Same retry loop as add, so a concurrent add or remove is never lost.
                 PropertyChangedEventHandler newToRemove = (PropertyChangedEventHandler)Delegate.Remove(newHandler, value);
-                prevHandler = Interlocked.CompareExchange(ref bd, newToRemove, newHandler);
+                prevHandler = Interlocked.CompareExchange(ref propertyChanged, newToRemove, newHandler);
             }
             while (prevHandler != newHandler);
         }
@@ -53,9 +53,9 @@ public class ReportData : INotifyPropertyChanged
     protected void Notify(string propName)
     {
         // Raises the event only when at least one handler is attached.
-        if (bd != null)
+        if (propertyChanged != null)
         {
-            bd(this, new PropertyChangedEventArgs(propName));
+            propertyChanged(this, new PropertyChangedEventArgs(propName));
         }
     }
     #endregion	//PropertyChanged Event
@@ -179,8 +179,8 @@ public class ReportData : INotifyPropertyChanged
 
         // If C13 parses to one of these values the button is disabled. For example, "8" disables
         // it and "2" enables it.
-        int[] arr1 = new int[] { 3, 5, 7, 8, 10, 12 };
-        if (arr1.Contains(int.Parse(_C13)))
+        int[] notCancellable = new int[] { 3, 5, 7, 8, 10, 12 };
+        if (notCancellable.Contains(int.Parse(_C13)))
             _BtnEnable = false;
         else
             _BtnEnable = true;
