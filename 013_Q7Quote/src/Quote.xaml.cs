@@ -1208,14 +1208,14 @@ namespace Q7_Quote
                         DefaultSymbolClassType = string.Format("{0},{1},{2},,", m_strClassification, m_strCombo2Selected, m_strCombo3Selected);
                         Func.SetAppCommonProperty("KeyTrader.Quote.DefaultSymbolClassType", DefaultSymbolClassType);
 
-                        string watchlist = QuoteAPI.GetSymbolClassifications(m_strClassification, m_strCombo2Selected, m_strCombo3Selected, "", "");
+                        string classifications = QuoteAPI.GetSymbolClassifications(m_strClassification, m_strCombo2Selected, m_strCombo3Selected, "", "");
 
                         // A result starting with "TC." is a list of symbols in the form
                         // "symbol,name|symbol,name" rather than a further level of categories. It
                         // fills the grid, and the deeper combo boxes are hidden.
-                        if (watchlist.StartsWith("TC."))
+                        if (classifications.StartsWith("TC."))
                         {
-                            ShowSymbols(watchlist);
+                            ShowSymbols(classifications);
 
                             this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
                             {
@@ -1257,11 +1257,11 @@ namespace Q7_Quote
                         DefaultSymbolClassType = string.Format("{0},{1},{2},{3},", m_strClassification , m_strCombo2Selected, m_strCombo3Selected, m_strCombo4Selected);
                         Func.SetAppCommonProperty("KeyTrader.Quote.DefaultSymbolClassType", DefaultSymbolClassType);
 
-                        string watchlist = QuoteAPI.GetSymbolClassifications(m_strClassification, m_strCombo2Selected, m_strCombo3Selected, m_strCombo4Selected, "");
+                        string classifications = QuoteAPI.GetSymbolClassifications(m_strClassification, m_strCombo2Selected, m_strCombo3Selected, m_strCombo4Selected, "");
 
-                        if (watchlist.StartsWith("TC."))
+                        if (classifications.StartsWith("TC."))
                         {
-                            ShowSymbols(watchlist);
+                            ShowSymbols(classifications);
 
                             this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
                             {
@@ -1301,13 +1301,13 @@ namespace Q7_Quote
                         DefaultSymbolClassType = string.Format("{0},{1},{2},{3},{4}", m_strClassification, m_strCombo2Selected, m_strCombo3Selected, m_strCombo4Selected, m_strCombo5Selected);
                         Func.SetAppCommonProperty("KeyTrader.Quote.DefaultSymbolClassType", DefaultSymbolClassType);
 
-                        string watchlist = QuoteAPI.GetSymbolClassifications(m_strClassification, m_strCombo2Selected, m_strCombo3Selected, m_strCombo4Selected, m_strCombo5Selected);
+                        string classifications = QuoteAPI.GetSymbolClassifications(m_strClassification, m_strCombo2Selected, m_strCombo3Selected, m_strCombo4Selected, m_strCombo5Selected);
                         //市場區別/市場分組，市場別，市場分組一，市場分組二，市場分組三，回傳值：商品群列表
-                        if (watchlist.StartsWith("TC."))
+                        if (classifications.StartsWith("TC."))
                         {
                             // Loading the grid here runs on a new MTA thread. ShowSymbols itself
                             // marshals the grid changes onto the dispatcher.
-                            System.Threading.Thread thread = new System.Threading.Thread(() => ShowSymbols(watchlist));
+                            System.Threading.Thread thread = new System.Threading.Thread(() => ShowSymbols(classifications));
                             thread.SetApartmentState(System.Threading.ApartmentState.MTA);
                             thread.Start();
                         }
