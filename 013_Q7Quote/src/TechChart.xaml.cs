@@ -17,7 +17,7 @@ namespace Q7_Quote
 {
    public partial class TechChart : UserControl
    {
-      UserControl4 uc1 = null;
+      UserControl4 chart = null;
       public TechChart()
       {
          InitializeComponent();
@@ -31,11 +31,11 @@ namespace Q7_Quote
          {
             // Loaded can fire again after the control is re-added to the tree, so the guard keeps
             // a single chart child.
-            if (uc1 == null)
+            if (chart == null)
             {
-               uc1 = new UserControl4("I4_ChangeSymbol");
-               uc1.Tag = "1";
-               grid.Children.Add(uc1);
+               chart = new UserControl4("I4_ChangeSymbol");
+               chart.Tag = "1";
+               grid.Children.Add(chart);
             }
          }
          catch (Exception ex)
