@@ -245,15 +245,15 @@ namespace NorbeNor
                 }
 
 
-                OMQReply strReply = Utility.FromJson<OMQReply>(strReceiveData);
+                OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
 
-                if (strReply.Success == "OK")
+                if (reply.Success == "OK")
                 {
                     // Session key and subscribe port must be stored before the queries below,
                     // because those requests send this system's stored key.
-                    _subscribePort = strReply.SubPort;
-                    _sessionKey = strReply.SessionKey;
-                    dictSessionKey[SystemName] = strReply.SessionKey;
+                    _subscribePort = reply.SubPort;
+                    _sessionKey = reply.SessionKey;
+                    dictSessionKey[SystemName] = reply.SessionKey;
                     // Accounts must load before reports are restored. API_OnReportReset raises
                     // only orders whose Account is already in this system's account map.
                     QueryAccount(SystemName);
@@ -265,7 +265,7 @@ namespace NorbeNor
                     dictSubscriber.Add(SystemName, subscriber);
                     // An empty prefix subscribes to every message the gateway publishes.
                     subscriber.Subscribe("");
-                    subscriber.Connect(_connectIP + ":" + strReply.SubPort);
+                    subscriber.Connect(_connectIP + ":" + reply.SubPort);
 
 
                     Thread subThread = new Thread(delegate ()
