@@ -576,9 +576,7 @@ namespace NorbeNor
                 OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
                 _logger.Info(s.Success);
 
-                int result = 0;
-                int.TryParse(s.Success, out result);
-                nErrCode = result;
+                int.TryParse(s.Success, out nErrCode);
             }
             catch (Exception ex)
             {
@@ -616,7 +614,7 @@ namespace NorbeNor
                 oMQRequest.SessionKey = GetSessionKey(SystemName);
                 oMQRequest.Param.ReportID = reportID;
 
-                OMQReply s = Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
+                Utility.FromJson<OMQReply>(SendAndReceive(priradorSys, oMQRequest));
 
                 _logger.Info("End");
             }
@@ -725,11 +723,10 @@ namespace NorbeNor
                 _logger.Info(strData);
                 if (!string.IsNullOrEmpty(strData))
                 {
-                    string s = strData;
-                    OMQReply subReply = null;
+                    OMQReply reply = null;
                     try
                     {
-                        subReply = Utility.FromJson<OMQReply>(s);
+                        reply = Utility.FromJson<OMQReply>(strData);
                     }
                     catch (Exception)
                     {
@@ -737,7 +734,6 @@ namespace NorbeNor
                         // them.
                         continue;
                     }
-                    var reply = subReply;
 
                     if (reply.DataType == "EXECUTIONREPORT")
                     {
