@@ -869,12 +869,12 @@ namespace TechLine.Container
                             // When the scale returns NaN, the raw mouse Y is used; otherwise the
                             // header offset is added back to get the container's coordinates.
                             y = double.IsNaN(y) ? position.Y : (y + this.mainControl.TC_ShiftHeader);
-                            scale.DrawInfo(y - this.mainControl.TC_ShiftHeader, ref techValue, (TagItem)null, false);
+                            scale.DrawInfo(y - this.mainControl.TC_ShiftHeader, ref techValue, null, false);
                             this.ttH.Y = y;
                         }
                         else
                         {
-                            scale.DrawInfo(position.Y - this.mainControl.TC_ShiftHeader, (TagItem)null, false);
+                            scale.DrawInfo(position.Y - this.mainControl.TC_ShiftHeader, null, false);
                         }
                     }
                     Func.SendMessage(this, Define.MessageType.Command, position.X, "DAYTRENDMOUSEMOVE");

@@ -60,7 +60,7 @@ namespace TechLine.Controller
 
 					long dynamicPage = 86400L;
 					//20180118 for check May data lose bug
-					long tvein = nLength > 0 ? (long)oriList.Last().todayVolume : 0;
+					long tvein = nLength > 0 ? oriList.Last().todayVolume : 0;
 					while (ndx < Techanical.ItemCount)
 					{
 						// Stops loading once oriList holds more than 86400 bars.

@@ -77,7 +77,7 @@ namespace TechLine.Controller
 
                             // Field 0 is the date key. It is used both as the integer date and as
                             // the string key into mapSpecificOCT.
-                            string myDate = (string)tempData[0];
+                            string myDate = tempData[0];
                             Int32.TryParse(myDate, out pSymbol.utcDate);
                             // The per-date session lists are rebuilt only when the date changes,
                             // so rows are expected to arrive grouped by date.
@@ -88,7 +88,7 @@ namespace TechLine.Controller
                                 dateCurrent = myDate;
                                 if (mapSpecificOCT.ContainsKey(myDate) == true)
                                 {
-                                    string[] OCTs = (string[])mapSpecificOCT[myDate];
+                                    string[] OCTs = mapSpecificOCT[myDate];
                                     if (OCTs != null && OCTs.Length > 1)
                                     {
                                         // mapSpecificOCT values alternate open and close times as

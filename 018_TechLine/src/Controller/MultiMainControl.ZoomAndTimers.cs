@@ -706,7 +706,7 @@ namespace TechLine.Controller
                     while (m_qQuoteAPIJobUnsub.Count > 0)
                     {
                         QuoteAPIJob qao = m_qQuoteAPIJobUnsub.Dequeue();
-                        DataParameters dataParamsEx = qao.DataParameters as DataParameters;
+                        DataParameters dataParamsEx = qao.DataParameters;
                         string ret = QuoteAPI.UnsubQuote(qao.DataType, qao.DataParameters);
                         SystemLogger(LogStatus.Debug, this, string.Format("[DoQuoteAPIJob][QuoteAPI.UnsubQuote] DataType:{0} DataParameters:{1},{2},{3},{4}"
                                                                       , qao.DataType
@@ -724,7 +724,7 @@ namespace TechLine.Controller
                         m_bQuoteAPIRecovering = true;
 
                         QuoteAPIJob qao = m_qQuoteAPIJob.Dequeue();
-                        DataParameters dataParamsEx = qao.DataParameters as DataParameters;
+                        DataParameters dataParamsEx = qao.DataParameters;
                         String now = qao.DataType.ToString() + "," + dataParamsEx.Symbol + "," + dataParamsEx.StartTime + "," + dataParamsEx.EndTime;
                         // The key is "DataType,Symbol,StartTime,EndTime", for example
                         // "4,TC.F.TWF.X,0930,1330", and it is reset to 0 before SubQuote is sent.

@@ -433,10 +433,10 @@ namespace TechLine.Components.Base
                     infoItem.MaxWidth = Item_Canvas.ActualWidth - 2;
                 }
 
-                ((MultiMainControl)mainCtrl).TC_SetGlobalBinding(infoItem.Bvalue, Border.BackgroundProperty, GlobalSettingKey.ChartFontColor);
-                if (((MultiMainControl)mainCtrl).TC_ContainerType != 2 || ((MultiMainControl)mainCtrl).TC_isNormalType)
+                mainCtrl.TC_SetGlobalBinding(infoItem.Bvalue, Border.BackgroundProperty, GlobalSettingKey.ChartFontColor);
+                if (mainCtrl.TC_ContainerType != 2 || mainCtrl.TC_isNormalType)
                 {
-                    ((MultiMainControl)mainCtrl).TC_SetGlobalBinding(infoItem.text_value, TextBlock.ForegroundProperty, GlobalSettingKey.ChartBackground);
+                    mainCtrl.TC_SetGlobalBinding(infoItem.text_value, TextBlock.ForegroundProperty, GlobalSettingKey.ChartBackground);
                 }
                 else
                 {
