@@ -100,10 +100,10 @@ namespace TechApp
             
             // The background thread drains the key queue until TC_Clear or the next
             // setMainControl stops it.
-            System.Threading.Thread thdCheckServerOnline = new System.Threading.Thread(new System.Threading.ThreadStart(changeScrollView));
-            thdCheckServerOnline.IsBackground = true;
-            workerThread = thdCheckServerOnline;
-            thdCheckServerOnline.Start();
+            System.Threading.Thread scrollThread = new System.Threading.Thread(new System.Threading.ThreadStart(changeScrollView));
+            scrollThread.IsBackground = true;
+            workerThread = scrollThread;
+            scrollThread.Start();
                        
         }
 
