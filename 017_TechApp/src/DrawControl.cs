@@ -226,9 +226,9 @@ namespace TechApp
                     // line class.
                     if (type == null) { return; }
 
-                    var fun = Activator.CreateInstance(type) as BaseDrawLine;
-                    if (fun != null)
-                        drawControl.TC_AddLineClass(isel, fun);
+                    var lineClass = Activator.CreateInstance(type) as BaseDrawLine;
+                    if (lineClass != null)
+                        drawControl.TC_AddLineClass(isel, lineClass);
                 }
             }
         }
