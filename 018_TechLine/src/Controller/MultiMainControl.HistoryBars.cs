@@ -60,7 +60,7 @@ namespace TechLine.Controller
 
 					long dynamicPage = 86400L;
 					//20180118 for check May data lose bug
-					long tvein = nLength > 0 ? oriList.Last().todayVolume : 0;
+					long todayVolume = nLength > 0 ? oriList.Last().todayVolume : 0;
 					while (ndx < Techanical.ItemCount)
 					{
 						// Stops loading once oriList holds more than 86400 bars.
@@ -218,14 +218,14 @@ namespace TechLine.Controller
 										//20180110 for judge when new day to count todayVolume
 										if (oriList.Count > 0 && mins.utcDate == oriList.Last().utcDate)
 										{
-											tvein += mins.Volume;
+											todayVolume += mins.Volume;
 										}
 										else
 										{
-											tvein = mins.Volume;
+											todayVolume = mins.Volume;
 										}
 
-										mins.todayVolume = tvein;
+										mins.todayVolume = todayVolume;
 
 										mins.UnchVolume = int.Parse(lineString[7]);   //委賣 hmm old means UTV
 										mins.ImpVol = long.Parse(lineString[8]);
@@ -252,7 +252,7 @@ namespace TechLine.Controller
 							}//for (int arrayIdx = 0;
 
 							//20180118 for check May data lose bug
-							if (tvein > 0 && oriList.Count > 0 && oriList.Last().Volume < 1)
+							if (todayVolume > 0 && oriList.Count > 0 && oriList.Last().Volume < 1)
 							{
 								oriList.RemoveAt(oriList.Count - 1);
 							}
