@@ -738,8 +738,8 @@ namespace TechLine.Controller
                                         // catch.
                                         int openTime = int.Parse(time[i].Substring(0, 2)) * 10000 + int.Parse(time[i].Substring(2)) * 100;
                                         m_iOpenTimeSpe2.Add(openTime);
-                                        int closetie = int.Parse(time[i + 1].Substring(0, 2)) * 10000 + int.Parse(time[i + 1].Substring(2)) * 100;
-                                        m_iCloseTimeSpe2.Add(closetie);
+                                        int closingTime = int.Parse(time[i + 1].Substring(0, 2)) * 10000 + int.Parse(time[i + 1].Substring(2)) * 100;
+                                        m_iCloseTimeSpe2.Add(closingTime);
                                     }
                                 }
                             }
