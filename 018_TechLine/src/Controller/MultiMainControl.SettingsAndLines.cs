@@ -859,11 +859,11 @@ namespace TechLine.Controller
                 return;
             }
 
-            MenuItem Mymi = new MenuItem();
-            Mymi.Header = I4Framework.Func.GetResource("TechLine.Control.DeleteLine", "DeleteLine").ToString();
-            Mymi.Click += new RoutedEventHandler(this.MI_Click);
+            MenuItem menuItem = new MenuItem();
+            menuItem.Header = I4Framework.Func.GetResource("TechLine.Control.DeleteLine", "DeleteLine").ToString();
+            menuItem.Click += new RoutedEventHandler(this.MI_Click);
             can.ContextMenu = new ContextMenu();
-            can.ContextMenu.Items.Add(Mymi);
+            can.ContextMenu.Items.Add(menuItem);
             return;
         }
 
