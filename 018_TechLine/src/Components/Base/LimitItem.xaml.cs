@@ -146,7 +146,7 @@ namespace TechLine.Components.Base
         private BaseDrawLine drawLine;
         public MultiMainControl mainCtrl;
 
-        private static BaseProperty<Brush> m_darwLine;
+        private static BaseProperty<Brush> m_drawLineBrush;
 
         #endregion
 
@@ -186,16 +186,16 @@ namespace TechLine.Components.Base
 
             // The draw-line brush is static and fetched once for all lines. Transparent means
             // falling back to each control's own colour.
-            if (m_darwLine == null)
+            if (m_drawLineBrush == null)
             {
-                m_darwLine = mainCtrl.TC_getGlobalBinding(GlobalSettingType.BrushProperty,
+                m_drawLineBrush = mainCtrl.TC_getGlobalBinding(GlobalSettingType.BrushProperty,
                     GlobalSettingKey.DrawLineColor.ToString(), "Transparent") as BaseProperty<Brush>;
             }
 
             drawPath = new Path();
-            if (m_darwLine.Value != Brushes.Transparent)
+            if (m_drawLineBrush.Value != Brushes.Transparent)
             {
-                drawPath.Stroke = m_darwLine.Value;
+                drawPath.Stroke = m_drawLineBrush.Value;
             }
             else
             {
