@@ -209,7 +209,7 @@ namespace TechLine.Components
 
             if (list_k.Count > 0)
             {
-                double harf_barWidth = BarWidth / 2.0f;
+                double halfBarWidth = BarWidth / 2.0f;
                 int iStart = ViewBarIndex;
 
                 double x = -1, y = -1;
@@ -225,7 +225,7 @@ namespace TechLine.Components
 
                     // Each point sits at the centre of its bar slot. With BarWidth 8, slot 2 is at
                     // x = 20.
-                    x = j * BarWidth + harf_barWidth;
+                    x = j * BarWidth + halfBarWidth;
                     y = GetTechLineY(list_k[i], scale_unit);
 
                     if (j == 0)

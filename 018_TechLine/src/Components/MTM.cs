@@ -210,7 +210,7 @@ namespace TechLine.Components
                 return;
             }
 
-            double harf_barWidth = BarWidth / 2.0f;
+            double halfBarWidth = BarWidth / 2.0f;
             int iStart = ViewBarIndex;
 
             double x = -1, y = -1;
@@ -222,7 +222,7 @@ namespace TechLine.Components
                     break;
                 }
 
-                x = j * BarWidth + harf_barWidth;
+                x = j * BarWidth + halfBarWidth;
                 y = GetTechLineY(list_k[i], scale_unit);
 
                 if (j == 0)
