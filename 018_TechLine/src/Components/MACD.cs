@@ -184,9 +184,9 @@ namespace TechLine.Components
             this.m_ema1.Clear();
             this.m_ema2.Clear();
 
-            List<double> weigtedList = TechFunc.WeightedClose(this);
-            m_ema2 = TechFunc.EMA(avg_day2.Value, weigtedList);
-            m_ema1 = TechFunc.EMA(avg_day1.Value, weigtedList);
+            List<double> weightedList = TechFunc.WeightedClose(this);
+            m_ema2 = TechFunc.EMA(avg_day2.Value, weightedList);
+            m_ema1 = TechFunc.EMA(avg_day1.Value, weightedList);
 
             // The loop stops at the shortest of the bar count and both EMA lists, so list_avg1
             // never holds more entries than bars.

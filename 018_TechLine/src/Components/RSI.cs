@@ -270,10 +270,10 @@ namespace TechLine.Components
                 {
                     // Index of the rightmost visible bar. Example: ViewBarIndex 100 with 50
                     // visible bars gives 149.
-                    int barInedx = ViewBarIndex + idx -1;
-                    if (barInedx < list_k.Count)
+                    int barIndex = ViewBarIndex + idx -1;
+                    if (barIndex < list_k.Count)
                     {
-                        items.Add("value", this.TransValueFormat(list_k[barInedx]));
+                        items.Add("value", this.TransValueFormat(list_k[barIndex]));
                     }
                 }
                 else

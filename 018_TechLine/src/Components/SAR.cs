@@ -264,10 +264,10 @@ namespace TechLine.Components
             {
                  if (idx > 0)
                 {
-                    int barInedx = ViewBarIndex + idx - 1;
-                    if (barInedx < list_k.Count)
+                    int barIndex = ViewBarIndex + idx - 1;
+                    if (barIndex < list_k.Count)
                     {
-                        items.Add("value", this.TransValueFormat(list_k[barInedx]));
+                        items.Add("value", this.TransValueFormat(list_k[barIndex]));
                     }
                 }
                 else
