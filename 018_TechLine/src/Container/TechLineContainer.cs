@@ -24,7 +24,7 @@ namespace TechLine.Container
         public TechLineControlInterface techcontrol;
         public MainControlInterface mainControl;
         public DrawControlInterface drawControl;
-        private MultiMainControl pMaminCtrl;
+        private MultiMainControl pMainCtrl;
         public bool m_isLeftScale;
         private bool isDrop;
         public TranslateTransform ttH;
@@ -97,9 +97,9 @@ namespace TechLine.Container
                 else if (source[1].IndexOf(".") > 0)
                 {
                     str3 = source[1];
-                    if (this.pMaminCtrl.TC_mapTechIndex.ContainsKey(str + ":" + str3))
+                    if (this.pMainCtrl.TC_mapTechIndex.ContainsKey(str + ":" + str3))
                     {
-                        str2 = this.pMaminCtrl.TC_mapTechIndex[str + ":" + str3][1];
+                        str2 = this.pMainCtrl.TC_mapTechIndex[str + ":" + str3][1];
                     }
                     if (source.Length > 2)
                     {
@@ -117,9 +117,9 @@ namespace TechLine.Container
                 else
                 {
                     str3 = source[3];
-                    if (this.pMaminCtrl.TC_mapTechIndex.ContainsKey(str + ":" + str3))
+                    if (this.pMainCtrl.TC_mapTechIndex.ContainsKey(str + ":" + str3))
                     {
-                        str2 = this.pMaminCtrl.TC_mapTechIndex[str + ":" + str3][1];
+                        str2 = this.pMainCtrl.TC_mapTechIndex[str + ":" + str3][1];
                     }
                 }
                 // JALLERIA components are built only when the "TechApp_JALLERIA" permission reads "1".
@@ -261,7 +261,7 @@ namespace TechLine.Container
                             // header for date items and cannot be closed with its button. The
                             // panel is cleared first, so only one date strip ever shows.
                             if ((control is KBar)
-                                || ((this.techcontrol.iContainerType == 2) && !this.pMaminCtrl.TC_isNormalType)
+                                || ((this.techcontrol.iContainerType == 2) && !this.pMainCtrl.TC_isNormalType)
                             )
                             {
                                 container.btn_close.IsHitTestVisible = false;
@@ -280,7 +280,7 @@ namespace TechLine.Container
                             foreach (InfoItem item2 in list)
                             {
                                 if ((this.techcontrol.iContainerType == 0)
-                                    || this.pMaminCtrl.TC_isNormalType
+                                    || this.pMainCtrl.TC_isNormalType
                                 )
                                 {
                                     item2.SetTitleBinding(this.mainControl);
@@ -330,7 +330,7 @@ namespace TechLine.Container
                             }
                             control.TC_ScaleInterface = scale;
                         }
-                        if (this.pMaminCtrl.TC_isNormalType)
+                        if (this.pMainCtrl.TC_isNormalType)
                         {
                             control.TC_Container = 0;
                         }
@@ -378,7 +378,7 @@ namespace TechLine.Container
                                     this.foundation.TC_DrawTech();
                                 }
                                 if (this.isDrop && ((this.techcontrol.iContainerType == 0)
-                                    || this.pMaminCtrl.TC_isNormalType)
+                                    || this.pMainCtrl.TC_isNormalType)
                                 )
                                 {
                                     control.TC_ShowInfo(this.techcontrol.GetMouseIdx);
@@ -522,7 +522,7 @@ namespace TechLine.Container
         {
             this.mainControl = mCtrl;
             // This cast throws unless the main control is a MultiMainControl.
-            this.pMaminCtrl = (MultiMainControl)mCtrl;
+            this.pMainCtrl = (MultiMainControl)mCtrl;
             this.drawControl = dCtrl;
             this.techcontrol = tCtrl;
             this.customFileName = this.mainControl.TC_customFileName;
@@ -801,7 +801,7 @@ namespace TechLine.Container
             this.stackPanel_infoitem.Children.Clear();
             this.mainControl = null;
             this.drawControl = null;
-            this.pMaminCtrl = null;
+            this.pMainCtrl = null;
             this.techcontrol = null;
         }
 
@@ -855,15 +855,15 @@ namespace TechLine.Container
                         // The bar under the cursor is the screen X divided by the bar width, plus
                         // the first visible bar. For example, x=95 with width 10 and view index
                         // 200 gives bar 209.
-                        int index = ((int)(position.X / this.pMaminCtrl.TC_BarWidth)) + this.pMaminCtrl.TC_ViewBarIndex;
-                        if (this.pMaminCtrl.TC_DataList_All.Count > index)
+                        int index = ((int)(position.X / this.pMainCtrl.TC_BarWidth)) + this.pMainCtrl.TC_ViewBarIndex;
+                        if (this.pMainCtrl.TC_DataList_All.Count > index)
                         {
                             string techValue = "";
                             // Open and Close are divided by 1e10 here, since the data stores
                             // prices scaled by that factor.
                             double y = scale.GetYcoordinate(
-                                position.Y - this.mainControl.TC_ShiftHeader, this.pMaminCtrl.TC_DataList_All[index].Open / 1e10, 
-                                this.pMaminCtrl.TC_DataList_All[index].Close / 1e10, 
+                                position.Y - this.mainControl.TC_ShiftHeader, this.pMainCtrl.TC_DataList_All[index].Open / 1e10, 
+                                this.pMainCtrl.TC_DataList_All[index].Close / 1e10, 
                                 ref techValue
                             );
                             // When the scale returns NaN, the raw mouse Y is used; otherwise the
