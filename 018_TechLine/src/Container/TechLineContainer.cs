@@ -79,68 +79,68 @@ namespace TechLine.Container
             }
             try
             {
-                string str = source[0];
-                string str2 = "";
-                string str3 = "";
-                string str4 = "";
-                str2 = source[1];
+                string chartType = source[0];
+                string techName = "";
+                string className = "";
+                string techParams = "";
+                techName = source[1];
                 // Five fields put the class in field 3 and the settings in field 4, where the
                 // literal "null" means no settings. This is the layout that SaveStatus writes.
                 if (source.Length == 5)
                 {
-                    str3 = source[3];
+                    className = source[3];
                     if (source[4] != "null")
                     {
-                        str4 = source[4];
+                        techParams = source[4];
                     }
                 }
                 else if (source[1].IndexOf(".") > 0)
                 {
-                    str3 = source[1];
-                    if (this.pMainCtrl.TC_mapTechIndex.ContainsKey(str + ":" + str3))
+                    className = source[1];
+                    if (this.pMainCtrl.TC_mapTechIndex.ContainsKey(chartType + ":" + className))
                     {
-                        str2 = this.pMainCtrl.TC_mapTechIndex[str + ":" + str3][1];
+                        techName = this.pMainCtrl.TC_mapTechIndex[chartType + ":" + className][1];
                     }
                     if (source.Length > 2)
                     {
-                        str4 = source[2];
+                        techParams = source[2];
                     }
                 }
                 else if (source[2].IndexOf(".") > 0)
                 {
-                    str3 = source[2];
+                    className = source[2];
                     if (source.Length > 3)
                     {
-                        str4 = source[3];
+                        techParams = source[3];
                     }
                 }
                 else
                 {
-                    str3 = source[3];
-                    if (this.pMainCtrl.TC_mapTechIndex.ContainsKey(str + ":" + str3))
+                    className = source[3];
+                    if (this.pMainCtrl.TC_mapTechIndex.ContainsKey(chartType + ":" + className))
                     {
-                        str2 = this.pMainCtrl.TC_mapTechIndex[str + ":" + str3][1];
+                        techName = this.pMainCtrl.TC_mapTechIndex[chartType + ":" + className][1];
                     }
                 }
                 // JALLERIA components are built only when the "TechApp_JALLERIA" permission reads "1".
-                if ((str3.Contains("TechLine.Components.JALLERIA") && (MultiMainControl.GetPermission("TechApp_JALLERIA", "EnableTechAppJALLERIA") != "1")))
+                if ((className.Contains("TechLine.Components.JALLERIA") && (MultiMainControl.GetPermission("TechApp_JALLERIA", "EnableTechAppJALLERIA") != "1")))
                 {
                     return baseControl;
                 }
-                string[] strArray2 = str3.Split(new char[] { '.' });
+                string[] strArray2 = className.Split(new char[] { '.' });
                 Assembly assembly = null;
-                string str5 = str3;
+                string typeName = className;
                 // A backslash in the class marks an assembly that is loaded by file path under the
                 // app root. The type name is then the class with the path prefix cut off.
-                int index = str3.IndexOf(@"\");
+                int index = className.IndexOf(@"\");
                 if (index >= 0)
                 {
                     Func.SystemLogger(Define.LogStatus.ERROR, this, new string[] { "CreateTechLine-Param :" + Prop.AppRootPath + strArray2[0] + ".dll" });
                     assembly = Assembly.LoadFrom(Prop.AppRootPath + strArray2[0] + ".dll");
-                    str5 = strArray2[0].Substring(index + 1);
+                    typeName = strArray2[0].Substring(index + 1);
                     for (int j = 1; j < strArray2.Count<string>(); j++)
                     {
-                        str5 = str5 + "." + strArray2[j];
+                        typeName = typeName + "." + strArray2[j];
                     }
                 }
                 else
@@ -152,13 +152,13 @@ namespace TechLine.Container
                 // of any settings in the descriptor.
                 if (this.isDrop)
                 {
-                    string key = str + ":" + str2 + ":" + str5;
+                    string key = chartType + ":" + techName + ":" + typeName;
                     if (this.mainControl.TC_MapCustSetting.ContainsKey(key))
                     {
-                        str4 = this.mainControl.TC_MapCustSetting[key];
+                        techParams = this.mainControl.TC_MapCustSetting[key];
                     }
                 }
-                type = assembly.GetType(str5);
+                type = assembly.GetType(typeName);
                 if (type == null)
                 {
                     return baseControl;
@@ -166,8 +166,8 @@ namespace TechLine.Container
                 BaseControl control = baseControl = Activator.CreateInstance(type) as BaseControl;
                 if (control != null)
                 {
-                    control.TC_TechName = str2;
-                    control.ChartType = int.Parse(str);
+                    control.TC_TechName = techName;
+                    control.ChartType = int.Parse(chartType);
                     // Init adds the background and the foundation first, so a count of 2 means
                     // this is the first indicator added after them. That indicator sets the chart
                     // type of the background scale and the decimal count of the price labels.
@@ -175,19 +175,19 @@ namespace TechLine.Container
                     {
                         this.lblInfo.Visibility = Visibility.Hidden;
                         this.background.ChartType = control.ChartType;
-                        this.background.TC_ScaleInterface.TC_SetComponent(control.ChartType, str4);
+                        this.background.TC_ScaleInterface.TC_SetComponent(control.ChartType, techParams);
                         if ((control.ChartType != 1) && (this.mainControl.TC_Symbol != ""))
                         {
                             // The decimal count is the number of digits after the point in the
                             // tick value. For example, a tick of 0.05 gives 2. A chart of type 0
                             // always takes this count; other types only raise the existing count.
-                            string str6 = string.Format("{0}", this.mainControl.TC_GetTickValue);
-                            if (str6.IndexOf(".") != -1)
+                            string tickText = string.Format("{0}", this.mainControl.TC_GetTickValue);
+                            if (tickText.IndexOf(".") != -1)
                             {
-                                int num3 = str6.Length - (str6.IndexOf(".") + 1);
-                                if ((control.ChartType == 0) || (num3 > this.background.DecimalCnt))
+                                int decimals = tickText.Length - (tickText.IndexOf(".") + 1);
+                                if ((control.ChartType == 0) || (decimals > this.background.DecimalCnt))
                                 {
-                                    this.background.DecimalCnt = num3;
+                                    this.background.DecimalCnt = decimals;
                                 }
                             }
                             else
@@ -200,8 +200,8 @@ namespace TechLine.Container
                     // a mismatch returns null.
                     if (this.techList.Count > 0)
                     {
-                        string str7 = this.techList[0].Tag.ToString().Split(new char[] { ':' })[0];
-                        if (str != str7)
+                        string firstChartType = this.techList[0].Tag.ToString().Split(new char[] { ':' })[0];
+                        if (chartType != firstChartType)
                         {
                             return null;
                         }
@@ -215,8 +215,8 @@ namespace TechLine.Container
                             {
                                 string[] strArray3 = container2.Tag.ToString().Split(new char[] { ':' });
                                 string techClass = strArray3[(strArray3.Length > 2) ? 2 : 1];
-                                int num4 = techClass.IndexOf(".");
-                                if (num4 < 0)
+                                int dotIndex = techClass.IndexOf(".");
+                                if (dotIndex < 0)
                                 {
                                     if (strArray3.Count<string>() > 4)
                                     {
@@ -227,11 +227,11 @@ namespace TechLine.Container
                                         techClass = strArray3[1];
                                     }
                                 }
-                                else if ((techClass.IndexOf(".Components") < 0) && (num4 > 0))
+                                else if ((techClass.IndexOf(".Components") < 0) && (dotIndex > 0))
                                 {
-                                    techClass = techClass.Insert(num4, ".Components");
+                                    techClass = techClass.Insert(dotIndex, ".Components");
                                 }
-                                if (str3 == techClass)
+                                if (className == techClass)
                                 {
                                     return null;
                                 }
@@ -301,7 +301,7 @@ namespace TechLine.Container
                     }
                     // An optional companion type named "<type>_Scale" provides the value axis. If
                     // it is missing, a plain BaseScale is used.
-                    type = assembly.GetType(str5 + "_Scale");
+                    type = assembly.GetType(typeName + "_Scale");
                     {
                         BaseScale scale = null;
                         if (type != null)
@@ -316,7 +316,7 @@ namespace TechLine.Container
                         {
                             scale.TC_row = Grid.GetRow(this);
                             scale.mainCtrl = this.mainControl as MultiMainControl;
-                            scale.TC_SetComponent(int.Parse(str), str4);
+                            scale.TC_SetComponent(int.Parse(chartType), techParams);
                             scale.IsHitTestVisible = false;
                             scale.TC_Container = this.techcontrol.iContainerType;
                             // The scale goes into the same side column that Init made visible.
@@ -342,7 +342,7 @@ namespace TechLine.Container
                         {
                             control.TC_Title = source[2];
                         }
-                        control.TC_SetComponent(str4);
+                        control.TC_SetComponent(techParams);
                         // Inserting before the last child keeps the foundation, which Init added
                         // last, on top of every indicator.
                         if (isInsert)
