@@ -668,12 +668,12 @@ namespace TechLine.Controller
 
                         if (nData.utcDate <= 0 || nData.utcTime < 0)
                         {
-                            string teststr = string.Format(
+                            string tickLog = string.Format(
                                 "REALTIME-Tick:{0},{1},{2},{3},{4},{5},{6},{7},{8}", nSymbol,
                                 nData.utcDate, nData.utcTime,
                                 nData.Open, nData.High,
                                 nData.Low, nData.Close, nData.Volume, m_volume);
-                            SystemLogger(LogStatus.INFO, this, teststr);
+                            SystemLogger(LogStatus.INFO, this, tickLog);
                         }
 
                         // A tick with any price zero or unset changes no bar, so a partial quote
