@@ -38,10 +38,10 @@ namespace TechLine.Components.Base
                 // Spaces are stripped here too, so "▲ 1.5" parses as a plain decimal before the
                 // fraction path is tried.
                 string cv = value.ToString().Trim(new char[] { ' ', '\u25B2', '\u25BC' });
-                double dum = 0;
-                if (Double.TryParse(cv,out dum))
+                double parsed = 0;
+                if (Double.TryParse(cv,out parsed))
                 {
-                    return dum * 10000000000;
+                    return parsed * 10000000000;
                 }
 
                 // b stays 0 for a bare fraction, so "3/8" gives 0.375 and "12 3/8" gives 12.375,
