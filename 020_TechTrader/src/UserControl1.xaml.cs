@@ -524,7 +524,7 @@ namespace TechTrader
                 isAddTab = true;
                 TechControl tctrl = addTabItem(m_symbol, "");
                 tctrl.m_symbolname = sName;
-                tctrl.changePerid(4, 1);
+                tctrl.changePerid((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K, 1);
                 TechTab.SelectedIndex = TechTab.Items.Count - 1;
                 this.cboMinsType.SelectedIndex = 0;
                 isAddTab = false;
@@ -595,7 +595,7 @@ namespace TechTrader
 
                             // The minute interval applies only to type 4; other types keep their
                             // default interval.
-                            if (m_TimeInterval.Length >= m_count && !string.IsNullOrEmpty(m_TimeInterval[i]) && tctrl.m_type == 4)
+                            if (m_TimeInterval.Length >= m_count && !string.IsNullOrEmpty(m_TimeInterval[i]) && tctrl.m_type == (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K)
                             {
                                 tctrl.m_minute_interval = int.Parse(m_TimeInterval[i]);
                             }
@@ -629,7 +629,7 @@ namespace TechTrader
                     // interval missing from minsList gives IndexOf -1, which clears the combo.
                     if( this.m_tabIdx!=-1)
                     {
-                        if(techlist[m_tabIdx].m_type==4)
+                        if(techlist[m_tabIdx].m_type==(int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K)
                         {
                             int id = this.minsList.IndexOf(techlist[m_tabIdx].m_minute_interval);
                             cboMinsType.SelectedIndex = id;
@@ -1188,12 +1188,12 @@ namespace TechTrader
 
         private void btn_dayType_Click(object sender, RoutedEventArgs e)
         {
-            changePerid(0, 0);
+            changePerid((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_DAY_K, 0);
         }
 
         private void btn_weekType_Click(object sender, RoutedEventArgs e)
         {
-            changePerid(1, 0);
+            changePerid((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_WEEK_K, 0);
         }
 
         private void btn_TickType_Click(object sender, RoutedEventArgs e)
@@ -1211,7 +1211,7 @@ namespace TechTrader
                 m_Popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
                 m_Popup.PlacementTarget = (Button)sender;
                 m_Popup.m_type = 3;
-                m_Period.m_type = 5;
+                m_Period.m_type = (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_TICK_K;
             }
 
             if (TechTab.SelectedIndex != -1)
@@ -1239,7 +1239,7 @@ namespace TechTrader
                 m_Popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
                 m_Popup.PlacementTarget = (Button)sender;
                 m_Popup.m_type = 4;
-                m_Period.m_type = 6;
+                m_Period.m_type = (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_VOLUMN_K;
             }
 
             if (TechTab.SelectedIndex != -1)
@@ -1284,7 +1284,7 @@ namespace TechTrader
                     setButtonText();
 
                     cboMinsType.SelectedIndex = -1;
-                    if (techlist[TechTab.SelectedIndex].m_type == 4)
+                    if (techlist[TechTab.SelectedIndex].m_type == (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K)
                     {
                         int id = this.minsList.IndexOf(techlist[TechTab.SelectedIndex].m_minute_interval);
                         cboMinsType.SelectedIndex = id;
@@ -1577,11 +1577,11 @@ namespace TechTrader
                 if (cboMinsType.SelectedIndex < this.minsList.Count)
                 {
                     int interval = this.minsList[this.cboMinsType.SelectedIndex];
-                    this.changePerid(4, interval);
+                    this.changePerid((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K, interval);
                 }
                 else
                 {
-                    this.changePerid(0, 0);
+                    this.changePerid((int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_DAY_K, 0);
                 }
             }
         }

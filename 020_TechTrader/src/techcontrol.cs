@@ -32,7 +32,7 @@ namespace TechTrader
         public BlockingCollection<int> reloadCollection = new BlockingCollection<int>();
 		public string m_symbol = "", m_symbolname="";
         public string m_exchange = "";
-		public int m_type = 4;
+		public int m_type = (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K;
 		public int m_minute_interval = 1;
         public int m_day_count_minK = 30;
 		public string customFileName = "";
