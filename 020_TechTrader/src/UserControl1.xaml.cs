@@ -545,8 +545,8 @@ namespace TechTrader
             String[] dayK = m_datacount.Split(',');
             String[] symbolKind = m_symbolKind.Split(',');
             String[] exchangeKind = m_exchange.Split(',');
-            String[] m_TimeType = m_timeType.Split(',');
-            String[] m_TimeInterval = m_time_interval.Split(',');
+            String[] timeType = m_timeType.Split(',');
+            String[] timeInterval = m_time_interval.Split(',');
             if (m_count > 0)
             {
                 isAddTab = true;
@@ -588,16 +588,16 @@ namespace TechTrader
                                 tctrl.m_exchange = exchangeKind[i];
                             }
 
-                            if (m_TimeType.Length >= m_count && !string.IsNullOrEmpty(m_TimeType[i]))
+                            if (timeType.Length >= m_count && !string.IsNullOrEmpty(timeType[i]))
                             {
-                                tctrl.m_type = int.Parse(m_TimeType[i]);
+                                tctrl.m_type = int.Parse(timeType[i]);
                             }
 
                             // The minute interval applies only to type 4; other types keep their
                             // default interval.
-                            if (m_TimeInterval.Length >= m_count && !string.IsNullOrEmpty(m_TimeInterval[i]) && tctrl.m_type == (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K)
+                            if (timeInterval.Length >= m_count && !string.IsNullOrEmpty(timeInterval[i]) && tctrl.m_type == (int)TCQuoteWrapperAPILib._ETimeUnitType.TIT_MIN_K)
                             {
-                                tctrl.m_minute_interval = int.Parse(m_TimeInterval[i]);
+                                tctrl.m_minute_interval = int.Parse(timeInterval[i]);
                             }
 
                             if (tctrl != null)
