@@ -861,8 +861,7 @@ namespace TechTrader
             m_newChar.isOK = false;
             m_newChar.m_dlgType = 0;
             m_newChar.Title = Func.GetResource("TechTrader.k10").ToString();
-            System.Windows.Media.Imaging.BitmapSource img = Func.GetBitmapImage(m_window, "new2.png");
-            m_newChar.Icon = img;
+            m_newChar.Icon = Func.GetBitmapImage(m_window, "new2.png");
             m_newChar.ShowDialog();
 
             if (m_newChar.isOK)
@@ -931,8 +930,7 @@ namespace TechTrader
             m_newChar.isOK = false;
             m_newChar.m_dlgType = 1;
             m_newChar.Title = Func.GetResource("TechTrader.k27").ToString();
-            System.Windows.Media.Imaging.BitmapSource img = Func.GetBitmapImage(m_window, "edit2.png");
-            m_newChar.Icon = img;
+            m_newChar.Icon = Func.GetBitmapImage(m_window, "edit2.png");
             m_newChar.u_exchange = techlist[TechTab.SelectedIndex].m_exchange;
             m_newChar.m_symbol = m_symbol;
             m_newChar.u_symbolKind = techlist[TechTab.SelectedIndex].m_symbolKind;
@@ -991,8 +989,7 @@ namespace TechTrader
                 fdCtrl.Owner = Application.Current.MainWindow;
             }
             
-            System.Windows.Media.Imaging.BitmapSource img = Func.GetBitmapImage(this.m_window, "save2.png");
-            fdCtrl.Icon = img;
+            fdCtrl.Icon = Func.GetBitmapImage(this.m_window, "save2.png");
             fdCtrl.ShowDialog();
             if (fdCtrl.IsOk)
             {
@@ -1063,8 +1060,7 @@ namespace TechTrader
                 fdCtrl.Owner = Application.Current.MainWindow;
             }
 
-            System.Windows.Media.Imaging.BitmapSource img = Func.GetBitmapImage(this.m_window, "open2.png");
-            fdCtrl.Icon = img;
+            fdCtrl.Icon = Func.GetBitmapImage(this.m_window, "open2.png");
             fdCtrl.ShowDialog();
             if (fdCtrl.IsOk)
             {
@@ -1178,8 +1174,7 @@ namespace TechTrader
                 m_window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
 
-            System.Windows.Media.Imaging.BitmapSource img = Func.GetBitmapImage(m_window, "setting.png");
-            m_window.Icon = img;
+            m_window.Icon = Func.GetBitmapImage(m_window, "setting.png");
             m_window.Title = Func.GetResource("TechTrader.k12").ToString();
             m_window.changeContent(m_setting);
             m_window.ShowDialog();
