@@ -55,10 +55,9 @@ namespace TechTrader
             btn_add.Click += new RoutedEventHandler(btn_add_Click);
             // The reload worker is a background thread, so it never keeps the process alive. It
             // runs for the life of the process; nothing here stops it when the control is closed.
-            ThreadStart ts = new ThreadStart(setReolad);
-            Thread countThread = new Thread(ts);
-            countThread.IsBackground = true;
-            countThread.Start();
+            Thread reloadThread = new Thread(new ThreadStart(ReloadWorker));
+            reloadThread.IsBackground = true;
+            reloadThread.Start();
 		}
 
         private void btn_add_Click(object sender, RoutedEventArgs e)
@@ -70,9 +69,9 @@ namespace TechTrader
                 btn_add.IsEnabled = false;
         }
 
-        #region reolad
+        #region reload
 
-        private void setReolad()
+        private void ReloadWorker()
         {
             while (true)
             {
@@ -107,7 +106,7 @@ namespace TechTrader
 
         public void TechReload()
         {
-            // The value is ignored; only the count of queued items matters to setReolad.
+            // The value is ignored; only the count of queued items matters to ReloadWorker.
             reloadCollection.Add(1);
         }
 
