@@ -45,8 +45,8 @@ namespace TechTrader
         public int m_Fileindex;
         public string m_symbolKind = "";
         public string s_loadPath = "";
-        private int count1 = 0;
-        private int count2 = 0;
+        private int totalCount = 0;
+        private int viewCount = 0;
 		
 		public TechControl()
 		{
@@ -333,25 +333,25 @@ namespace TechTrader
                     string status = MsgData.ToString();
                     if (status.StartsWith("DataCount"))
                     {
-                        // The expected payload is "DataCount:a:b". For example, "DataCount:120:80"
-                        // gives count1=120 and count2=80. If they differ from m_views, m_views
+                        // The expected payload is "DataCount:total:views". For example, "DataCount:120:80"
+                        // gives totalCount=120 and viewCount=80. If they differ from m_views, m_views
                         // becomes the smaller of the two, 80 here.
                         string[] array = status.Split(new char[]
 						{
 							':'
 						});
-                        count1 = int.Parse(array[1]);
-                        count2 = int.Parse(array[2]);
+                        totalCount = int.Parse(array[1]);
+                        viewCount = int.Parse(array[2]);
 
-                        if (count1 == 0)
+                        if (totalCount == 0)
                             return;
                         
-                        if (m_views != count2)
+                        if (m_views != viewCount)
                         {
-                            if (count1 > count2)
-                                m_views = count2;
+                            if (totalCount > viewCount)
+                                m_views = viewCount;
                             else
-                                m_views = count1;
+                                m_views = totalCount;
                         }
                     }
                 }
