@@ -117,9 +117,7 @@ namespace TechTrader
 
         public BaseControl GetMainKBarChart()
         {
-            BaseControl mainKBar = null;
-            mainKBar = mainControl.TC_GetMainKBar(0);
-            return mainKBar;
+            return mainControl.TC_GetMainKBar(0);
         }
 
         public void setLineType(int itype)
