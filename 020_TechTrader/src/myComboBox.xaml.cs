@@ -27,11 +27,11 @@ namespace TechTrader
         {
             InitializeComponent();
             // SelectionChanged
-            this.cboAccount.SelectionChanged += new SelectionChangedEventHandler(cboOrder_SelectionChanged);
+            this.cboAccount.SelectionChanged += new SelectionChangedEventHandler(cboAccount_SelectionChanged);
         }
 
         //  帳號變更
-        void cboOrder_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        void cboAccount_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Cleared first so a lost selection leaves no stale account number; m_accName and
             // m_borkerId keep their previous values.
