@@ -15,12 +15,12 @@ namespace TechTrader
     {
         //  Controller Interface
         MainControlInterface mainControl;
-        List<string> borkerList = new List<string>();
+        List<string> brokerList = new List<string>();
 
         public int AccountCount = 0;
 
         public string m_account = "";
-        public string m_borkerId = "";
+        public string m_brokerId = "";
         public string m_accName = "";
 
         public myComboBox()
@@ -34,7 +34,7 @@ namespace TechTrader
         void cboAccount_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Cleared first so a lost selection leaves no stale account number; m_accName and
-            // m_borkerId keep their previous values.
+            // m_brokerId keep their previous values.
             this.m_account = "";
             if (this.cboAccount.SelectedIndex == -1)
             {
@@ -46,10 +46,10 @@ namespace TechTrader
             string[] tt = this.cboAccount.SelectedItem.ToString().Split(' ');
             this.m_account = tt[0];
             this.m_accName = tt[1];
-            // borkerList is filled in step with the combo items, so the selected index also
+            // brokerList is filled in step with the combo items, so the selected index also
             // indexes the broker of that row; adding or removing items anywhere else breaks this
             // pairing.
-            this.m_borkerId = borkerList[this.cboAccount.SelectedIndex];
+            this.m_brokerId = brokerList[this.cboAccount.SelectedIndex];
             this.txt_watermark.Visibility = Visibility.Collapsed;
         }
 
@@ -67,10 +67,10 @@ namespace TechTrader
             // Clearing the items raises SelectionChanged with index -1, which shows the watermark
             // again.
             this.cboAccount.Items.Clear();
-            borkerList.Clear();
+            brokerList.Clear();
             AccountCount = 0;
 
-            // accList => AccNo,AccName,Right,BorkId
+            // accList => AccNo,AccName,Right,BrokerId
             foreach (string ai in accList)
             {
                 string[] tt = ai.Split(',');
@@ -81,7 +81,7 @@ namespace TechTrader
 
                 string showStr = string.Format("{0} {1}", tt[0], tt[1]);
                 this.cboAccount.Items.Add(showStr);
-                this.borkerList.Add(tt[3]);
+                this.brokerList.Add(tt[3]);
                 this.AccountCount++;
             }
 
