@@ -32,7 +32,7 @@ namespace TechTrader
 
         private void FloderDialogControl_Loaded(object sender, RoutedEventArgs e)
         {
-            folder_Expanded();
+            ListFolders();
 
             if (!ShowNewFolder)
                 NewFolderPanel.Visibility = Visibility.Collapsed;
@@ -52,7 +52,7 @@ namespace TechTrader
 
         }
 
-        private  void folder_Expanded()
+        private  void ListFolders()
         {
            
                 // The list and the cached names are rebuilt together, so Contains checks in
