@@ -89,8 +89,8 @@ namespace TimeTable
         // 뷰 리사이즈
         /*****************************************************/
         // DataGrid 사이즈 ChangedSize 이벤트가 발생하면 
-        // DataGrid를 m_count-b 만큼 행을 늘려준다
-        // DataGrid를 b-m_count  만큼 행을 축소
+        // DataGrid를 m_count-oldCount 만큼 행을 늘려준다
+        // DataGrid를 oldCount-m_count  만큼 행을 축소
         /*****************************************************/
         private void UserControl1_SizeChanged(object sender, SizeChangedEventArgs e)
         {
@@ -100,21 +100,21 @@ namespace TimeTable
             {
                 //DataGrid 크기 / 25 = 행 수
                 m_count = (int)((myDataGrid.ActualHeight - 28) / 25);
-                // b is the row count before growing. It stays fixed because Insert changes Count
+                // oldCount is the row count before growing. It stays fixed because Insert changes Count
                 // inside the loop.
-                int b = timeTableData.Count;
+                int oldCount = timeTableData.Count;
                 if (timeTableData.Count < m_count)
                 {
                     TimeAndSalesItem t = new TimeAndSalesItem();
-                    for (var i = 0; i < m_count - b; i++)
+                    for (var i = 0; i < m_count - oldCount; i++)
                     {
                         TimeTableData t1 = new TimeTableData("", "", "", "");
                         if (m_TimeAndSales != null)
                         {
-                            // The rows already hold the b newest trades, so each added row takes
-                            // the next older one. For example, ItemCount 50, b 10 and i 0 give
+                            // The rows already hold the oldCount newest trades, so each added row takes
+                            // the next older one. For example, ItemCount 50, oldCount 10 and i 0 give
                             // item 39.
-                            var idx = m_TimeAndSales.ItemCount - b - i - 1;
+                            var idx = m_TimeAndSales.ItemCount - oldCount - i - 1;
                             // If the feed holds fewer trades than needed, a blank row is added
                             // at the bottom for this step: with fewer trades than rows, trade i
                             // sits in row i, so the next trades land there. Before any feed data
@@ -124,7 +124,7 @@ namespace TimeTable
                                 timeTableData.Add(t1);
                                 continue;
                             }
-                            m_TimeAndSales.GetItem(m_TimeAndSales.ItemCount - b - i - 1, t);  //최신값 부터 하나씩 늘려줌
+                            m_TimeAndSales.GetItem(m_TimeAndSales.ItemCount - oldCount - i - 1, t);  //최신값 부터 하나씩 늘려줌
 
                             string temp;
                             // The first eight characters of Date are split 4/2/2 into a
@@ -161,7 +161,7 @@ namespace TimeTable
                 }
                 else if (timeTableData.Count > m_count)
                 {
-                    for (var i = 0; i < b - m_count; i++)
+                    for (var i = 0; i < oldCount - m_count; i++)
                     {
                         // Removing from the top drops the oldest trades and keeps the newest at
                         // the bottom.
