@@ -635,7 +635,7 @@ namespace TechOrder2
                 NewOrderFut.TimeInForce = (int)OrderTimeInForce.ROD;
             }
 
-            @NewOrderFut.UserKey3 = sparam.UserKey3.ToString(Formatting.None);
+            NewOrderFut.UserKey3 = sparam.UserKey3.ToString(Formatting.None);
 
             // 新增單張委託單，並傳入下單單號
             return this.NewOrder(NewOrderFut, (int)SymbolType.Futures);
