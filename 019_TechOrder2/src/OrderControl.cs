@@ -169,11 +169,11 @@ namespace TechOrder2
             param.StopPrice = stopLoss.Level(symbol, entry, side == 1 ? -1 : 1);
             param.ProfitPrice = profit.Level(symbol, entry, side == 1 ? 1 : -1);
             bool protect = param.StopPrice > 0 || param.ProfitPrice > 0;
-            int kind = param.price == 0 ? 2 : type;
+            int kind = param.price == 0 ? (int)OrderTimeInForce.IOC : type;
             int result;
-            if (kind == 2)
+            if (kind == (int)OrderTimeInForce.IOC)
                 result = protect ? function.Place_Fut_IOC_OCO(param) : function.Place_Fut_IOC(param);
-            else if (kind == 3)
+            else if (kind == (int)OrderTimeInForce.FOK)
                 result = function.Place_Fut_FOK(param);
             else
                 result = protect ? function.Place_Fut_ROD_OCO(param) : function.Place_Fut_ROD(param);

@@ -32,7 +32,7 @@ namespace TechOrder2
             double value = techline.TC_scaleMax - y / techline.UnitHeight;
             string price = main.TC_TickValue(value.ToString(CultureInfo.InvariantCulture));
             int side = Util.ConvertToTrade(main.TC_Symbol, price) < main.TC_DataList_All.Last().Close ? 1 : 2;
-            main.TC_OrderCtrl.TC_NewPlaceOrder(1, side, price, main.TC_Symbol);
+            main.TC_OrderCtrl.TC_NewPlaceOrder((int)OrderTimeInForce.ROD, side, price, main.TC_Symbol);
         }
     }
 }
