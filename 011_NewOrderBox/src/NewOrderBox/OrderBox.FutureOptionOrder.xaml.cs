@@ -258,7 +258,7 @@ namespace NewOrderBox
                         //左邊停損價格比較
                         if (stopPrice < m_ask)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k53", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k53", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
 
                             auto_close_order_window = false;
@@ -270,7 +270,7 @@ namespace NewOrderBox
                         //右邊停損價格比較
                         if (stopPrice > m_bid)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k54", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k54", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
                             auto_close_order_window = false;
                             return;
@@ -289,7 +289,7 @@ namespace NewOrderBox
                     {
                         if (touchPrice > m_ask)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k55", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k55", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
 
                             auto_close_order_window = false;
@@ -300,7 +300,7 @@ namespace NewOrderBox
                     {
                         if (touchPrice < m_bid)
                         {
-                            DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k56", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
+                            DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = Func.GetResource("NewOrderBox.k56", "").ToString().Replace("\\n", "\r\n") }, btn_no = { Visibility = Visibility.Collapsed } };
                             dialog.ShowDialog();
 
                             auto_close_order_window = false;
@@ -322,7 +322,7 @@ namespace NewOrderBox
                         if (limitPrice < stopPrice)
                         {
                             DialogWindow dialog = new DialogWindow(false);
-                            dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
+                            dialog.Owner = DialogOwner;
 
                             if (OrderType == (int)NOP_OrderType.StopLimit)
                             {
@@ -345,7 +345,7 @@ namespace NewOrderBox
                         if (limitPrice > stopPrice)
                         {
                             DialogWindow dialog = new DialogWindow(false);
-                            dialog.Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow;
+                            dialog.Owner = DialogOwner;
 
                             if (OrderType == (int)NOP_OrderType.StopLimit)
                             {
@@ -871,7 +871,7 @@ namespace NewOrderBox
                         Func.SystemLogger(LogStatus.Message, this,
                             "[New Order] error message = "
                             + errorMsg);
-                        DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = errorMsg }, checkBox = { Visibility = Visibility.Collapsed }, btn_no = { Visibility = Visibility.Collapsed } };
+                        DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = errorMsg }, checkBox = { Visibility = Visibility.Collapsed }, btn_no = { Visibility = Visibility.Collapsed } };
                         dialog.ShowDialog();
                         auto_close_order_window = false;
                     }

@@ -121,7 +121,7 @@ namespace NewOrderBox
                 if ((volume <= 0) || (int.TryParse(this.textBox_MaxLockvolume.Text, out maxVolume) && (volume > maxVolume)))
                 {
                     new DialogWindow(false) { 
-                        Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow,
+                        Owner = DialogOwner,
                         txtBlock1 = { Text = Func.GetResource("NewOrderBox.k93.2", "Over Max Lock Volume").ToString() },
                         checkBox = { Visibility = Visibility.Collapsed },
                         btn_no = { Visibility = Visibility.Collapsed }
@@ -153,7 +153,7 @@ namespace NewOrderBox
                 if ((volume <= 0) || (int.TryParse(this.textBox_MaxUnLockvolume.Text, out maxVolume) && (volume > maxVolume)))
                 {
                     new DialogWindow(false) { 
-                        Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow,
+                        Owner = DialogOwner,
                         txtBlock1 = { Text = Func.GetResource("NewOrderBox.k93.1", "Over Max Unlock Volume").ToString() },
                         checkBox = { Visibility = Visibility.Collapsed },
                         btn_no = { Visibility = Visibility.Collapsed }

@@ -378,7 +378,7 @@ namespace NewOrderBox
                         {
                             if (l_stopPrice < m_ask)
                             {
-                                DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k53", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
+                                DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k53", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
                                 dialog.ShowDialog();
                                 auto_close_order_window = false;
                                 return;
@@ -388,7 +388,7 @@ namespace NewOrderBox
                         {
                             if (l_stopPrice > m_bid)
                             {
-                                DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k54", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
+                                DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k54", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
                                 dialog.ShowDialog();
                                 auto_close_order_window = false;
                                 return;
@@ -405,7 +405,7 @@ namespace NewOrderBox
                         {
                             if (l_stopPrice > m_ask)
                             {
-                                DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k55", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
+                                DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k55", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
                                 dialog.ShowDialog();
                                 auto_close_order_window = false;
                                 return;
@@ -415,7 +415,7 @@ namespace NewOrderBox
                         {
                             if (l_stopPrice < m_bid)
                             {
-                                DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k56", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
+                                DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = $"{Func.GetResource("NewOrderBox.k56", "")}".Replace("\\n", Environment.NewLine) }, btn_no = { Visibility = Visibility.Hidden } };
                                 dialog.ShowDialog();
                                 auto_close_order_window = false;
                                 return;
@@ -437,7 +437,7 @@ namespace NewOrderBox
                         {
                             if (l_price < l_stopPrice)
                             {
-                                DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow };
+                                DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner };
                                 if (OrderType == (int)NOP_OrderType.StopLimit)
                                 {
                                     dialog.txtBlock1.Text = $"{Func.GetResource("NewOrderBox.k57", "")}".Replace("\\n", Environment.NewLine);
@@ -456,7 +456,7 @@ namespace NewOrderBox
                         {
                             if (l_price > l_stopPrice)
                             {
-                                DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow };
+                                DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner };
                                 if (OrderType == (int)NOP_OrderType.StopLimit)
                                 {
                                     dialog.txtBlock1.Text = $"{Func.GetResource("NewOrderBox.k58", "")}".Replace("\\n", Environment.NewLine);
@@ -813,7 +813,7 @@ namespace NewOrderBox
                             "error message = " + err_msg
                                       });
 
-                        DialogWindow dialog = new DialogWindow(false) { Owner = (this.Parent as Window) ?? System.Windows.Application.Current.MainWindow, txtBlock1 = { Text = err_msg }, checkBox = { Visibility = Visibility.Hidden }, btn_no = { Visibility = Visibility.Hidden } };
+                        DialogWindow dialog = new DialogWindow(false) { Owner = DialogOwner, txtBlock1 = { Text = err_msg }, checkBox = { Visibility = Visibility.Hidden }, btn_no = { Visibility = Visibility.Hidden } };
                         dialog.ShowDialog();
                         auto_close_order_window = false;
                     }

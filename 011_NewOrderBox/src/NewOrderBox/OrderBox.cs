@@ -15,6 +15,15 @@ namespace NewOrderBox
     public partial class OrderBox
     {
         /// <summary>
+        /// The owner of the ticket's dialogs: the window holding the ticket, or the main window when
+        /// the ticket sits in the host's frame.
+        /// </summary>
+        private Window DialogOwner
+        {
+            get { return (this.Parent as Window) ?? Application.Current.MainWindow; }
+        }
+
+        /// <summary>
         /// Picks the split-order setting for one account and symbol and applies it to the iceberg
         /// panel, the slice combo and the shown quantity. SlicedSetting.ini is searched in the
         /// "brokerid-account" section when a section has exactly that name, and otherwise in the
