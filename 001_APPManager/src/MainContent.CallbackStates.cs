@@ -542,10 +542,11 @@ namespace APPManager
                     {
                         MyProcess2 finder = new MyProcess2();
                         hwnd = finder.FindWindowsHandle(eprocess.Id);
-                        // This polls every 100 ms until a window handle appears. The loop ends
-                        // only when a handle is found or a call throws, for example GetProcessById
-                        // after the process has exited.
-                        while (hwnd == IntPtr.Zero)
+                        // This polls every 100 ms until a window handle appears, for at most
+                        // 60 seconds. The loop also ends when a call throws, for example
+                        // GetProcessById after the process has exited.
+                        int polls = 0;
+                        while (hwnd == IntPtr.Zero && polls++ < 600)
                         {
                             try
                             {

@@ -274,7 +274,8 @@ namespace APPManager.SystemManager
                         try
                         {
                             hwnd = eprocess.MainWindowHandle;
-                            while (hwnd == IntPtr.Zero)
+                            int polls = 0;
+                            while (hwnd == IntPtr.Zero && polls++ < 600)
                             {
                                 try
                                 {
