@@ -302,12 +302,17 @@ namespace APPManager.SystemManager
                     // catch logs.
                     if (greeksSet.Length > 0)
                     {
-                        QuoteListCategoryItemEX catItem = new QuoteListCategoryItemEX();
-                        catItem.cate = "Greeks";
-                        catItem.text.Text = Func.GetResource("SM.k148", "Greeks Quote Service").ToString();
-                        // Insert at index 0 keeps the Greeks category above all account
-                        // categories.
-                        stackPanel1.Children.Insert(0, catItem);
+                        // A later update reuses the Greeks category row already in the panel.
+                        QuoteListCategoryItemEX catItem = stackPanel1.Children.OfType<QuoteListCategoryItemEX>().FirstOrDefault(c => c.cate == "Greeks");
+                        if (catItem == null)
+                        {
+                            catItem = new QuoteListCategoryItemEX();
+                            catItem.cate = "Greeks";
+                            catItem.text.Text = Func.GetResource("SM.k148", "Greeks Quote Service").ToString();
+                            // Insert at index 0 keeps the Greeks category above all account
+                            // categories.
+                            stackPanel1.Children.Insert(0, catItem);
+                        }
 
                         for (int i = 0; i < greeksSet.Length; i++)
                         {
