@@ -345,9 +345,9 @@ namespace APPManager.SystemManager
                             quoteItemEX.brokerGroupName = brokerGroupName;
 
                             #region QuoteListHeader
-                            // A new header is built on every pass, so the Contains check below
-                            // never finds it and it is always inserted right after the category.
-                            QuoteListHeader qlHeader = new QuoteListHeader("Greeks");
+                            // The Greeks header is built once and then reused; it is inserted right
+                            // after the category only while it is not in the panel.
+                            QuoteListHeader qlHeader = dict_quoteHeader.ContainsKey("Greeks") ? dict_quoteHeader["Greeks"] : new QuoteListHeader("Greeks");
                             dict_quoteHeader["Greeks"] = qlHeader;
                             if (!stackPanel1.Children.Contains(qlHeader))
                             {
