@@ -643,6 +643,7 @@ namespace APPManager.SystemManager
                         {
                             progressTimer.Stop();
                             win.Close();
+                            grid_cachePath.IsEnabled = true;
                             StartTickDownloader();
                         }
                     };
