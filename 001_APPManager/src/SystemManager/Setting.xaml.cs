@@ -596,8 +596,8 @@ namespace APPManager.SystemManager
                 // not stop this one at its first file.
                 flag_abort_db_move = false;
 
-                // With no files, no progress dialog or timer is created. The copy thread still
-                // runs and sets flag_done.
+                // With no files, no progress dialog or timer is created, so TickDownloader is
+                // restarted right away. The copy thread still runs and sets flag_done.
                 if (copy_total > 0)
                 {
                     DialogWindow win = new DialogWindow(83, true, "", mode.ToString(), true);
@@ -655,10 +655,14 @@ namespace APPManager.SystemManager
                     // The cache path row stays disabled while the progress dialog is open.
                     grid_cachePath.IsEnabled = false;
                 }
+                else
+                {
+                    StartTickDownloader();
+                }
 
                 // Copying runs off the UI thread. It shares copy_count and flag_done with the
-                // timer above through the closure. Only the timer closes the dialog and restarts
-                // TickDownloader, once flag_done is seen.
+                // timer above through the closure. When there are files, only the timer closes
+                // the dialog and restarts TickDownloader, once flag_done is seen.
                 Thread copy_thread = new Thread(delegate ()
                 {
                     if (Directory.Exists(sourceFolder))
