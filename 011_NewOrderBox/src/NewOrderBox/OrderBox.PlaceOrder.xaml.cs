@@ -526,17 +526,17 @@ namespace NewOrderBox
         /// <param name="e"></param>
         private void btn_ok_Click(object sender, RoutedEventArgs e)
         {
-            decimal dPrice = 0.0M;
-            decimal.TryParse(this.textBox_price.Text, out dPrice);
-
-            int qty = this.intUpDown_qty.Value.Value;
-            decimal dPrice2 = Util.ConvertToTrade(this.m_symbol, this.textBox_price.Text);
-            decimal upLimitPrice = Util.ConvertToTrade(this.m_symbol, this.orderData.UpperLimitPrice);
-            decimal lowLimitPrice = Util.ConvertToTrade(this.m_symbol, this.orderData.LowerLimitPrice);
-            Func.SystemLogger(Define.LogStatus.MESSAGE, this, "[btn_ok_Click] qty=" + qty + " dPrice=" + dPrice2 + " upperlimitprice=" + upLimitPrice + " lowerlimitprice=" + lowLimitPrice);
-
             try
             {
+                decimal dPrice = 0.0M;
+                decimal.TryParse(this.textBox_price.Text, out dPrice);
+
+                int qty = this.intUpDown_qty.Value.Value;
+                decimal dPrice2 = Util.ConvertToTrade(this.m_symbol, this.textBox_price.Text);
+                decimal upLimitPrice = Util.ConvertToTrade(this.m_symbol, this.orderData.UpperLimitPrice);
+                decimal lowLimitPrice = Util.ConvertToTrade(this.m_symbol, this.orderData.LowerLimitPrice);
+                Func.SystemLogger(Define.LogStatus.MESSAGE, this, "[btn_ok_Click] qty=" + qty + " dPrice=" + dPrice2 + " upperlimitprice=" + upLimitPrice + " lowerlimitprice=" + lowLimitPrice);
+
                 // An order needs both an account on orderData and either a selected account or an
                 // account name. Otherwise the user is told to log in and the order window is
                 // closed.
