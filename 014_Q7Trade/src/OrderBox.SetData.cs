@@ -170,6 +170,11 @@ namespace Q7_Trade
                 //SysLogMessage
                 Func.SystemLogger(LogStatus.Information, this, "[Symbol Select] " + DObject.Symbol);
 
+                // Convert.ToInt16 throws on an empty or non-numeric Side. It runs before orderData
+                // is replaced, so the exception is logged and the old object and binding stay.
+                int side = Convert.ToInt16(DObject.Side);
+                int qty = Convert.ToInt32(DObject.Qty);
+
                 // A new data object replaces the old one rather than changing it, so the position,
                 // quote and visibility bindings all start fresh.
                 orderData = new OrderBoxData();
@@ -182,10 +187,8 @@ namespace Q7_Trade
 
                 orderData.Symbol = DObject.Symbol;
                 orderData.SecurityName = DObject.SecurityName;
-                // Convert.ToInt16 throws on an empty or non-numeric Side. The exception is logged
-                // and the binding is left unchanged.
-                orderData.Side = Convert.ToInt16(DObject.Side);
-                orderData.Qty = Convert.ToInt32(DObject.Qty);
+                orderData.Side = side;
+                orderData.Qty = qty;
                 orderData.Price = DObject.Price;
                 orderData.ProductGroup = DObject.ProductGroup;
 
