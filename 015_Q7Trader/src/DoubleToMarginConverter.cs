@@ -12,10 +12,10 @@ namespace Q7Trader
         {
             try
             {
-                // Left margin is the bound value minus 10, top -10, e.g. 50 gives
-                // Thickness(40, -10, 0, 0) (left, top, right, bottom).
-                double left = ((double)values[0]) - 10;
-                int top = -10;
+                // Top margin is the bound value minus 10, left -10, e.g. 50 gives
+                // Thickness(-10, 40, 0, 0) (left, top, right, bottom).
+                int left = -10;
+                double top = ((double)values[0]) - 10;
                 int right = 0;
                 int bottom = 0;
                 return new Thickness(left, top, right, bottom);
