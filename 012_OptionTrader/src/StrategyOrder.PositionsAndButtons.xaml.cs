@@ -49,16 +49,21 @@ namespace OptionTrader
                 }
                 if (!flag)
                     return;
-                // Only one existing analysis row that holds a position for this symbol is looked
-                // up. When both long and short are held, the short leg below overwrites the same
-                // slot that the long leg just replaced, so only the short leg remains.
+                // The first two existing analysis rows that hold a position for this symbol are
+                // looked up. The first leg added replaces the first row; when both long and short
+                // are held, the short leg then takes the second row, or is appended if there is none.
                 int index = -1;
+                int nextIndex = -1;
                 foreach (OrderData orderData1 in Common.orderDatas)
                 {
                     if (orderData1.Symbol == pd.Symbol && orderData1.Position != 0)
                     {
+                        if (index >= 0)
+                        {
+                            nextIndex = Common.orderDatas.IndexOf(orderData1);
+                            break;
+                        }
                         index = Common.orderDatas.IndexOf(orderData1);
-                        break;
                     }
                 }
                 string str;
@@ -94,6 +99,7 @@ namespace OptionTrader
                                 Common.orderDatas.Add(orderData1);
                             SubSymbol(orderData1);
                         }
+                        index = nextIndex;
                         // The price preference is applied after the row is already in the
                         // collection, so the order type seen by any collection listener is the
                         // earlier value. The mapping does not follow the same numbering: "1" gives
@@ -198,6 +204,7 @@ namespace OptionTrader
                                 SubSymbol(orderData);
                             }
                         }
+                        index = nextIndex;
                         string price = Util.GetTradePreferenceSetting(orderData.Symbol).PRICE;
                         switch (price)
                         {
