@@ -280,13 +280,14 @@ namespace OptionTrader
         #region 下單匣, 圖表
         /// <summary>
         /// Opens the program's order ticket (011) for the symbol with the selected account: side 1 buy,
-        /// 2 sell, 0 none yet; qty 0 leaves the ticket's quantity; orderType is the ticket's order type.
+        /// 2 sell, 0 none yet; qty 0 leaves the ticket's quantity; orderType is the ticket's order type;
+        /// price is the limit price the ticket opens with (the ticket keeps it only for order type 2).
         /// </summary>
-        public static void ShowOrderBox(string symbol, int side, int qty = 0, int orderType = 0)
+        public static void ShowOrderBox(string symbol, int side, int qty = 0, int orderType = 0, string price = "0")
         {
             string account = m_trade_account == null ? "" : m_trade_account.Account;
             string brokerid = m_trade_account == null ? "" : m_trade_account.BrokerID;
-            NewOrderBox.MutilControl.ShowOrderBox(0, account, brokerid, symbol, qty, side, target_symbol_underlying, null, orderType, "0");
+            NewOrderBox.MutilControl.ShowOrderBox(0, account, brokerid, symbol, qty, side, target_symbol_underlying, null, orderType, price);
         }
 
         /// <summary>Opens the five-level order box (005) for the symbol, side 1 buy or 2 sell, with the selected account.</summary>

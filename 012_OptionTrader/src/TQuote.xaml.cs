@@ -376,7 +376,7 @@ namespace OptionTrader
                             }
                         }                       
                                                 
-                        Common.ShowOrderBox(opt.Symbol, 0, 0, 0);
+                        Common.ShowOrderBox(opt.Symbol, 0, 0, 2, Price);
                     }
                 }
             }
@@ -466,7 +466,7 @@ namespace OptionTrader
                             }
                         }
                         
-                        Common.ShowOrderBox(opt.Symbol, 0, 0, 0);
+                        Common.ShowOrderBox(opt.Symbol, 0, 0, 2, Price);
                     }
                 }
             }
