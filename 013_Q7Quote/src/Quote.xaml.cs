@@ -1558,10 +1558,15 @@ namespace Q7_Quote
 
         private void UnsubscribeAll()
         {
-            // The list is copied before clearing. The worker thread then walks a snapshot, while
-            // subscribeList can be refilled on this thread.
-            List<string> tempList = new List<string>(subscribeList);
-            subscribeList.Clear();
+            // The list is copied and cleared under the lock DoSubSymbol takes, so a subscribe
+            // worker still running cannot add to it meanwhile. The worker thread then walks a
+            // snapshot, while subscribeList can be refilled on this thread.
+            List<string> tempList;
+            lock (subscribeList)
+            {
+                tempList = new List<string>(subscribeList);
+                subscribeList.Clear();
+            }
             new Thread(delegate()
             {
                 foreach (string symbol in tempList) //報價介面在後臺時取消訂閱
