@@ -1926,7 +1926,7 @@ namespace Q7_Quote
 
         private void ChangeSymbol(string key, string side = "1", string priceType = "TradingPrice")
         {
-            Func.SystemLogger(I4Framework.Define.LogStatus.SYSTEM, this, "[" + Tag.ToString() + "::ChangeSymbol] [" + key + "]");
+            Func.SystemLogger(I4Framework.Define.LogStatus.SYSTEM, this, "[" + Tag + "::ChangeSymbol] [" + key + "]");
             try
             {
                 Data data = myDataGrid.SelectedItem as Data;
