@@ -241,7 +241,10 @@ namespace TechApp
                         // with any other number of parts are dropped.
                         string[] msgsplit = strMessage.Split(':');
                         if (msgsplit.Length != 3)
+                        {
+                            isChangeFromMessage = false;
                             return;
+                        }
                         int itotal = int.Parse(msgsplit[1]);
                         m_views = int.Parse(msgsplit[2]);
                         if (itotal == 0)

@@ -230,8 +230,9 @@ namespace TechTrader {
                         isChangeFromMessage = true;
                         string[] arrStr = strData.Split(new char[] { ':' });
                         // The message must be "DataCount:total:views"; other shapes are ignored.
-                        // The flag stays set on this early return and on the return that follows.
+                        // The flag stays set on the zero-total return that follows.
                         if (arrStr.Length != 3) {
+                            isChangeFromMessage = false;
                             return;
                         }
                         int iTotal = int.Parse(arrStr[1]);
