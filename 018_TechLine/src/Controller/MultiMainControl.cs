@@ -602,34 +602,36 @@ namespace TechLine.Controller
                         }
                         // The day summary row is filled only for a single-symbol chart with a
                         // non-zero Numerator. The write is posted to the UI thread because the
-                        // quote callback runs on another thread, and the lambda captures copies of
-                        // nData and RefPrice taken at this moment.
+                        // quote callback runs on another thread. The lambda reads quote, a copy of
+                        // nData taken here, as this thread goes on to change nData (a tick outside
+                        // the sessions takes the close time).
                         if (nSymbol == m_symbol && string.IsNullOrWhiteSpace(m_symbol2) && Numerator != 0)
                         {
+                            KData quote = nData.Clone();
                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                             new ThreadStart(() =>
                                 {
                                     try
                                     {
                                         todayData_db.Rows[0]["OPEN"]
-                                            = TC_TradeFormat(nData.Open == 0 || nData.Open == long.MinValue
-                                        ? "" : Util.ConvertToDisplay(nSymbol, nData.Open), "");
+                                            = TC_TradeFormat(quote.Open == 0 || quote.Open == long.MinValue
+                                        ? "" : Util.ConvertToDisplay(nSymbol, quote.Open), "");
                                         todayData_db.Rows[0]["HIGH"]
-                                            = TC_TradeFormat(nData.High == 0 || nData.High == long.MinValue
-                                        ? "" : Util.ConvertToDisplay(nSymbol, nData.High), "");
+                                            = TC_TradeFormat(quote.High == 0 || quote.High == long.MinValue
+                                        ? "" : Util.ConvertToDisplay(nSymbol, quote.High), "");
                                         todayData_db.Rows[0]["LOW"]
-                                            = TC_TradeFormat(nData.Low == 0 || nData.Low == long.MinValue
-                                        ? "" : Util.ConvertToDisplay(nSymbol, nData.Low), "");
+                                            = TC_TradeFormat(quote.Low == 0 || quote.Low == long.MinValue
+                                        ? "" : Util.ConvertToDisplay(nSymbol, quote.Low), "");
                                         todayData_db.Rows[0]["CLOSE"]
-                                            = TC_TradeFormat(nData.Close == 0 || nData.Close == long.MinValue
-                                        ? "" : Util.ConvertToDisplay(nSymbol, nData.Close), "");
-                                        long volume = nData.todayVolume == long.MinValue? 0: nData.todayVolume;
+                                            = TC_TradeFormat(quote.Close == 0 || quote.Close == long.MinValue
+                                        ? "" : Util.ConvertToDisplay(nSymbol, quote.Close), "");
+                                        long volume = quote.todayVolume == long.MinValue? 0: quote.todayVolume;
                                         todayData_db.Rows[0]["VOLUME"] = volume;
-                                        todayData_db.Rows[0]["QTY"] = nData.Volume == long.MinValue? 0: nData.Volume;
-                                        var date = UtcToLocal(nData.utcDate, nData.utcTime);
+                                        todayData_db.Rows[0]["QTY"] = quote.Volume == long.MinValue? 0: quote.Volume;
+                                        var date = UtcToLocal(quote.utcDate, quote.utcTime);
                                         todayData_db.Rows[0]["TIME"] = string.Format("{0:HH:mm:ss}", date);
                                         if (m_type != 4)
-                                            date = UtcToLocal(nData.utcDate, 0);
+                                            date = UtcToLocal(quote.utcDate, 0);
                                         todayData_db.Rows[0]["DATE"] = string.Format("{0:yyyy/MM/dd}", date);
                                         // When there is no reference price, yesterday's close is
                                         // used as the base for the day's change.
@@ -640,14 +642,14 @@ namespace TechLine.Controller
                         
 
                                         //昨日漲跌
-                                        if (RefPrice == long.MinValue || nData.Close == long.MinValue
-                                            || (string.IsNullOrEmpty(m_symbol2) && nData.Close == 0))
+                                        if (RefPrice == long.MinValue || quote.Close == long.MinValue
+                                            || (string.IsNullOrEmpty(m_symbol2) && quote.Close == 0))
                                         {
                                             todayData_db.Rows[0]["UPDOWN"] = 0;
                                         }
                                         else
                                         {
-                                            long diff = nData.Close - RefPrice;
+                                            long diff = quote.Close - RefPrice;
 
                                             todayData_db.Rows[0]["UPDOWN"]
                                                 = TC_TradeFormat(Util.ConvertToDisplay(nSymbol, diff),"");
@@ -657,7 +659,7 @@ namespace TechLine.Controller
 
                                         foreach (var rt in RTList)
                                         {
-                                            rt.TC_RealTimeData(nData.Clone());
+                                            rt.TC_RealTimeData(quote.Clone());
                                         }
                                     }
                                     catch (Exception ee)
