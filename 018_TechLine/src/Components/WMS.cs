@@ -372,8 +372,8 @@ namespace TechLine.Components
             }
             else
             {
-                // If list_k is empty, an update without isAdd is dropped. The list_k.Last() call
-                // below would then throw.
+                // If list_k is empty, an update without isAdd is dropped until a full
+                // recalculation.
                 if (list_k.Count > 0)
                 {
                     list_k[list_k.Count - 1] = value;
@@ -383,14 +383,14 @@ namespace TechLine.Components
             // The view range only ever widens to include the new value. Returning after raising
             // the max is fine because one value cannot exceed the max and fall below the min at
             // the same time.
-            if (TC_viewMax < list_k.Last())
+            if (TC_viewMax < value)
             {
-                TC_viewMax = list_k.Last();
+                TC_viewMax = value;
                 return;
             }
-            if (TC_viewMin > list_k.Last())
+            if (TC_viewMin > value)
             {
-                TC_viewMin = list_k.Last();
+                TC_viewMin = value;
             }
         }
 
