@@ -160,9 +160,10 @@ namespace TechLine.Components
                     list_k.Add(100.0 * nUp / m_PSY.Value);
                 }
 
-                // Seeds isUp for live updates. This step needs at least two bars.
+                // Seeds isUp for live updates. With one bar, bar 0 is compared with itself (no
+                // rise), as in TC_SetRealTimeData.
                 Controller.KData lastData = GetBarData(TotalBarCount - 1);
-                Controller.KData lastBeforeData = GetBarData(TotalBarCount - 1 - 1);
+                Controller.KData lastBeforeData = GetBarData(TotalBarCount > 1 ? TotalBarCount - 1 - 1 : TotalBarCount - 1);
                 if (lastData.Close > lastBeforeData.Close)
                 {
                     isUp = true;
