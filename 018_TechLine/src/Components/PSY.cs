@@ -22,9 +22,10 @@ namespace TechLine.Components
 
         /// <summary>
         /// Period in bars, held as a bindable setting. The settings UI limits it to 1 or more. A
-        /// value of 0 would divide by zero in the full-window branch.
+        /// value of 0 would divide by zero in the full-window branch, so a setup with an empty
+        /// parameter string keeps 12, the period TechLineList.txt gives PSY.
         /// </summary>
-        public BaseProperty<int> m_PSY = new BaseProperty<int>(0);
+        public BaseProperty<int> m_PSY = new BaseProperty<int>(12);
         double nUp = 0.0;
         /// <summary>
         /// isUp records whether the last bar currently counts as up, so repeated ticks on the same
