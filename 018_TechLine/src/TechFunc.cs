@@ -206,13 +206,14 @@ namespace TechLine
                 }
                 else
                 {
-                    // maday gains one entry for every earlier bar, so maday[i - 1] is the previous
-                    // stored output.
+                    // maday gains one entry for every earlier bar. The step starts from dbMA, the
+                    // previous value undivided; for volume maday[i - 1] is already divided by
+                    // iVolDiv.
                     if (maday.Count > i - 1)
                     {
                         // A previous value of 10, a price of 15 and a dK of 0.2 give 10 * 0.8 + 15
                         // * 0.2 = 11.
-                        dbMA = maday[i - 1] * (1 - dK) + dbPrice * dK;
+                        dbMA = dbMA * (1 - dK) + dbPrice * dK;
 
                         if (line_type == 0)
                         {
