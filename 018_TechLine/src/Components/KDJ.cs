@@ -316,7 +316,7 @@ namespace TechLine.Components
             else if (TC_viewMin > d)
                 TC_viewMin = d;
 
-            if (isShowJ)
+            if (isShowJ && list_j.Count > 0)
             {
                 if (TC_viewMax < list_j.Last())
                     TC_viewMax = list_j.Last();

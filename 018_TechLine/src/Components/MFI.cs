@@ -348,8 +348,8 @@ namespace TechLine.Components
                 }
             }
 
-            // Without isAdd and with an empty list, nothing is stored, and list_k.Last() below
-            // then has no entry.
+            // Without isAdd and with an empty list, nothing is stored until a full
+            // recalculation.
             if (isAdd)
             {
                 list_k.Add(value);
@@ -363,14 +363,14 @@ namespace TechLine.Components
             }
 
             //设置上下限值
-            if (TC_viewMax < list_k.Last())
+            if (TC_viewMax < value)
             {
-                TC_viewMax = list_k.Last();
+                TC_viewMax = value;
                 return;
             }
-            else if (TC_viewMin > list_k.Last())
+            else if (TC_viewMin > value)
             {
-                TC_viewMin = list_k.Last();
+                TC_viewMin = value;
             }
         }
 

@@ -305,14 +305,14 @@ namespace TechLine.Components
             }
 
             //设置上下限值
-            if (TC_viewMax < list_k.Last())
+            if (TC_viewMax < value)
             {
-                TC_viewMax = list_k.Last();
+                TC_viewMax = value;
                 return;
             }
-            else if (TC_viewMin > list_k.Last())
+            else if (TC_viewMin > value)
             {
-                TC_viewMin = list_k.Last();
+                TC_viewMin = value;
             }
         }
 

@@ -315,6 +315,10 @@ namespace TechLine.Components
                 }
             }
 
+            // An update without isAdd on an empty list stores nothing, so there is no value for
+            // the view range.
+            if (list_k.Count == 0) return;
+
             // Returns after raising the maximum, so the minimum is not checked in the same call.
             if (TC_viewMax < list_k.Last())
             {

@@ -378,13 +378,13 @@ namespace TechLine.Components
             }
 
             // tech view max/min
-            if (TC_viewMax < list_k.Last())
+            if (TC_viewMax < v)
             {
-                TC_viewMax = list_k.Last();
+                TC_viewMax = v;
             }
-            else if (TC_viewMin > list_k.Last())
+            else if (TC_viewMin > v)
             {
-                TC_viewMin = list_k.Last();
+                TC_viewMin = v;
             }
         }
 

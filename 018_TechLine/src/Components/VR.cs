@@ -353,6 +353,10 @@ namespace TechLine.Components
             }
 
 
+            // An update without isAdd on an empty list stores nothing, so there is no value for
+            // the view range.
+            if (this.list_k.Count == 0) return;
+
             // The view range only ever widens here to fit the new last value. It never shrinks
             // until the next full TC_SetTechData.
             if (this.TC_viewMax < this.list_k.Last())
