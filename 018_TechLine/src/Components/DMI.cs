@@ -327,7 +327,9 @@ namespace TechLine.Components
 
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
-            if (TotalBarCount < 2) return;
+            // The smoothing below reads the previous stored values, which a live tick before the
+            // full calculation does not have yet.
+            if (TotalBarCount < 2 || list_k.Count < (isAdd ? 1 : 2)) return;
 
             //-- DM 구하기
 

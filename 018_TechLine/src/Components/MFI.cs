@@ -328,7 +328,7 @@ namespace TechLine.Components
 
             // The window sums the stored flows, so the flow lists must already include this bar
             // before the sum runs.
-            if (index >= m_MFI.Value)
+            if (index >= m_MFI.Value && index < list_pmf.Count)
             {
                 double sum_pmf = 0;
                 double sum_nmf = 0;
