@@ -886,7 +886,8 @@ namespace NewOrderBox
             }
             catch (Exception ex)
             {
-                // Any exception is only logged. auto_close_order_window is left as it was.
+                // Any exception is only logged, and the flag is cleared so the window stays open.
+                auto_close_order_window = false;
                 Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }

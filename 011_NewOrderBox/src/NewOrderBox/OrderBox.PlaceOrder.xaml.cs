@@ -916,6 +916,8 @@ namespace NewOrderBox
             }
             catch (Exception ee)
             {
+                // A failed attempt keeps the window open, as the order was not sent.
+                auto_close_order_window = false;
                 Func.SystemLogger(Define.LogStatus.ERROR, this, ee.Message + Environment.NewLine + ee.StackTrace);
             }
         }
