@@ -537,8 +537,8 @@ namespace OptionTrader
                         if (i == 0)
                         {
                             // The first area's label is right-aligned to the first break-even, so
-                            // it sits to the left of that line.
-                            list_text_prob[i].SetValue(Canvas.RightProperty, (width - list_Pos[i]));
+                            // it sits to the left of that line; without one, to the right edge.
+                            list_text_prob[i].SetValue(Canvas.RightProperty, list_Pos.Count > 0 ? (width - list_Pos[i]) : 0D);
                         }
                         else if (i == list_prob.Count - 1)
                         {
