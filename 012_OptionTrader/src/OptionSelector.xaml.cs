@@ -644,6 +644,8 @@ namespace OptionTrader
                         ss1 = ss1.Substring(ss1.IndexOf('.') + 1);
                         digit_len = ss1.Length;
                     }
+                    // Kept for rescaling adjusted strikes, since digit_len may be set to -1 below.
+                    int tick_digits = digit_len;
 
                     // The first pass only collects the distinct adjustment suffixes. One bad
                     // symbol is logged and skipped without stopping the pass.
@@ -767,12 +769,12 @@ namespace OptionTrader
                                         // Rescales an adjusted strike so it gets its own key next
                                         // to the plain contract that shares the same number. For
                                         // example, with strike 100, PointValue1 = 1000,
-                                        // PointValue2 = 1010 and digit_len = 1: 100 × 1010 / 1000
+                                        // PointValue2 = 1010 and tick_digits = 1: 100 × 1010 / 1000
                                         // = 101.0, rounded to 101.0, then × 1000 / 1010 ≈
                                         // 100.0990. That key sorts just above 100, and the
                                         // original 100 plus the SetPRIADJ suffix is kept in
                                         // strike_strikePrice_map for display.
-                                        tempint = Math.Round(tempint * PointValue2 / PointValue1, digit_len, MidpointRounding.AwayFromZero) * PointValue1 / PointValue2;
+                                        tempint = Math.Round(tempint * PointValue2 / PointValue1, tick_digits, MidpointRounding.AwayFromZero) * PointValue1 / PointValue2;
                                     }
                                     else
                                     {
