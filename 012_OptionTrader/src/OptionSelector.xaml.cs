@@ -873,9 +873,9 @@ namespace OptionTrader
                             Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
                         }
                     }
-                    // Subscribes the whole collected set in one call. Later refreshes unsubscribe
-                    // a snapshot of this list.
-                    TQuote.self.SubQuote(Common.list_sub_symbols.ToList());
+                    // Subscribes the whole collected set in one call, when the quote panel is
+                    // open. Later refreshes unsubscribe a snapshot of this list.
+                    if (TQuote.self != null) TQuote.self.SubQuote(Common.list_sub_symbols.ToList());
                     Common.list_price.Sort();
                     PriceData point = null;
                     foreach (decimal key in Common.list_price)
