@@ -1589,11 +1589,13 @@ namespace OptionTrader
                         // If it is unchanged and an underlying is set, the screen is rebuilt
                         // without unsubscribing and resubscribing.
                         string s = OnlyGetSymbolClassification(DefaultKey, SelectExchange, SelectProduct, SelectMonth, "Call");
+                        bool fullReload = false;
                         if (m_s != s || string.IsNullOrWhiteSpace(Common.target_symbol_underlying))
                         {
                             Func.SendMessage(this, Define.MessageType.NotifyMessage, null, DispatcherPriority.ContextIdle, "OptionTrader_SymbolClassificationsUpdate");
                             Func.SendMessage(this, Define.MessageType.NotifyMessage, null, DispatcherPriority.ContextIdle, "OptionTrader_TQuoteClassificationsUpdate");
 
+                            fullReload = !GetDataING;
                             GetData();
                         }
                         else
@@ -1602,7 +1604,9 @@ namespace OptionTrader
                             GetDataING = true;
                             GetData(false);
                         }
-                        needClearOrderDatas = true;
+                        // A full reload rebuilds the rows on SetOptionData's worker, which resends
+                        // the orders and then restores the flag itself.
+                        if (!fullReload) needClearOrderDatas = true;
                     }
                 }
                 catch (Exception ex)
